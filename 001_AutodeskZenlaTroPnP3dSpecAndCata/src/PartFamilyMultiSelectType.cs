@@ -1,0 +1,30 @@
+using Autodesk.ZenlaTro.PlantInstances;
+using Autodesk.ZenlaTro.PnP3dCatalog;
+using Autodesk.ZenlaTro.PnPDataManager;
+using Autodesk.ZenlaTro.PnPLogger;
+
+namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
+{
+    /// <summary>
+    /// Enumerator to tell the type of PartFamilyMultiSelect
+    /// </summary>
+    public enum PartFamilyMultiSelectType
+    {
+        /// <summary>
+        /// non manual edit
+        /// </summary>
+        eNone,
+        /// <summary>
+        /// manual edit same class same script
+        /// </summary>
+        eSameClassSameScript,
+        /// <summary>
+        /// manual edit same class different script
+        /// </summary>
+        eSameClassDifScript,
+        /// <summary>
+        /// manula edit difference class different script
+        /// </summary>
+        eDifClassDifScript
+    }
+}
