@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Autodesk.ZenlaTro.DataObjects;
-using Autodesk.ZenlaTro.ProjectManager.RuleObjects;
 using Autodesk.ZenlaTro.DataLinks;
 
 namespace Autodesk.ZenlaTro.ProjectManager

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using Autodesk.ZenlaTro.ProjectManager;
-using Autodesk.ZenlaTro.PnPAcadObjects;
 using Autodesk.ZenlaTro.Common;
 
 namespace Autodesk.ZenlaTro.ProjectManager

@@ -1,6 +1,5 @@
 using System;
 using Autodesk.ZenlaTro.ProjectManager;
-using Autodesk.ZenlaTro.PnPAcadObjects;
 
 namespace Autodesk.ZenlaTro.ProjectManager
 {

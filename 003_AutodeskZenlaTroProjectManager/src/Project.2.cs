@@ -18,7 +18,6 @@ using Autodesk.ZenlaTro.Common;
 using AcAp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Interop;
-using Autodesk.AutoCAD.Interop.Common;
 
 namespace Autodesk.ZenlaTro.ProjectManager
 {

@@ -16,16 +16,13 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
 using Autodesk.AutoCAD.Interop;
-using Autodesk.AutoCAD.Interop.Common;
 
 using Autodesk.AutoCAD.Runtime;
 
 
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Windows;
 
 
 using Autodesk.ZenlaTro.DataLinks;
@@ -715,7 +712,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
       foreach (PnPProjectItem item in items)
       {
-        if (item.ItemType == ProjectItemIcons.Folder)
+        if (item.ItemType == PnPProjectItemType.Folder)
         {
           PnPProjectFolder folder = (PnPProjectFolder)item;
           // The guid comparison ignores case. The tree is searched depth-first and stops at the

@@ -6,18 +6,14 @@ using System.IO.Packaging;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Schema;
-using Autodesk.ZenlaTro.PnP.FilePackage;
 using Autodesk.ZenlaTro.ProjectManager.Migration;
-using Autodesk.ZenlaTro.PnP.SchemaConverter;
 using Autodesk.AutoCAD.Interop;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 
-using Autodesk.ZenlaTro.PnPProjectManager;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.ProjectManager.Acquisition;
-using Autodesk.ZenlaTro.ProjectManager.Rules;
 
 namespace Autodesk.ZenlaTro.ProjectManager
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Xml;
 using System.IO;
-using Autodesk.ZenlaTro.ObjectManager;
 using Autodesk.ZenlaTro.PlantInstance;
 using Autodesk.ZenlaTro.DataLinks;
 using System.Collections.Specialized;
 using System.Collections.Generic;
-using Autodesk.ZenlaTro.PnPAcadObjects;
 
 namespace Autodesk.ZenlaTro.ProjectManager
 {

@@ -7,7 +7,6 @@ using System.Xml;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.Common;
-using Autodesk.ZenlaTro.PnPSchema;
 using AcDbNS = Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.ZenlaTro.ProjectManager
@@ -605,7 +604,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                     }
                     if (dwid > 0)
                     {
-                        Guid refId = DataLinksManager.GetDrawingGuid(dwid);
+                        string refId = DataLinksManager.GetDrawingGuid(dwid);
                         PnPRowIdArray dwrows = DataLinksManager.SelectAcPpRowIds(dwid);
                         m_auditDrawingName = drw.ResolvedFilePath;
                         m_auditRowCount = dwrows.Count;

@@ -11,11 +11,9 @@ using System.Xml;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 
-using Autodesk.ZenlaTro.Automation;
 using Autodesk.ZenlaTro.Common;
 using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.DataObjects;
-using Autodesk.ZenlaTro.ProjectManager.AutoCAD;
 using Autodesk.ZenlaTro.ProjectManager.Migration;
 using Autodesk.ZenlaTro.ProjectManager.Persistence;
 
