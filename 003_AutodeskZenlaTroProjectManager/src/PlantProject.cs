@@ -392,6 +392,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
                 // Save project
                 project.Save(project.FileName);
+                project.InitializeStringReader(null, project.FileName);
             }
             catch (System.Exception ex)
             {
@@ -450,7 +451,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             // Get the project directory that should have a StringTables sub-directory
             DirectoryInfo oDir1 = Directory.GetParent(sPlantProjectXmlFile);           // project directory : abspath\prjname
             // The string tables always sit in a StringTables folder beside the project XML file.
-            StringsTableDirectory = string.Format("{0}\\{1}", oDir1.FullName, STRINGTABLES); // StringTableDirectory: abspath\prjname\StringTables
+            StringsTableDirectory = Path.Combine(oDir1.FullName, STRINGTABLES); // StringTableDirectory: abspath\prjname\StringTables
 
             // The file name is set here because CreateStringTableDir reads it before Load assigns
             // it at the end.
@@ -480,7 +481,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             }
 
             DirectoryInfo oDir1 = Directory.GetParent(m_strFileName);           // project directory : abspath\prjname
-            string sStringsTableDir = string.Format("{0}\\{1}", oDir1.FullName, STRINGTABLES); // StringTableDirectory: abspath\prjname\StringTables
+            string sStringsTableDir = Path.Combine(oDir1.FullName, STRINGTABLES); // StringTableDirectory: abspath\prjname\StringTables
             try
             {
                 if (!Directory.Exists(sStringsTableDir))

@@ -96,6 +96,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 Directory.CreateDirectory(settings.DrawingFolder);
                 prj.ProjectDwgDirectory = settings.DrawingFolder;
             }
+            prj.CreateContentFrom(settings);
+            // Name and description live in the part's cache row, which Save writes back to the XML.
+            prj.ProjectName = settings.Name ?? string.Empty;
+            prj.ProjectDescription = settings.Description ?? string.Empty;
             // Written to disk by the plant project's Save, which saves every part.
             return prj;
         }

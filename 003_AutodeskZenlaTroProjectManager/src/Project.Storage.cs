@@ -14,6 +14,15 @@ namespace Autodesk.ZenlaTro.ProjectManager
     {
         #region Project storage
 
+        /// <summary>
+        /// Fills a new part's data cache and support folders from its template part; called by
+        /// PnPProjectPartFactory.CreateProject once the part file is loaded.
+        /// </summary>
+        internal void CreateContentFrom(CreateProjectSettings settings)
+        {
+            CreateCommonProject(settings.ProjectFolder, this, settings.DatabaseLink, settings.Template);
+        }
+
         // Attribute names the project code reads or writes; they are what a copy carries over.
         private static readonly string[] s_tableAttributes = { PnPDatabase.DisplayNameAttribute, "ISSYSTEM", "TagFormatName" };
         private static readonly string[] s_columnAttributes =

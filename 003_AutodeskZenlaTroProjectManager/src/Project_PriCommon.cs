@@ -220,9 +220,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
             // back to sProjDir when it cannot be created, so copies still land inside the project
             // folder.
             String dataCachePath = resPrj.DataCacheFile;
-            String reportQDir = sProjDir + "\\ReportTemplates"; // default case
-            String importSettingsDir = sProjDir + "\\ImportExportSettings"; // default case
-            String stringTableDir = sProjDir + "\\StringTables"; // default case
+            String reportQDir = Path.Combine(sProjDir, "ReportTemplates"); // default case
+            String importSettingsDir = Path.Combine(sProjDir, "ImportExportSettings"); // default case
+            String stringTableDir = Path.Combine(sProjDir, "StringTables"); // default case
             
             if (!Directory.Exists(stringTableDir))
             {
@@ -283,7 +283,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                         continue; // skip copy
                     }
                     // copy report file
-                    String toReportFile = reportQDir + "\\" + rptFileName;
+                    String toReportFile = Path.Combine(reportQDir, rptFileName);
                     String sFromReportFile = tmpProj.GetReportResolvedPathName(reportName);
                     // Report files overwrite existing targets. The entry is erased before it is
                     // re-added so that earlier file lists for the same name do not pile up.
