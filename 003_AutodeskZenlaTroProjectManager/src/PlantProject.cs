@@ -289,6 +289,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                     }
                 }
             }
+            project.Close();
 
             return !bIsValid;
         }
