@@ -54,6 +54,15 @@ namespace Autodesk.ZenlaTro.ProjectManager
             return string.Empty;
         }
 
+        /// <summary>
+        /// Stamps the drawing and registers it in the cache; Misc drawings carry no part type in
+        /// their hint.
+        /// </summary>
+        public override string GetFingerprintGuid(string sFile, string sTitle, ref bool bSameFileAlreadyExists)
+        {
+            return GetFingerprintGuid(sFile, sTitle, string.Empty, ref bSameFileAlreadyExists);
+        }
+
         protected override void TagRegistryEventHandler(object sender, TagRegistryEventArgs e)
         {
             // Misc items carry no tagged plant objects, so registry changes need no follow-up here.

@@ -694,7 +694,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             XmlNode DrawingNode = null;
             if (!this.GetPnPDrawingFileNode(sDrawing, out DrawingNode)) return null;
 
-            XmlNode drawingAutogenProps = DrawingNode.SelectSingleNode("DrawingAutogenProperties");
+            XmlNode drawingAutogenProps = DrawingNode.SelectSingleNode("DrawingAutogen");
             if (drawingAutogenProps == null) return null;
 
             if (!drawingAutogenProps.HasChildNodes) return null;

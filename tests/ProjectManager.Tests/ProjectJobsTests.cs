@@ -101,5 +101,94 @@ namespace ProjectManager.Tests
             Assert.True(m_part.RemoveProjectCategory(new ProjectCategory("Site", "Site")));
             Assert.False(m_part.ProjectCategoryExists("Site"));
         }
-    }
+    
+        string AddDrawing(string name)
+        {
+            string dwg = Path.Combine(m_dir, name);
+            File.WriteAllText(dwg, "drawing " + name);
+            bool exists = false, illegal = false;
+            string guid = m_part.AddPnPDrawingFile(dwg, string.Empty, null, -1, ref exists, ref illegal);
+            Assert.False(string.IsNullOrEmpty(guid));
+            return guid;
+        }
+
+        [Fact]
+        public void DrawingIsAddedFoundMovedAndRemoved()
+        {
+            string dwg = Path.Combine(m_dir, "Sheet1.dwg");
+            string guid = AddDrawing("Sheet1.dwg");
+            Assert.Equal(guid, m_part.GetDwgFile(dwg).DrawingGuid);
+            m_part.Save();
+            Assert.Equal(DwgProject.eOk, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg, guid));
+            Assert.Equal(DwgProject.eDwgGUIDMatch, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg + "x", guid));
+
+            string folder = m_part.CreateFolder("Area 1");
+            Assert.True(m_part.MoveProjectItem(guid, folder, 0));
+            Assert.Equal(folder, m_part.GetFolder(folder).FolderGuid);
+            Assert.Equal("Folder", m_part.FindProjectItem(guid).Node.ParentNode.Name);
+            Assert.Single(m_part.GetPnPDrawingFiles());
+
+            Assert.True(m_part.RemovePnPDrawingFile(guid));
+            Assert.Null(m_part.GetDwgFile(dwg));
+            m_part.Save();
+            Assert.NotEqual(DwgProject.eOk, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg, guid));
+        }
+
+        [Fact]
+        public void DrawingPropertiesCustomPropertiesAndAutogenCountersAreKept()
+        {
+            string guid = AddDrawing("Sheet2.dwg");
+            Assert.True(m_part.AddDrawingCategory(new DrawingCategory("Revision", "Revision")));
+            Assert.True(m_part.AddDrawingProperty(new DrawingProperty("Revision", "Rev", "Rev", "revision")));
+            Assert.True(m_part.SetDrawingPropertyValue(guid, "Revision", "Rev", "B"));
+            Assert.True(m_part.SetDrawingCustomProperties(guid, new List<DrawingCustomProperty> { new DrawingCustomProperty { Name = "Checker", Value = "Ann" } }));
+            m_part.SetDrawingAutogenProperties(guid, new List<AutogenProperty> { new AutogenProperty { Key = "Line", LastUsed = 5, Increment = 2 } });
+            int next;
+            Assert.True(m_part.GetDrawingAutogenNextValue(guid, "Line", out next));
+            Assert.Equal(7, next);
+            SaveAndReopen();
+            string value;
+            Assert.True(m_part.GetDrawingPropertyValue(guid, "Revision", "Rev", out value));
+            Assert.Equal("B", value);
+            Assert.Contains(m_part.GetDrawingCategoryMetadata(), c => c.Name == "Revision");
+            Assert.Equal("Ann", m_part.GetDrawingCustomProperties(guid)[0].Value);
+            AutogenProperty[] autogens = m_part.GetDrawingAutogenProperties(guid);
+            Assert.Equal("Line", autogens[0].Key);
+            Assert.Equal(7, autogens[0].LastUsed);
+            Assert.True(m_part.RemoveDrawingCategory(new DrawingCategory("Revision", "Revision")));
+            Assert.False(m_part.DrawingCategoryExists("Revision"));
+        }
+
+        [Fact]
+        public void ProjectVariablesAutogenAndTypicals()
+        {
+            Assert.True(m_part.SetProjectVariable("Area", "100"));
+            m_part.SetProjectVariables(new Dictionary<string, string> { { "Area", "200" }, { "Unit", "U1" } });
+            Assert.True(m_part.SetProjectAutogenProperty(new AutogenProperty { Key = "Seq", LastUsed = 10, Increment = 5 }));
+            int next;
+            Assert.True(m_part.GetProjectAutogenNextValue("Seq", out next));
+            Assert.Equal(15, next);
+            string detail = Path.Combine(m_dir, "Detail.dwg");
+            AddDrawing("Detail.dwg");
+            // typical keys are the items of the part's Instrument_Types pick list
+            System.Xml.XmlElement lists = m_part.CreateElement("PickLists");
+            lists.InnerXml = "<PickList name=\"Instrument_Types\"><Item value=\"T1\" /></PickList>";
+            m_part.DocumentElement.AppendChild(lists);
+            Assert.True(m_part.AddTypcialItem("T1", "Pump typical", detail));
+            SaveAndReopen();
+            string value;
+            Assert.True(m_part.GetProjectVariable("Area", out value));
+            Assert.Equal("200", value);
+            Assert.Equal(2, m_part.GetProjectVariables("%").Count);
+            int last, inc;
+            Assert.True(m_part.GetProjectAutogenPropertyValue("Seq", out last, out inc));
+            Assert.Equal(15, last);
+            Typical typical;
+            Assert.True(m_part.GetTypical("T1", out typical));
+            Assert.Equal(detail, typical.Detail.AbsoluteFileName);
+            Assert.True(m_part.IsTypicalKey("T1"));
+            Assert.True(m_part.RemoveTypcialItem("T1"));
+            Assert.False(m_part.IsTypicalKeyUsed("T1"));
+        }
+}
 }
