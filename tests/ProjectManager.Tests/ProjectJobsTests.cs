@@ -190,5 +190,5 @@ namespace ProjectManager.Tests
             Assert.True(m_part.RemoveTypcialItem("T1"));
             Assert.False(m_part.IsTypicalKeyUsed("T1"));
         }
-}
+    }
 }
