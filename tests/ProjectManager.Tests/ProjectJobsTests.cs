@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Autodesk.ZenlaTro.DataObjects;
+using Autodesk.ZenlaTro.PlantInstance;
+using Autodesk.ZenlaTro.ProjectManager;
+using Xunit;
+
+namespace ProjectManager.Tests
+{
+    /// <summary>
+    /// The library's jobs run as the example joins them: a plant project created from the shipped
+    /// template, its Misc part worked on, saved, and opened again.
+    /// </summary>
+    public class ProjectJobsTests : IDisposable
+    {
+        readonly string m_dir = Path.Combine(Path.GetTempPath(), "pmtest-" + Guid.NewGuid().ToString("N"));
+        PlantProject m_plant;
+        Project m_part;
+
+        public ProjectJobsTests()
+        {
+            PnPProjectPartFactoryRegistry.Register(MiscProject.PartName, new MiscProjectFactory());
+            string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Template", "Project.xml");
+            PlantProject tmp = PlantProject.LoadProject(template);
+            Project tpart = tmp.ProjectParts[MiscProject.PartName];
+            m_plant = PlantProject.CreateProject("Plant1", "First plant", m_dir, new Dictionary<string, string>(),
+                new Dictionary<string, PnPDatabaseLink> { { "Misc", new PnPDatabaseLink(tpart.DataCacheFile) } }, tmp);
+            tmp.Close();
+            PlantApplication.CurrentProject = m_plant;
+            m_part = m_plant.ProjectParts[MiscProject.PartName];
+        }
+
+        public void Dispose()
+        {
+            m_plant.Close();
+            PlantApplication.CurrentProject = null;
+            try { Directory.Delete(m_dir, true); } catch (IOException) { }
+        }
+
+        PlantProject SaveAndReopen()
+        {
+            m_plant.Save();
+            m_plant.Close();
+            m_plant = PlantProject.LoadProject(Path.Combine(m_dir, "Project.xml"));
+            PlantApplication.CurrentProject = m_plant;
+            m_part = m_plant.ProjectParts[MiscProject.PartName];
+            return m_plant;
+        }
+
+        [Fact]
+        public void ProjectCreatedFromTemplateOpensWithItsNameAndParts()
+        {
+            string file = Path.Combine(m_dir, "Project.xml");
+            Assert.True(PlantProject.IsValidProjectFile(file));
+            Assert.Equal("4", PlantProject.GetProjectVersion(file));
+            SaveAndReopen();
+            Assert.Equal("Plant1", m_plant.Name);
+            Assert.Equal("First plant", m_plant.Description);
+            Assert.Equal(1, m_plant.ProjectParts.Count);
+            Assert.Equal("Plant1", m_part.ProjectName);
+            Assert.Equal("First plant", m_part.ProjectDescription);
+            Assert.Equal(string.Empty, PlantProject.GetProjectVersion(Path.Combine(m_dir, "none.xml")));
+        }
+
+        [Fact]
+        public void PartReloadsSavesDiscardsAndSwitchesLockMode()
+        {
+            m_part.SetProjectPropertyValue("General", "Project_Number", "P-1");
+            Assert.True(m_part.Save());
+            m_part.SetProjectPropertyValue("General", "Project_Number", "P-2");
+            m_part.DiscardChanges();
+            string value;
+            Assert.True(m_part.GetPropertyValue(CategoryType.eProject, "General", "Project_Number", out value));
+            Assert.Equal("P-1", value);
+            Assert.True(m_part.Reload());
+            SaveAndReopen();
+            Assert.True(m_part.GetPropertyValue(CategoryType.eProject, "General", "Project_Number", out value));
+            Assert.Equal("P-1", value);
+            // an opened part holds its cache exclusively until it lets others share it
+            Assert.Equal(PnPDatabaseMode.Exclusive, m_part.Mode);
+            m_part.Mode = PnPDatabaseMode.Shared;
+            Assert.Equal(PnPDatabaseMode.Shared, m_part.Mode);
+            m_part.Mode = PnPDatabaseMode.Exclusive;
+            Assert.Equal(PnPDatabaseMode.Exclusive, m_part.Mode);
+        }
+
+        [Fact]
+        public void ProjectCategoriesAndPropertiesAreAddedSetAndRemoved()
+        {
+            Assert.True(m_part.AddProjectCategory(new ProjectCategory("Site", "Site")));
+            ProjectProperty prop = new ProjectProperty("Site", "City") { DisplayName = "City" };
+            Assert.True(m_part.AddProjectProperty(prop));
+            Assert.True(m_part.SetProjectPropertyValue(prop, "Oslo"));
+            SaveAndReopen();
+            Assert.True(m_part.ProjectCategoryExists("Site"));
+            ProjectProperty read = m_part.GetProjectPropertyMetadata("Site", "City");
+            Assert.Equal("Oslo", m_part.GetProjectPropertyValue(read));
+            Assert.True(m_part.RemoveProjectProperty(read));
+            Assert.False(m_part.IsProjectPropertyExist(read));
+            Assert.True(m_part.RemoveProjectCategory(new ProjectCategory("Site", "Site")));
+            Assert.False(m_part.ProjectCategoryExists("Site"));
+        }
+    
+        string AddDrawing(string name)
+        {
+            string dwg = Path.Combine(m_dir, name);
+            File.WriteAllText(dwg, "drawing " + name);
+            bool exists = false, illegal = false;
+            string guid = m_part.AddPnPDrawingFile(dwg, string.Empty, null, -1, ref exists, ref illegal);
+            Assert.False(string.IsNullOrEmpty(guid));
+            return guid;
+        }
+
+        [Fact]
+        public void DrawingIsAddedFoundMovedAndRemoved()
+        {
+            string dwg = Path.Combine(m_dir, "Sheet1.dwg");
+            string guid = AddDrawing("Sheet1.dwg");
+            Assert.Equal(guid, m_part.GetDwgFile(dwg).DrawingGuid);
+            m_part.Save();
+            Assert.Equal(DwgProject.eOk, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg, guid));
+            Assert.Equal(DwgProject.eDwgGUIDMatch, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg + "x", guid));
+
+            string folder = m_part.CreateFolder("Area 1");
+            Assert.True(m_part.MoveProjectItem(guid, folder, 0));
+            Assert.Equal(folder, m_part.GetFolder(folder).FolderGuid);
+            Assert.Equal("Folder", m_part.FindProjectItem(guid).Node.ParentNode.Name);
+            Assert.Single(m_part.GetPnPDrawingFiles());
+
+            Assert.True(m_part.RemovePnPDrawingFile(guid));
+            Assert.Null(m_part.GetDwgFile(dwg));
+            m_part.Save();
+            Assert.NotEqual(DwgProject.eOk, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg, guid));
+        }
+
+        [Fact]
+        public void DrawingPropertiesCustomPropertiesAndAutogenCountersAreKept()
+        {
+            string guid = AddDrawing("Sheet2.dwg");
+            Assert.True(m_part.AddDrawingCategory(new DrawingCategory("Revision", "Revision")));
+            Assert.True(m_part.AddDrawingProperty(new DrawingProperty("Revision", "Rev", "Rev", "revision")));
+            Assert.True(m_part.SetDrawingPropertyValue(guid, "Revision", "Rev", "B"));
+            Assert.True(m_part.SetDrawingCustomProperties(guid, new List<DrawingCustomProperty> { new DrawingCustomProperty { Name = "Checker", Value = "Ann" } }));
+            m_part.SetDrawingAutogenProperties(guid, new List<AutogenProperty> { new AutogenProperty { Key = "Line", LastUsed = 5, Increment = 2 } });
+            int next;
+            Assert.True(m_part.GetDrawingAutogenNextValue(guid, "Line", out next));
+            Assert.Equal(7, next);
+            SaveAndReopen();
+            string value;
+            Assert.True(m_part.GetDrawingPropertyValue(guid, "Revision", "Rev", out value));
+            Assert.Equal("B", value);
+            Assert.Contains(m_part.GetDrawingCategoryMetadata(), c => c.Name == "Revision");
+            Assert.Equal("Ann", m_part.GetDrawingCustomProperties(guid)[0].Value);
+            AutogenProperty[] autogens = m_part.GetDrawingAutogenProperties(guid);
+            Assert.Equal("Line", autogens[0].Key);
+            Assert.Equal(7, autogens[0].LastUsed);
+            Assert.True(m_part.RemoveDrawingCategory(new DrawingCategory("Revision", "Revision")));
+            Assert.False(m_part.DrawingCategoryExists("Revision"));
+        }
+
+        [Fact]
+        public void ProjectVariablesAutogenAndTypicals()
+        {
+            Assert.True(m_part.SetProjectVariable("Area", "100"));
+            m_part.SetProjectVariables(new Dictionary<string, string> { { "Area", "200" }, { "Unit", "U1" } });
+            Assert.True(m_part.SetProjectAutogenProperty(new AutogenProperty { Key = "Seq", LastUsed = 10, Increment = 5 }));
+            int next;
+            Assert.True(m_part.GetProjectAutogenNextValue("Seq", out next));
+            Assert.Equal(15, next);
+            string detail = Path.Combine(m_dir, "Detail.dwg");
+            AddDrawing("Detail.dwg");
+            // typical keys are the items of the part's Instrument_Types pick list
+            System.Xml.XmlElement lists = m_part.CreateElement("PickLists");
+            lists.InnerXml = "<PickList name=\"Instrument_Types\"><Item value=\"T1\" /></PickList>";
+            m_part.DocumentElement.AppendChild(lists);
+            Assert.True(m_part.AddTypcialItem("T1", "Pump typical", detail));
+            SaveAndReopen();
+            string value;
+            Assert.True(m_part.GetProjectVariable("Area", out value));
+            Assert.Equal("200", value);
+            Assert.Equal(2, m_part.GetProjectVariables("%").Count);
+            int last, inc;
+            Assert.True(m_part.GetProjectAutogenPropertyValue("Seq", out last, out inc));
+            Assert.Equal(15, last);
+            Typical typical;
+            Assert.True(m_part.GetTypical("T1", out typical));
+            Assert.Equal(detail, typical.Detail.AbsoluteFileName);
+            Assert.True(m_part.IsTypicalKey("T1"));
+            Assert.True(m_part.RemoveTypcialItem("T1"));
+            Assert.False(m_part.IsTypicalKeyUsed("T1"));
+        }
+    }
+}
