@@ -1,5 +1,4 @@
 using System;
-using Autodesk.ZenlaTro.PnP3dManagedDataObjects;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

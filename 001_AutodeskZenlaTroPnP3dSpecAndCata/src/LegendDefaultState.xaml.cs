@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PartsRepository;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditor.DataObjects;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

@@ -15,7 +15,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 		private string m_FamilyDWGPath = null;
 
 		private CatalogFileObject m_catalogFile = null;
-		private PartsRepository m_repository = null;
+		private PartsRepository.PartsRepository m_repository = null;
 		private PartCollection m_partcoll = null;
 		private Part m_siblingPart = null;
 
@@ -39,7 +39,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 			get { return m_catalogFile; }
 		}
 
-		public PartsRepository Repository
+		public PartsRepository.PartsRepository Repository
 		{
 			get { return m_repository; }
 		}

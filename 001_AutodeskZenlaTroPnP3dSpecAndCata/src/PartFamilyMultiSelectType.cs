@@ -1,7 +1,3 @@
-using Autodesk.ZenlaTro.PlantInstances;
-using Autodesk.ZenlaTro.PnP3dCatalog;
-using Autodesk.ZenlaTro.PnPDataManager;
-using Autodesk.ZenlaTro.PnPLogger;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
@@ -25,6 +21,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// manula edit difference class different script
         /// </summary>
-        eDifClassDifScript
+        eDifClassDifScript,
+        /// <summary>
+        /// a single part family selected
+        /// </summary>
+        eSingleSelect
     }
 }

@@ -6,10 +6,9 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Microsoft.Win32;
-using PnP3dHelpers;
 
-using AcGE = Autodesk.AutoCAD.Geometry;
 using Autodesk.ZenlaTro.DataLinks;
+using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dContentMgd;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
@@ -17,8 +16,6 @@ using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using ClosedXML.Excel;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
-using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 using Autodesk.ZenlaTro.ExtensionMethods;
 
 

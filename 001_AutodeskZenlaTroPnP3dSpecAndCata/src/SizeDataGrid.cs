@@ -12,6 +12,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     public enum NewCompGeometryType
     {
         ePlant3DParametric = 0,
+        eParametricGeometry = ePlant3DParametric,
         eCustomGeometry = 1
     }
 }

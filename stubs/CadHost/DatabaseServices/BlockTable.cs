@@ -38,6 +38,29 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return GetEnumerator();
         }
 
+        /// <summary>Whether a block of the name is in the table (names compare without case).</summary>
+        public bool Has(string name)
+        {
+            return Find(name) != null;
+        }
+
+        /// <summary>The id of the named block; the error eKeyNotFound when there is none.</summary>
+        public ObjectId this[string name]
+        {
+            get
+            {
+                BlockTableRecord record = Find(name);
+                if (record == null)
+                    throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.KeyNotFound, name);
+                return record.ObjectId;
+            }
+        }
+
+        private BlockTableRecord Find(string name)
+        {
+            return m_records.Find(r => string.Compare(r.Name, name, System.StringComparison.OrdinalIgnoreCase) == 0);
+        }
+
         internal override IEnumerable<DBObject> OwnedObjects
         {
             get { return m_records.ToArray(); }
@@ -81,6 +104,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal BlockTableRecord(string name)
         {
             m_name = name;
+        }
+
+        public string Name
+        {
+            get { return m_name; }
         }
 
         public string PathName

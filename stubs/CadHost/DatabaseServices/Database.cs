@@ -137,6 +137,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
             CheckNotDisposed();
         }
 
+        /// <summary>The sharing modes of ReadDwgFile's other form.</summary>
+        public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password)
+        {
+            ReadDwgFile(fileName, mode == FileOpenMode.OpenForReadAndAllShare ? FileShare.ReadWrite : FileShare.Read, allowCPConversion, password);
+        }
+
+        /// <summary>Saves to the file the drawing was read from or last saved as.</summary>
+        public void Save()
+        {
+            SaveAs(m_fileName, DwgVersion.Current);
+        }
+
         public void SaveAs(string fileName, DwgVersion version)
         {
             CheckNotDisposed();

@@ -25,7 +25,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             m_handle = handle;
         }
 
-        internal static ObjectId Null
+        public static ObjectId Null
         {
             get { return new ObjectId(); }
         }

@@ -306,6 +306,26 @@ namespace Autodesk.ZenlaTro.DataObjects
         /// Writes the committed state of the database to its file; does nothing for a database
         /// without a file.
         /// </summary>
+        /// <summary>
+        /// Starts a group of edits that CancelEdits can take back: the changes not yet accepted are committed in
+        /// memory first (the file is written on the next AcceptChanges or Save).
+        /// </summary>
+        public void BeginEdits()
+        {
+            base.AcceptChanges();
+        }
+
+        /// <summary>Ends a group of edits; its changes stay pending until they are accepted.</summary>
+        public void EndEdits()
+        {
+        }
+
+        /// <summary>Takes back the changes made since BeginEdits.</summary>
+        public void CancelEdits()
+        {
+            RejectChanges();
+        }
+
         public void Save()
         {
             if (string.IsNullOrEmpty(m_fileName))

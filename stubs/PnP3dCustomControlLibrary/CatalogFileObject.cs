@@ -1,0 +1,67 @@
+// Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the spec and catalog
+// files the editor has open, and the undo marks written while they are edited.
+using System.Collections.Generic;
+using Autodesk.ZenlaTro.PartsRepository.Catalog;
+
+namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
+{
+    /// <summary>Named marks that start each undoable step, in the order written.</summary>
+    public class UndoRecorder
+    {
+        private readonly List<string> m_marks = new List<string>();
+
+        public IList<string> Marks
+        {
+            get { return m_marks.AsReadOnly(); }
+        }
+
+        public void WriteStartMark(string name)
+        {
+            m_marks.Add(name);
+        }
+    }
+
+    /// <summary>An open catalog file: its parts repository, modified flag and undo marks.</summary>
+    public class CatalogFileObject
+    {
+        private readonly PipePartCatalog m_catalog;
+        private readonly UndoRecorder m_undoRecorder = new UndoRecorder();
+
+        /// <summary>Opens the catalog file; a file that does not exist yet gives a new, empty catalog.</summary>
+        public CatalogFileObject(string fileName)
+        {
+            FileName = fileName;
+            m_catalog = PipePartCatalog.OpenOrCreate(fileName);
+        }
+
+        public string FileName { get; private set; }
+
+        public bool CatalogModified { get; set; }
+
+        public PartsRepository.PartsRepository PartsRepository
+        {
+            get { return m_catalog; }
+        }
+
+        public PipePartCatalog PipePartCatalog
+        {
+            get { return m_catalog; }
+        }
+
+        public UndoRecorder UndoRecorder
+        {
+            get { return m_undoRecorder; }
+        }
+    }
+
+    /// <summary>An open spec file.</summary>
+    public class SpecFileObject
+    {
+        public SpecFileObject(string fileName)
+        {
+            FileName = fileName;
+        }
+
+        public string FileName { get; private set; }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): checks of typed input
+// and the piping end conditions offered in the editors.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
+{
+    public static class ConverterHelper
+    {
+        /// <summary>Whether the text reads as a value of the type (numbers in the current or the invariant culture).</summary>
+        public static bool ValidateInput(Type dataType, string value)
+        {
+            if (dataType == null || dataType == typeof(string) || dataType == typeof(object))
+                return true;
+            string text = (value ?? string.Empty).Trim();
+            if (dataType == typeof(double) || dataType == typeof(float) || dataType == typeof(decimal))
+            {
+                double d;
+                return double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out d)
+                    || double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
+            }
+            if (dataType == typeof(int) || dataType == typeof(short) || dataType == typeof(long))
+            {
+                long l;
+                return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out l);
+            }
+            if (dataType == typeof(bool))
+            {
+                bool b;
+                return bool.TryParse(text, out b);
+            }
+            try
+            {
+                System.Convert.ChangeType(text, dataType, CultureInfo.InvariantCulture);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+
+    public class P3dEndCondition
+    {
+        public string Name { get; set; }
+    }
+
+    public class P3dEndConditionsConfiguration
+    {
+        private readonly List<P3dEndCondition> m_endConditions = new List<P3dEndCondition>();
+
+        public List<P3dEndCondition> EndConditions
+        {
+            get { return m_endConditions; }
+        }
+    }
+
+    public static class P3dEndConditionsUtils
+    {
+        /// <summary>The end conditions configuration in use; null until one is loaded.</summary>
+        public static P3dEndConditionsConfiguration Instance { get; set; }
+    }
+}

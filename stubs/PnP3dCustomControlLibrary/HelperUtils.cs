@@ -1,0 +1,76 @@
+// Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): HelperUtils, the
+// names of the part and port properties, the part classes and catalog kinds the editors use, and error reporting.
+using System;
+using System.Diagnostics;
+
+namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
+{
+    public static class HelperUtils
+    {
+        // Part and port property names, as the parts repository stores them.
+        public const string ActuatorHeight = "ActuatorHeight";
+        public const string ActuatorType = "ActuatorType";
+        public const string ActuatorWidth = "ActuatorWidth";
+        public const string BlockInfo = "BlockInfo";
+        public const string BoltSize = "BoltSize";
+        public const string ConnectionPortCount = "ConnectionPortCount";
+        public const string ContentDomain = "ContentDomain";
+        public const string ContentGeometryParamDefinition = "ContentGeometryParamDefinition";
+        public const string ContentGeometryTemplate = "ContentGeometryTemplate";
+        public const string ContentIsoSymbolDefinition = "ContentIsoSymbolDefinition";
+        public const string DesignStd = "DesignStd";
+        public const string EndType = "EndType";
+        public const string EngagementLength = "EngagementLength";
+        public const string Facing = "Facing";
+        public const string FlangeStd = "FlangeStd";
+        public const string FlangeThickness = "FlangeThickness";
+        public const string GasketStd = "GasketStd";
+        public const string IndustryStd = "IndustryStd";
+        public const string ItemCode = "ItemCode";
+        public const string LengthUnit = "LengthUnit";
+        public const string LinearWeight = "LinearWeight";
+        public const string LinearWeightUnit = "LinearWeightUnit";
+        public const string Manufacturer = "Manufacturer";
+        public const string Material = "Material";
+        public const string MaterialCode = "MaterialCode";
+        public const string NominalDiameter = "NominalDiameter";
+        public const string NominalUnit = "NominalUnit";
+        public const string OuterDiameter = "OuterDiameter";
+        public const string PartCategory = "PartCategory";
+        public const string PartFamilyId = "PartFamilyId";
+        public const string PartFamilyLongDesc = "PartFamilyLongDesc";
+        public const string PartSizeLongDesc = "PartSizeLongDesc";
+        public const string PartSubType = "PartSubType";
+        public const string PnPClassName = "PnPClassName";
+        public const string PortName = "PortName";
+        public const string PressureClass = "PressureClass";
+        public const string Schedule = "Schedule";
+        public const string ShortDescription = "ShortDescription";
+        public const string Size = "Size";
+        public const string SizeRecordId = "SizeRecordId";
+        public const string WallThickness = "WallThickness";
+        public const string Weight = "Weight";
+        public const string WeightUnit = "WeightUnit";
+
+        // Part classes, categories, catalog kinds, the undefined end type and command names.
+        public const string Pipe = "Pipe";
+        public const string Nozzle = "Nozzle";
+        public const string Nozzles = "Nozzles";
+        public const string Support = "Support";
+        public const string Supports = "Supports";
+        public const string Equipment = "Equipment";
+        public const string PipeSupports = "PipeSupports";
+        public const string UndefinedET = "Undefined";
+        public const string UpdateCheckCommandName = "Check for Catalog Updates";
+
+        /// <summary>Reports a caught exception on the trace log; with checkOnly nothing more is done.</summary>
+        public static void PrintException(this Exception ex, bool checkOnly)
+        {
+            if (ex == null)
+                return;
+            Trace.WriteLine(string.Format("{0}: {1}", ex.GetType().Name, ex.Message));
+            if (!checkOnly)
+                Trace.WriteLine(ex.StackTrace);
+        }
+    }
+}
