@@ -47,8 +47,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
         {
             get
             {
+                // A property the part's class does not have reads as a database null.
                 if (!m_row.Table.Columns.Contains(name))
-                    throw new PartRepositoryException(ErrorStatus.InvalidPropertyName);
+                    return DBNull.Value;
                 return m_row[name];
             }
             set
@@ -282,7 +283,6 @@ namespace Autodesk.ZenlaTro.PartsRepository
         OK = 0,
         NotFound,
         DuplicateKey,
-        InvalidPropertyName,
         InvalidInput
     }
 
