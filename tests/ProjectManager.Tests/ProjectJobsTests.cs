@@ -190,5 +190,56 @@ namespace ProjectManager.Tests
             Assert.True(m_part.RemoveTypcialItem("T1"));
             Assert.False(m_part.IsTypicalKeyUsed("T1"));
         }
-    }
+    
+        PnPTable AddClass(string name, PnPTable baseTable, params string[] columns)
+        {
+            PnPDatabase db = m_part.DataLinksManager.GetPnPDatabase();
+            PnPTable table = new PnPTable(name, baseTable ?? db.Tables[PnPDatabase.PnPBase], false);
+            db.Tables.Add(table);
+            foreach (string col in columns)
+                table.Columns.Add(new PnPColumn(col, typeof(string), 255));
+            db.AcceptSchemaChanges();
+            return table;
+        }
+
+        [Fact]
+        public void TagFormatsAreSetFoundDeletedAndFillBlankTagsOfTheRegistry()
+        {
+            PnPTable equip = AddClass("Equipment", null, "Tag", "Number");
+            AddClass("Pump", equip);
+            SaveAndReopen();
+            Assert.True(m_part.SetTagFormat("EquipTag", "E-[Number]", "Equipment", true));
+            Assert.True(m_part.SetTagFormat("Pump's", "P-[Number]", "Pump", true));
+            Assert.True(m_part.SetTagFormat("Pump's", "PP-[Number]", "Pump", true));
+            string value, cls;
+            Assert.True(m_part.GetTagFormat("Pump's", out value, out cls));
+            Assert.Equal("PP-[Number]", value);
+            Assert.Equal(2, m_part.GetTagFormats("Pump", true).Count);
+            Assert.Single(m_part.GetTagFormats("Pump", false));
+            Assert.True(m_part.DeleteTagFormat("Pump's", true));
+            Assert.False(m_part.GetTagFormat("Pump's", out value, out cls));
+
+            // blank tags of the drawing's rows in the registry's columns are built from the class's tag format, unique
+            string registry = m_part.GetTagRegistryName("Pump", "Tag");
+            m_part.CreateTagRegistry(registry);
+            m_part.EnlistColumnInTagRegistry(registry, "Equipment", "Tag");
+            Assert.Equal("Tag", m_part.TagColumnNameForTable("Pump"));
+            PnPTable pump = m_part.DataLinksManager.GetPnPDatabase().Tables["Pump"];
+            pump.SetTableAttribute("TagFormatName", "EquipTag", "String");
+            int dwgId = m_part.DataLinksManager.GetDrawingId(AddDrawing("Tags.dwg"));
+            int[] ids = new int[3];
+            for (int i = 0; i < 3; i++)
+            {
+                PnPRow row = pump.NewRow();
+                row["Number"] = i == 2 ? "7" : "1";
+                pump.Rows.Add(row);
+                ids[i] = row.RowId;
+                m_part.DataLinksManager.AddLink(row.RowId, dwgId, 100 + i);
+            }
+            m_part.DataLinksManager.AcceptChanges();
+            m_part.RebuildBlankTags(dwgId);
+            Assert.Equal(new[] { "E-1", "E-1?", "E-7" }, Array.ConvertAll(ids, id => (string)m_part.DataLinksManager.GetPnPDatabase().GetRow(id)["Tag"]));
+            Assert.Equal(ids[2], m_part.DataLinksManager.FindRowByTag(registry, "E-7"));
+        }
+}
 }
