@@ -277,7 +277,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
       assertLatestXmlState();
 
       XmlNodeList hnL = DocumentElement.SelectNodes("PnPDrawingFiles/File/DrawingHistory[@status='" + status + "']");
-      return (hnL.Count > 0);
+      // entries are kept in the work history table (AddDrawingHistoryEntry)
+      PnPDatabase pnpDb = m_dataLinkManager.GetPnPDatabase();
+      return (hnL.Count > 0) || (pnpDb.Tables.Contains(WORKHISTORYTABLE) &&
+        pnpDb.Tables[WORKHISTORYTABLE].Select(WH_COL_STATUS + "=" + PnPDatabase.ToSQLLiteral(status)).Length > 0);
     }
 
 
@@ -391,9 +394,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
         row[WH_COL_AUTHOR] = dh.Author;
       // DateTime.MinValue marks "leave unchanged", and so do empty strings in the other fields.
       // This means a field can never be cleared through this method.
-      if (dh.StartDate.ToUniversalTime() != System.DateTime.MinValue)
+      if (dh.StartDate != System.DateTime.MinValue)
         row[WH_COL_STARTDATE] = dh.StartDate.ToUniversalTime().Ticks.ToString();
-      if (dh.EndDate.ToUniversalTime() != System.DateTime.MinValue)
+      if (dh.EndDate != System.DateTime.MinValue)
         row[WH_COL_ENDDATE] = dh.EndDate.ToUniversalTime().Ticks.ToString();
       if (!string.IsNullOrEmpty(dh.Status))
         row[WH_COL_STATUS] = dh.Status;

@@ -241,5 +241,29 @@ namespace ProjectManager.Tests
             Assert.Equal(new[] { "E-1", "E-1?", "E-7" }, Array.ConvertAll(ids, id => (string)m_part.DataLinksManager.GetPnPDatabase().GetRow(id)["Tag"]));
             Assert.Equal(ids[2], m_part.DataLinksManager.FindRowByTag(registry, "E-7"));
         }
+
+        [Fact]
+        public void DrawingWorkHistoryIsAddedUpdatedAndRemoved()
+        {
+            string dwg = AddDrawing("Hist.dwg");
+            DateTime start = new DateTime(2020, 1, 1, 8, 0, 0, DateTimeKind.Local);
+            string first = m_part.AddDrawingHistoryEntry(dwg, new DrawingHistoryEntry(null, "Ann", start, start.AddHours(2), "Started", "first"));
+            string second = m_part.AddDrawingHistoryEntry(dwg, new DrawingHistoryEntry(null, "Bob", start, start, "Started", "second"));
+            SaveAndReopen();
+            Assert.Equal(2, m_part.GetDrawingHistoryEntries(dwg).Count);
+            // empty fields and MinValue dates leave the stored values as they are
+            m_part.UpdateDrawingHistoryEntry(first, new DrawingHistoryEntry(null, string.Empty, DateTime.MinValue, start.AddHours(5), "Done", null));
+            DrawingHistoryEntry read = m_part.GetDrawingHistoryEntry(first);
+            Assert.Equal(new object[] { "Ann", start, start.AddHours(5), "Done", "first" }, new object[] { read.Author, read.StartDate, read.EndDate, read.Status, read.Comments });
+            m_part.AddDrawingHistoryStatus("Done");
+            Assert.Equal("Done", Assert.Single(m_part.DrawingHistoryStatuses).DisplayName);
+            Assert.True(m_part.IsDrawingHistoryStatusInUse("Done"));
+            Assert.False(m_part.IsDrawingHistoryStatusInUse("Checked"));
+            m_part.RemoveDrawingHistoryEntry(second, false);
+            Assert.Equal(first, Assert.Single(m_part.GetDrawingHistoryEntries(dwg)).ID);
+            m_part.RemoveDrawingHistoryEntry(dwg, true);
+            Assert.Empty(m_part.GetDrawingHistoryEntries(dwg));
+            Assert.Null(m_part.GetDrawingHistoryEntry(first));
+        }
 }
 }
