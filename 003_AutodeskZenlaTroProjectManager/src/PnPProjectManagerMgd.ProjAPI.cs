@@ -841,8 +841,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 return false;
             }
 
-            // Now call the string-based version, to do the "real" processing.
-            return this.SetReportErrorStateString(enumReportError.ToString(), bValue);
+            // Now call the string-based version, to do the "real" processing, with the legacy name
+            // (eAllEntities -> allEntities).
+            return this.SetReportErrorStateString(char.ToLowerInvariant(enumReportError.ToString()[1]) + enumReportError.ToString().Substring(2), bValue);
         }
 
         /// <summary>
@@ -982,8 +983,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 return false;
             }
 
-            // Now call the string-based version, to do the "real" processing.
-            return this.GetReportErrorStateString(enumReportError.ToString());
+            // Now call the string-based version, to do the "real" processing, with the legacy name
+            // (eAllEntities -> allEntities).
+            return this.GetReportErrorStateString(char.ToLowerInvariant(enumReportError.ToString()[1]) + enumReportError.ToString().Substring(2));
         }
 
         /// <summary>

@@ -265,5 +265,38 @@ namespace ProjectManager.Tests
             Assert.Empty(m_part.GetDrawingHistoryEntries(dwg));
             Assert.Null(m_part.GetDrawingHistoryEntry(first));
         }
+
+        [Fact]
+        public void ReportsAreListedAndErasedAndValidationSettingsKept()
+        {
+            string report = Path.Combine(m_dir, "Lines.rpt");
+            File.WriteAllText(report, "report");
+            Assert.True(m_part.AddReport("Lines", report, true));
+            Assert.False(m_part.AddReport("LINES", report, false));
+            Assert.True(m_part.SetValidationState(ValidationState.eLoadProject, true));
+            Assert.True(m_part.SetValidationState(ValidationState.eReport, false));
+#pragma warning disable 618
+            Assert.True(m_part.SetReportErrorState(ReportErrorState.eAllEntities, false));
+#pragma warning restore 618
+            Assert.True(m_part.SetReportErrorStateString("{rule-1}", true));
+            SaveAndReopen();
+            Assert.Equal(new[] { "Lines" }, new List<string>(System.Linq.Enumerable.Cast<string>(m_part.GetReportNames())));
+            Assert.Equal("Lines.rpt", m_part.GetReportFileName("lines"));
+            Assert.Equal(report, m_part.GetReportResolvedPathName("Lines"));
+            Assert.True(m_part.IsReportSystem("Lines"));
+            Assert.True(m_part.EraseReport("Lines"));
+            Assert.Null(m_part.FindReport("Lines"));
+
+            Assert.True(m_part.GetValidationState(ValidationState.eLoadProject));
+            Assert.False(m_part.GetValidationState(ValidationState.eReport));
+            // a state never set: plot/publish defaults to on, refresh to off
+            Assert.True(m_part.GetValidationState(ValidationState.ePlotPublish));
+            Assert.False(m_part.GetValidationState(ValidationState.eRefreshProject));
+            // the legacy kinds default to on, rules to off
+            Assert.False(m_part.GetReportErrorStateString("allEntities"));
+            Assert.True(m_part.GetReportErrorStateString("sizeMismatch"));
+            Assert.True(m_part.GetReportErrorStateString("{rule-1}"));
+            Assert.False(m_part.GetReportErrorStateString("{rule-2}"));
+        }
 }
 }
