@@ -480,6 +480,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             CollectMetadataRowIds(PICKLISTTABLE, rowids);
             CollectMetadataRowIds(PICKLISTVALUESTABLE, rowids);
             CollectMetadataRowIds(TAGFORMATSTABLE, rowids);
+            CollectMetadataRowIds(TB_FNF, rowids);
             CollectCustomMetadataRowIds(rowids);
 
             return rowids;

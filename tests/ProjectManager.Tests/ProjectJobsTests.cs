@@ -298,5 +298,45 @@ namespace ProjectManager.Tests
             Assert.True(m_part.GetReportErrorStateString("{rule-1}"));
             Assert.False(m_part.GetReportErrorStateString("{rule-2}"));
         }
+
+        [Fact]
+        public void FileNameFormatsAreAddedUpdatedAndRemoved()
+        {
+            FileNameFormat area = new FileNameFormat(0, "Area", "Text", 3, "-", true);
+            m_part.AddFileFormatEntry(area);
+            m_part.AddFileFormatEntry(new FileNameFormat(0, "Seq", "Number", 4, "", false));
+            area.Length = 5;
+            m_part.UpdateFileFormatEntry(area);
+            SaveAndReopen();
+            List<FileNameFormat> formats = m_part.GetFileFormatNames();
+            Assert.Equal(new[] { "Area", "Seq" }, formats.ConvertAll(f => f.Name));
+            Assert.Equal(5, formats[0].Length);
+            Assert.Equal(FileNameFormatNameType.SelectionList, formats[0].NameType);
+            m_part.RemoveFileFormatEntry(formats[0]);
+            Assert.Equal("Seq", Assert.Single(m_part.GetFileFormatNames()).Name);
+            m_part.RemoveAllFileFormatNames();
+            Assert.Empty(m_part.GetFileFormatNames());
+        }
+
+        [Fact]
+        public void DisplayNamesComeFromTheStringTablesThenTheCache()
+        {
+            PnPTable equip = AddClass("Equipment", null, "Size", "NominalSize", "Weight");
+            equip.SetTableAttribute(PnPDatabase.DisplayNameAttribute, "Equipment items", "String");
+            equip.SetColumnAttribute("Size", PnPDatabase.DisplayNameAttribute, "Size");
+            equip.SetColumnAttribute("Weight", PnPDatabase.DisplayNameAttribute, "Mass");
+            AddClass("Pump", equip);
+            File.WriteAllText(Path.Combine(m_plant.StringsTableDirectory, System.Globalization.CultureInfo.CurrentUICulture.Name + ".xml"),
+                "<StringTables><StringTable Type=\"Generic\"><String Key=\"Pump\" Value=\"Pumps\" />" +
+                "<String Key=\"Equipment\" SubKey=\"NominalSize\" Value=\"Size\" /></StringTable></StringTables>");
+            SaveAndReopen();
+            Assert.Equal("Pumps", m_part.GetClassDisplayName("Pump"));
+            Assert.Equal("Equipment items", m_part.GetClassDisplayName("Equipment"));
+            Assert.Equal(new[] { "Equipment items", "Pumps" }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<string>(m_part.GetAllClassDisplayNames())));
+            Assert.Equal("Mass", m_part.GetUniqueColumnDisplayName("Equipment", "Weight"));
+            // two columns shown as "Size" are told apart by their column names
+            Assert.Equal("Size-NominalSize", m_part.GetUniqueColumnDisplayName("Equipment", "NominalSize"));
+            Assert.Equal("Other", m_part.GetUniqueColumnDisplayName("Other", "Other"));
+        }
 }
 }
