@@ -338,5 +338,52 @@ namespace ProjectManager.Tests
             Assert.Equal("Size-NominalSize", m_part.GetUniqueColumnDisplayName("Equipment", "NominalSize"));
             Assert.Equal("Other", m_part.GetUniqueColumnDisplayName("Other", "Other"));
         }
+
+        PnPRow AddRow(PnPTable table, string column, string value)
+        {
+            PnPRow row = table.NewRow();
+            row[column] = value;
+            table.Rows.Add(row);
+            return row;
+        }
+
+        [Fact]
+        public void RuleTreeRunsOnRowsThroughItsTriggerAndIsSavedValidatedAndLoaded()
+        {
+            // a new part runs rules once opened
+            SaveAndReopen();
+            PnPTable pipe = AddClass("Pipe", null, "Service", "Fluid");
+            m_part.SetProjectPropertyValue("General", "Project_Number", "P-9");
+            // Fluid = switch (Service) { case "W": "Water"; default: project number }
+            PnPSwitch sw = new PnPSwitch(new PnPTableColumn("Service"), new PnPProjectProperty("General", "Project_Number"));
+            sw.AddCase(new PnPCase("W", new PnPLiteral("Water")));
+            m_part.Rules.Add(new PnPClassRule("PipeFluid", "Pipe") { Operator = new PnPAssignment(new PnPTableColumn("Fluid"), sw) });
+            m_part.Triggers.Add(new PnPTrigger { Name = "PipeFluid", RuleName = "PipeFluid", TableName = "Pipe", Action = PnPTriggerAction.Insert | PnPTriggerAction.Update });
+            PnPClassRule bad = new PnPClassRule("Bad", "Pipe") { Operator = new PnPAssignment(new PnPTableColumn("Nope"), new PnPLiteral(1)) };
+            m_part.Rules.Add(bad);
+            Assert.ThrowsAny<Exception>(() => bad.Validate(new PnPProjectExecutionContext { ProjectObject = m_part, Database = pipe.Database }));
+
+            Assert.Equal("Water", AddRow(pipe, "Service", "W")["Fluid"]);
+            PnPRow other = AddRow(pipe, "Service", "S");
+            Assert.Equal("P-9", other["Fluid"]);
+            other["Service"] = "W";
+            Assert.Equal("Water", other["Fluid"]);
+
+            // saving drops the rule that does not validate; the rest comes back with its trigger
+            SaveAndReopen();
+            Assert.False(m_part.Rules.Contains("Bad"));
+            Assert.True(m_part.Triggers.Contains("PipeFluid"));
+            pipe = m_part.DataLinksManager.GetPnPDatabase().Tables["Pipe"];
+            Assert.Equal("Water", AddRow(pipe, "Service", "W")["Fluid"]);
+
+            // a version 1 project gets a trigger for each of its plain class rules
+            m_part.Triggers.Clear();
+            m_part.DocumentElement.SelectSingleNode("ProjectVersion").InnerText = Autodesk.ZenlaTro.ProjectManager.Migration.PnPProjectMigrationHelper.VERSION_1;
+            m_part.MigrateRulesToTriggers();
+            PnPTrigger trigger = m_part.Triggers["PipeFluid"];
+            Assert.Equal("Pipe", trigger.TableName);
+            Assert.Equal("S", AddRow(pipe, "Service", "S")["Service"]);
+            Assert.Equal("P-9", pipe.Select("Service='S'")[0]["Fluid"]);
+        }
 }
 }
