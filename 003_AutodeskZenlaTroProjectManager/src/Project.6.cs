@@ -828,6 +828,8 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 Rules.Add(cruleSymbol);
                 //by default, this property value rule will trigger itself, as the operator is a switch.
                 this.RuleManager.AddSelfTrigger(cruleSymbol);
+                // the list joins the loaded pick lists, as those added through the collection do
+                Picklists.Add(PicklistProvidersManager.Find(PicklistSymbol).CreateInstance(PicklistSymbol, pickname, string.Empty, false, ndigitlistid), true);
             }
             return ndigitlistid;
         }

@@ -385,5 +385,33 @@ namespace ProjectManager.Tests
             Assert.Equal("S", AddRow(pipe, "Service", "S")["Service"]);
             Assert.Equal("P-9", pipe.Select("Service='S'")[0]["Fluid"]);
         }
+
+        [Fact]
+        public void PicklistsAndASymbolPicklistAreKeptWithTheirValues()
+        {
+            AddClass("Pump", null, "Type");
+            PnPPicklist fluids = m_part.Picklists.Add("Fluids", "Fluid codes");
+            fluids.Add("W", "Water");
+            fluids.Add("S", "Steam");
+            PnPPicklist sizes = m_part.Picklists.Add("Sizes", "Sizes");
+            sizes.Add("DN50", "2 inch");
+            Assert.True(fluids.Remove("S"));
+            string symbols = Autodesk.ZenlaTro.ProjectManager.SymbolPicklists.PnPSymbolPicklistHelper.GetPicklistName("Pump", "Type");
+            Assert.True(m_part.AddSymbolSelectPicklist("Pump", "Type", "PumpStyle") > 0);
+            Assert.Equal(-1, m_part.AddSymbolSelectPicklist("Pump", "Type", "PumpStyle"));
+            SaveAndReopen();
+            var symbolList = (Autodesk.ZenlaTro.ProjectManager.SymbolPicklists.PnPSymbolPicklist)m_part.Picklists[symbols];
+            symbolList.Add("Centrifugal", "CentStyle", false);
+            Assert.True(m_part.Triggers.Contains(symbols));
+            // the list's values are removed with it (PicklistId=<id>)
+            Assert.True(m_part.Picklists.Remove("Sizes"));
+            SaveAndReopen();
+            Assert.Equal("Fluid codes", m_part.Picklists["fluids"].DisplayName);
+            Assert.Equal("Water", Assert.Single(m_part.Picklists["Fluids"]).Description);
+            Assert.Null(m_part.Picklists["Sizes"]);
+            Assert.Equal(2, m_part.DataLinksManager.GetPnPDatabase().Tables["PnPPicklistValues"].Select().Length); // W, Centrifugal
+            symbolList = (Autodesk.ZenlaTro.ProjectManager.SymbolPicklists.PnPSymbolPicklist)m_part.Picklists[symbols];
+            Assert.Equal("CentStyle", symbolList.GetObjectName("Centrifugal"));
+        }
 }
 }
