@@ -413,5 +413,42 @@ namespace ProjectManager.Tests
             symbolList = (Autodesk.ZenlaTro.ProjectManager.SymbolPicklists.PnPSymbolPicklist)m_part.Picklists[symbols];
             Assert.Equal("CentStyle", symbolList.GetObjectName("Centrifugal"));
         }
+
+        [Fact]
+        public void ClassSchemaIsReloadedFromAnXsd()
+        {
+            // (the .dcfx route needs package relationships, which Mono's System.IO.Packaging cannot read or write)
+            PnPTable equip = AddClass("Equipment", null, "Tag");
+            System.Data.DataSet xsd = new System.Data.DataSet();
+            xsd.Tables.Add("Valve").Columns.Add("Rating", typeof(string));
+            xsd.Tables.Add("Equipment").Columns.Add("Flow", typeof(string));
+            string xsdFile = Path.Combine(m_dir, "Valve.xsd");
+            xsd.WriteXmlSchema(xsdFile);
+            PnPDatabase db = m_part.DataLinksManager.GetPnPDatabase();
+            Assert.True(PnPProjectUtils.ReloadClassSchema(xsdFile, db));
+            Assert.Equal("PnPBase", db.Tables["Valve"].BaseTable.Name);
+            Assert.True(db.Tables["Valve"].AllColumns.Contains("Rating"));
+            Assert.True(equip.AllColumns.Contains("Flow"));
+            Assert.False(PnPProjectUtils.ReloadClassSchema(Path.ChangeExtension(xsdFile, ".txt"), db));
+        }
+
+        [Fact]
+        public void CompressAndAuditNeedCommittedChangesAndReportOrphanedDrawingsAndDuplicateTags()
+        {
+            PnPTable equip = AddClass("Equipment", null, "Tag");
+            m_part.CreateTagRegistry(m_part.GetTagRegistryName("", ""));
+            m_part.EnlistColumnInTagRegistry(m_part.GetTagRegistryName("", ""), "Equipment", "Tag");
+            Assert.Equal(Project.CompressAuditError.eOk, m_part.Compress());
+            AddRow(equip, "Tag", "P-1");
+            Assert.Equal(Project.CompressAuditError.eOutstandingChanges, m_part.Audit());
+            AddRow(equip, "Tag", "P-1");
+            m_part.DataLinksManager.AcceptChanges();
+            AddDrawing("Audit.dwg");
+            m_part.Save();
+            List<PnPProjectAuditionEventArgs> events = new List<PnPProjectAuditionEventArgs>();
+            m_part.AuditEvents += (s, e) => events.Add(e);
+            Assert.Equal(Project.CompressAuditError.eOk, m_part.Audit());
+            Assert.Equal(2, events.FindAll(e => e.ObjectType == PnPAuditObjectType.eTagRegistry).Count);
+        }
 }
 }
