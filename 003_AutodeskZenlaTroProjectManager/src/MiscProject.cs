@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.DataObjects;
 
@@ -61,6 +63,16 @@ namespace Autodesk.ZenlaTro.ProjectManager
         public override string GetFingerprintGuid(string sFile, string sTitle, ref bool bSameFileAlreadyExists)
         {
             return GetFingerprintGuid(sFile, sTitle, string.Empty, ref bSameFileAlreadyExists);
+        }
+
+        /// <summary>
+        /// The default column order is the PnPDataGridColumnOrder element of the part's file, if
+        /// it has one.
+        /// </summary>
+        protected override void LoadDefaultColumnOrder()
+        {
+            XmlNode node = DocumentElement.SelectSingleNode("PnPDataGridColumnOrder");
+            ProjectClassPropertyOrder = node == null ? null : PnPDataGridColumnPersist.FromXmlTextReader(new StringReader(node.OuterXml));
         }
 
         protected override void TagRegistryEventHandler(object sender, TagRegistryEventArgs e)

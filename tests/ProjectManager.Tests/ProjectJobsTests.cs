@@ -64,6 +64,24 @@ namespace ProjectManager.Tests
         }
 
         [Fact]
+        public void ColumnOrderSavedIntoThePartIsReadBackOnOpen()
+        {
+            Assert.Null(m_part.GetDefaultPropertyOrder("DataManager", "Pipe"));
+            PnPDataGridColumnPersist order = new PnPDataGridColumnPersist();
+            order.SaveColumnOrder(new System.Collections.ArrayList { new DataGridPersistColumn("Tag", 1), new DataGridPersistColumn("Size", 0) }, "DataManager", "Pipe");
+            StringWriter text = new StringWriter();
+            order.ToXmlTextWriter(text);
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml(text.ToString());
+            m_part.DocumentElement.AppendChild(m_part.ImportNode(doc.DocumentElement, true));
+            Assert.True(m_part.Save());
+            SaveAndReopen();
+            DataGridPersistNode node = m_part.GetDefaultPropertyOrder("DataManager", "pipe");
+            Assert.Equal("Size", ((DataGridPersistColumn)node.ColumnsArray[0]).ColumnName);
+            Assert.Equal("Tag", ((DataGridPersistColumn)node.ColumnsArray[1]).ColumnName);
+        }
+
+        [Fact]
         public void PartReloadsSavesDiscardsAndSwitchesLockMode()
         {
             m_part.SetProjectPropertyValue("General", "Project_Number", "P-1");
