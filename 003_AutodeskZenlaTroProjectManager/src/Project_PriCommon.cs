@@ -949,7 +949,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
                     // The stream is rewound after WriteXml so that the copy starts from the first
                     // byte.
                     ms.Position = 0;
-                    CopyStream(ms, prt.GetStream());
+                    Stream target = prt.GetStream();
+                    CopyStream(ms, target);
+                    // flushed before the relationship is written (Mono's package reads it back then)
+                    target.Flush();
                 }
                 // The fixed relationship id and type written here are the ones the Dcfx readers
                 // above look for.

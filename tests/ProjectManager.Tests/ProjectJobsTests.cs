@@ -433,10 +433,14 @@ namespace ProjectManager.Tests
         }
 
         [Fact]
-        public void ClassSchemaIsReloadedFromAnXsd()
+        public void ClassSchemaIsSavedAndReloadedFromADcfxAndAnXsd()
         {
-            // (the .dcfx route needs package relationships, which Mono's System.IO.Packaging cannot read or write)
             PnPTable equip = AddClass("Equipment", null, "Tag");
+            string dcfx = Path.Combine(m_dir, "Schema.dcfx");
+            Assert.True(PnPProjectUtils.SaveClassSchema(dcfx, m_part.DataLinksManager.GetPnPDatabase()));
+            PnPDatabase other = new PnPDatabase();
+            Assert.True(PnPProjectUtils.ReloadClassSchema(dcfx, other));
+            Assert.True(other.Tables["Equipment"].AllColumns.Contains("Tag"));
             System.Data.DataSet xsd = new System.Data.DataSet();
             xsd.Tables.Add("Valve").Columns.Add("Rating", typeof(string));
             xsd.Tables.Add("Equipment").Columns.Add("Flow", typeof(string));
