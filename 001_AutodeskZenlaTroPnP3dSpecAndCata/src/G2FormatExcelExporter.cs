@@ -22,7 +22,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     /// </summary>
     internal class G2FormatExcelExporter
     {
-        public static void ExportToXlsFile(PartsRepository rp, String excelFileName, Boolean isSpec, Boolean isToCatalogBuilder,
+        public static void ExportToXlsFile(PartsRepository.PartsRepository rp, String excelFileName, Boolean isSpec, Boolean isToCatalogBuilder,
                                            Dictionary<String, StringCollection> partDic,
                                            Dictionary<String, PnPRowIdArray> partFamilyDic,
                                            StringCollection existSheets, ArrayList existSources)
@@ -211,14 +211,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             pd.Close();
         }
 
-        public static void ExportToXlsFile(PartsRepository rp, String ExcelFileName, Boolean isSpec, Boolean isToCatalogBuilder,
+        public static void ExportToXlsFile(PartsRepository.PartsRepository rp, String ExcelFileName, Boolean isSpec, Boolean isToCatalogBuilder,
                                            Dictionary<String, StringCollection> partDic,
                                            Dictionary<String, PnPRowIdArray> partFamilyDic)
         {
             ExportToXlsFile(rp, ExcelFileName, isSpec, isToCatalogBuilder, partDic, partFamilyDic, null, null);
         }
 
-        public static void ExportToXlsFile(PartsRepository rp, String ExcelFileName, Boolean isSpec, Boolean isToCatalogBuilder)
+        public static void ExportToXlsFile(PartsRepository.PartsRepository rp, String ExcelFileName, Boolean isSpec, Boolean isToCatalogBuilder)
         {
             ExportToXlsFile(rp, ExcelFileName, isSpec, isToCatalogBuilder, null, null);
         }
@@ -228,7 +228,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// columns by graphic mode, geometry parameters, port columns, and a hidden PnPID column.
         /// For P3D it may also write the sizing image to DimImages beside the spreadsheet.
         /// </summary>
-        public static SheetDescriptionData GetSheetDescription(PartsRepository rp, String xlsDir, String PartType, Part part, String FamilyID)
+        public static SheetDescriptionData GetSheetDescription(PartsRepository.PartsRepository rp, String xlsDir, String PartType, Part part, String FamilyID)
         {
             SheetDescriptionData sheet = new SheetDescriptionData();
             Dictionary<String, ExportViewColumnDsc> columnDescriptions = new Dictionary<string, ExportViewColumnDsc>();

@@ -5,7 +5,6 @@ using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.Common;
 using System.Collections.Generic;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorMgd;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

@@ -150,6 +150,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new SetTextInvoker(this.SubOperationText), Text);
         }
+        public void SetSubTitleText(string Text)
+        {
+            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new SetTextInvoker(this.SubTitleText), Text);
+        }
+        private void SubTitleText(string Text)
+        {
+            Title = Text;
+        }
         /// <summary>
         /// Only the NCIs-to-MDB update event is handled; every such event advances the bar even
         /// when it carries no text.

@@ -5,7 +5,6 @@ using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.Common;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using System.Collections.Generic;
-using Autodesk.ZenlaTro.DataLinks.SpecAPI;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
 using System.IO;

@@ -1,7 +1,8 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the spec and catalog
-// files the editor has open, and the undo marks written while they are edited.
+// files the editor has open (each a parts repository file), and the undo marks written while they are edited.
 using System.Collections.Generic;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
+using Autodesk.ZenlaTro.PartsRepository.Specification;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
@@ -54,14 +55,30 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         }
     }
 
-    /// <summary>An open spec file.</summary>
+    /// <summary>An open spec file: its parts repository and modified flag.</summary>
     public class SpecFileObject
     {
+        private readonly PipePartSpecification m_spec;
+
+        /// <summary>Opens the spec file; a file that does not exist yet gives a new, empty spec.</summary>
         public SpecFileObject(string fileName)
         {
             FileName = fileName;
+            m_spec = PipePartSpecification.OpenOrCreate(fileName);
         }
 
         public string FileName { get; private set; }
+
+        public bool SpecModified { get; set; }
+
+        public PartsRepository.PartsRepository PartsRepository
+        {
+            get { return m_spec; }
+        }
+
+        public PipePartSpecification PipePartSpecification
+        {
+            get { return m_spec; }
+        }
     }
 }

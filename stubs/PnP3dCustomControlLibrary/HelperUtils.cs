@@ -2,6 +2,7 @@
 // names of the part and port properties, the part classes and catalog kinds the editors use, and error reporting.
 using System;
 using System.Diagnostics;
+using System.IO;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
@@ -51,6 +52,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string WallThickness = "WallThickness";
         public const string Weight = "Weight";
         public const string WeightUnit = "WeightUnit";
+        public const string Skey = "Skey";
+        public const string Type = "Type";
+        public const string BlockName = "BlockName";
+        public const string DwgPath = "DwgPath";
+        public const string Preview = "Previews";
+        public const string Sizes = "Sizes";
+        public const string ShapeName = "ShapeName";
+
+        // Display names of the columns the Excel export adds.
+        public const string BlockNameDisp = "Block Name";
+        public const string DwgPathDisp = "Drawing Path";
+        public const string PreviewDisp = "Previews";
+        public const string SizesDisp = "Sizes";
+        public const string ShapeNameDisp = "Shape Name";
 
         // Part classes, categories, catalog kinds, the undefined end type and command names.
         public const string Pipe = "Pipe";
@@ -62,6 +77,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string PipeSupports = "PipeSupports";
         public const string UndefinedET = "Undefined";
         public const string UpdateCheckCommandName = "Check for Catalog Updates";
+
+        /// <summary>True when the file exists and is marked read-only.</summary>
+        public static bool isFileReadOnly(string fileName)
+        {
+            return File.Exists(fileName) && (File.GetAttributes(fileName) & FileAttributes.ReadOnly) != 0;
+        }
 
         /// <summary>Reports a caught exception on the trace log; with checkOnly nothing more is done.</summary>
         public static void PrintException(this Exception ex, bool checkOnly)

@@ -117,5 +117,170 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_VARIES", resourceCulture);
             }
         }
+            /// <summary>
+        ///   Looks up a localized string similar to The Excel file is read-only. Choose another file or clear its read-only attribute..
+        /// </summary>
+        internal static string IDS_CB_EXPORTING_READONLY_ALERT {
+            get {
+                return ResourceManager.GetString("IDS_CB_EXPORTING_READONLY_ALERT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Accept Excel values.
+        /// </summary>
+        internal static string IDS_ACCEPT_EXCEL_CHANGES {
+            get {
+                return ResourceManager.GetString("IDS_ACCEPT_EXCEL_CHANGES", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Min Size.
+        /// </summary>
+        internal static string IDS_PRINT_MINSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_MINSIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to To.
+        /// </summary>
+        internal static string IDS_PRINT_TO {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_TO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Max Size.
+        /// </summary>
+        internal static string IDS_PRINT_MAXSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_MAXSIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Long Description.
+        /// </summary>
+        internal static string IDS_PRINT_LONGDESC {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_LONGDESC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet.
+        /// </summary>
+        internal static string IDS_EXPORT_SPECSHEET {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_SPECSHEET", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table.
+        /// </summary>
+        internal static string IDS_EXPORT_BRANCHTABLE {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_BRANCHTABLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Spec: {0}.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog: {0}.
+        /// </summary>
+        internal static string IDS_FRMT_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_CATALOG", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Spec parts.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC_PARTS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog parts.
+        /// </summary>
+        internal static string IDS_FRMT_CATALOG_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_CATALOG_PARTS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Differs from sheet "{0}" of {1}.
+        /// </summary>
+        internal static string IDS_CB_TREENODE_TOOLTIP_DIFF {
+            get {
+                return ResourceManager.GetString("IDS_CB_TREENODE_TOOLTIP_DIFF", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Comparing the Excel file with the part families....
+        /// </summary>
+        internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap First {
+            get {
+                object obj = ResourceManager.GetObject("First", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap Previous {
+            get {
+                object obj = ResourceManager.GetObject("Previous", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap Next {
+            get {
+                object obj = ResourceManager.GetObject("Next", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap Last {
+            get {
+                object obj = ResourceManager.GetObject("Last", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
             get
             {
                 StringCollection names = new StringCollection();
-                foreach (PnPColumn column in m_row.Table.Columns)
+                foreach (PnPColumn column in m_row.Table.AllColumns)
                 {
                     if (!IsInternalColumn(column.Name))
                         names.Add(column.Name);
@@ -38,9 +38,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
         /// <summary>The property's description; null when the part has no such property.</summary>
         public PartProperty GetPropertyDesc(string name)
         {
-            if (string.IsNullOrEmpty(name) || !m_row.Table.Columns.Contains(name))
+            if (string.IsNullOrEmpty(name) || !m_row.Table.AllColumns.Contains(name))
                 return null;
-            return new PartProperty(m_row.Table, m_row.Table.Columns[name]);
+            return new PartProperty(m_row.Table, m_row.Table.AllColumns[name]);
         }
 
         public object this[string name]
@@ -48,14 +48,14 @@ namespace Autodesk.ZenlaTro.PartsRepository
             get
             {
                 // A property the part's class does not have reads as a database null.
-                if (!m_row.Table.Columns.Contains(name))
+                if (!m_row.Table.AllColumns.Contains(name))
                     return DBNull.Value;
                 return m_row[name];
             }
             set
             {
                 PnPTable table = m_row.Table;
-                if (!table.Columns.Contains(name))
+                if (!table.AllColumns.Contains(name))
                 {
                     Type type = value is double || value is float ? typeof(double)
                         : value is int || value is short || value is long ? typeof(int)
@@ -69,7 +69,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         internal NominalDiameter ReadND(string valueColumn, string unitColumn)
         {
             PnPTable table = m_row.Table;
-            if (!table.Columns.Contains(valueColumn) || !table.Columns.Contains(unitColumn)
+            if (!table.AllColumns.Contains(valueColumn) || !table.AllColumns.Contains(unitColumn)
                 || m_row.IsNull(valueColumn) || m_row.IsNull(unitColumn))
                 return NominalDiameter.Null;
             return new NominalDiameter(Convert.ToString(m_row[unitColumn]), Convert.ToDouble(m_row[valueColumn]));
@@ -107,6 +107,18 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 return m_part.PropertyNames.Contains(PartsRepository.ContentDomainProperty)
                     ? Convert.ToString(m_part[PartsRepository.ContentDomainProperty]) : string.Empty;
             }
+        }
+
+        /// <summary>The geometry script (ContentGeometryTemplate).</summary>
+        public string Name
+        {
+            get { return Convert.ToString(m_part["ContentGeometryTemplate"]); }
+        }
+
+        /// <summary>The geometry parameters, "name=value,..." (ContentGeometryParamDefinition).</summary>
+        public string Definition
+        {
+            get { return Convert.ToString(m_part["ContentGeometryParamDefinition"]); }
         }
     }
 
@@ -151,6 +163,23 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public PortCollection Ports
         {
             get { return m_ports; }
+        }
+
+        /// <summary>The row id of the part.</summary>
+        public int PartId
+        {
+            get { return m_row.RowId; }
+        }
+
+        public string PartFamilyID
+        {
+            get { return Convert.ToString(this[PartsRepository.FamilyIdProperty]); }
+        }
+
+        /// <summary>The unit system of the part's sizes: that of its first port.</summary>
+        public Units LinearUnit
+        {
+            get { return m_ports.Count > 0 ? m_ports[0].LinearUnit : Units.Unknown; }
         }
 
         public PartGeometry Geometry
@@ -231,6 +260,18 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public NominalDiameter NominalDiameter
         {
             get { return ReadND("NominalDiameter", "NominalUnit"); }
+        }
+
+        /// <summary>Imperial when the port's nominal unit is inches, else metric.</summary>
+        public Units LinearUnit
+        {
+            get { return Convert.ToString(this["NominalUnit"]) == NominalDiameter.Imperial ? Units.Imperial : Units.Metric; }
+        }
+
+        /// <summary>The end type of the port (property EndType).</summary>
+        public string EndCondition
+        {
+            get { return Convert.ToString(this["EndType"]); }
         }
     }
 

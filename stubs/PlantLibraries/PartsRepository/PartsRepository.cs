@@ -7,7 +7,7 @@ using Autodesk.ZenlaTro.DataObjects;
 
 namespace Autodesk.ZenlaTro.PartsRepository
 {
-    public class PartsRepository
+    public partial class PartsRepository
     {
         internal const string PortTableName = "Port";
         internal const string PortPartIdColumn = "PartId";
@@ -73,10 +73,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 return m_database.Tables[className];
             if (!create)
                 return null;
-            PnPTable table = new PnPTable(className);
-            table.Columns.Add(new PnPColumn(ClassNameProperty, typeof(string), PnPDatabase.MaxStringValueLength));
-            table.Columns.Add(new PnPColumn(PartGuidProperty, typeof(string), PnPDatabase.MaxStringValueLength));
-            table.Columns.Add(new PnPColumn(FamilyIdProperty, typeof(string), PnPDatabase.MaxStringValueLength));
+            PnPTable table = new PnPTable(className, EngineeringItemsTable, false);
             m_database.Tables.Add(table);
             return table;
         }

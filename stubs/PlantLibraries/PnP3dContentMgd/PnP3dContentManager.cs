@@ -31,7 +31,7 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
     }
 
     /// <summary>Reads and writes the geometry of the parts of one content domain.</summary>
-    public class PnP3dContentAdapter
+    public partial class PnP3dContentAdapter
     {
         internal const string TemplateProperty = "ContentGeometryTemplate";
         internal const string ParamProperty = "ContentGeometryParamDefinition";
@@ -98,7 +98,7 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
     }
 
     /// <summary>The adapter of block-based families: one drawing per family in the content folder, with a preview image.</summary>
-    public class PnP3dGenericAdapter : PnP3dContentAdapter
+    public partial class PnP3dGenericAdapter : PnP3dContentAdapter
     {
         public PnP3dGenericAdapter(string domain)
             : base(domain)

@@ -1,0 +1,81 @@
+// Stand-in for the product's 3D content library (Autodesk.ZenlaTro.PnP3dContentMgd): the parametric ("P3D") adapter and
+// the images of content. A script's parameters are listed in CONTENT/P3D/<script>.params (one name per line), its
+// sizing image is CONTENT/P3D/<script>.png; a part's preview image is the png next to its content drawing.
+using System.Drawing;
+using System.IO;
+using Autodesk.ZenlaTro.PartsRepository;
+
+namespace Autodesk.ZenlaTro.PnP3dContentMgd
+{
+    public partial class PnP3dContentAdapter
+    {
+        public enum imageType
+        {
+            SQUARED,
+            WIDE
+        }
+
+        /// <summary>The preview image of the part; null when it has none.</summary>
+        public Image getImage(Part part, imageType type)
+        {
+            return LoadImage(PreviewImagePath(part));
+        }
+
+        internal virtual string PreviewImagePath(Part part)
+        {
+            return null;
+        }
+
+        internal static Image LoadImage(string path)
+        {
+            return string.IsNullOrEmpty(path) || !File.Exists(path) ? null : Image.FromFile(path);
+        }
+    }
+
+    public partial class PnP3dGenericAdapter
+    {
+        public PnP3dGenericAdapter()
+            : this("BLK")
+        {
+        }
+
+        internal override string PreviewImagePath(Part part)
+        {
+            return getPreviewImagePath(part);
+        }
+    }
+
+    /// <summary>The adapter of parametric families, whose geometry is a script with length parameters.</summary>
+    public class PnP3dACPAdapter : PnP3dContentAdapter
+    {
+        public PnP3dACPAdapter()
+            : base("P3D")
+        {
+        }
+
+        private static string ScriptFile(string scriptName, string extension)
+        {
+            return Path.Combine(Path.Combine(PnP3dContentConfig.GetInstance().ContentRoot, "P3D"), scriptName + extension);
+        }
+
+        /// <summary>The script and its parameters; null when the script is not in the content folder.</summary>
+        public PnP3dACPScript getMetaData(string scriptName)
+        {
+            if (string.IsNullOrEmpty(scriptName) || !File.Exists(ScriptFile(scriptName, ".params")))
+                return null;
+            PnP3dACPScript script = new PnP3dACPScript { ScriptName = scriptName };
+            foreach (string line in File.ReadAllLines(ScriptFile(scriptName, ".params")))
+            {
+                if (line.Trim().Length > 0)
+                    script.Params.Add(new PnP3dACPParam { ParamName = line.Trim(), ParamType = "LENGTH", LongTip = line.Trim(), DefaultValue = string.Empty });
+            }
+            return script;
+        }
+
+        /// <summary>The sizing image of the script; null when it has none.</summary>
+        public Image getSizingImage(string scriptName)
+        {
+            return string.IsNullOrEmpty(scriptName) ? null : LoadImage(ScriptFile(scriptName, ".png"));
+        }
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the event bus of
+// the spec and catalog manager - handlers added to a manager get every event raised on it.
+using System;
+
+namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
+{
+    public enum SnCEventType
+    {
+        SEVENT_UpdateNCIsDataToMdb
+    }
+
+    /// <summary>The data an event carries.</summary>
+    public class RootEventArgsData
+    {
+    }
+
+    public class StringData : RootEventArgsData
+    {
+        public StringData(string value)
+        {
+            String = value;
+        }
+
+        public string String { get; private set; }
+    }
+
+    public class SpecAndCatalog_EventArgs : EventArgs
+    {
+        public SpecAndCatalog_EventArgs(SnCEventType eventType, RootEventArgsData data)
+        {
+            EventType = eventType;
+            Data = data;
+        }
+
+        public SnCEventType EventType { get; private set; }
+
+        public RootEventArgsData Data { get; private set; }
+    }
+
+    public delegate void SnCEventHandler(object sender, SpecAndCatalog_EventArgs e);
+
+    public class SnCManager
+    {
+        private event SnCEventHandler m_handlers;
+
+        public void AddHandler(SnCEventHandler handler)
+        {
+            m_handlers += handler;
+        }
+
+        public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)
+        {
+            SnCEventHandler handlers = m_handlers;
+            if (handlers != null)
+                handlers(sender, e);
+        }
+    }
+}

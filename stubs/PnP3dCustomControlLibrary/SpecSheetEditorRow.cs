@@ -1,0 +1,29 @@
+// Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): a row of the spec
+// sheet editor - a size range with its long description, or one of the special rows around a part class.
+namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
+{
+    public enum SpecialRowType
+    {
+        Normal,
+        Empty,
+        StartSeparator,
+        GroupHeadings,
+        ColumnNames,
+        SpecialCase,
+        EndSeparator,
+        ComplimentSize
+    }
+
+    public class SpecSheetEditorRow
+    {
+        public SpecialRowType SpecialRow { get; set; }
+        public string ClassName { get; set; }
+        public string SpecName { get; set; }
+        public string SpecDetails { get; set; }
+        public string MinSize { get; set; }
+        public string To { get; set; }
+        public string MaxSize { get; set; }
+        public string LongDesc { get; set; }
+        public string SpecialRowData { get; set; }
+    }
+}
