@@ -81,7 +81,7 @@ namespace Autodesk.ZenlaTro.DataObjects
             get
             {
                 string name = m_view.Columns[index].Value.Name;
-                return m_row.Table.Columns.Contains(name) ? m_row[name] : null;
+                return m_row.Table.AllColumns.Contains(name) ? m_row[name] : null;
             }
         }
     }
@@ -99,7 +99,7 @@ namespace Autodesk.ZenlaTro.DataObjects
             {
                 object[] values = new object[columns.Count];
                 for (int i = 0; i < columns.Count; i++)
-                    values[i] = row.Table.Columns.Contains(columns[i]) ? row[columns[i]] : DBNull.Value;
+                    values[i] = row.Table.AllColumns.Contains(columns[i]) ? row[columns[i]] : DBNull.Value;
                 if (seen.Add(string.Join("\u0001", Array.ConvertAll(values, v => Convert.ToString(v)))))
                     result.Rows.Add(values);
             }
