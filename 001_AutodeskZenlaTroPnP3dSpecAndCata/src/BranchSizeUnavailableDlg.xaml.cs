@@ -1,4 +1,3 @@
-using Autodesk.ZenlaTro.PnP3dPartsRepository;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows;

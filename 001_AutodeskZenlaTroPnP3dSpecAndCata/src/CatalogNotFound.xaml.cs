@@ -20,7 +20,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         void ExtraInitializeComponent(string CatalogName, string CatalogPath)
         {
-            string productName = Helper.GetPlantProuctNameWithReleaseYear();
+            string productName = PnPAcExeBrandRes.Helper.GetPlantProuctNameWithReleaseYear();
             this.CatalogBrowseContent.Text = string.Format(Properties.Resources.IDS_CATALOGNOTFOUND, CatalogName, productName);
             this.Icon = HelperUtils.loadIcon(Resourses.SEAppIco);
         }

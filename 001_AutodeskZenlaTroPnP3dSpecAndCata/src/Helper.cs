@@ -34,6 +34,26 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return table.Select(filter).Length > 0;
         }
 
+        /// <summary>Takes the maximize and minimize buttons off the window's title bar once it has a handle.</summary>
+        public static void DisableMaxmizeAndMinimizBox(System.Windows.Window window)
+        {
+            window.SourceInitialized += (sender, e) =>
+            {
+                IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(window).Handle;
+                SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~(WS_MAXIMIZEBOX | WS_MINIMIZEBOX));
+            };
+        }
+
+        private const int GWL_STYLE = -16;
+        private const int WS_MAXIMIZEBOX = 0x10000;
+        private const int WS_MINIMIZEBOX = 0x20000;
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
+
         /// <summary>Tells the user that the named value is required and still empty.</summary>
         public static void PrintReminderMsg(string displayName)
         {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
-using PnP3dCustomControlLibrary;
 using System.Windows.Resources;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;

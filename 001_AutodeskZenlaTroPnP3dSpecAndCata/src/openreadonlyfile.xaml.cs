@@ -87,7 +87,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // Path.GetDirectoryName returns null for a root path, and then Explorer starts with no
             // folder argument.
             if (FullDir != null)
-                startInfo.ArgumentList.Add(FullDir);
+                startInfo.Arguments = "\"" + FullDir + "\"";
             System.Diagnostics.Process.Start(startInfo);
             // Showing the folder does not open the file, so the caller is told to stop.
             m_ReturnStatus = OpenReadOnlyFileReturnStatus.eBreak;

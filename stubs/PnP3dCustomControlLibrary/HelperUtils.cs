@@ -2,7 +2,12 @@
 // names of the part and port properties, the part classes and catalog kinds the editors use, and error reporting.
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
@@ -77,6 +82,22 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string PipeSupports = "PipeSupports";
         public const string UndefinedET = "Undefined";
         public const string UpdateCheckCommandName = "Check for Catalog Updates";
+
+        /// <summary>The icon as a WPF image; null for no icon.</summary>
+        public static ImageSource loadIcon(Icon icon)
+        {
+            if (icon == null)
+                return null;
+            return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+
+        /// <summary>The bitmap as a WPF image; null for no bitmap.</summary>
+        public static ImageSource loadBitmap(Bitmap bitmap)
+        {
+            if (bitmap == null)
+                return null;
+            return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
 
         /// <summary>True when the file exists and is marked read-only.</summary>
         public static bool isFileReadOnly(string fileName)

@@ -282,5 +282,168 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+            /// <summary>
+        ///   Looks up a localized string similar to Enter the description of the spec..
+        /// </summary>
+        internal static string IDS_ADDNOTES_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_DESCRIPTION", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Edit Spec Description.
+        /// </summary>
+        internal static string IDS_ADDNOTES_EDITSPECDESC_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_EDITSPECDESC_TITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the notes of the group..
+        /// </summary>
+        internal static string IDS_ADDNOTES_NOTES {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_NOTES", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Spec description:.
+        /// </summary>
+        internal static string IDS_ADDNOTES_SPECDESC {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_SPECDESC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The branch size is not available in the spec. {0} cannot place the branch in this size..
+        /// </summary>
+        internal static string IDS_BRANCH_SIZE_UNAVALIABLE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_SIZE_UNAVALIABLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog "{0}" was not found. {1} needs it to show the parts of the spec. Browse to the catalog?.
+        /// </summary>
+        internal static string IDS_CATALOGNOTFOUND {
+            get {
+                return ResourceManager.GetString("IDS_CATALOGNOTFOUND", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to  - Copy.
+        /// </summary>
+        internal static string IDS_DUPLICATE_PARTFAMILY_COPY {
+            get {
+                return ResourceManager.GetString("IDS_DUPLICATE_PARTFAMILY_COPY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Export To.
+        /// </summary>
+        internal static string IDS_EXPORT_TO {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_TO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx.
+        /// </summary>
+        internal static string IDS_EXPORT_TO_EXCEL_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_TO_EXCEL_FILTER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid..
+        /// </summary>
+        internal static string IDS_FILENAME_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_FILENAME_ERROR", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file "{0}" is read-only..
+        /// </summary>
+        internal static string IDS_FRMT_READONLY {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_READONLY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file "{0}" is read-only and cannot be saved..
+        /// </summary>
+        internal static string IDS_FRMT_SAVEREADONLY {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SAVEREADONLY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Name.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_NAME {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_NAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has no block with {0} ports..
+        /// </summary>
+        internal static string IDS_SBDW_DONOT_HAVE_BLOCKS {
+            get {
+                return ResourceManager.GetString("IDS_SBDW_DONOT_HAVE_BLOCKS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select a block with {0} ports..
+        /// </summary>
+        internal static string IDS_SBDW_HAVE_BLOCKS {
+            get {
+                return ResourceManager.GetString("IDS_SBDW_HAVE_BLOCKS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Warning.
+        /// </summary>
+        internal static string IDS_WARNING {
+            get {
+                return ResourceManager.GetString("IDS_WARNING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Exclamation {
+            get {
+                object obj = ResourceManager.GetObject("Exclamation", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Bullet {
+            get {
+                object obj = ResourceManager.GetObject("Bullet", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
     }
 }
