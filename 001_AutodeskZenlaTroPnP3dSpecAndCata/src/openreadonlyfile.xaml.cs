@@ -24,7 +24,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             eRepeat = 0,
             eContinue = 1,
-            eBreak = 2
+            eBreak = 2,
+            // What the callers read for "open a different file".
+            eOpenDlg = eRepeat,
+            eChange = eRepeat
         };
         
         

@@ -15,7 +15,8 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
-    public class ExcelExportImportTests : IDisposable, Xunit.IClassFixture<XDisplayFixture>
+    [Collection("X display")]
+    public class ExcelExportImportTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly CatalogFileObject m_catalog;

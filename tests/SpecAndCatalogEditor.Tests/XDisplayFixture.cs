@@ -31,3 +31,12 @@ namespace SpecAndCatalogEditor.Tests
         }
     }
 }
+
+namespace SpecAndCatalogEditor.Tests
+{
+    /// <summary>The tests that use Windows Forms share one display.</summary>
+    [Xunit.CollectionDefinition("X display")]
+    public class XDisplayCollection : Xunit.ICollectionFixture<XDisplayFixture>
+    {
+    }
+}
