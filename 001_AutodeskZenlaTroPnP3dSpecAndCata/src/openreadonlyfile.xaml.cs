@@ -24,7 +24,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             eRepeat = 0,
             eContinue = 1,
-            eBreak = 2
+            eBreak = 2,
+            // What the callers read for "open a different file".
+            eOpenDlg = eRepeat,
+            eChange = eRepeat
         };
         
         
@@ -87,7 +90,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // Path.GetDirectoryName returns null for a root path, and then Explorer starts with no
             // folder argument.
             if (FullDir != null)
-                startInfo.ArgumentList.Add(FullDir);
+                startInfo.Arguments = "\"" + FullDir + "\"";
             System.Diagnostics.Process.Start(startInfo);
             // Showing the folder does not open the file, so the caller is told to stop.
             m_ReturnStatus = OpenReadOnlyFileReturnStatus.eBreak;

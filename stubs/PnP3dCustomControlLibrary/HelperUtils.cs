@@ -2,6 +2,12 @@
 // names of the part and port properties, the part classes and catalog kinds the editors use, and error reporting.
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
@@ -51,6 +57,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string WallThickness = "WallThickness";
         public const string Weight = "Weight";
         public const string WeightUnit = "WeightUnit";
+        public const string Skey = "Skey";
+        public const string Type = "Type";
+        public const string BlockName = "BlockName";
+        public const string DwgPath = "DwgPath";
+        public const string Preview = "Previews";
+        public const string Sizes = "Sizes";
+        public const string ShapeName = "ShapeName";
+
+        // Display names of the columns the Excel export adds.
+        public const string BlockNameDisp = "Block Name";
+        public const string DwgPathDisp = "Drawing Path";
+        public const string PreviewDisp = "Previews";
+        public const string SizesDisp = "Sizes";
+        public const string ShapeNameDisp = "Shape Name";
 
         // Part classes, categories, catalog kinds, the undefined end type and command names.
         public const string Pipe = "Pipe";
@@ -62,6 +82,28 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string PipeSupports = "PipeSupports";
         public const string UndefinedET = "Undefined";
         public const string UpdateCheckCommandName = "Check for Catalog Updates";
+
+        /// <summary>The icon as a WPF image; null for no icon.</summary>
+        public static ImageSource loadIcon(Icon icon)
+        {
+            if (icon == null)
+                return null;
+            return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+
+        /// <summary>The bitmap as a WPF image; null for no bitmap.</summary>
+        public static ImageSource loadBitmap(Bitmap bitmap)
+        {
+            if (bitmap == null)
+                return null;
+            return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+
+        /// <summary>True when the file exists and is marked read-only.</summary>
+        public static bool isFileReadOnly(string fileName)
+        {
+            return File.Exists(fileName) && (File.GetAttributes(fileName) & FileAttributes.ReadOnly) != 0;
+        }
 
         /// <summary>Reports a caught exception on the trace log; with checkOnly nothing more is done.</summary>
         public static void PrintException(this Exception ex, bool checkOnly)
