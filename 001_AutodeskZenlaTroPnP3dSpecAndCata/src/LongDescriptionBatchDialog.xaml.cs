@@ -4,12 +4,10 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Windows;
 using Autodesk.ZenlaTro.DataObjects;
-using Autodesk.ZenlaTro.PnPIntegration;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.Common;
-using PnPCommonUiMgdCs;
 using System.Text;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using System.Windows.Controls;
@@ -135,7 +133,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             // Opens the style editor on the spec chosen for custom properties, which is empty when
             // the check box is cleared.
-            var dlg = new Autodesk.ZenlaTro.PnP3dCustomControlLibrary.LongDescriptionEditorDialog(LDEditingSpec.Text, DisplayNamesReader);
+            var dlg = new LongDescriptionEditorDialog(LDEditingSpec.Text, DisplayNamesReader);
             dlg.Owner = this.Owner;
             dlg.ShowDialog();
             // Reloads the styles because the editor may have added or removed style files.

@@ -55,6 +55,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 			ExtraInitializeComponent(DisplayNamesReader);
 		}
 
+		// Opens the spec file, when one is named, for its display names and sample parts.
+		public LongDescriptionEditorDialog(string SpecFile, AppStringTableReader DisplayNamesReader)
+		{
+			InitializeComponent();
+			ExtraInitializeComponent(String.IsNullOrEmpty(SpecFile) ? null : new SpecFileObject(SpecFile), String.Empty, ref DisplayNamesReader);
+		}
+
         private void ExtraInitializeComponent(SpecFileObject CurSpecFile,
                                               string StyleFile)
         {

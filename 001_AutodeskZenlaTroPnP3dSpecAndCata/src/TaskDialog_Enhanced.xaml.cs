@@ -33,6 +33,43 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
+        /// Without ShowCloseButton the options are the only way to answer, besides the window's close box.
+        /// </summary>
+        public TaskDialog_Enhanced(string DialogTitle, string HeaderText, string MessageText, MessageBoxImage ImageType, StringCollection Options, StringCollection OptionDescriptions, bool ShowCloseButton)
+        {
+            InitializeComponent();
+            ExtraInitializeComponent(DialogTitle, HeaderText, MessageText, ImageType, Options, OptionDescriptions);
+            CloseButton.Visibility = ShowCloseButton ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// With OptionsAsButtons the options are push buttons in the bottom row, left to right in their order,
+        /// instead of links with bullets; SelectedOption is the index of the button clicked.
+        /// </summary>
+        public TaskDialog_Enhanced(string DialogTitle, string HeaderText, string MessageText, MessageBoxImage ImageType, StringCollection Options, StringCollection OptionDescriptions, bool ShowCloseButton, bool OptionsAsButtons)
+            : this(DialogTitle, HeaderText, MessageText, ImageType, OptionsAsButtons ? new StringCollection() : Options, OptionDescriptions, ShowCloseButton)
+        {
+            if (!OptionsAsButtons)
+            {
+                return;
+            }
+            StackPanel buttonsPanel = new StackPanel();
+            buttonsPanel.Orientation = Orientation.Horizontal;
+            buttonsPanel.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+            for (int i = 0; i < Options.Count; i++)
+            {
+                Button button = new Button();
+                button.Content = Options[i];
+                button.MinWidth = 75;
+                button.Margin = new Thickness(6, 0, 0, 0);
+                button.Tag = i;
+                button.Click += new RoutedEventHandler(OptionButton_Click);
+                buttonsPanel.Children.Add(button);
+            }
+            this.BottomGrid.Children.Add(buttonsPanel);
+        }
+
+        /// <summary>
         /// Options must not be null, and a non-empty OptionDescriptions needs at least as many
         /// entries as Options, because it is indexed by the option position.
         /// </summary>
@@ -122,6 +159,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 DialogResult = true;
                 Close();
             }
+        }
+        private void OptionButton_Click(object sender, RoutedEventArgs e)
+        {
+            m_iSelectedOption = (int)((Button)sender).Tag;
+            DialogResult = true;
+            Close();
         }
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {

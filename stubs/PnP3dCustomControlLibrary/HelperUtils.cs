@@ -79,6 +79,9 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string Support = "Support";
         public const string Supports = "Supports";
         public const string Equipment = "Equipment";
+        public const string EngineeringItems = "EngineeringItems";
+        /// <summary>The extension of long-description style files.</summary>
+        public const string LongDescStyleFileExt = "ldx";
         public const string PipeSupports = "PipeSupports";
         public const string UndefinedET = "Undefined";
         public const string UpdateCheckCommandName = "Check for Catalog Updates";

@@ -6,7 +6,8 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
     public enum SnCEventType
     {
-        SEVENT_UpdateNCIsDataToMdb
+        SEVENT_UpdateNCIsDataToMdb,
+        moduleSelectionChanged
     }
 
     /// <summary>The data an event carries.</summary>
@@ -46,6 +47,11 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public void AddHandler(SnCEventHandler handler)
         {
             m_handlers += handler;
+        }
+
+        public void RemoveHandler(SnCEventHandler handler)
+        {
+            m_handlers -= handler;
         }
 
         public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)

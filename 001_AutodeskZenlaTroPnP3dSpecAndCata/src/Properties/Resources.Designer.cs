@@ -337,6 +337,42 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_CATALOG_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_FILE_FILTER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} - Copy{1}.
+        /// </summary>
+        internal static string IDS_COPIEDFILENAME {
+            get {
+                return ResourceManager.GetString("IDS_COPIEDFILENAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Create Catalog.
+        /// </summary>
+        internal static string IDS_CREATE_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_CREATE_CATALOG", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Create Spec.
+        /// </summary>
+        internal static string IDS_CREATE_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_CREATE_SPEC", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to  - Copy.
         /// </summary>
         internal static string IDS_DUPLICATE_PARTFAMILY_COPY {
@@ -391,11 +427,290 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Part family long description style: {0}.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_DETAIL1 {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL1", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Part size long description style: {0}.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_DETAIL2 {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL2", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The long descriptions of the chosen specs were updated..
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_TEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Batch Assign Long Description Styles.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_TITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Delete the style "{0}"?.
+        /// </summary>
+        internal static string IDS_LDS_DEL_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_MAINTEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Delete "{0}".
+        /// </summary>
+        internal static string IDS_LDS_DEL_OPTION_DEL {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_DEL", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Do not delete "{0}".
+        /// </summary>
+        internal static string IDS_LDS_DEL_OPTION_NODEL {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_NODEL", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Delete Style.
+        /// </summary>
+        internal static string IDS_LDS_DEL_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_TITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to No change.
+        /// </summary>
+        internal static string IDS_LDS_NOCHANGE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NOCHANGE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to No style.
+        /// </summary>
+        internal static string IDS_LDS_NONE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NONE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;No style&gt;.
+        /// </summary>
+        internal static string IDS_LDS_NOSTYLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NOSTYLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Prefix.
+        /// </summary>
+        internal static string IDS_LDS_PREFIX {
+            get {
+                return ResourceManager.GetString("IDS_LDS_PREFIX", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Property.
+        /// </summary>
+        internal static string IDS_LDS_PROPNAME {
+            get {
+                return ResourceManager.GetString("IDS_LDS_PROPNAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Save Style As.
+        /// </summary>
+        internal static string IDS_LDS_SAVEASTITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_SAVEASTITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Suffix.
+        /// </summary>
+        internal static string IDS_LDS_SUFFIX {
+            get {
+                return ResourceManager.GetString("IDS_LDS_SUFFIX", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Browse....
+        /// </summary>
+        internal static string IDS_NEW_BROWSE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_BROWSE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Existing catalog:.
+        /// </summary>
+        internal static string IDS_NEW_CATALOG_EXISTING {
+            get {
+                return ResourceManager.GetString("IDS_NEW_CATALOG_EXISTING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to New catalog name:.
+        /// </summary>
+        internal static string IDS_NEW_CATALOG_NAME {
+            get {
+                return ResourceManager.GetString("IDS_NEW_CATALOG_NAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file already exists. Do you want to replace it?.
+        /// </summary>
+        internal static string IDS_NEW_FILE_EXISTS {
+            get {
+                return ResourceManager.GetString("IDS_NEW_FILE_EXISTS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Existing File.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_EXISITNG_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The existing file cannot be found. Choose an existing file..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_EXISITNG_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE_TEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid File.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_FILE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid. Enter another name..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_FILE_TEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Invalid Name.
         /// </summary>
         internal static string IDS_NEW_INVALID_NAME {
             get {
                 return ResourceManager.GetString("IDS_NEW_INVALID_NAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name for the new file..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_NAME_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_NAME_TEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Template Not Found.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_TEMPLATE_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The template file cannot be found in the content folder..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_TEMPLATE_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE_TEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to No Existing File.
+        /// </summary>
+        internal static string IDS_NEW_MISSING_EXISITNG_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to No existing file is chosen. Do you want to go on without one?.
+        /// </summary>
+        internal static string IDS_NEW_MISSING_EXISITNG_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE_TEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The new file must not be the existing file..
+        /// </summary>
+        internal static string IDS_NEW_SAMEFILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_SAMEFILE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Updating {0} ({1} of {2}).
+        /// </summary>
+        internal static string IDS_PROGRESS_UPDATESTYLEMAIN {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLEMAIN", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Updating the long descriptions of {0}.
+        /// </summary>
+        internal static string IDS_PROGRESS_UPDATESTYLESUB {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLESUB", resourceCulture);
             }
         }
 
@@ -414,6 +729,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_SBDW_HAVE_BLOCKS {
             get {
                 return ResourceManager.GetString("IDS_SBDW_HAVE_BLOCKS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_SPEC_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER", resourceCulture);
             }
         }
 

@@ -14,7 +14,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
         English = 1,
         Imperial = English,
         Metric = 2,
-        Mixed = 3
+        Mixed = 3,
+        /// <summary>Sizes in the unit each part was made in.</summary>
+        OriginatingValue = 4
     }
 
     /// <summary>

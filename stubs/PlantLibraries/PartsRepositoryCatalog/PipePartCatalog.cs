@@ -7,6 +7,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Catalog
     /// <summary>A catalog: a parts repository kept in a data-layer file.</summary>
     public class PipePartCatalog : PartsRepository
     {
+        /// <summary>The extension of catalog files.</summary>
+        public const string DataFileExtension = "pcat";
+
         public PipePartCatalog(PnPDatabase database)
             : base(database)
         {

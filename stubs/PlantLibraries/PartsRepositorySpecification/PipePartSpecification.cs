@@ -1,14 +1,47 @@
-// Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): a spec file.
+// Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): a spec file and its
+// settings (kept as attributes of the spec's EngineeringItems table).
+using System;
+using System.Collections.Specialized;
 using System.IO;
 using Autodesk.ZenlaTro.DataObjects;
 
 namespace Autodesk.ZenlaTro.PartsRepository.Specification
 {
     /// <summary>A spec: a parts repository kept in a data-layer file, like a catalog.</summary>
-    public class PipePartSpecification : PartsRepository
+    public class PipePartSpecification : PartsRepository, IDisposable
     {
+        /// <summary>The extension of spec files.</summary>
+        public const string PackageFileExtension = "pspc";
+
         public PipePartSpecification(PnPDatabase database)
             : base(database)
+        {
+        }
+
+        /// <summary>Opens an existing spec file.</summary>
+        public static PipePartSpecification OpenSpecification(string fileName)
+        {
+            return new PipePartSpecification(PnPDatabase.Open(fileName));
+        }
+
+        public SpecSheetSettings SpecSettings
+        {
+            get { return new SpecSheetSettings(GetPartTable(EngineeringItemsTableName)); }
+        }
+
+        /// <summary>The parts of a class (derived classes included).</summary>
+        public PnPDataView CreateDataView(string className)
+        {
+            PnPTable table = GetPartTable(className);
+            return new PnPDataView(table, new StringCollection(), null);
+        }
+
+        // The file is read whole when opened, so nothing stays open to be closed or released.
+        public void Close()
+        {
+        }
+
+        public void Dispose()
         {
         }
 
@@ -26,6 +59,31 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                 database.FileName = fileName;
             }
             return new PipePartSpecification(database);
+        }
+    }
+
+    /// <summary>The settings of a spec sheet: the long-description style files of part families and part sizes.</summary>
+    public class SpecSheetSettings
+    {
+        private const string FamilyStyleAttribute = "LONGDESCPARTFAMILYSTYLE";
+        private const string SizeStyleAttribute = "LONGDESCPARTSIZESTYLE";
+        private readonly PnPTable m_table;
+
+        internal SpecSheetSettings(PnPTable table)
+        {
+            m_table = table;
+        }
+
+        public string LongDescPartFamilyStyle
+        {
+            get { return m_table.GetTableAttributeValue(FamilyStyleAttribute); }
+            set { m_table.SetTableAttribute(FamilyStyleAttribute, value, "String"); }
+        }
+
+        public string LongDescPartSizeStyle
+        {
+            get { return m_table.GetTableAttributeValue(SizeStyleAttribute); }
+            set { m_table.SetTableAttribute(SizeStyleAttribute, value, "String"); }
         }
     }
 }

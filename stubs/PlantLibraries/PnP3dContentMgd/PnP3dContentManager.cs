@@ -166,6 +166,12 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
             }
         }
 
+        /// <summary>The common content pack, whose specs and catalogs sit in a folder of that name.</summary>
+        public PnP3dContentPack CPackCommon
+        {
+            get { return new PnP3dContentPack("Common"); }
+        }
+
         /// <summary>The drawing of a block-based family: CONTENT/BLK/catalog/version/FAMILY.dwg; with create the folder is made.</summary>
         public string getBlkContentDWGPath(string familyGuid, string catalogName, string catalogVersion, bool create)
         {
@@ -176,5 +182,16 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
                 Directory.CreateDirectory(dir);
             return Path.Combine(dir, familyGuid + ".dwg");
         }
+    }
+
+    /// <summary>A content pack: Path is the name of its folder within a spec or catalog folder.</summary>
+    public class PnP3dContentPack
+    {
+        public PnP3dContentPack(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; private set; }
     }
 }
