@@ -7,7 +7,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     /// <summary>
     /// Shared helpers of the editor: the "not filled in" number sentinels, part class rules and reminders.
     /// </summary>
-    public static class Helper
+    public static partial class Helper
     {
         /// <summary>The value a length or size holds while it is not filled in (inch based).</summary>
         public const double InvalidNumber = 9999.0;

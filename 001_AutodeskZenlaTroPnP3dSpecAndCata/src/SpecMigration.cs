@@ -98,7 +98,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // invoke conversion exe with the path selection
             //
             string exeName = string.Empty;
-            if (importType == SpecMigration_ConversionDialog_UseCase.eImportFromATPToPlant3D)
+            if (importType == SpecMigration_ConversionDialog_UseCase.eImportFromMDB)
             {
                 exeName = "PnP3dAPtoCSVConverter.exe";
             }
@@ -115,14 +115,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return;
             }
 
-            // The converter runs hidden and without the shell so that its arguments go through
-            // ArgumentList unchanged, and the call blocks until it exits.
+            // The converter runs hidden and without the shell, each argument quoted so that paths
+            // with spaces stay whole, and the call blocks until it exits.
             ProcessStartInfo csvConverterInfo = new ProcessStartInfo();
             csvConverterInfo.FileName = exeName;
             csvConverterInfo.CreateNoWindow = true;
             foreach (string commandLineArg in commandLineArgs)
             {
-                csvConverterInfo.ArgumentList.Add(commandLineArg);
+                csvConverterInfo.Arguments += "\"" + commandLineArg + "\" ";
             }
             csvConverterInfo.UseShellExecute = false;
 
@@ -291,7 +291,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// </summary>
         private static void SetMapingFiles(SpecMigration_ConversionDialog_UseCase importType)
         {
-            if (importType == SpecMigration_ConversionDialog_UseCase.eImportFromATPToPlant3D)
+            if (importType == SpecMigration_ConversionDialog_UseCase.eImportFromMDB)
             {
                 clsMappingFile = "ATPToP3dClassMapping.xml";
                 geoMappingFile = "ATPtoP3DGeometryMapping.xml";

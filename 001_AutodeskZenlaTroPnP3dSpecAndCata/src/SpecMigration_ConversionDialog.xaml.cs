@@ -8,7 +8,6 @@ using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.Printing;
 
-using Autodesk.ZenlaTro.PnP3dPartsRepository;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;

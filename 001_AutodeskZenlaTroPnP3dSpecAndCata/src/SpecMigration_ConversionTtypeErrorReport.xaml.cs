@@ -12,7 +12,6 @@ using System.Windows.Media;
 using static Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditor;
 using Autodesk.ZenlaTro.Common;
 using System.Collections.Specialized;
 

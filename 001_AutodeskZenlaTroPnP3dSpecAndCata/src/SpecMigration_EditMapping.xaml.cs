@@ -30,7 +30,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             ClassMappings.Content = new SpecMigration_EditClassMapping(ClassBaseMap);
             GeomMappings.Content = new SpecMigration_EditGeomMapping(GeomBaseMap);
             UtilityMappings.Content = new SpecMigration_EditUtilityMapping(UtilityBaseMap);
-            if (type == SpecMigration_ConversionDialog_UseCase.eMigrationFromATP)
+            if (type == SpecMigration_ConversionDialog_UseCase.eImportFromMDB)
             {
                 Title = Properties.Resources.IDS_SPEC_MAPPING_ATP_TITLE;
             }
@@ -61,7 +61,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // If no tab is selected or the use case matches none of the three branches, the topic
             // ID stays an empty string and is still passed to the help call.
             TabItem selectedTabItem = MainTabControl.SelectedItem as TabItem;
-            if (m_CurrentType == SpecMigration_ConversionDialog_UseCase.eMigrationFromATP)
+            if (m_CurrentType == SpecMigration_ConversionDialog_UseCase.eImportFromMDB)
             {
                 if (selectedTabItem == ClassMappings)
                 {

@@ -6,7 +6,6 @@ using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dPlantContentUpgrade;
 
 using PnPNet = Autodesk.ZenlaTro.PnP3dContentMgd;
 

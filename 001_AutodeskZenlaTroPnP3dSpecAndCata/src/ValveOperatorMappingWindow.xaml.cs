@@ -1,10 +1,8 @@
 using Autodesk.ZenlaTro.PartsRepository;
-using Autodesk.ZenlaTro.PnP3dCatalogLibrary.Common;
 using Autodesk.ZenlaTro.PnP3dContentMgd;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.ViewModel;
-using Autodesk.ZenlaTro.PnPUtilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,12 +138,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // without its extension, e.g. "C:\Specs\CS300.pspx" gives "C:", "Specs", "CS300",
                 // "pspx", so "CS300" is shown.
                 var values = specFileObject.FileName.Split('\\', '.');
-                this.SpecName.Text = string.Format(Resources.IDS_VM_SPEC_NAME, values[values.Length - 2]);
+                this.SpecName.Text = string.Format(Properties.Resources.IDS_VM_SPEC_NAME, values[values.Length - 2]);
             }
             else if (catalogFileObject != null)
             {
                 var values = catalogFileObject.FileName.Split('\\', '.');
-                this.SpecName.Text = string.Format(Resources.IDS_VM_SPEC_NAME, values[values.Length - 2]);
+                this.SpecName.Text = string.Format(Properties.Resources.IDS_VM_SPEC_NAME, values[values.Length - 2]);
             }
             if (this.sourceType == SourceType.eCatalog)
             {
@@ -158,7 +156,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // stays visible while disabled to explain why.
                 if (!Helper.CheckSpecLinedToCatalog(this.GetPartsRepository()))
                 {
-                    this.SaveToCatalog.ToolTip = Resources.IDS_VM_NO_CATALOG;
+                    this.SaveToCatalog.ToolTip = Properties.Resources.IDS_VM_NO_CATALOG;
                     this.SaveToCatalog.IsEnabled = false;
                     ToolTipService.SetShowOnDisabled(this.SaveToCatalog, true);
                 }
@@ -173,9 +171,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             ClearDataGridView();
 
             var cellTemplate = new DataGridViewComboBoxCell();
-            CreateColumn(Resources.IDS_VM_COL_MIN, cellTemplate, System.Windows.Forms.DataGridViewAutoSizeColumnMode.DisplayedCells);
-            CreateColumn(Resources.IDS_VM_COL_MAX, cellTemplate, System.Windows.Forms.DataGridViewAutoSizeColumnMode.DisplayedCells);
-            CreateColumn(Resources.IDS_VM_COL_SIZE, cellTemplate, System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill);
+            CreateColumn(Properties.Resources.IDS_VM_COL_MIN, cellTemplate, System.Windows.Forms.DataGridViewAutoSizeColumnMode.DisplayedCells);
+            CreateColumn(Properties.Resources.IDS_VM_COL_MAX, cellTemplate, System.Windows.Forms.DataGridViewAutoSizeColumnMode.DisplayedCells);
+            CreateColumn(Properties.Resources.IDS_VM_COL_SIZE, cellTemplate, System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill);
 
             // When no family is selected or no valve body is found, the grid keeps its three
             // column headers and has no rows.
@@ -472,7 +470,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return null;
         }
 
-        private PartsRepository GetPartsRepository()
+        private PartsRepository.PartsRepository GetPartsRepository()
         {
             if (this.sourceType == SourceType.eCatalog)
             {
@@ -551,7 +549,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     if (cell.Items.Count == 0 || cell.Tag == null)
 
                     {
-                        throw new Exception(Resources.IDS_VOMH_NO_ACTUATORS);
+                        throw new Exception(Properties.Resources.IDS_VOMH_NO_ACTUATORS);
                     }
 
                     string toolTip = GetActuatorFullDesc(allActuators.First().Value);
@@ -609,7 +607,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (MissedActuatorSizes(out string msg))
             {
-                string errorMsg = string.Format(Resources.IDS_VM_MISS_OPERATOR, msg);
+                string errorMsg = string.Format(Properties.Resources.IDS_VM_MISS_OPERATOR, msg);
                 this.ErrorMsgContainer.Visibility = System.Windows.Visibility.Visible;
                 this.ErrorMsgContainer.ToolTip = errorMsg;
             }
@@ -1114,7 +1112,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // With no actuators, CreateCell would throw for the operator column.
             if (allActuators.Count == 0)
             {
-                MessageBox.Show(Resources.IDS_VOMH_NO_ACTUATORS);
+                MessageBox.Show(Properties.Resources.IDS_VOMH_NO_ACTUATORS);
                 return;
             }
             var row = new DataGridViewRow();

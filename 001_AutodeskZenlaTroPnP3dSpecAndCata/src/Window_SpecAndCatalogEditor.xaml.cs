@@ -82,8 +82,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
             }
 
-            // Returning early skips base.OnStartup, so Startup event handlers do not run.
-            if(TimeBomb.CHECK_TIME_BOMB())
+            // An expired time bomb returns early and skips base.OnStartup, so Startup event
+            // handlers do not run.
+            if(!TimeBomb.CHECK_TIME_BOMB())
                 return;
 
             base.OnStartup(e);

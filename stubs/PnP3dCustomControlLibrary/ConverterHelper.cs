@@ -61,5 +61,16 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     {
         /// <summary>The end conditions configuration in use; null until one is loaded.</summary>
         public static P3dEndConditionsConfiguration Instance { get; set; }
+
+        /// <summary>Reads the end codes file (EndCondition elements, each with a Name attribute) and makes it the configuration in use.</summary>
+        public static void LoadAndSetInstance(string fileName)
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(fileName);
+            P3dEndConditionsConfiguration configuration = new P3dEndConditionsConfiguration();
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("EndCondition"))
+                configuration.EndConditions.Add(new P3dEndCondition { Name = e.GetAttribute("Name") });
+            Instance = configuration;
+        }
     }
 }

@@ -83,6 +83,43 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string UndefinedET = "Undefined";
         public const string UpdateCheckCommandName = "Check for Catalog Updates";
 
+        // Valves, valve bodies and their actuators.
+        public const string Valve = "Valve";
+        public const string ValveBody = "ValveBody";
+        public const string ValveBodyType = "ValveBodyType";
+        public const string ValveBodyFamilyId = "ValveBodyFamilyId";
+        public const string ValveBodyPartSizeId = "ValveBodyPartSizeId";
+        public const string OperatorType = "OperatorType";
+        public const string ActuatorFamilyName = "ActuatorFamilyName";
+        public const string ActuatorFamilyId = "ActuatorFamilyId";
+        public const string ActuatorPartSizeId = "ActuatorPartSizeId";
+        public const string Check = "Check";
+        public const string Relief = "Relief";
+        public const string EngineeringItems = "EngineeringItems";
+
+        /// <summary>
+        /// Splits the editor's command line: /product:NAME (or -product:NAME) and /language:NAME name the product and
+        /// its language; every other argument is a file to open. Missing switches give null.
+        /// </summary>
+        public static void ProcessCommandLineArguments(string[] args, out string product, out string language, out System.Collections.Specialized.StringCollection fileNames)
+        {
+            product = null;
+            language = null;
+            fileNames = new System.Collections.Specialized.StringCollection();
+            foreach (string arg in args ?? new string[0])
+            {
+                if (string.IsNullOrEmpty(arg))
+                    continue;
+                string lower = arg.ToLowerInvariant();
+                if ((lower.StartsWith("/product:") || lower.StartsWith("-product:")))
+                    product = arg.Substring("/product:".Length);
+                else if (lower.StartsWith("/language:") || lower.StartsWith("-language:"))
+                    language = arg.Substring("/language:".Length);
+                else
+                    fileNames.Add(arg);
+            }
+        }
+
         /// <summary>The icon as a WPF image; null for no icon.</summary>
         public static ImageSource loadIcon(Icon icon)
         {

@@ -6,7 +6,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
     public enum SnCEventType
     {
-        SEVENT_UpdateNCIsDataToMdb
+        SEVENT_UpdateNCIsDataToMdb,
+        RefreshSpec,
+        SnC_OpenSpec,
+        SnC_CreateSpec,
+        SnC_NewFromExisting_Spec,
+        SnC_OpenCatalog,
+        SnC_NewFromExisting_Catalog,
+        SnC_File,
+        SnC_LogonForOnlineHelp,
+        SnC_LogonForSampleFiles,
+        SnC_LogonForPlantExchange
     }
 
     /// <summary>The data an event carries.</summary>
@@ -22,6 +32,19 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         }
 
         public string String { get; private set; }
+    }
+
+    /// <summary>An event's object: its name and kind.</summary>
+    public class ObjectData : RootEventArgsData
+    {
+        public ObjectData(string name, string type)
+        {
+            Name = name;
+            Type = type;
+        }
+
+        public string Name { get; private set; }
+        public string Type { get; private set; }
     }
 
     public class SpecAndCatalog_EventArgs : EventArgs

@@ -12,7 +12,7 @@ using ClosedXML.Excel;
 namespace Autodesk.ZenlaTro.Common
 {
     /// <summary>How source columns map to target columns; null maps every column to the one of the same name.</summary>
-    public class PnPMap
+    public partial class PnPMap
     {
     }
 

@@ -74,6 +74,186 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Catalogs.
+        /// </summary>
+        internal static string IDS_CATALOGS {
+            get {
+                return ResourceManager.GetString("IDS_CATALOGS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Convert AutoPLANT Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_CONVERSION_DLG_ATP_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONVERSION_DLG_ATP_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Spec and Catalog Data from CSV.
+        /// </summary>
+        internal static string IDS_CONVERSION_DLG_CSV_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONVERSION_DLG_CSV_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Convert CADWorx Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_CONVERSION_DLG_CW_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONVERSION_DLG_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file is read-only and cannot be saved..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY_CANNOT_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_SAVE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalogs:.
+        /// </summary>
+        internal static string IDS_MIGRATE_CATALOGS {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_CATALOGS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file was made with {0}. Its upgrade needs the content folder of {0}..
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The original content folder is needed.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_HEADER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Browse to the content folder of {0}.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Continue without the original content.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP2 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the content folder of {0}.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_FOLDER_SELECT {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_FOLDER_SELECT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plant Design 2010.
+        /// </summary>
+        internal static string IDS_MIGRATE_PLANT2010 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_PLANT2010", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plant Design 2011.
+        /// </summary>
+        internal static string IDS_MIGRATE_PLANT2011 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_PLANT2011", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specs:.
+        /// </summary>
+        internal static string IDS_MIGRATE_SPECS {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_SPECS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} file(s) could not be upgraded. .
+        /// </summary>
+        internal static string IDS_MIGRATION_FILES_FAILED {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_MIGRATION_FILES_FAILED_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED_HEADER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} file(s) are already up to date. .
+        /// </summary>
+        internal static string IDS_MIGRATION_FILES_UP_TO_DATE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_FILES_UP_TO_DATE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrading files....
+        /// </summary>
+        internal static string IDS_MIGRATION_PROGRESS {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_PROGRESS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to These files were made with an earlier release. Upgrade them to edit them in {0}..
+        /// </summary>
+        internal static string IDS_MIGRATION_TIP {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_TIP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
         /// </summary>
         internal static string IDS_REQUIRED_VALUE_MISSING {
@@ -97,6 +277,708 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_NEW_PART_REQUIRED {
             get {
                 return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AutoPLANT spec and catalog files (*.mdb)|*.mdb.
+        /// </summary>
+        internal static string IDS_SMC_AUTOPLANTSC {
+            get {
+                return ResourceManager.GetString("IDS_SMC_AUTOPLANTSC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx spec and catalog files (*.txt)|*.txt.
+        /// </summary>
+        internal static string IDS_SMC_CADWORXSL {
+            get {
+                return ResourceManager.GetString("IDS_SMC_CADWORXSL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Path.
+        /// </summary>
+        internal static string IDS_SMC_INVALIDPATH {
+            get {
+                return ResourceManager.GetString("IDS_SMC_INVALIDPATH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a folder that exists..
+        /// </summary>
+        internal static string IDS_SMC_INVALIDPATHCORRECTION {
+            get {
+                return ResourceManager.GetString("IDS_SMC_INVALIDPATHCORRECTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the folders that hold the CSV data.
+        /// </summary>
+        internal static string IDS_SMC_SELECTCSVFOLDERS {
+            get {
+                return ResourceManager.GetString("IDS_SMC_SELECTCSVFOLDERS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a folder.
+        /// </summary>
+        internal static string IDS_SMC_SELECTFODLER {
+            get {
+                return ResourceManager.GetString("IDS_SMC_SELECTFODLER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select spec or catalog files.
+        /// </summary>
+        internal static string IDS_SMC_SELECTSC {
+            get {
+                return ResourceManager.GetString("IDS_SMC_SELECTSC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External Value.
+        /// </summary>
+        internal static string IDS_SMM_COLUMN_EXTERNALVALUE {
+            get {
+                return ResourceManager.GetString("IDS_SMM_COLUMN_EXTERNALVALUE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plant 3D Value.
+        /// </summary>
+        internal static string IDS_SMM_COLUMN_VALUE {
+            get {
+                return ResourceManager.GetString("IDS_SMM_COLUMN_VALUE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name that is not used yet..
+        /// </summary>
+        internal static string IDS_SMM_ENTERUNIQUENAME {
+            get {
+                return ResourceManager.GetString("IDS_SMM_ENTERUNIQUENAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name..
+        /// </summary>
+        internal static string IDS_SMM_ENTERVALIDNAME {
+            get {
+                return ResourceManager.GetString("IDS_SMM_ENTERVALIDNAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Components Not Converted.
+        /// </summary>
+        internal static string IDS_SMR_COMPONENTSUNCONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_COMPONENTSUNCONVERTED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  ({0} converted).
+        /// </summary>
+        internal static string IDS_SMR_CONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_CONVERTED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date Converted: .
+        /// </summary>
+        internal static string IDS_SMR_DATECONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_DATECONVERTED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output Folder: .
+        /// </summary>
+        internal static string IDS_SMR_OUTPUTFOLDER {
+            get {
+                return ResourceManager.GetString("IDS_SMR_OUTPUTFOLDER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source File: .
+        /// </summary>
+        internal static string IDS_SMR_SOURCEFILE {
+            get {
+                return ResourceManager.GetString("IDS_SMR_SOURCEFILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converted: .
+        /// </summary>
+        internal static string IDS_SMR_SUCCESSPERCENT {
+            get {
+                return ResourceManager.GetString("IDS_SMR_SUCCESSPERCENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total Components Failed: {0}.
+        /// </summary>
+        internal static string IDS_SMR_TOTALCOMPONENTSFAILED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_TOTALCOMPONENTSFAILED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total Files Processed: {0}.
+        /// </summary>
+        internal static string IDS_SMR_TOTALPROCESSED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_TOTALPROCESSED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The class cannot be found..
+        /// </summary>
+        internal static string IDS_SM_CANNOTFINDCLASS {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTFINDCLASS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The geometry data cannot be set..
+        /// </summary>
+        internal static string IDS_SM_CANNOTSETGEOMDATA {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTSETGEOMDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The port data cannot be set..
+        /// </summary>
+        internal static string IDS_SM_CANNOTSETPORTDATA {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTSETPORTDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The record ids cannot be set..
+        /// </summary>
+        internal static string IDS_SM_CANNOTSETRECORDIDS {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTSETRECORDIDS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conversion Complete.
+        /// </summary>
+        internal static string IDS_SM_CCR_CONVCOMPLETE {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} file(s) were processed for {1}..
+        /// </summary>
+        internal static string IDS_SM_CCR_CONVCOMPLETEDESC {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETEDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the output folder.
+        /// </summary>
+        internal static string IDS_SM_CCR_OPENFOLDER {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shows the folder of the converted files..
+        /// </summary>
+        internal static string IDS_SM_CCR_OPENFOLDERDESC {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDERDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View the conversion report.
+        /// </summary>
+        internal static string IDS_SM_CCR_VIEWREPORT {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shows what was converted and what failed..
+        /// </summary>
+        internal static string IDS_SM_CCR_VIEWREPORTDESC {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORTDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converting {0}....
+        /// </summary>
+        internal static string IDS_SM_CONVERTING {
+            get {
+                return ResourceManager.GetString("IDS_SM_CONVERTING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        internal static string IDS_SM_ERRLOG_DETAILS {
+            get {
+                return ResourceManager.GetString("IDS_SM_ERRLOG_DETAILS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string IDS_SM_ERRLOG_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_SM_ERRLOG_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check the value of {0}..
+        /// </summary>
+        internal static string IDS_SM_HINT_CHECK {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_CHECK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The class {0} has no class mapping..
+        /// </summary>
+        internal static string IDS_SM_HINT_INVALIDCLASSMAPPING {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_INVALIDCLASSMAPPING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The class {0} has no geometry mapping..
+        /// </summary>
+        internal static string IDS_SM_HINT_INVALIDGEOMMAPPING {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_INVALIDGEOMMAPPING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The geometry parameter {0} has no value..
+        /// </summary>
+        internal static string IDS_SM_HINT_MISSINGPARAMETER {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_MISSINGPARAMETER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No geometry script matches .
+        /// </summary>
+        internal static string IDS_SM_HINT_MISSINGSCRIPT {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_MISSINGSCRIPT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Initializing....
+        /// </summary>
+        internal static string IDS_SM_INITIALIZING {
+            get {
+                return ResourceManager.GetString("IDS_SM_INITIALIZING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Migrating the parts of {0}....
+        /// </summary>
+        internal static string IDS_SM_MIGRATINGPARTS {
+            get {
+                return ResourceManager.GetString("IDS_SM_MIGRATINGPARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The conversion failed: no conversion log was written..
+        /// </summary>
+        internal static string IDS_SM_MIGRATIONFAILED {
+            get {
+                return ResourceManager.GetString("IDS_SM_MIGRATIONFAILED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The actuator configuration file {0} is missing..
+        /// </summary>
+        internal static string IDS_SM_MISSINGACTUATORCONFIG {
+            get {
+                return ResourceManager.GetString("IDS_SM_MISSINGACTUATORCONFIG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The mapping files of the conversion are missing or cannot be read..
+        /// </summary>
+        internal static string IDS_SM_MISSINGMAPPINGFILES {
+            get {
+                return ResourceManager.GetString("IDS_SM_MISSINGMAPPINGFILES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conversion Date.
+        /// </summary>
+        internal static string IDS_SM_OEL_CONVERSIONDATE {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_CONVERSIONDATE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        internal static string IDS_SM_OEL_DETAILS {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_DETAILS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External File.
+        /// </summary>
+        internal static string IDS_SM_OEL_EXTERNALNAME {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_EXTERNALNAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External Path.
+        /// </summary>
+        internal static string IDS_SM_OEL_EXTERNALPATH {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_EXTERNALPATH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log Path.
+        /// </summary>
+        internal static string IDS_SM_OEL_LOGPATH {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_LOGPATH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converted.
+        /// </summary>
+        internal static string IDS_SM_OEL_PERCENTAGECONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_PERCENTAGECONVERTED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plant 3D Path.
+        /// </summary>
+        internal static string IDS_SM_OEL_PLANT3DPATH {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_PLANT3DPATH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status.
+        /// </summary>
+        internal static string IDS_SM_OEL_STATUS {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_STATUS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing the actuator of {0}.
+        /// </summary>
+        internal static string IDS_SM_PROCESSACTUATOR {
+            get {
+                return ResourceManager.GetString("IDS_SM_PROCESSACTUATOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing actuators....
+        /// </summary>
+        internal static string IDS_SM_PROCESSINGACTUATORS {
+            get {
+                return ResourceManager.GetString("IDS_SM_PROCESSINGACTUATORS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The mapping files are read-only.
+        /// </summary>
+        internal static string IDS_SM_READONLY_HEADING {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_HEADING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignore.
+        /// </summary>
+        internal static string IDS_SM_READONLY_IGNORE {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_IGNORE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the folder of the mapping files.
+        /// </summary>
+        internal static string IDS_SM_READONLY_OPENDIR {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_OPENDIR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save (after making the files writable).
+        /// </summary>
+        internal static string IDS_SM_READONLY_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_SAVE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to These mapping files are read-only: {0}.
+        /// </summary>
+        internal static string IDS_SM_READONLY_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save Mapping.
+        /// </summary>
+        internal static string IDS_SM_READONLY_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog cannot be created..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTCREATECATALOG {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATECATALOG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec cannot be created..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTCREATESPEC {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATESPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The CSV data cannot be opened..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTOPENCSVDATA {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTOPENCSVDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog cannot be updated..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTUPDATECATALOG {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATECATALOG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec cannot be updated..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTUPDATESPEC {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATESPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed.
+        /// </summary>
+        internal static string IDS_SM_STATUS_FAILURE {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_FAILURE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Partly converted.
+        /// </summary>
+        internal static string IDS_SM_STATUS_PARTIALSUCCESS {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_PARTIALSUCCESS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converted.
+        /// </summary>
+        internal static string IDS_SM_STATUS_SUCCESS {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_SUCCESS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Editor.
+        /// </summary>
+        internal static string IDS_SPECCATALOGNAME {
+            get {
+                return ResourceManager.GetString("IDS_SPECCATALOGNAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide the files.
+        /// </summary>
+        internal static string IDS_SPECLISTVIEWEXPANDER_HEADER_HIDE {
+            get {
+                return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_HIDE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show the files.
+        /// </summary>
+        internal static string IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW {
+            get {
+                return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specs.
+        /// </summary>
+        internal static string IDS_SPECS {
+            get {
+                return ResourceManager.GetString("IDS_SPECS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx data files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_SPEC_FILE_FILTER_CW {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER_CW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AutoPLANT to Plant 3D Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_ATP_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_ATP_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CSV to Plant 3D Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_CSV_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_CSV_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx to Plant 3D Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_CW_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version of {0} has expired..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE1 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The program will close now..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE2 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version expires in {0} day(s)..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE3 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version Expired.
+        /// </summary>
+        internal static string IDS_TIMEBOMB_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_TITLE", resourceCulture);
             }
         }
         
@@ -418,6 +1300,69 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Max Size.
+        /// </summary>
+        internal static string IDS_VM_COL_MAX {
+            get {
+                return ResourceManager.GetString("IDS_VM_COL_MAX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Min Size.
+        /// </summary>
+        internal static string IDS_VM_COL_MIN {
+            get {
+                return ResourceManager.GetString("IDS_VM_COL_MIN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Operator.
+        /// </summary>
+        internal static string IDS_VM_COL_SIZE {
+            get {
+                return ResourceManager.GetString("IDS_VM_COL_SIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No operator is mapped to the sizes: {0}.
+        /// </summary>
+        internal static string IDS_VM_MISS_OPERATOR {
+            get {
+                return ResourceManager.GetString("IDS_VM_MISS_OPERATOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec is not linked to a catalog..
+        /// </summary>
+        internal static string IDS_VM_NO_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_VM_NO_CATALOG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Valve Operator Mapping - {0}.
+        /// </summary>
+        internal static string IDS_VM_SPEC_NAME {
+            get {
+                return ResourceManager.GetString("IDS_VM_SPEC_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No actuators.
+        /// </summary>
+        internal static string IDS_VOMH_NO_ACTUATORS {
+            get {
+                return ResourceManager.GetString("IDS_VOMH_NO_ACTUATORS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Warning.
         /// </summary>
         internal static string IDS_WARNING {
@@ -445,5 +1390,93 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
+        /// <summary>
+        ///   Looks up a localized string similar to Create a catalog from an existing one in {0}..
+        /// </summary>
+        internal static string IDS_WS_CATALOG_NEW_FROM_EXST {
+            get {
+                return ResourceManager.GetString("IDS_WS_CATALOG_NEW_FROM_EXST", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open a catalog in {0}..
+        /// </summary>
+        internal static string IDS_WS_CATALOG_OPEN {
+            get {
+                return ResourceManager.GetString("IDS_WS_CATALOG_OPEN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the help of {0}..
+        /// </summary>
+        internal static string IDS_WS_HELP {
+            get {
+                return ResourceManager.GetString("IDS_WS_HELP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Visit the exchange site of {0}..
+        /// </summary>
+        internal static string IDS_WS_PLANT_EXCHANGE {
+            get {
+                return ResourceManager.GetString("IDS_WS_PLANT_EXCHANGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Get sample files for {0}..
+        /// </summary>
+        internal static string IDS_WS_SAMPLE_FILES {
+            get {
+                return ResourceManager.GetString("IDS_WS_SAMPLE_FILES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create a spec in {0}..
+        /// </summary>
+        internal static string IDS_WS_SPEC_NEW {
+            get {
+                return ResourceManager.GetString("IDS_WS_SPEC_NEW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create a spec from an existing one in {0}..
+        /// </summary>
+        internal static string IDS_WS_SPEC_NEW_FROM_EXST {
+            get {
+                return ResourceManager.GetString("IDS_WS_SPEC_NEW_FROM_EXST", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open a spec in {0}..
+        /// </summary>
+        internal static string IDS_WS_SPEC_OPEN {
+            get {
+                return ResourceManager.GetString("IDS_WS_SPEC_OPEN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   The welcome screen's close glyph: a cross drawn on a 16 x 16 icon (no image files are kept as resources).
+        /// </summary>
+        internal static global::System.Drawing.Icon CloseWS {
+            get {
+                using (global::System.Drawing.Bitmap bitmap = new global::System.Drawing.Bitmap(16, 16)) {
+                    using (global::System.Drawing.Graphics g = global::System.Drawing.Graphics.FromImage(bitmap))
+                    using (global::System.Drawing.Pen pen = new global::System.Drawing.Pen(global::System.Drawing.Color.DimGray, 2)) {
+                        g.DrawLine(pen, 3, 3, 12, 12);
+                        g.DrawLine(pen, 12, 3, 3, 12);
+                    }
+                    return global::System.Drawing.Icon.FromHandle(bitmap.GetHicon());
+                }
+            }
+        }
+        
     }
 }

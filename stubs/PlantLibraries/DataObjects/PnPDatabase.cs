@@ -33,6 +33,7 @@ namespace Autodesk.ZenlaTro.DataObjects
         public const string DisplayNameAttribute = "DISPLAYNAME";
         public const int MaxColumnNameLength = 64;
         public const int MaxStringValueLength = 255;
+        public const string SQLiteEngineClass = "SQLite";
 
         // Keys of the extended properties that carry the data layer's own bookkeeping in the file.
         internal const string NextIdProperty = "PnPNextRowId";
@@ -121,6 +122,11 @@ namespace Autodesk.ZenlaTro.DataObjects
         /// <summary>
         /// Quotes a string for a filter expression, e.g. O'Neil gives 'O''Neil'; null gives null.
         /// </summary>
+        public static string ToSQLLiteral(Guid value)
+        {
+            return ToSQLLiteral(value.ToString());
+        }
+
         public static string ToSQLLiteral(string value)
         {
             if (value == null)

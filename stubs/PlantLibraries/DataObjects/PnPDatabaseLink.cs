@@ -11,7 +11,21 @@ namespace Autodesk.ZenlaTro.DataObjects
     public class PnPDatabaseLink
     {
         private readonly PnPDatabase m_db;
-        private readonly string m_file;
+        private string m_file;
+
+        /// <summary>The database engine class of the cache (the product's SQLite engine name); a data-layer file here.</summary>
+        public string DatabaseEngine { get; set; }
+
+        /// <summary>An empty link: its connection values ("Data Source" = the file) are added with Add.</summary>
+        public PnPDatabaseLink()
+        {
+        }
+
+        public void Add(string key, string value)
+        {
+            if (string.Compare(key, "Data Source", true) == 0)
+                m_file = value;
+        }
 
         public PnPDatabaseLink(PnPDatabase database)
         {

@@ -65,6 +65,12 @@ namespace Autodesk.ZenlaTro.DataObjects
             m_table.BaseRows.Add(row);
         }
 
+        /// <summary>Deletes the row (it goes when changes are accepted).</summary>
+        public void Remove(PnPRow row)
+        {
+            row.Delete();
+        }
+
         /// <summary>
         /// The current row with the id in this table or a derived one; null when there is none.
         /// </summary>

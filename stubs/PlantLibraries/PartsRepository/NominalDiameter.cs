@@ -34,6 +34,18 @@ namespace Autodesk.ZenlaTro.PartsRepository
             m_value = value;
         }
 
+        /// <summary>A size given by its value alone, as a branch table row names it.</summary>
+        public NominalDiameter(double value)
+            : this(null, value)
+        {
+        }
+
+        /// <summary>Orders sizes by value.</summary>
+        public int CompareTo(NominalDiameter other)
+        {
+            return m_value.CompareTo(other.m_value);
+        }
+
         public static NominalDiameter Null
         {
             get { return new NominalDiameter(null, 0.0); }

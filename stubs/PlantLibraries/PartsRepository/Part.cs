@@ -107,6 +107,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 return m_part.PropertyNames.Contains(PartsRepository.ContentDomainProperty)
                     ? Convert.ToString(m_part[PartsRepository.ContentDomainProperty]) : string.Empty;
             }
+            set { m_part[PartsRepository.ContentDomainProperty] = value; }
         }
 
         /// <summary>The geometry script (ContentGeometryTemplate).</summary>
@@ -299,6 +300,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public Port this[int index]
         {
             get { return m_ports[index]; }
+        }
+
+        /// <summary>The port of the name (S1, S2, ...); null when the part has none.</summary>
+        public Port this[string name]
+        {
+            get { return m_ports.Find(p => string.Compare(p.Name, name, true) == 0); }
         }
 
         public void Add(Port port)

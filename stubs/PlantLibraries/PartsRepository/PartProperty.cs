@@ -17,6 +17,18 @@ namespace Autodesk.ZenlaTro.PartsRepository
         {
         }
 
+        /// <summary>A new property: its name, value type, length (of a string) and default value.</summary>
+        public PartProperty(string name, Type type, int length, object defaultValue)
+        {
+            Name = name;
+            Type = type;
+            Length = length;
+            DefaultValue = defaultValue;
+            DisplayName = name;
+        }
+
+        public int Length { get; set; }
+
         internal PartProperty(PnPTable table, PnPColumn column)
         {
             Name = column.Name;

@@ -27,5 +27,32 @@ namespace Autodesk.ZenlaTro.PartsRepository.Catalog
             }
             return new PipePartCatalog(database);
         }
+
+        /// <summary>The extension of a catalog file.</summary>
+        public const string DataFileExtension = "pcat";
+
+        /// <summary>Opens an existing catalog file.</summary>
+        public static PipePartCatalog OpenCatalog(string fileName)
+        {
+            return new PipePartCatalog(PnPDatabase.Open(fileName));
+        }
+
+        /// <summary>
+        /// A new catalog in the file the link names ("Data Source"), its tables copied from the schema file when there is
+        /// one; it is written when its changes are accepted.
+        /// </summary>
+        public static PipePartCatalog CreateCatalog(string name, PnPDatabaseLink link, string schemaFile)
+        {
+            PnPDatabase database = File.Exists(schemaFile) ? new PnPDatabaseLink(schemaFile).OpenCopy() : new PnPDatabase();
+            database.FileName = link.FileName;
+            return new PipePartCatalog(database);
+        }
+
+        /// <summary>The kind of content the catalog holds (e.g. "Standard"), kept as an attribute of its port table.</summary>
+        public string ContentType
+        {
+            get { return PortTable.GetTableAttributeValue("CONTENTTYPE"); }
+            set { PortTable.SetTableAttribute("CONTENTTYPE", value, "String"); }
+        }
     }
 }

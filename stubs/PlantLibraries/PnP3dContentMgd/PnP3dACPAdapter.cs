@@ -77,5 +77,18 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
         {
             return string.IsNullOrEmpty(scriptName) ? null : LoadImage(ScriptFile(scriptName, ".png"));
         }
+
+        /// <summary>The image file of a valve body with its actuator (BODY_ACTUATOR.png), else that of the body; null when neither is there.</summary>
+        public static string getValveImage(string bodyScript, string actuatorScript)
+        {
+            if (string.IsNullOrEmpty(bodyScript))
+                return null;
+            foreach (string file in new[] { ScriptFile(bodyScript + "_" + actuatorScript, ".png"), ScriptFile(bodyScript, ".png") })
+            {
+                if (File.Exists(file))
+                    return file;
+            }
+            return null;
+        }
     }
 }

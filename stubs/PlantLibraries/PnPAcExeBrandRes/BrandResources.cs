@@ -6,6 +6,25 @@ namespace Autodesk.ZenlaTro.PnPAcExeBrandRes
 {
     public static class Resourses
     {
+        /// <summary>The welcome screen's pictures: plain colour fields here (the product's artwork is not available).</summary>
+        public static Bitmap SEWelcome
+        {
+            get { return Plain(480, 320, Color.SteelBlue); }
+        }
+
+        public static Bitmap SEWelcomeTop
+        {
+            get { return Plain(480, 60, Color.LightSteelBlue); }
+        }
+
+        private static Bitmap Plain(int width, int height, Color color)
+        {
+            Bitmap bitmap = new Bitmap(width, height);
+            using (Graphics g = Graphics.FromImage(bitmap))
+                g.Clear(color);
+            return bitmap;
+        }
+
         /// <summary>The editor's application icon (here the system's application icon).</summary>
         public static Icon SEAppIco
         {

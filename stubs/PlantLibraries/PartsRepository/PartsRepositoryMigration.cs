@@ -1,0 +1,78 @@
+// Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository): what a migration into a spec or catalog
+// uses: new part properties, finding a part by its guid, the valve-actuator map and closing the repository.
+using System;
+using System.Collections.Generic;
+using Autodesk.ZenlaTro.DataObjects;
+
+namespace Autodesk.ZenlaTro.PartsRepository
+{
+    /// <summary>A row of the ValveActuatorMap table: the actuator size used for a valve family's sizes in a range.</summary>
+    public class ValveActuatorMapEntry
+    {
+        public NominalDiameter NdFrom { get; set; }
+        public NominalDiameter NdTo { get; set; }
+        public string ActuatorSizeRecordId { get; set; }
+    }
+
+    public partial class PartsRepository
+    {
+        /// <summary>Adds a property (a column) to a part class and so to the classes below it.</summary>
+        public void AddPartProperty(string className, PartProperty property)
+        {
+            PnPTable table = GetPartTable(className) ?? ClassTable(className, true);
+            if (table.AllColumns.Contains(property.Name))
+                throw new PartRepositoryException(ErrorStatus.DuplicateKey);
+            int length = property.Type == typeof(string) ? (property.Length > 0 ? property.Length : PnPDatabase.MaxStringValueLength) : 0;
+            PnPColumn column = new PnPColumn(property.Name, property.Type, length);
+            if (property.DefaultValue != null)
+                column.DefaultValue = property.DefaultValue;
+            table.Columns.Add(column);
+        }
+
+        /// <summary>The part of the guid (its size record id); null when there is none.</summary>
+        public Part FindPart(string partGuid)
+        {
+            if (string.IsNullOrEmpty(partGuid))
+                return null;
+            PnPRow[] rows = EngineeringItemsTable.Select(string.Format("{0} = {1}", PartGuidProperty, PnPDatabase.ToSQLLiteral(partGuid)));
+            if (rows.Length == 0)
+                return null;
+            PnPRow row = m_database.GetRow(rows[0].RowId);
+            return row == null ? null : Load(row);
+        }
+
+        /// <summary>The ValveActuatorMap rows of a valve family.</summary>
+        public List<ValveActuatorMapEntry> SelectValveActuatorMapEntries(Guid valvePartFamilyId)
+        {
+            List<ValveActuatorMapEntry> entries = new List<ValveActuatorMapEntry>();
+            PnPTable table = GetPartTable("ValveActuatorMap");
+            if (table == null || !table.AllColumns.Contains("ValvePartFamilyId"))
+                return entries;
+            foreach (PnPRow row in table.Select())
+            {
+                Guid family;
+                if (!Guid.TryParse(Convert.ToString(row["ValvePartFamilyId"]), out family) || family != valvePartFamilyId)
+                    continue;
+                string unit = Convert.ToString(row["NominalUnit"]);
+                entries.Add(new ValveActuatorMapEntry
+                {
+                    NdFrom = new NominalDiameter(unit, Convert.ToDouble(row["ValveNominalDiameterFrom"])),
+                    NdTo = new NominalDiameter(unit, Convert.ToDouble(row["ValveNominalDiameterTo"])),
+                    ActuatorSizeRecordId = Convert.ToString(row["ActuatorPartSizeId"]),
+                });
+            }
+            return entries;
+        }
+
+        /// <summary>Drops what is not accepted and lets go of the file.</summary>
+        public void Close()
+        {
+            m_database.Close();
+        }
+
+        public void Dispose()
+        {
+            m_database.Dispose();
+        }
+    }
+}
