@@ -4,13 +4,15 @@ using System.IO;
 using Autodesk.ZenlaTro.Common;
 using Autodesk.ZenlaTro.DataObjects.Expression;
 using Autodesk.ZenlaTro.PnP3dContentMigration;
+using Autodesk.ZenlaTro.PartsRepository;
+using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
 using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
-    // SpecMigration itself holds WPF windows (its progress dialog) and does not load under Mono: these tests run the
-    // logic its CSV path rests on, as SetScript, FindParameter and the outcome log use it.
+    // SpecMigration runs here compiled against the window fakes (WindowFakes/); the other tests run the logic its CSV path
+    // rests on, as SetScript uses it.
     public class SpecMigrationTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -54,6 +56,66 @@ namespace SpecAndCatalogEditor.Tests
                 reader.Close();
             }
             return values;
+        }
+
+        [Fact]
+        public void ACsvFolderMigratesToASpecWithItsMappedPartsAndLogsTheRowsThatFailed()
+        {
+            File.WriteAllText(Path.Combine(m_dir, "CSVToP3dClassMapping.xml"), "<Mapping>"
+                + "<ClassMap Name=\"ATP_BASE\"><Property Name=\"PartSizeLongDesc\" External=\"DESC\" /></ClassMap>"
+                + "<ClassMap Name=\"ELBOW\" NativeClassName=\"Elbow\"><Property Name=\"ConnectionPortCount\" External=\"2\" Sync=\"true\" />"
+                + "<Property Name=\"Material\" External=\"MAT\" /></ClassMap>"
+                + "<ClassMap Name=\"S1\"><Property Name=\"NominalDiameter\" External=\"ND\" /><Property Name=\"NominalUnit\" External='\"in\"' /></ClassMap>"
+                + "<ClassMap Name=\"S2\"><Property Name=\"NominalDiameter\" External=\"ND\" /><Property Name=\"NominalUnit\" External='\"in\"' /></ClassMap></Mapping>");
+            File.WriteAllText(Path.Combine(m_dir, "CSVtoP3DGeometryMapping.xml"),
+                "<Mapping><Class Name=\"ELBOW\" Match=\"TYPE\"><Script Values=\"LR\" Name=\"CPEL\"><Param Name=\"L\" Value=\"LEN * 1.5\" /></Script></Class></Mapping>");
+            File.WriteAllText(Path.Combine(m_dir, "CSVToP3dUtilityMapping.xml"),
+                "<Mapping><ClassMap Name=\"Material\"><Property Name=\"CS\" External=\"Carbon Steel\" /></ClassMap></Mapping>");
+            File.WriteAllText(Path.Combine(m_dir, "CSVToP3dMiscMapping.xml"), "<Mapping RunningTextProperty=\"DESC\">"
+                + "<ErrorLogPropertyNames><Item>CLASS_NAME_DEF</Item><Item>DESC</Item></ErrorLogPropertyNames>"
+                + "<PartFamilyIdList><Item>CLASS_NAME_DEF</Item><Item>TYPE</Item></PartFamilyIdList><PartSizeIdList><Item>DESC</Item></PartSizeIdList></Mapping>");
+            string source = Path.Combine(m_dir, "MySpec");
+            Directory.CreateDirectory(Path.Combine(source, "DataTables"));
+            File.WriteAllText(Path.Combine(source, "DataTables", "Elbows.csv"), "CLASS_NAME_DEF,DESC,ND,TYPE,LEN,MAT\n"
+                + "ELBOW,Elbow 2in,2,LR,2,CS\nELBOW,Elbow 4in,4,LR,4,CS\nPUMP,Pump,2,,,CS\nELBOW,Elbow odd,3,XX,3,CS\n");
+            string output = Path.Combine(m_dir, "Out");
+            Directory.CreateDirectory(output);
+            PnP3dEXTToP3dHelperMapping.MappingFolder = m_dir;
+            SpecMigration_ConversionDialog.Folders.Clear();
+            SpecMigration_ConversionDialog.Folders.Add(source);
+            SpecMigration_ConversionDialog.Output = output;
+            SpecMigration_ConversionDialog.Spec = true;
+
+            SpecMigration.MigrateContentFromCSV();
+
+            PipePartSpecification spec = PipePartSpecification.OpenSpecification(Path.Combine(output, "MySpec.pspc"));
+            List<Part> parts = new List<Part>();
+            using (PartQueryResults results = spec.SelectParts("Elbow", string.Empty))
+            {
+                for (Part p = results.NextPart(); p != null; p = results.NextPart())
+                    parts.Add(p);
+            }
+            Assert.Equal(new[] { "Elbow 2in", "Elbow 4in" }, parts.ConvertAll(p => p["PartSizeLongDesc"].ToString()).ToArray());
+            Assert.Equal(new[] { "L=3", "L=6" }, parts.ConvertAll(p => p["ContentGeometryParamDefinition"].ToString()).ToArray());
+            Assert.All(parts, p => Assert.Equal("Carbon Steel", p["Material"]));
+            Assert.All(parts, p => Assert.Equal(Encryption.ComputeHashGuid("ELBOWLR").ToString(), p.PartFamilyID));
+            Assert.Equal(2, parts[1].Ports.Count);
+            Assert.Equal(4.0, parts[1].Ports[1].NominalDiameter.Value);
+            Assert.Equal("in", parts[1].NominalDiameter.Units);
+            spec.Close();
+
+            CsvReader errors = new CsvReader(Path.Combine(output, "MySpec-log.txt"), true);
+            errors.Open();
+            List<string> failed = new List<string>();
+            while (errors.Next())
+                failed.Add(errors["DESC"] + ": " + errors[3]);
+            errors.Close();
+            Assert.Equal(new[] { "Pump: The class PUMP has no class mapping.", "Elbow odd: No geometry script matches TYPE=XX" }, failed.ToArray());
+            CsvReader overall = new CsvReader(Path.Combine(output, "MIGRATION-LOG.txt"), true);
+            overall.Open();
+            Assert.True(overall.Next());
+            Assert.Equal(new[] { "MySpec", "Partly converted", "50%" }, new[] { overall[0], overall[1], overall[3] });
+            overall.Close();
         }
 
         [Fact]

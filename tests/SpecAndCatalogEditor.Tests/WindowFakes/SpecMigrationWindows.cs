@@ -1,0 +1,118 @@
+// The windows SpecMigration opens, faked for the tests: Mono has no WPF, so SpecMigration.cs is compiled into the test
+// assembly (see the project file) against these plain classes. Each dialog answers as the test set it up.
+using System.Collections.Generic;
+using System.Collections.Specialized;
+
+namespace System.Windows
+{
+    public class Window
+    {
+        public Window Owner { get; set; }
+
+        public void Show()
+        {
+        }
+    }
+
+    public enum MessageBoxImage
+    {
+        None = 0,
+        Error = 16,
+        Warning = 48,
+        Information = 64,
+    }
+}
+
+namespace System.Windows.Media
+{
+    public static class Brushes
+    {
+        public const string Green = "Green";
+        public const string LightGray = "LightGray";
+        public const string Orange = "Orange";
+        public const string Blue = "Blue";
+    }
+}
+
+namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
+{
+    using System.Windows;
+
+    public class ProgressDialog_Enhanced : Window
+    {
+        public static readonly List<string> RunningTexts = new List<string>();
+
+        public double MainProgressIncrement { get; set; }
+        public double SubProgressIncrement { get; set; }
+        public void SetMainOperationText(string text) { }
+        public void SetSubOperationText(string text) { }
+        public void MainProgressSetComplete() { }
+        public void MainProgressStepBy(double step) { }
+        public void SubProgressReset() { }
+        public void SubProgressStep() { }
+        public void ResetRunningText() { }
+
+        public void SetRunningText(string text, string brush)
+        {
+            RunningTexts.Add(brush + ":" + text);
+        }
+    }
+
+    public class SpecMigration_ConversionDialog : Window
+    {
+        public static readonly List<string> Folders = new List<string>();
+        public static string Output;
+        public static bool Spec = true;
+
+        public SpecMigration_ConversionDialog() { }
+        public SpecMigration_ConversionDialog(SpecMigration_ConversionDialog_UseCase useCase) { }
+
+        public bool? ShowDialog()
+        {
+            return true;
+        }
+
+        public Dictionary<string, string> FileNamesList
+        {
+            get
+            {
+                Dictionary<string, string> names = new Dictionary<string, string>();
+                foreach (string folder in Folders)
+                    names[folder] = System.IO.Path.GetFileName(folder);
+                return names;
+            }
+        }
+
+        public bool IsSpec { get { return Spec; } }
+        public string MigratedFilesLocation { get { return Output; } }
+        public string LibRefLocation { get { return string.Empty; } }
+        public string CADWorxDATAFileLocation { get { return string.Empty; } }
+    }
+
+    public class TaskDialog_Enhanced : Window
+    {
+        public TaskDialog_Enhanced(string title, string header, string text, MessageBoxImage image, StringCollection options) { }
+        public TaskDialog_Enhanced(string title, string header, string text, MessageBoxImage image, StringCollection options, StringCollection descriptions) { }
+
+        /// <summary>Closed without a choice.</summary>
+        public int SelectedOption { get { return -1; } }
+
+        public bool? ShowDialog()
+        {
+            return false;
+        }
+    }
+
+    public class SpecMigration_EditMapping : Window
+    {
+        public SpecMigration_EditMapping(Common.PnPMap classMap, PnP3dContentMigration.P3dGeometryMap geomMap, Common.PnPMap utilityMap, SpecMigration_ConversionDialog_UseCase type) { }
+        public bool? ShowDialog() { return false; }
+    }
+
+    public class SpecMigration_ErrorReport : Window
+    {
+        public enum CurrentRole { eOverallReport, eIndividualReport }
+        public SpecMigration_ErrorReport(CurrentRole role, string individualLog, string overallLog) { }
+        public bool? ShowDialog() { return false; }
+    }
+}
