@@ -1,5 +1,6 @@
-// The windows SpecMigration opens, faked for the tests: Mono has no WPF, so SpecMigration.cs is compiled into the test
-// assembly (see the project file) against these plain classes. Each dialog answers as the test set it up.
+// The windows SpecMigration and VersionUtilities open, faked for the tests: Mono has no WPF, so SpecMigration.cs and
+// VersionUtilities.cs are compiled into the test assembly (see the project file) against these plain classes. Each dialog
+// answers as the test set it up.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
@@ -11,6 +12,16 @@ namespace System.Windows
 
         public void Show()
         {
+        }
+    }
+
+    public static class MessageBox
+    {
+        public static readonly List<string> Shown = new List<string>();
+
+        public static void Show(Window owner, string text, string caption)
+        {
+            Shown.Add(text);
         }
     }
 
@@ -91,16 +102,43 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
     public class TaskDialog_Enhanced : Window
     {
+        /// <summary>The option the user picks; -1 closes the dialog without a choice. Each dialog shown is counted.</summary>
+        public static int Pick = -1;
+        public static int Count;
+
         public TaskDialog_Enhanced(string title, string header, string text, MessageBoxImage image, StringCollection options) { }
         public TaskDialog_Enhanced(string title, string header, string text, MessageBoxImage image, StringCollection options, StringCollection descriptions) { }
+        public TaskDialog_Enhanced(string title, string header, string text, MessageBoxImage image, StringCollection options, StringCollection descriptions, bool canCancel) { }
 
-        /// <summary>Closed without a choice.</summary>
-        public int SelectedOption { get { return -1; } }
+        public int SelectedOption { get { return Pick; } }
 
         public bool? ShowDialog()
         {
-            return false;
+            Count++;
+            return Pick >= 0;
         }
+    }
+
+    public class ProgressDialog : Window
+    {
+        public double ProgressIncrement { get; set; }
+        public void SetMainOperationText(string text) { }
+        public void SetSubOperationText(string text) { }
+        public void ProgressStep() { }
+        public void ProgressStepComplete() { }
+        public void UpdateLayout() { }
+    }
+
+    public class UpgradeMigrationRequiredDialog : Window
+    {
+        public static StringCollection Text;
+
+        public UpgradeMigrationRequiredDialog(StringCollection text)
+        {
+            Text = text;
+        }
+
+        public bool? ShowDialog() { return true; }
     }
 
     public class SpecMigration_EditMapping : Window
