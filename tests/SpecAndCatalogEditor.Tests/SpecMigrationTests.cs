@@ -13,6 +13,7 @@ namespace SpecAndCatalogEditor.Tests
 {
     // SpecMigration runs here compiled against the window fakes (WindowFakes/); the other tests run the logic its CSV path
     // rests on, as SetScript uses it.
+    [Collection("window fakes")]
     public class SpecMigrationTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -85,6 +86,7 @@ namespace SpecAndCatalogEditor.Tests
             SpecMigration_ConversionDialog.Folders.Add(source);
             SpecMigration_ConversionDialog.Output = output;
             SpecMigration_ConversionDialog.Spec = true;
+            TaskDialog_Enhanced.Pick = -1;
 
             SpecMigration.MigrateContentFromCSV();
 

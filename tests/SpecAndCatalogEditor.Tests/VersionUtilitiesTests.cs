@@ -8,7 +8,9 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
-    // VersionUtilities runs here compiled against the window fakes (WindowFakes/).
+    // VersionUtilities runs here compiled against the window fakes (WindowFakes/), whose answers the tests of the
+    // collection share.
+    [Collection("window fakes")]
     public class VersionUtilitiesTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
