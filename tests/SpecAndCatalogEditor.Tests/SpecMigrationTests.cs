@@ -59,26 +59,33 @@ namespace SpecAndCatalogEditor.Tests
             return values;
         }
 
-        [Fact]
-        public void ACsvFolderMigratesToASpecWithItsMappedPartsAndLogsTheRowsThatFailed()
+        // The mapping files of the import type (CSV, CW) and a source folder of CSV tables.
+        private string WriteMappingsAndSource(string prefix, string name)
         {
-            File.WriteAllText(Path.Combine(m_dir, "CSVToP3dClassMapping.xml"), "<Mapping>"
+            File.WriteAllText(Path.Combine(m_dir, prefix + "ToP3dClassMapping.xml"), "<Mapping>"
                 + "<ClassMap Name=\"ATP_BASE\"><Property Name=\"PartSizeLongDesc\" External=\"DESC\" /></ClassMap>"
                 + "<ClassMap Name=\"ELBOW\" NativeClassName=\"Elbow\"><Property Name=\"ConnectionPortCount\" External=\"2\" Sync=\"true\" />"
                 + "<Property Name=\"Material\" External=\"MAT\" /></ClassMap>"
                 + "<ClassMap Name=\"S1\"><Property Name=\"NominalDiameter\" External=\"ND\" /><Property Name=\"NominalUnit\" External='\"in\"' /></ClassMap>"
                 + "<ClassMap Name=\"S2\"><Property Name=\"NominalDiameter\" External=\"ND\" /><Property Name=\"NominalUnit\" External='\"in\"' /></ClassMap></Mapping>");
-            File.WriteAllText(Path.Combine(m_dir, "CSVtoP3DGeometryMapping.xml"),
+            File.WriteAllText(Path.Combine(m_dir, prefix + "toP3DGeometryMapping.xml"),
                 "<Mapping><Class Name=\"ELBOW\" Match=\"TYPE\"><Script Values=\"LR\" Name=\"CPEL\"><Param Name=\"L\" Value=\"LEN * 1.5\" /></Script></Class></Mapping>");
-            File.WriteAllText(Path.Combine(m_dir, "CSVToP3dUtilityMapping.xml"),
+            File.WriteAllText(Path.Combine(m_dir, prefix + "ToP3dUtilityMapping.xml"),
                 "<Mapping><ClassMap Name=\"Material\"><Property Name=\"CS\" External=\"Carbon Steel\" /></ClassMap></Mapping>");
-            File.WriteAllText(Path.Combine(m_dir, "CSVToP3dMiscMapping.xml"), "<Mapping RunningTextProperty=\"DESC\">"
+            File.WriteAllText(Path.Combine(m_dir, prefix + "ToP3dMiscMapping.xml"), "<Mapping RunningTextProperty=\"DESC\">"
                 + "<ErrorLogPropertyNames><Item>CLASS_NAME_DEF</Item><Item>DESC</Item></ErrorLogPropertyNames>"
                 + "<PartFamilyIdList><Item>CLASS_NAME_DEF</Item><Item>TYPE</Item></PartFamilyIdList><PartSizeIdList><Item>DESC</Item></PartSizeIdList></Mapping>");
-            string source = Path.Combine(m_dir, "MySpec");
+            string source = Path.Combine(m_dir, name);
             Directory.CreateDirectory(Path.Combine(source, "DataTables"));
             File.WriteAllText(Path.Combine(source, "DataTables", "Elbows.csv"), "CLASS_NAME_DEF,DESC,ND,TYPE,LEN,MAT\n"
                 + "ELBOW,Elbow 2in,2,LR,2,CS\nELBOW,Elbow 4in,4,LR,4,CS\nPUMP,Pump,2,,,CS\nELBOW,Elbow odd,3,XX,3,CS\n");
+            return source;
+        }
+
+        [Fact]
+        public void ACsvFolderMigratesToASpecWithItsMappedPartsAndLogsTheRowsThatFailed()
+        {
+            string source = WriteMappingsAndSource("CSV", "MySpec");
             string output = Path.Combine(m_dir, "Out");
             Directory.CreateDirectory(output);
             PnP3dEXTToP3dHelperMapping.MappingFolder = m_dir;
@@ -118,6 +125,48 @@ namespace SpecAndCatalogEditor.Tests
             Assert.True(overall.Next());
             Assert.Equal(new[] { "MySpec", "Partly converted", "50%" }, new[] { overall[0], overall[1], overall[3] });
             overall.Close();
+        }
+
+        [Fact]
+        public void TheConvertersLogIsReadAndEachConvertedFileImported()
+        {
+            string source = WriteMappingsAndSource("CW", "Plant");
+            string output = Path.Combine(m_dir, "Out");
+            Directory.CreateDirectory(output);
+            // The converter, another program, stands here as a script that writes its log: the first file converted to
+            // the CSV folder beside it, the second one failed.
+            string converter = Path.Combine(m_dir, "PnP3dCWtoCSVConverter.exe");
+            File.WriteAllText(converter, "#!/bin/sh\ndir=\"${TMPDIR:-/tmp}/SpecMigration\"\nmkdir -p \"$dir\"\n"
+                + "printf 'FileName\\tFileType\\tFolderName\\tStatus\\n%s\\tTrue\\t%s\\tOK\\n%s\\tERROR\\t\\tThe file cannot be read\\n' \"$1\" \"${1%.txt}\" \"$2\" > \"$dir/Migration_Log.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + converter).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", m_dir + Path.PathSeparator + path);
+            PnP3dEXTToP3dHelperMapping.MappingFolder = m_dir;
+            SpecMigration_ConversionDialog.Folders.Clear();
+            SpecMigration_ConversionDialog.Folders.Add(source + ".txt");
+            SpecMigration_ConversionDialog.Folders.Add(Path.Combine(m_dir, "Broken.txt"));
+            SpecMigration_ConversionDialog.Output = output;
+            TaskDialog_Enhanced.Pick = -1;
+            try
+            {
+                SpecMigration.MigrateContent(SpecMigration_ConversionDialog_UseCase.eImportFromTxt);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            PipePartSpecification spec = PipePartSpecification.OpenSpecification(Path.Combine(output, "Plant.pspc"));
+            using (PartQueryResults results = spec.SelectParts("Elbow", string.Empty))
+                Assert.Equal(2, results.Count);
+            spec.Close();
+            CsvReader overall = new CsvReader(Path.Combine(output, "MIGRATION-LOG.txt"), true);
+            overall.Open();
+            List<string> rows = new List<string>();
+            while (overall.Next())
+                rows.Add(overall[0] + "|" + overall[1] + "|" + overall[2]);
+            overall.Close();
+            Assert.Equal(new[] { "Plant.txt|Partly converted|", "Broken.txt|Failed|The file cannot be read" }, rows.ToArray());
         }
 
         [Fact]
