@@ -1,6 +1,6 @@
 // Stand-in for the product's data layer expressions (Autodesk.ZenlaTro.DataObjects.Expression): an expression parser
-// for literals ('text', numbers), names ("quoted" or bare), function calls name(arg, ...) and concatenation (||),
-// giving a tree of nodes that callers prepare and execute; a production lets callers supply their own names and functions.
+// for literals ('text', numbers), names ("quoted", [bracketed] or bare), function calls name(arg, ...), + - * /, parentheses
+// and concatenation (||), giving a tree of nodes that callers prepare and execute; a production lets callers supply their own names and functions.
 using System;
 using System.Collections;
 using System.Data;
@@ -14,7 +14,8 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
         enQryLiteral,
         enQryObjectRef,
         enQryFunction,
-        enQryConcat
+        enQryConcat,
+        enQryArithmetic
     }
 
     public enum EQryError
@@ -22,7 +23,8 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
         eSyntaxError,
         eWrongNumberOfArgs,
         eUnknownFunctionName,
-        eUnknownName
+        eUnknownName,
+        eTypeMismatch
     }
 
     public class PnPExpressionException : Exception
@@ -78,7 +80,14 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
         public virtual bool executeBExpr(object arg)
         {
             object value = executeSExpr(arg);
-            return !Convert.IsDBNull(value) && value != null && Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+            if (value == null || value is DBNull)
+                return false;
+            if (value is bool)
+                return (bool)value;
+            double d;
+            if (double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                return d != 0;
+            return !string.IsNullOrEmpty(value.ToString());
         }
     }
 
@@ -202,6 +211,71 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
         }
     }
 
+    /// <summary>Arithmetic on two operands read as numbers (text in the invariant culture; empty text is 0).</summary>
+    public class PnPQryArithmetic : PnPQryNode
+    {
+        private readonly char m_op;
+        private readonly PnPQryNode m_left;
+        private readonly PnPQryNode m_right;
+
+        public PnPQryArithmetic(char op, PnPQryNode left, PnPQryNode right)
+        {
+            m_op = op;
+            m_left = left;
+            m_right = right;
+        }
+
+        public override EQryNodeType Type()
+        {
+            return EQryNodeType.enQryArithmetic;
+        }
+
+        public override void prepareSExpr(ref Type type, object arg)
+        {
+            Type t = null;
+            if (m_left != null)
+                m_left.prepareSExpr(ref t, arg);
+            t = null;
+            m_right.prepareSExpr(ref t, arg);
+            type = typeof(double);
+        }
+
+        private static double ToNumber(object value)
+        {
+            if (value == null || value is DBNull)
+                return 0;
+            if (value is double)
+                return (double)value;
+            string text = Convert.ToString(value, CultureInfo.InvariantCulture).Trim();
+            if (text.Length == 0)
+                return 0;
+            double d;
+            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                throw new PnPExpressionException(EQryError.eTypeMismatch);
+            return d;
+        }
+
+        public override object executeSExpr(object arg)
+        {
+            double right = ToNumber(m_right.executeSExpr(arg));
+            if (m_left == null)
+                return -right;
+            double left = ToNumber(m_left.executeSExpr(arg));
+            switch (m_op)
+            {
+                case '+': return left + right;
+                case '-': return left - right;
+                case '*': return left * right;
+                default: return left / right;
+            }
+        }
+
+        public override object Clone()
+        {
+            return new PnPQryArithmetic(m_op, m_left == null ? null : (PnPQryNode)m_left.Clone(), (PnPQryNode)m_right.Clone());
+        }
+    }
+
     /// <summary>Makes the name and function nodes of a parse.</summary>
     public class PnPQryProduction
     {
@@ -240,10 +314,38 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
 
         private PnPQryNode ParseConcat()
         {
-            PnPQryNode node = ParseTerm();
+            PnPQryNode node = ParseSum();
             while (Accept("||"))
-                node = new PnPQryConcat(node, ParseTerm());
+                node = new PnPQryConcat(node, ParseSum());
             return node;
+        }
+
+        private PnPQryNode ParseSum()
+        {
+            PnPQryNode node = ParseProduct();
+            for (;;)
+            {
+                if (Accept("+"))
+                    node = new PnPQryArithmetic('+', node, ParseProduct());
+                else if (Accept("-"))
+                    node = new PnPQryArithmetic('-', node, ParseProduct());
+                else
+                    return node;
+            }
+        }
+
+        private PnPQryNode ParseProduct()
+        {
+            PnPQryNode node = ParseTerm();
+            for (;;)
+            {
+                if (Accept("*"))
+                    node = new PnPQryArithmetic('*', node, ParseTerm());
+                else if (Accept("/"))
+                    node = new PnPQryArithmetic('/', node, ParseTerm());
+                else
+                    return node;
+            }
         }
 
         private PnPQryNode ParseTerm()
@@ -259,12 +361,17 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
                 Expect(")");
                 return inner;
             }
+            if (c == '-')
+            {
+                m_pos++;
+                return new PnPQryArithmetic('-', null, ParseTerm());
+            }
             if (c == '\'')
                 return new PnPQryLiteral(ReadQuoted('\''));
-            if (char.IsDigit(c) || c == '.' || c == '-')
+            if (char.IsDigit(c) || c == '.')
                 return new PnPQryLiteral(ReadNumber());
 
-            string name = c == '"' ? ReadQuoted('"') : ReadWord();
+            string name = c == '"' ? ReadQuoted('"') : c == '[' ? ReadBracketed() : ReadWord();
             if (Accept("("))
             {
                 PnPQryFunction function = m_production.makeFunction();
@@ -307,11 +414,29 @@ namespace Autodesk.ZenlaTro.DataObjects.Expression
             }
         }
 
+        private string ReadBracketed()
+        {
+            int end = m_text.IndexOf(']', m_pos + 1);
+            if (end < 0)
+                throw new PnPExpressionException(EQryError.eSyntaxError);
+            string name = m_text.Substring(m_pos + 1, end - m_pos - 1);
+            m_pos = end + 1;
+            return name;
+        }
+
         private double ReadNumber()
         {
             int start = m_pos++;
             while (m_pos < m_text.Length && (char.IsDigit(m_text[m_pos]) || m_text[m_pos] == '.'))
                 m_pos++;
+            if (m_pos < m_text.Length && (m_text[m_pos] == 'e' || m_text[m_pos] == 'E'))
+            {
+                m_pos++;
+                if (m_pos < m_text.Length && (m_text[m_pos] == '+' || m_text[m_pos] == '-'))
+                    m_pos++;
+                while (m_pos < m_text.Length && char.IsDigit(m_text[m_pos]))
+                    m_pos++;
+            }
             double value;
             if (!double.TryParse(m_text.Substring(start, m_pos - start), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 throw new PnPExpressionException(EQryError.eSyntaxError);
