@@ -5,7 +5,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
 
     /// <summary>
     /// Interaction logic for SpecMigration_EditClassMapping.xaml: the class maps of a class mapping, each an external
-    /// class with the Plant 3D class it becomes and its property pairs (property, external property, sync).
+    /// class with the native class it becomes and its property pairs (property, external property, sync).
     /// </summary>
     public partial class SpecMigration_EditClassMapping : System.Windows.Controls.UserControl {
 

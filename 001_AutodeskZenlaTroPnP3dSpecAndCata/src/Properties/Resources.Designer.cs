@@ -353,7 +353,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Plant 3D Value.
+        ///   Looks up a localized string similar to Native Value.
         /// </summary>
         internal static string IDS_SMM_COLUMN_VALUE {
             get {
@@ -713,7 +713,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Plant 3D Path.
+        ///   Looks up a localized string similar to Native Path.
         /// </summary>
         internal static string IDS_SM_OEL_PLANT3DPATH {
             get {
@@ -920,7 +920,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AutoPLANT to Plant 3D Mapping.
+        ///   Looks up a localized string similar to AutoPLANT Mapping.
         /// </summary>
         internal static string IDS_SPEC_MAPPING_ATP_TITLE {
             get {
@@ -929,7 +929,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CSV to Plant 3D Mapping.
+        ///   Looks up a localized string similar to CSV Mapping.
         /// </summary>
         internal static string IDS_SPEC_MAPPING_CSV_TITLE {
             get {
@@ -938,7 +938,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CADWorx to Plant 3D Mapping.
+        ///   Looks up a localized string similar to CADWorx Mapping.
         /// </summary>
         internal static string IDS_SPEC_MAPPING_CW_TITLE {
             get {
