@@ -11,14 +11,11 @@ using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PartsRepository.Standards;
 
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 
-using Autodesk.ZenlaTro.PnP3dPartsRepository;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

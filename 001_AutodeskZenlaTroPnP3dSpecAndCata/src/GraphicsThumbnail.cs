@@ -38,6 +38,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 m_P3dParametricScript = value;
             }
         }
+        /// <summary>
+        /// The part family the thumbnail shows.
+        /// </summary>
+        public string PartFamilyId { get; set; }
+
         int m_PortCount;
         public int PortCount
         {

@@ -206,6 +206,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
+        /// Takes the user-added-property choice into the settings and writes them to their XML file.
+        /// </summary>
+        private void AcceptEditChange()
+        {
+            m_Settings.BeUpdateUserAddedProperty = updateUserAddedPropertyCB.IsChecked == true;
+            m_Settings.SaveToXml();
+        }
+
+        /// <summary>
         /// CancelBtn_Click
         /// </summary>
         private void CancelBtn_Click(object sender, RoutedEventArgs e)

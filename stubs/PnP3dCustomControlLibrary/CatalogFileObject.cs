@@ -1,13 +1,15 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the spec and catalog
-// files the editor has open (each a parts repository file), and the undo marks written while they are edited.
+// files the editor has open (each a parts repository file), and the undo marks written while they are edited (undo puts
+// the file's rows back as they were at a mark).
 using System.Collections.Generic;
+using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
     /// <summary>Named marks that start each undoable step, in the order written.</summary>
-    public class UndoRecorder
+    public class UndoRecorder : PnPUndoRecorder
     {
         private readonly List<string> m_marks = new List<string>();
 
@@ -16,9 +18,10 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             get { return m_marks.AsReadOnly(); }
         }
 
-        public void WriteStartMark(string name)
+        public override void WriteStartMark(string name)
         {
             m_marks.Add(name);
+            base.WriteStartMark(name);
         }
     }
 
@@ -33,6 +36,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             FileName = fileName;
             m_catalog = PipePartCatalog.OpenOrCreate(fileName);
+            m_undoRecorder.Database = m_catalog.Database;
         }
 
         public string FileName { get; private set; }
@@ -65,6 +69,14 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             FileName = fileName;
             m_spec = PipePartSpecification.OpenOrCreate(fileName);
+            m_undoRecorder.Database = m_spec.Database;
+        }
+
+        private readonly UndoRecorder m_undoRecorder = new UndoRecorder();
+
+        public UndoRecorder UndoRecorder
+        {
+            get { return m_undoRecorder; }
         }
 
         public string FileName { get; private set; }

@@ -254,6 +254,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
+        /// </summary>
+        internal static string IDS_PLANTPART_CONVERT_BLOCK_MSG {
+            get {
+                return ResourceManager.GetString("IDS_PLANTPART_CONVERT_BLOCK_MSG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part group: .
+        /// </summary>
+        internal static string IDS_PUP_PARTGROUP {
+            get {
+                return ResourceManager.GetString("IDS_PUP_PARTGROUP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
         /// </summary>
         internal static string IDS_REQUIRED_VALUE_MISSING {
@@ -277,6 +295,96 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_NEW_PART_REQUIRED {
             get {
                 return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adding standard bolt lengths....
+        /// </summary>
+        internal static string IDS_SBLAM_ADD_PROGRESS {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Bolt size {0}.
+        /// </summary>
+        internal static string IDS_SBLAM_ADD_PROGRESS_BOLTSIZE {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS_BOLTSIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;Enter the bolt standard name&gt;.
+        /// </summary>
+        internal static string IDS_SBLAM_STDNAMEMSG {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_STDNAMEMSG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This bolt standard already has lengths in this unit..
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_HEADER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Change the standard name.
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_OPT1 {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add the lengths to {0}.
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_OPT2 {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lengths the standard already has are left as they are..
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_OPT2_HLP {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2_HLP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Standard Bolt Lengths.
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lengths used for bolts of any standard without lengths of its own.
+        /// </summary>
+        internal static string IDS_SBLAM_UNITDEFAULT_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_UNITDEFAULT_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a drawing.
+        /// </summary>
+        internal static string IDS_SELECT_DWG_MSG {
+            get {
+                return ResourceManager.GetString("IDS_SELECT_DWG_MSG", resourceCulture);
             }
         }
         
@@ -992,6 +1100,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Imperial.
+        /// </summary>
+        internal static string IDS_UNIT_IMPERIAL {
+            get {
+                return ResourceManager.GetString("IDS_UNIT_IMPERIAL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric.
+        /// </summary>
+        internal static string IDS_UNIT_METRIC {
+            get {
+                return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to *Varies*.
         /// </summary>
         internal static string IDS_VARIES {
@@ -1615,6 +1741,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to No property of this class is updated.
+        /// </summary>
+        internal static string IDS_SPECUPDATE_NOPROP_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_SPECUPDATE_NOPROP_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec components.
+        /// </summary>
+        internal static string IDS_SPECUPDATE_SPECCOMPONENTS {
+            get {
+                return ResourceManager.GetString("IDS_SPECUPDATE_SPECCOMPONENTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  ({0}/{1}).
+        /// </summary>
+        internal static string IDS_SPECUPDATE_TREENODE_HEADERSUFFIX {
+            get {
+                return ResourceManager.GetString("IDS_SPECUPDATE_TREENODE_HEADERSUFFIX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
         /// </summary>
         internal static string IDS_SPEC_FILE_FILTER {
@@ -1802,5 +1955,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Add the wall thickness {0} to the mapping table?.
+        /// </summary>
+        internal static string IDS_WTAD_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_WTAD_MAINTEXT", resourceCulture);
+            }
+        }
     }
 }

@@ -127,6 +127,12 @@ namespace Autodesk.ZenlaTro.DataObjects
             return ToSQLLiteral(value.ToString());
         }
 
+        /// <summary>A number for a filter expression, in the invariant culture.</summary>
+        public static string ToSQLLiteral(double value)
+        {
+            return value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public static string ToSQLLiteral(string value)
         {
             if (value == null)

@@ -78,6 +78,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return 1.0;
         }
 
+        /// <summary>The size of the other unit system that the default map pairs with this one; the null size when none.</summary>
+        public NominalDiameter GetAlternativeND()
+        {
+            return GetAlternativeND(NominalDiameterMap.DefaultMap);
+        }
+
         /// <summary>The size of the other unit system that the map pairs with this one; the null size when none.</summary>
         public NominalDiameter GetAlternativeND(NominalDiameterMap map)
         {

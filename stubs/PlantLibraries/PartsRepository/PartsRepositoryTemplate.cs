@@ -15,6 +15,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return new PartsRepository(database) { AutoAccept = autoAccept };
         }
 
+        /// <summary>Opens the database file of a repository (such as a spec template).</summary>
+        public static PnPDatabase OpenDatabase(string fileName)
+        {
+            return PnPDatabase.Open(fileName);
+        }
+
         /// <summary>The string table of the display names.</summary>
         public AppStringTableReader StringTable { get; set; }
 

@@ -5,7 +5,7 @@ using Autodesk.ZenlaTro.DataObjects;
 namespace Autodesk.ZenlaTro.PartsRepository.Catalog
 {
     /// <summary>A catalog: a parts repository kept in a data-layer file.</summary>
-    public class PipePartCatalog : PartsRepository
+    public partial class PipePartCatalog : PartsRepository
     {
         /// <summary>The extension of catalog files.</summary>
         public const string DataFileExtension = "pcat";

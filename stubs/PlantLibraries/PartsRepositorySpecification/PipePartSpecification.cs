@@ -8,7 +8,7 @@ using Autodesk.ZenlaTro.DataObjects;
 namespace Autodesk.ZenlaTro.PartsRepository.Specification
 {
     /// <summary>A spec: a parts repository kept in a data-layer file, like a catalog.</summary>
-    public class PipePartSpecification : PartsRepository, IDisposable
+    public partial class PipePartSpecification : PartsRepository, IDisposable
     {
         /// <summary>The extension of spec files.</summary>
         public const string PackageFileExtension = "pspc";
