@@ -3,7 +3,7 @@ using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.Common;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.EditProperties;
+using static Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.EditProperties;
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
     public static class HelperEditProperties

@@ -7,7 +7,6 @@ using System.Data.Common;
 
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dCustomControlLibrary.PPControls;
 using Autodesk.Windows.Themes;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

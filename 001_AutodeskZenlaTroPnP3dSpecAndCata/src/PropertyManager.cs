@@ -2,7 +2,7 @@ using System;
 using Autodesk.ZenlaTro.PartsRepository;
 using System.Collections;
 using System.Collections.Specialized;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.EditProperties;
+using static Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.EditProperties;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

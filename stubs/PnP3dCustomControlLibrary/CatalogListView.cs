@@ -33,6 +33,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             return m_className;
         }
+
+        /// <summary>The row's value of a property; null when the row has none.</summary>
+        public object PropertyValue(string propertyName)
+        {
+            object value;
+            return Values != null && Values.TryGetValue(propertyName, out value) ? value : null;
+        }
+
+        /// <summary>The row's value of a property as text; empty when the row has none.</summary>
+        public string PropertyValueAsString(string propertyName)
+        {
+            object value = PropertyValue(propertyName);
+            return value == null || value is System.DBNull ? string.Empty : System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture);
+        }
     }
 
     /// <summary>The rows of a list and the properties shown for them.</summary>

@@ -40,6 +40,26 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
                 return false;
             }
         }
+
+        /// <summary>The text as a value of the type (numbers in the current, else the invariant culture); throws
+        /// FormatException when it reads as none.</summary>
+        public static object Convert(Type dataType, string value)
+        {
+            if (!ValidateInput(dataType, value))
+                throw new FormatException(value);
+            if (dataType == null || dataType == typeof(string) || dataType == typeof(object))
+                return value;
+            string text = (value ?? string.Empty).Trim();
+            double d;
+            if (IsNumber(dataType) && double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out d))
+                return System.Convert.ChangeType(d, dataType, CultureInfo.InvariantCulture);
+            return System.Convert.ChangeType(text, dataType, CultureInfo.InvariantCulture);
+        }
+
+        private static bool IsNumber(Type dataType)
+        {
+            return dataType == typeof(double) || dataType == typeof(float) || dataType == typeof(decimal);
+        }
     }
 
     public class P3dEndCondition

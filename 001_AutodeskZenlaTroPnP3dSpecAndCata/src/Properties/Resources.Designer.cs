@@ -56,6 +56,56 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Actuators {
+            get {
+                object obj = ResourceManager.GetObject("Actuators", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Error {
+            get {
+                object obj = ResourceManager.GetObject("Error", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Fasteners {
+            get {
+                object obj = ResourceManager.GetObject("Fasteners", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Fittings {
+            get {
+                object obj = ResourceManager.GetObject("Fittings", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Flanges {
+            get {
+                object obj = ResourceManager.GetObject("Flanges", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Actuator Height.
         /// </summary>
         internal static string IDS_ACTUATOR_HEIGHT {
@@ -73,6 +123,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to All.
+        /// </summary>
+        internal static string IDS_ALL {
+            get {
+                return ResourceManager.GetString("IDS_ALL", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Catalogs.
         /// </summary>
@@ -109,6 +168,150 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Duplicate property.
+        /// </summary>
+        internal static string IDS_EDITPARTS_DUPLICATEPROPERTY {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to A property of this name already exists. Enter another name..
+        /// </summary>
+        internal static string IDS_EDITPARTS_DUPLICATEPROPERTYTEXT {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTYTEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid field size.
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZE {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a field size as a whole number..
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZETEXT {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZETEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The field size must be larger than the longest value the ....
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZEVALUE {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The field size must be between 1 and 64..
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64 {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid input.
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDINPUT {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The default value does not match the property's data type..
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The default value is longer than the field size..
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a numeric value..
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid selection.
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDSELECTION {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTION", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select a data type for the property..
+        /// </summary>
+        internal static string IDS_EDITPARTS_INVALIDSELECTIONTEXT {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTIONTEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Missing fields.
+        /// </summary>
+        internal static string IDS_EDITPARTS_MISSINGFIELDS {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name and a display name for the property..
+        /// </summary>
+        internal static string IDS_EDITPARTS_MISSINGFIELDSTEXT {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDSTEXT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} (Multiple).
+        /// </summary>
+        internal static string IDS_EDITPARTS_MULTIPLE {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_MULTIPLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} ({1}).
+        /// </summary>
+        internal static string IDS_EDITPARTS_SIMPLEBRACKETS {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_SIMPLEBRACKETS", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to The file is read-only and cannot be saved..
         /// </summary>
@@ -253,6 +456,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog parts list....
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCE {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog filters....
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCECF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCECF", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
         /// </summary>
@@ -1136,6 +1357,46 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Instruments {
+            get {
+                object obj = ResourceManager.GetObject("Instruments", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Miscellaneous {
+            get {
+                object obj = ResourceManager.GetObject("Miscellaneous", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Olets {
+            get {
+                object obj = ResourceManager.GetObject("Olets", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Pipe {
+            get {
+                object obj = ResourceManager.GetObject("Pipe", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
         /// </summary>
         internal static System.Drawing.Bitmap Previous {
@@ -1801,6 +2062,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 }
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Valves {
+            get {
+                object obj = ResourceManager.GetObject("Valves", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+
         
     }
 }

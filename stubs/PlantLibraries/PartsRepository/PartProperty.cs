@@ -27,6 +27,22 @@ namespace Autodesk.ZenlaTro.PartsRepository
             DisplayName = name;
         }
 
+        /// <summary>A new property with its display name and column attributes.</summary>
+        public PartProperty(string name, Type type, int length, object defaultValue, string displayName, Dictionary<string, string> attributes)
+            : this(name, type, length, defaultValue)
+        {
+            DisplayName = displayName;
+            if (attributes != null)
+                foreach (KeyValuePair<string, string> attribute in attributes)
+                    m_attributes[attribute.Key] = attribute.Value;
+        }
+
+        /// <summary>The column attributes set on the property.</summary>
+        public IEnumerable<KeyValuePair<string, string>> Attributes
+        {
+            get { return m_attributes; }
+        }
+
         public int Length { get; set; }
 
         internal PartProperty(PnPTable table, PnPColumn column)

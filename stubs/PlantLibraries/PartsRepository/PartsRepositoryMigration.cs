@@ -27,6 +27,24 @@ namespace Autodesk.ZenlaTro.PartsRepository
             if (property.DefaultValue != null)
                 column.DefaultValue = property.DefaultValue;
             table.Columns.Add(column);
+            if (!string.IsNullOrEmpty(property.DisplayName) && property.DisplayName != property.Name)
+                table.SetColumnAttribute(property.Name, PnPDatabase.DisplayNameAttribute, property.DisplayName);
+            foreach (KeyValuePair<string, string> attribute in property.Attributes)
+                table.SetColumnAttribute(property.Name, attribute.Key, attribute.Value);
+        }
+
+        /// <summary>Removes a property (a column) from the part class that holds it.</summary>
+        public void RemovePartProperty(string className, string propertyName)
+        {
+            PnPTable table = GetPartTable(className);
+            if (table == null || !table.Columns.Contains(propertyName))
+                throw new PartRepositoryException(ErrorStatus.NotFound);
+            table.Columns.Remove(propertyName);
+        }
+
+        /// <summary>Properties are read from the class's columns on each call, so no description is kept to drop.</summary>
+        public void ClearPartPropertyCache(string className)
+        {
         }
 
         /// <summary>The part of the guid (its size record id); null when there is none.</summary>
