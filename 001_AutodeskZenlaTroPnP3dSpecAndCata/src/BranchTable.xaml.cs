@@ -11,7 +11,6 @@ using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
-using Autodesk.ZenlaTro.ProjectManager;
 
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

@@ -17,10 +17,8 @@ using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PartsRepository;
 using System.Linq;
 using System.Runtime.InteropServices;
-using PnP.Core.Interface;
 using Microsoft.Win32;
 using Autodesk.ZenlaTro.PnP3dContentMigration;
-using Autodesk.ZenlaTro.PnP3dPlantContentUpgrade;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
@@ -1003,7 +1001,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             Autodesk.ZenlaTro.PnP3dCustomControlLibrary.BranchSymbolRowData rowData = new Autodesk.ZenlaTro.PnP3dCustomControlLibrary.BranchSymbolRowData(branchRows);
 
             // raise the event UCMaintainUpdated to add this symbol
-            this.m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.AddBOMSymbols, rowData));
+            this.m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.BranchTableSaveSymbolRowEvent, rowData));
 
             this.m_parent.GetParent().UpdateComboBoxAndLegendDisplay();
 
@@ -1153,8 +1151,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             BranchTableCellEditedData args = new BranchTableCellEditedData(type, data);
             // Every cell edit goes through the manager event. The branch table display is updated
-            // by whatever handles BranchCellEdited, not here.
-            this.m_SnCManager.RaiseEvent(this, new Autodesk.ZenlaTro.PnP3dCustomControlLibrary.SpecAndCatalog_EventArgs(Autodesk.ZenlaTro.PnP3dCustomControlLibrary.SnCEventType.BranchCellEdited, args));
+            // by whatever handles CellEditedEvent, not here.
+            this.m_SnCManager.RaiseEvent(this, new Autodesk.ZenlaTro.PnP3dCustomControlLibrary.SpecAndCatalog_EventArgs(Autodesk.ZenlaTro.PnP3dCustomControlLibrary.SnCEventType.CellEditedEvent, args));
         }
 
         public void ExcuteSetBranchCommmand(string text)

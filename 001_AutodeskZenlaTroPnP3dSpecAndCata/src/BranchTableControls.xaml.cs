@@ -11,28 +11,17 @@ using System.Windows.Media;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
-using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.Runtime;
 using Autodesk.ZenlaTro.Common;
-using Autodesk.ZenlaTro.ProjectManager;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnPCommonUIWindowsCs;
 
 
 using Color = System.Windows.Media.Color;
 using Button = System.Windows.Controls.Button;
 using Path = System.IO.Path;
 using Autodesk.ZenlaTro.PnP3dContentMigration;
-using Autodesk.ZenlaTro.PartsRepository.Segment3d;
-using Autodesk.ZenlaTro.ConfigureShortCutKeys;
-using Autodesk.ZenlaTro.PartSpec.Components;
 using System.Drawing;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditor;
-using Autodesk.ZenlaTro.PnPGraphParser;
-using Autodesk.ZenlaTro.PnpPref3dSpecAndCatalogPreference;
-using Autodesk.ZenlaTro.UnitManager;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

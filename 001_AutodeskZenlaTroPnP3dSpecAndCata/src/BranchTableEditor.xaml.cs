@@ -99,14 +99,19 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
         case SnCEventType.CellEditedEvent:
           BranchTableCellEditedData btData = data as BranchTableCellEditedData;
           switch (btData.Type) {
+            case BranchTableCellEditedType.EditCell:
+            case BranchTableCellEditedType.MultiBranches:
             case BranchTableCellEditedType.SelectCell:
               this.SetSelectedControlText(btData.Data as string);
               break;
 
+            case BranchTableCellEditedType.eResolveUnavailable:
             case BranchTableCellEditedType.Unavailable:
               this.ResoveUnavailableCellText(btData.Data as ResolveUnavailableData);
               break;
 
+            case BranchTableCellEditedType.CheckSymbol:
+            case BranchTableCellEditedType.UpdateMultiCells:
             case BranchTableCellEditedType.RemovedSymbol:
               ArrayList list = btData.Data as ArrayList;
               this.UpdateRemovedSymbolCells(list);
@@ -623,7 +628,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
       Autodesk.ZenlaTro.PartsRepository.Specification.BranchTableItem branchTableItem = new Autodesk.ZenlaTro.PartsRepository.Specification.BranchTableItem(header, branch);      
       // Each parsed way becomes a separate branch entry. Assigning the item replaces whatever the
       // table held for this header and branch pair.
-      string[] ways = MultiBranchDlgHelper.TryParseMultiBranches(text);
+      var ways = MultiBranchDlgHelper.TryParseMultiBranches(text);
       foreach (string way in ways)
       {
         branchTableItem.Branches.Add(way);

@@ -751,7 +751,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             #endregion
             PnP3d.BranchSymbolRowData BranchSymbolRowsData = new PnP3d.BranchSymbolRowData(this.m_BranchSymbolRows);
-            m_SnCManager.RaiseEvent(this, new PnP3d.SpecAndCatalog_EventArgs(PnP3d.SnCEventType.UpdateBranchTableSetup, BranchSymbolRowsData));
+            m_SnCManager.RaiseEvent(this, new PnP3d.SpecAndCatalog_EventArgs(PnP3d.SnCEventType.BranchTableUpdateSymbolRowEvent, BranchSymbolRowsData));
             BranchTableSetupHelper.ReleaseBranchTableSetupCacheWhenSavingSymbol();
         }
 

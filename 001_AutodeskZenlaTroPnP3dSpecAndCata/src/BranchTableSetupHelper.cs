@@ -6,12 +6,12 @@ using System.Data;
 using System.Windows.Forms;
 
 using DataObjects = Autodesk.ZenlaTro.DataObjects;
-using ProjectObjects = Autodesk.ZenlaTro.ProjectManager.Objects;
 using PartsRepository = Autodesk.ZenlaTro.PartsRepository;
 using PartsSpecification = Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PartsRepository;
+using Autodesk.ZenlaTro.DataObjects;
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
     public static class BranchTableSetupHelper

@@ -1,10 +1,4 @@
-using Autodesk.Internal.InfrastructureServices;
-using Autodesk.ZenlaTro.PnP3dCommon;
-using Autodesk.ZenlaTro.PnP3dPartEditorViewModels;
-using Autodesk.ZenlaTro.PnP3dPartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnPCommon.Logger;
-using PnP.CadApplicationAdapter.Monitor;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
@@ -98,7 +92,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     bool bFit = false;
                     bool bFoundFitSize = true;
 
-                    IEnumerable<string> branchArray = MultiBranchDlgHelper.TryParseMultiBranches(tag.Text);
+                    var branchArray = MultiBranchDlgHelper.TryParseMultiBranches(tag.Text);
                     foreach (string branchNominalSize in branchArray)
                     {
                         // Reset for each size, because a size that fails the lookup must not keep

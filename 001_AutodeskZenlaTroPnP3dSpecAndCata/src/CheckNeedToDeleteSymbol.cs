@@ -104,7 +104,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     // Reports the deleted symbols before any cell is changed, and even when no
                     // cell holds them.
-                    m_BranchTableEditor.RaiseBranchTableEvent(new SpecAndCatalog_EventArgs(SnCEventType.checkBranchTableSymbol, BSRD));
+                    m_BranchTableEditor.RaiseBranchTableEvent(new SpecAndCatalog_EventArgs(SnCEventType.BranchTableRemoveSymbolRowEvent, BSRD));
                 }
                 );
 

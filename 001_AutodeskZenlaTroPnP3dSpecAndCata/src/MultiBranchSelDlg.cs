@@ -509,7 +509,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     {
       WinFormsDataTable theGrid = this.FindName("gridView") as System.Windows.Forms.DataGridView;
       PartsRepository.Specification.PipePartSpecification spec = m_CurSpecFile.PipePartSpecification;
-      PartsRepository.Database repository = spec.Database;
+      var repository = spec.Database;
 
       StringCollection ownSymbols = MultiBranchDlgHelper.TryParseMultiBranches(this.SelectedBranchSymbols);
 
@@ -615,7 +615,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         this.SelectedBranchSymbols);
 
       this.Close();
-      this.m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.FinishEditMultiBranchesSelection, editData));
+      this.m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.CellEditedEvent, editData));
     }
 
     private void HelpButton_Click(object sender, RoutedEventArgs e)
@@ -644,7 +644,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
       Autodesk.ZenlaTro.PnP3dCustomControlLibrary.BranchTableCellEditedData editData = new Autodesk.ZenlaTro.PnP3dCustomControlLibrary.BranchTableCellEditedData(
         Autodesk.ZenlaTro.PnP3dCustomControlLibrary.BranchTableCellEditedType.MultiBranches,
         this.SelectedBranchSymbols);
-      this.m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.FinishEditMultiBranchesSelection, editData));
+      this.m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.CellEditedEvent, editData));
     }
   }
 

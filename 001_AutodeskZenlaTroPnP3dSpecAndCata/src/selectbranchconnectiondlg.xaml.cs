@@ -1,6 +1,5 @@
 using System.Collections.Specialized;
 using System.Windows;
-using ACW = Autodesk.AutoCAD.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;

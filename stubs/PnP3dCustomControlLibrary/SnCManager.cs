@@ -17,7 +17,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         SnC_File,
         SnC_LogonForOnlineHelp,
         SnC_LogonForSampleFiles,
-        SnC_LogonForPlantExchange
+        SnC_LogonForPlantExchange,
+        // the branch table editor's events
+        CellEditedEvent,
+        BranchTableSaveSpecFileEvent,
+        BranchTableUpdateSymbolRowEvent,
+        BranchTableSaveSymbolRowEvent,
+        BranchTableRemoveSymbolRowEvent,
+        BranchTableTitleNameChangedEvent,
+        BranchTableOpenSpecFileEvent,
+        BranchTableNewSpecFileEvent,
+        BranchTableSetCurrentSpecFileEvent
     }
 
     /// <summary>The data an event carries.</summary>
@@ -61,25 +71,28 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public RootEventArgsData Data { get; private set; }
     }
 
-    public delegate void SnCEventHandler(object sender, SpecAndCatalog_EventArgs e);
+    public delegate void SpecAndCatalog_EventHandler(object sender, SpecAndCatalog_EventArgs e);
 
     public class SnCManager
     {
-        private event SnCEventHandler m_handlers;
+        private event SpecAndCatalog_EventHandler m_handlers;
 
-        public void AddHandler(SnCEventHandler handler)
+        public void AddHandler(SpecAndCatalog_EventHandler handler)
         {
             m_handlers += handler;
         }
 
-        public void RemoveHandler(SnCEventHandler handler)
+        public void RemoveHandler(SpecAndCatalog_EventHandler handler)
         {
             m_handlers -= handler;
         }
 
+        /// <summary>The window that owns the dialogs the manager's views open.</summary>
+        public System.Windows.Window MainWindow { get; set; }
+
         public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)
         {
-            SnCEventHandler handlers = m_handlers;
+            SpecAndCatalog_EventHandler handlers = m_handlers;
             if (handlers != null)
                 handlers(sender, e);
         }

@@ -25,5 +25,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public string MaxSize { get; set; }
         public string LongDesc { get; set; }
         public string SpecialRowData { get; set; }
+        /// <summary>The part family of the row's parts.</summary>
+        public string PartFamilyId { get; set; }
     }
 }

@@ -133,6 +133,105 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Copy.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_COPY {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_COPY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cut.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_CUT {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_CUT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Description.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_LEGEND_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_LEGEND_LEGEND {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_LEGEND", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Symbol.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_LEGEND_SYMBOL {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_SYMBOL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add Part.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_ADD_PART {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_ADD_PART", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend Name.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_LEGEND_NAME {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_LEGEND_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend Symbol.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_LEGEND_SYMBOL {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_LEGEND_SYMBOL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part Type.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Part.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_SPEC_PART {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_SPEC_PART", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Catalogs.
         /// </summary>
         internal static string IDS_CATALOGS {
@@ -322,6 +421,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Branch Table - {0}.
+        /// </summary>
+        internal static string IDS_FRMT_BRANCH_TABLE {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_BRANCH_TABLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notes: .
+        /// </summary>
+        internal static string IDS_LEGEND_NOTES {
+            get {
+                return ResourceManager.GetString("IDS_LEGEND_NOTES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Catalogs:.
         /// </summary>
         internal static string IDS_MIGRATE_CATALOGS {
@@ -453,6 +570,51 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_MIGRATION_TIP {
             get {
                 return ResourceManager.GetString("IDS_MIGRATION_TIP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Symbol.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_BRANCH_SYMBOL {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_BRANCH_SYMBOL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend Name.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part Use Priority.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Multiple Branches....
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_SELECTION {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_SELECTION", resourceCulture);
             }
         }
         
@@ -1308,6 +1470,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_TIMEBOMB_TITLE {
             get {
                 return ResourceManager.GetString("IDS_TIMEBOMB_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table Editor.
+        /// </summary>
+        internal static string IDS_TITLE_BRANCH_TABLE_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_BRANCH_TABLE_EDITOR", resourceCulture);
             }
         }
         

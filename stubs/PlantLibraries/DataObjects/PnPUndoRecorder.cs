@@ -22,6 +22,12 @@ namespace Autodesk.ZenlaTro.DataObjects
 
         public virtual void WriteStartMark(string name)
         {
+            m_marks.Add(Capture(name));
+            m_redo.Clear();
+        }
+
+        private Mark Capture(string name)
+        {
             Mark mark = new Mark { Name = name };
             if (Database != null)
             {
@@ -40,7 +46,7 @@ namespace Autodesk.ZenlaTro.DataObjects
                     mark.Rows[table.TableName] = rows;
                 }
             }
-            m_marks.Add(mark);
+            return mark;
         }
 
         /// <summary>Keeps what was done since the last mark of the name: the mark (and those after it) go.</summary>
@@ -59,6 +65,11 @@ namespace Autodesk.ZenlaTro.DataObjects
                 return;
             Mark mark = m_marks[index];
             m_marks.RemoveRange(index, m_marks.Count - index);
+            Restore(mark);
+        }
+
+        private void Restore(Mark mark)
+        {
             if (Database == null)
                 return;
             foreach (DataTable table in Database.BaseTables)
@@ -80,6 +91,44 @@ namespace Autodesk.ZenlaTro.DataObjects
                 }
             }
             Database.AcceptChanges();
+        }
+
+        private readonly List<Mark> m_redo = new List<Mark>();
+
+        /// <summary>True when no mark is left to undo to.</summary>
+        public bool IsUndoStackEmpty
+        {
+            get { return m_marks.Count == 0; }
+        }
+
+        /// <summary>True when no undone step is left to redo.</summary>
+        public bool IsRedoStackEmpty
+        {
+            get { return m_redo.Count == 0; }
+        }
+
+        /// <summary>Undoes the last steps: the rows go back to the mark that many steps back; the state left is kept for redo.</summary>
+        public void Undo(int steps)
+        {
+            if (steps <= 0 || m_marks.Count == 0)
+                return;
+            int index = System.Math.Max(0, m_marks.Count - steps);
+            Mark mark = m_marks[index];
+            Mark current = Capture(mark.Name);
+            m_marks.RemoveRange(index, m_marks.Count - index);
+            Restore(mark);
+            m_redo.Add(current);
+        }
+
+        /// <summary>Puts back the rows the last undo replaced, with its mark to undo again.</summary>
+        public void Redo()
+        {
+            if (m_redo.Count == 0)
+                return;
+            Mark redo = m_redo[m_redo.Count - 1];
+            m_redo.RemoveAt(m_redo.Count - 1);
+            m_marks.Add(Capture(redo.Name));
+            Restore(redo);
         }
 
         /// <summary>Turns redo recording on or off; returns whether it was on.</summary>

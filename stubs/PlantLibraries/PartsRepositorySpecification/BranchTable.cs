@@ -1,6 +1,8 @@
 // Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): a spec's branch table,
-// the branch tokens allowed for each main and branch size and the branch symbols, written to the spec's tables
-// BranchTableItems and BranchSymbols when accepted.
+// the branch symbols allowed for each main and branch size and the branch symbols with the parts they refer to, read
+// from the spec's tables BranchTableItems and BranchSymbols and written back to them when accepted.
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
@@ -19,22 +21,47 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
         public NominalDiameter MainSize { get; private set; }
         public NominalDiameter BranchSize { get; private set; }
-        /// <summary>The branch tokens for these sizes.</summary>
+        /// <summary>The branch symbols for these sizes.</summary>
         public StringCollection Branches { get; private set; }
     }
 
-    public class BranchTableItemCollection
+    /// <summary>The items of a branch table, one for each main and branch size.</summary>
+    public class BranchTable : IEnumerable<BranchTableItem>
     {
         private readonly List<BranchTableItem> m_items = new List<BranchTableItem>();
 
+        private int IndexOf(NominalDiameter mainSize, NominalDiameter branchSize)
+        {
+            return m_items.FindIndex(i => SameSize(i.MainSize, mainSize) && SameSize(i.BranchSize, branchSize));
+        }
+
+        // A size without unit (as a migrated row names it) matches the size of that value in any unit.
+        private static bool SameSize(NominalDiameter a, NominalDiameter b)
+        {
+            return Math.Abs(a.Value - b.Value) < 1e-6 && (a.IsNull || b.IsNull || string.Compare(a.Units, b.Units, true) == 0);
+        }
+
+        /// <summary>The item of the sizes (null when none); setting it replaces that item, or adds it.</summary>
         public BranchTableItem this[NominalDiameter mainSize, NominalDiameter branchSize]
         {
-            get { return m_items.Find(i => i.MainSize.Value == mainSize.Value && i.BranchSize.Value == branchSize.Value); }
+            get
+            {
+                int index = IndexOf(mainSize, branchSize);
+                return index < 0 ? null : m_items[index];
+            }
+            set
+            {
+                int index = IndexOf(mainSize, branchSize);
+                if (index < 0)
+                    m_items.Add(value);
+                else
+                    m_items[index] = value;
+            }
         }
 
         public bool Contains(NominalDiameter mainSize, NominalDiameter branchSize)
         {
-            return this[mainSize, branchSize] != null;
+            return IndexOf(mainSize, branchSize) >= 0;
         }
 
         public bool Contains(BranchTableItem item)
@@ -47,49 +74,159 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             m_items.Add(item);
         }
 
-        internal List<BranchTableItem> Items
+        public int Count
         {
-            get { return m_items; }
+            get { return m_items.Count; }
+        }
+
+        public IEnumerator<BranchTableItem> GetEnumerator()
+        {
+            return m_items.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 
     public class BranchPartReference
     {
-        public BranchPartReference(string reference)
+        public BranchPartReference(SpecPartReference partReference)
         {
-            Reference = reference;
+            PartReference = partReference;
+            Notes = string.Empty;
         }
 
-        public string Reference { get; private set; }
+        /// <summary>A reference to any part of the part type.</summary>
+        public BranchPartReference(string partType)
+            : this(new SpecPartReference(partType, string.Empty, string.Empty))
+        {
+        }
+
+        public SpecPartReference PartReference { get; private set; }
+        public string Notes { get; set; }
     }
 
     public class BranchSymbol
     {
-        public BranchSymbol(string token, string description, BranchPartReference partReference)
+        public BranchSymbol(string name, string description, BranchPartReference partReference)
         {
-            Token = token;
+            Name = name;
             Description = description;
-            PartReference = partReference;
+            BranchPartReferences = new List<BranchPartReference>();
+            if (partReference != null)
+                BranchPartReferences.Add(partReference);
         }
 
-        public string Token { get; private set; }
+        public string Name { get; private set; }
         public string Description { get; private set; }
-        public BranchPartReference PartReference { get; private set; }
+        /// <summary>The parts of the symbol: the branch part, then the part added to it (a reducer), if any.</summary>
+        public List<BranchPartReference> BranchPartReferences { get; private set; }
     }
 
-    public class BranchTable
+    /// <summary>The branch symbols of a spec, in order, found by name.</summary>
+    public class BranchSymbols : IEnumerable<BranchSymbol>
     {
-        private readonly PnPDatabase m_database;
+        private readonly List<BranchSymbol> m_symbols = new List<BranchSymbol>();
 
-        internal BranchTable(PnPDatabase database)
+        public BranchSymbol this[string name]
         {
-            m_database = database;
-            Branches = new BranchTableItemCollection();
-            BranchSymbols = new List<BranchSymbol>();
+            get { return m_symbols.Find(s => s.Name == name); }
         }
 
-        public BranchTableItemCollection Branches { get; private set; }
-        public List<BranchSymbol> BranchSymbols { get; private set; }
+        public int Count
+        {
+            get { return m_symbols.Count; }
+        }
+
+        public bool Contains(string name)
+        {
+            return this[name] != null;
+        }
+
+        public void Add(BranchSymbol symbol)
+        {
+            m_symbols.Add(symbol);
+        }
+
+        public void Remove(string name)
+        {
+            m_symbols.RemoveAll(s => s.Name == name);
+        }
+
+        public void Clear()
+        {
+            m_symbols.Clear();
+        }
+
+        public IEnumerator<BranchSymbol> GetEnumerator()
+        {
+            return m_symbols.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    /// <summary>A spec's branch table: its items and its symbols.</summary>
+    public class BranchTableData
+    {
+        private const string ItemsTable = "BranchTableItems";
+        private const string SymbolsTable = "BranchSymbols";
+        private readonly PnPDatabase m_database;
+
+        internal BranchTableData(PnPDatabase database)
+        {
+            m_database = database;
+            Branches = new BranchTable();
+            BranchSymbols = new BranchSymbols();
+            Load();
+        }
+
+        public BranchTable Branches { get; private set; }
+        public BranchSymbols BranchSymbols { get; private set; }
+
+        private static NominalDiameter ReadSize(object value)
+        {
+            return NominalDiameter.FromDisplayString(NominalDiameterMap.DefaultMap, value as string);
+        }
+
+        private static string WriteSize(NominalDiameter size)
+        {
+            return size.IsNull ? size.Value.ToString(CultureInfo.InvariantCulture) : size.ToDisplayString();
+        }
+
+        private void Load()
+        {
+            if (m_database.Tables.Contains(ItemsTable))
+            {
+                foreach (PnPRow row in m_database.Tables[ItemsTable].Select())
+                {
+                    BranchTableItem item = new BranchTableItem(ReadSize(row["MainSize"]), ReadSize(row["BranchSize"]));
+                    foreach (string token in (row["Branches"] as string ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        item.Branches.Add(token);
+                    Branches.Add(item);
+                }
+            }
+            if (m_database.Tables.Contains(SymbolsTable))
+            {
+                foreach (PnPRow row in m_database.Tables[SymbolsTable].Select())
+                {
+                    string name = row["Name"] as string ?? string.Empty;
+                    BranchPartReference reference = new BranchPartReference(new SpecPartReference(row["PartType"] as string,
+                        row["PartFamilyName"] as string ?? string.Empty, row["PartFamilyId"] as string ?? string.Empty));
+                    reference.Notes = row["Notes"] as string ?? string.Empty;
+                    BranchSymbol symbol = BranchSymbols[name];
+                    if (symbol != null && Convert.ToInt32(row["ReferenceIndex"], CultureInfo.InvariantCulture) > 0)
+                        symbol.BranchPartReferences.Add(reference);
+                    else
+                        BranchSymbols.Add(new BranchSymbol(name, row["Description"] as string ?? string.Empty, reference));
+                }
+            }
+        }
 
         private PnPTable Table(string name, params string[] columns)
         {
@@ -105,31 +242,80 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <summary>Rewrites the two tables from the items and symbols and accepts them.</summary>
         public void AcceptChanges()
         {
-            PnPTable items = Table("BranchTableItems", "MainSize", "BranchSize", "Branches");
+            PnPTable items = Table(ItemsTable, "MainSize", "BranchSize", "Branches");
             foreach (PnPRow row in items.Select())
                 row.Delete();
-            foreach (BranchTableItem item in Branches.Items)
+            foreach (BranchTableItem item in Branches)
             {
                 PnPRow row = items.NewRow();
-                row["MainSize"] = item.MainSize.Value.ToString(CultureInfo.InvariantCulture);
-                row["BranchSize"] = item.BranchSize.Value.ToString(CultureInfo.InvariantCulture);
+                row["MainSize"] = WriteSize(item.MainSize);
+                row["BranchSize"] = WriteSize(item.BranchSize);
                 string[] tokens = new string[item.Branches.Count];
                 item.Branches.CopyTo(tokens, 0);
                 row["Branches"] = string.Join(",", tokens);
                 items.Rows.Add(row);
             }
-            PnPTable symbols = Table("BranchSymbols", "Token", "Description", "PartReference");
+            PnPTable symbols = Table(SymbolsTable, "Name", "Description", "ReferenceIndex", "PartType", "PartFamilyName", "PartFamilyId", "Notes");
             foreach (PnPRow row in symbols.Select())
                 row.Delete();
             foreach (BranchSymbol symbol in BranchSymbols)
             {
-                PnPRow row = symbols.NewRow();
-                row["Token"] = symbol.Token;
-                row["Description"] = symbol.Description;
-                row["PartReference"] = symbol.PartReference.Reference;
-                symbols.Rows.Add(row);
+                for (int i = 0; i < symbol.BranchPartReferences.Count; i++)
+                {
+                    BranchPartReference reference = symbol.BranchPartReferences[i];
+                    PnPRow row = symbols.NewRow();
+                    row["Name"] = symbol.Name;
+                    row["Description"] = symbol.Description;
+                    row["ReferenceIndex"] = i.ToString(CultureInfo.InvariantCulture);
+                    row["PartType"] = reference.PartReference.PartType;
+                    row["PartFamilyName"] = reference.PartReference.PartFamilyName;
+                    row["PartFamilyId"] = reference.PartReference.PartFamilyId;
+                    row["Notes"] = reference.Notes;
+                    symbols.Rows.Add(row);
+                }
             }
             m_database.AcceptChanges();
         }
+    }
+
+    /// <summary>How the branch table editor shows a cell's symbols.</summary>
+    public enum DisplayBranchCellsStyle
+    {
+        /// <summary>Every symbol, one a line.</summary>
+        AllParts = 0,
+        /// <summary>The first symbol only.</summary>
+        FirstPart = 1,
+        /// <summary>Every symbol on one line, separated by ", ".</summary>
+        SingleLine = 2,
+        /// <summary>Every symbol, separated by commas.</summary>
+        Comma = 3
+    }
+
+    /// <summary>Where the legend notes are shown, in the order of the setup dialog's list.</summary>
+    public enum DisplayLegendNotesType
+    {
+        BelowTable = 0,
+        RightOfTable = 1
+    }
+
+    /// <summary>The settings of a spec's branch table editor: axis titles, legend notes, cell display.</summary>
+    public class BranchTableEditorSettings
+    {
+        public BranchTableEditorSettings()
+        {
+            HorizontalAxisTitle = "Header";
+            VerticalAxisTitle = "Branch";
+            LegendNotes = string.Empty;
+            DisplayLegendNotesType = DisplayLegendNotesType.BelowTable;
+            DisplayBranchCellsStyle = DisplayBranchCellsStyle.AllParts;
+            IsDisplayCellShaded = true;
+        }
+
+        public string HorizontalAxisTitle { get; set; }
+        public string VerticalAxisTitle { get; set; }
+        public string LegendNotes { get; set; }
+        public DisplayLegendNotesType DisplayLegendNotesType { get; set; }
+        public DisplayBranchCellsStyle DisplayBranchCellsStyle { get; set; }
+        public bool IsDisplayCellShaded { get; set; }
     }
 }

@@ -64,7 +64,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <summary>The extension of a spec (package) file, and of its parts data file.</summary>
         public const string DataFileExtension = "pspx";
 
-        private BranchTable m_branchTable;
+        private BranchTableData m_branchTable;
 
         /// <summary>A new spec of the name in the file, its tables copied from the schema file when there is one; it is written when its changes are accepted.</summary>
         public static PipePartSpecification CreateSpecificationPackage(string name, string fileName, string schemaFile)
@@ -76,9 +76,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         }
 
         /// <summary>The spec's branch table, kept in its tables BranchTableItems and BranchSymbols.</summary>
-        public BranchTable BranchTable
+        public BranchTableData BranchTable
         {
-            get { return m_branchTable ?? (m_branchTable = new BranchTable(Database)); }
+            get { return m_branchTable ?? (m_branchTable = new BranchTableData(Database)); }
         }
 
         /// <summary>The long description of a valve with an actuator: the body's description, then the actuator type and its size.</summary>
@@ -94,7 +94,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     }
 
     /// <summary>The settings of a spec sheet: the long-description style files of part families and part sizes.</summary>
-    public class SpecSheetSettings
+    public partial class SpecSheetSettings
     {
         private const string FamilyStyleAttribute = "LONGDESCPARTFAMILYSTYLE";
         private const string SizeStyleAttribute = "LONGDESCPARTSIZESTYLE";
