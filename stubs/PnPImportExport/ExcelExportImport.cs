@@ -191,6 +191,19 @@ namespace Autodesk.ZenlaTro.Common
         private static void WriteSheet(IXLWorksheet ws, PnPExportSource source, Dictionary<string, ISheetDescription> sheetDescriptions)
         {
             List<string> names = source.GetPropertyNames() ?? new List<string>();
+            if (names.Count == 0 && source.GetRows() != null)
+            {
+                // A source without properties (a drawn table) gives its rows as they are, cell by position, from row 1.
+                int width = 0;
+                foreach (List<string> row in source.GetRows())
+                    width = Math.Max(width, row.Count);
+                for (int row = 1; source.Next(); row++)
+                {
+                    for (int c = 0; c < width; c++)
+                        ws.Cell(row, c + 1).SetValue(source[c]);
+                }
+                return;
+            }
             G2ExportSource g2 = source as G2ExportSource;
             for (int c = 0; c < names.Count; c++)
             {
