@@ -87,7 +87,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                 // The reader is created once and reused. Any failure in lookup or setup leaves the
                 // name as given.
-                m_appStringTableReader.FindLocalizedString(AppStringTableReader.StringTableType.StringTableType_rowHeaders, name, out displayName);
+                m_appStringTableReader.FindLocalizedString(AppStringTableReader.StringTableType.StringTableType_rowHeaders, name, ref displayName);
             }
             catch (Exception)
             {

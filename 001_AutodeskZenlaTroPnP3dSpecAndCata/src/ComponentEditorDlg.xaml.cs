@@ -2,16 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Text;
 using System.Windows.Input;
 using acadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PartsRepository;
-using Autodesk.ZenlaTro.ContentDbObjects;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.DataLinks;
-using Autodesk.ZenlaTro.ObjectManager;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 
 
@@ -60,14 +57,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// Reacts only to OpenPage events whose data is an ObjectData; "CreateEdit" closes the
+        /// Reacts only to eShowCreateEdit events whose data is an ObjectData; "CreateEdit" closes the
         /// dialog and hands the object on to the catalog manager as a CreateFirst event,
         /// "CancelEdit" just closes.
         /// </summary>
         public void Component_Handler(object sender, SpecAndCatalog_EventArgs e)
         {
             RootEventArgsData data = e.Data;
-            if (e.EventType == SnCEventType.OpenPage)
+            if (e.EventType == SnCEventType.eShowCreateEdit)
             {
                 ObjectData objData = data as ObjectData;
                 if (objData != null)

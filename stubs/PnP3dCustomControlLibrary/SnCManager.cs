@@ -8,6 +8,9 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     {
         SEVENT_UpdateNCIsDataToMdb,
         moduleSelectionChanged,
+        // raised by the component editor and its dialog
+        eShowCreateEdit,
+        CreateFirst,
         RefreshSpec,
         SnC_OpenSpec,
         SnC_CreateSpec,
@@ -42,7 +45,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             Name = name;
             Type = type;
+            US = name;
+            O = type;
         }
+
+        /// <summary>An event's object under a name: the name is US, the object O.</summary>
+        public ObjectData(string us, object o)
+        {
+            Name = us;
+            US = us;
+            O = o;
+        }
+
+        public string US { get; private set; }
+        public object O { get; private set; }
 
         public string Name { get; private set; }
         public string Type { get; private set; }
@@ -83,5 +99,16 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             if (handlers != null)
                 handlers(sender, e);
         }
+    }
+
+    /// <summary>A manager made by a window for its own panels.</summary>
+    public class SpecAndCatalogManager : SnCManager
+    {
+        public SpecAndCatalogManager(object owner)
+        {
+            Owner = owner;
+        }
+
+        public object Owner { get; private set; }
     }
 }

@@ -142,6 +142,42 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to needs a correct value..
+        /// </summary>
+        internal static string IDS_CE_CORRECT_VALUE {
+            get {
+                return ResourceManager.GetString("IDS_CE_CORRECT_VALUE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Reminder.
+        /// </summary>
+        internal static string IDS_CE_REMINDER {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select a graphic for the component..
+        /// </summary>
+        internal static string IDS_CE_REMINDER_GRAPHIC {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER_GRAPHIC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select at least one size for the component..
+        /// </summary>
+        internal static string IDS_CE_REMINDER_SIZE {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER_SIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Convert AutoPLANT Spec and Catalog Files.
         /// </summary>
         internal static string IDS_CONVERSION_DLG_ATP_TITLE {
@@ -168,6 +204,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Create New Component.
+        /// </summary>
+        internal static string IDS_CREATE_NEW_COMP_DLG_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CREATE_NEW_COMP_DLG_TITLE", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Duplicate property.
         /// </summary>
@@ -309,6 +354,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_EDITPARTS_SIMPLEBRACKETS {
             get {
                 return ResourceManager.GetString("IDS_EDITPARTS_SIMPLEBRACKETS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The file is read-only..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog file {0} is read-only: a component cannot be created in it..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY_CANNOT_CREATE {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_CREATE", resourceCulture);
             }
         }
 
@@ -1311,6 +1374,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Create Component.
+        /// </summary>
+        internal static string IDS_TITLE_COMPONENT_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Undefined.
         /// </summary>

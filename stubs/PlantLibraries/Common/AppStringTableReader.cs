@@ -42,7 +42,8 @@ namespace Autodesk.ZenlaTro.Common
             eDocProjectAutoGenDisplayName,
             eDocProjectAutoGenDescription,
             eDocDrawingAutoGenDisplayName,
-            eDocDrawingAutoGenDescription
+            eDocDrawingAutoGenDescription,
+            StringTableType_rowHeaders
         }
 
         private const string RootElement = "StringTables";

@@ -11,6 +11,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
     public enum Units
     {
         Unknown = 0,
+        None = Unknown,
         English = 1,
         Imperial = English,
         Metric = 2,

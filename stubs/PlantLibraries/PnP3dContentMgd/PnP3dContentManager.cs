@@ -24,6 +24,9 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
 
         public string ScriptName { get; set; }
 
+        /// <summary>The number of connection ports the script draws.</summary>
+        public int ConnPortNum { get; set; }
+
         public List<PnP3dACPParam> Params
         {
             get { return m_params; }
