@@ -1,6 +1,3 @@
-using Autodesk.ZenlaTro.ClientHelperCode;
-using Autodesk.ZenlaTro.ProjectManager;
-using Autodesk.ZenlaTro.ConfigurationData;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,30 +10,19 @@ using System.Windows.Media;
 using System.Collections;
 
 using Autodesk.ZenlaTro.DataObjects;
-using Autodesk.ZenlaTro.ObjectManager;
-using AcBr = Autodesk.AutoCAD.BoundaryRepresentation;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 
 using acadApp = Autodesk.AutoCAD.ApplicationServices.Application;
-using Autodesk.ZenlaTro.PnP3dPerspective;
-using Autodesk.ZenlaTro.PnP3dPerspective3d;
-using Autodesk.ZenlaTro.ObjectManager.Database;
 using System.Diagnostics.CodeAnalysis;
-using CE3DG = Autodesk.ZenlaTro.Engineering3DGraphics;
 using Autodesk.ZenlaTro.PartsRepository;
 
-using Autodesk.ZenlaTro.PnP3dPerspectiveMethods;
 
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dSpecCatalog.EventHandler;
-using Autodesk.ZenlaTro.PnP3dPerspectiveManagerCs;
 
 using Autodesk.ZenlaTro.PnP3dContentMgd;
 using System.Xml.Linq;
 using Autodesk.ZenlaTro.PnP3dContentMigration;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.SpecAndCatalogUndo.PropertyModification.ValueChanger;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;
 using Autodesk.ZenlaTro.ExtensionMethods;
 

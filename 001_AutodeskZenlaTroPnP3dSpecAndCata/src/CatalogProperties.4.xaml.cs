@@ -48,7 +48,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             tb = new TextBlock();
             tb.Margin = new Thickness(5);
             // The port shown is zero-based internally, so index 0 is displayed as port 1.
-            tb.Inlines.Add(new Bold(new Run(string.Format(Resources.IDS_CP_CURRENT_PORT, m_showPortIndex + 1, m_showPortIndex + 1))));
+            tb.Inlines.Add(new Bold(new Run(string.Format(Properties.Resources.IDS_CP_CURRENT_PORT, m_showPortIndex + 1, m_showPortIndex + 1))));
             tb.HorizontalAlignment = HorizontalAlignment.Left;
             Grid.SetColumn(tb, 0);
             grid.Children.Add(tb);
@@ -83,7 +83,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (bAllVaries)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    cbi.Content = Resources.IDS_VARIES;
+                    cbi.Content = Properties.Resources.IDS_VARIES;
                     cbi.Visibility = Visibility.Collapsed;
                     cb.Items.Add(cbi);
                     // The hidden "varies" item is always the third entry, so index 2 selects it;
@@ -104,7 +104,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             // it is separate from the localized text shown to the user.
                             strPPPValue = "Varies";
                             ComboBoxItem cbi = new ComboBoxItem();
-                            cbi.Content = Resources.IDS_VARIES;
+                            cbi.Content = Properties.Resources.IDS_VARIES;
                             cbi.Visibility = Visibility.Collapsed;
                             cb.Items.Add(cbi);
                             break;
@@ -131,7 +131,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     cb.IsEnabled = false;
                 control = cb;
             }
-            else if (PPP.Name == NominalDiameter || PPP.Name == OuterDiameter)
+            else if (PPP.Name == HelperUtils.NominalDiameter || PPP.Name == OuterDiameter)
             {
                 TextBox tb = NewFrameworkElement(ControlType.TextBox, PPP, 5, false) as TextBox;
                 if (Application.Current.Resources.Contains("TextBoxRequiredField"))
@@ -144,7 +144,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         RequiredModifier.SetIsRequired(tb, true);
                     }
-                    RequiredModifier.SetRequiredFieldMessage(tb, Resources.IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE);
+                    RequiredModifier.SetRequiredFieldMessage(tb, Properties.Resources.IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE);
                     // The property type is forced to double only when the required-field style
                     // exists, so without that style the stored type is left unchanged.
                     PPP.Type = typeof(double);
@@ -165,12 +165,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // it stays editable so one value can be typed for all of them.
                 if (bAllVaries)
                 {
-                    tb.Text = Resources.IDS_VARIES;
+                    tb.Text = Properties.Resources.IDS_VARIES;
                     tb.IsEnabled = false;
                 }
                 else if (flag)
                 {
-                    tb.Text = Resources.IDS_VARIES;
+                    tb.Text = Properties.Resources.IDS_VARIES;
                 }
                 else
                 {
@@ -190,7 +190,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 cb.ItemsSource = PropertiesLists.EndTypeList;
                 if (bAllVaries)
                 {
-                    cb.Text = Resources.IDS_VARIES;
+                    cb.Text = Properties.Resources.IDS_VARIES;
                 }
                 else if (PPP.PropertyValue != null)
                 {
@@ -199,7 +199,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (string.Compare(strPPPValue, tmpPPP.PropertyValue.SafeToString()) != 0)
                         {
-                            strPPPValue = Resources.IDS_VARIES;
+                            strPPPValue = Properties.Resources.IDS_VARIES;
                             break;
                         }
                     }
@@ -214,9 +214,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         cb.SelectedItem = strPPPValue;
                     }
-                    else if (strPPPValue == Resources.IDS_VARIES)
+                    else if (strPPPValue == Properties.Resources.IDS_VARIES)
                     {
-                        cb.Text = Resources.IDS_VARIES;
+                        cb.Text = Properties.Resources.IDS_VARIES;
                     }
                 }
                 else
@@ -225,7 +225,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (tmpPPP != null)
                         {
-                            cb.Text = Resources.IDS_VARIES;
+                            cb.Text = Properties.Resources.IDS_VARIES;
                             break;
                         }
                     }
@@ -243,7 +243,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 cb.ItemsSource = PropertiesLists.FacingList;
                 if (bAllVaries)
                 {
-                    cb.Text = Resources.IDS_VARIES;
+                    cb.Text = Properties.Resources.IDS_VARIES;
                 }
                 else if (PPP.PropertyValue != null)
                 {
@@ -252,7 +252,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (string.Compare(strPPPValue, tmpPPP.PropertyValue.SafeToString()) != 0)
                         {
-                            strPPPValue = Resources.IDS_VARIES;
+                            strPPPValue = Properties.Resources.IDS_VARIES;
                             break;
                         }
                     }
@@ -260,9 +260,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         cb.SelectedItem = strPPPValue;
                     }
-                    else if (strPPPValue == Resources.IDS_VARIES)
+                    else if (strPPPValue == Properties.Resources.IDS_VARIES)
                     {
-                        cb.Text = Resources.IDS_VARIES;
+                        cb.Text = Properties.Resources.IDS_VARIES;
                     }
                 }
                 else
@@ -271,7 +271,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (tmpPPP != null)
                         {
-                            cb.Text = Resources.IDS_VARIES;
+                            cb.Text = Properties.Resources.IDS_VARIES;
                             break;
                         }
                     }
@@ -287,7 +287,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                 if (bAllVaries)
                 {
-                    cb.Text = Resources.IDS_VARIES;
+                    cb.Text = Properties.Resources.IDS_VARIES;
                 }
                 else if (PPP.PropertyValue != null)
                 {
@@ -296,7 +296,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (string.Compare(strPPPValue, tmpPPP.PropertyValue.SafeToString()) != 0)
                         {
-                            strPPPValue = Resources.IDS_VARIES;
+                            strPPPValue = Properties.Resources.IDS_VARIES;
                             break;
                         }
                     }
@@ -304,9 +304,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         cb.SelectedItem = strPPPValue;
                     }
-                    else if (strPPPValue == Resources.IDS_VARIES)
+                    else if (strPPPValue == Properties.Resources.IDS_VARIES)
                     {
-                        cb.Text = Resources.IDS_VARIES;
+                        cb.Text = Properties.Resources.IDS_VARIES;
                     }
                 }
                 else
@@ -315,7 +315,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (tmpPPP != null)
                         {
-                            cb.Text = Resources.IDS_VARIES;
+                            cb.Text = Properties.Resources.IDS_VARIES;
                             break;
                         }
                     }
@@ -332,7 +332,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (bAllVaries)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    cbi.Content = Resources.IDS_VARIES;
+                    cbi.Content = Properties.Resources.IDS_VARIES;
                     cbi.Visibility = Visibility.Collapsed;
                     cb.Items.Add(cbi);
                     cb.SelectedIndex = 2;
@@ -344,9 +344,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         if (string.Compare(strPPPValue, tmpPPP.PropertyValue.SafeToString()) != 0)
                         {
-                            strPPPValue = Resources.IDS_VARIES;
+                            strPPPValue = Properties.Resources.IDS_VARIES;
                             ComboBoxItem cbi = new ComboBoxItem();
-                            cbi.Content = Resources.IDS_VARIES;
+                            cbi.Content = Properties.Resources.IDS_VARIES;
                             cbi.Visibility = Visibility.Collapsed;
                             cb.Items.Add(cbi);
                             break;
@@ -356,7 +356,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         cb.SelectedItem = strPPPValue;
                     }
-                    else if (strPPPValue == Resources.IDS_VARIES)
+                    else if (strPPPValue == Properties.Resources.IDS_VARIES)
                     {
                         cb.SelectedIndex = 2;
                     }
@@ -370,7 +370,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         if (tmpPPP.PropertyValue != null)
                         {
                             ComboBoxItem cbi = new ComboBoxItem();
-                            cbi.Content = Resources.IDS_VARIES;
+                            cbi.Content = Properties.Resources.IDS_VARIES;
                             cbi.Visibility = Visibility.Collapsed;
                             cb.Items.Add(cbi);
                             cb.SelectedIndex = 2;
@@ -390,7 +390,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (bAllVaries)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    cbi.Content = Resources.IDS_VARIES;
+                    cbi.Content = Properties.Resources.IDS_VARIES;
                     cbi.Visibility = Visibility.Collapsed;
                     cbValue.Items.Add(cbi);
                     cbValue.SelectedIndex = 2;
@@ -407,7 +407,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         if (tmpValue != strPPPValue)
                         {
                             ComboBoxItem cbi = new ComboBoxItem();
-                            cbi.Content = Resources.IDS_VARIES;
+                            cbi.Content = Properties.Resources.IDS_VARIES;
                             cbi.Visibility = Visibility.Collapsed;
                             cbValue.Items.Add(cbi);
                             cbValue.SelectedIndex = 2;
@@ -448,12 +448,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         RequiredModifier.SetFieldType(tb, PPP.Type);
                     }
-                    RequiredModifier.SetRequiredFieldMessage(tb, Resources.IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE);
+                    RequiredModifier.SetRequiredFieldMessage(tb, Properties.Resources.IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE);
                 }
 
                 if (bAllVaries)
                 {
-                    tb.Text = Resources.IDS_VARIES;
+                    tb.Text = Properties.Resources.IDS_VARIES;
                     tb.IsEnabled = false;
                 }
                 else if (PPP.Type == typeof(double))
@@ -469,7 +469,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                     if (flag)
                     {
-                        tb.Text = Resources.IDS_VARIES;
+                        tb.Text = Properties.Resources.IDS_VARIES;
                     }
                     else
                     {
@@ -491,7 +491,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                     if (flag)
                     {
-                        tb.Text = Resources.IDS_VARIES;
+                        tb.Text = Properties.Resources.IDS_VARIES;
                     }
                     else
                     {
@@ -501,11 +501,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                 // Actuator height and width boxes are given fixed names so handlers can find them
                 // by name; the match uses the localized text contained in the property name.
-                if (PPP.Name.Contains(Resources.IDS_ACTUATOR_HEIGHT))
+                if (PPP.Name.Contains(Properties.Resources.IDS_ACTUATOR_HEIGHT))
                 {
                     tb.Name = ActuatorHeight;
                 }
-                else if (PPP.Name.Contains(Resources.IDS_ACTUATOR_WIDTH))
+                else if (PPP.Name.Contains(Properties.Resources.IDS_ACTUATOR_WIDTH))
                 {
                     tb.Name = ActuatorWidth;
                 }
@@ -559,7 +559,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // The port name row gets a fixed header label in place of its name.
             if (PPP.Name == PortName)
             {
-                tb.Text = Resources.IDS_CP_CURRENT_PORT_S;
+                tb.Text = Properties.Resources.IDS_CP_CURRENT_PORT_S;
             }
             tb.TextWrapping = TextWrapping.NoWrap;
             tb.TextTrimming = TextTrimming.CharacterEllipsis;

@@ -1,6 +1,5 @@
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using PnP.AdvancedPropertiesGrid;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -691,7 +690,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// This is the multi-selection variant. The rows follow the first list, and each other list
         /// is read at the same index.
         /// </summary>
-        private void PopulateGridOnPropertiesList(List<ArrayList> PartPortPropertiesList, bool bOnlyEditableProperties, GridType enumGridType, bool bAllVaries = false, bool bEnable = true)
+        private void PopulateGridOnPropertiesList(List<ArrayList> PartPortPropertiesList, bool bOnlyEditableProperties, GridType enumGridType, bool bSkipReadOnlyParam = false, bool bCompare = true)
         {
             if (PartPortPropertiesList == null || PartPortPropertiesList.Count == 0) return;
 
@@ -763,10 +762,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 }
                 {
 
-                    var PPPValueControl = GetPropertyValueListControlByPPP(sectionGrid, PPPList, enumGridType, bAllVaries);
+                    var PPPValueControl = GetPropertyValueListControlByPPP(sectionGrid, PPPList, enumGridType, bSkipReadOnlyParam);
 
                     // A disabled row still shows its values but cannot be edited.
-                    if (!bEnable)
+                    if (!bCompare)
                     {
                         PPPValueControl.IsEnabled = false;
                     }

@@ -6,18 +6,12 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dPartsRepository.PartServices;
-using Autodesk.ZenlaTro.Utilities;
 using System.Resources;
 using System.ComponentModel;
 using System.Data;
-using Autodesk.ZenlaTro.PnP3dCustomControlLibrary.TolData;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.ExtensionMethods;
-using Autodesk.ZenlaTro.PnP3dPartsRepository;
-using Autodesk.ZenlaTro.PnP3dPlantContentUpgrade;
 using System.Linq; //IEnumerable<>extension method
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditor;
 using Properties_Resources = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

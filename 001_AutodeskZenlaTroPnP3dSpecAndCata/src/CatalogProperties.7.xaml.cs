@@ -1,4 +1,3 @@
-using Autodesk.Donet.Interop.PnPCUI;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Microsoft.Win32;

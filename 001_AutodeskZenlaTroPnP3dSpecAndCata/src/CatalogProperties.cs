@@ -1,15 +1,9 @@
-using Autodesk.Internal.PowerEngineering;
 using Autodesk.ZenlaTro.ExtensionMethods;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dContentMgd;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditor;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.PnPCommonUIMgdCs;
-using Autodesk.ZenlaTro.ProjectManager;
-using Autodesk.ZenlaTro.ProjectManager.UniqueRuners;
-using Autodesk.ZenlaTro.Schema;
-using Autodesk.ZenlaTro.SpecDataObjects;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
 using System;
 using System.Collections;
@@ -737,14 +731,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <param name="obj"></param>
         /// <param name="margin"></param>
         /// <returns></returns>
-        private FrameworkElement NewFrameworkElement(ControlType controltype, PartPortProperty PPP, int margin, bool IsEditable = false)
+        private FrameworkElement NewFrameworkElement(ControlType controltype, PartPortProperty PPP, int verticalMargin, bool defaultValue = false)
         {
             switch (controltype)
             {
                 case ControlType.ComboBox:
-                    return this.NewComboBoxElement(PPP, margin, IsEditable);
+                    return this.NewComboBoxElement(PPP, verticalMargin, defaultValue);
                 case ControlType.TextBox:
-                    return this.NewTextBoxElement(PPP, margin);                
+                    return this.NewTextBoxElement(PPP, verticalMargin);                
                 default:
                     return null;
             }

@@ -12,9 +12,7 @@ using System.Drawing;
 using System.IO;
 using Microsoft.Win32;
 
-using Autodesk.ZenlaTro.PnP3dXMLReader;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dPartsRepositoryManager;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

@@ -46,6 +46,18 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return text;
         }
 
+        /// <summary>A stored number (or number text) as shown in the display culture; other text as it is.</summary>
+        public static string Format(object value)
+        {
+            return Format(value, NumericNeutralInfo.NumberFormat, NumberDisplayCultrulInfo.NumberFormat);
+        }
+
+        /// <summary>Reads number text in the given format; throws FormatException for text that is no number.</summary>
+        public static double Parse(string text, NumberFormatInfo format)
+        {
+            return double.Parse(text, NumberStyles.Float, format);
+        }
+
         /// <summary>
         /// Reads a number: number values as they are, text in the display culture, else in the neutral one;
         /// throws FormatException for text that is no number in either.

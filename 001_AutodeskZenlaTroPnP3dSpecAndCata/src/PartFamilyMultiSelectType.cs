@@ -25,6 +25,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// a single part family selected
         /// </summary>
-        eSingleSelect
+        eSingleSelect = eNone,
+        /// <summary>
+        /// a single part family selected
+        /// </summary>
+        SingleType = eNone,
+        /// <summary>
+        /// a single part family selected
+        /// </summary>
+        eSamePartFamily = eNone
     }
 }

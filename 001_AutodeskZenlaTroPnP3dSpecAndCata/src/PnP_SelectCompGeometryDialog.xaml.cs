@@ -7,6 +7,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     {
         eNone = -1,
         eBlockBased = 0,
-        eP3dParametric = 1
+        eP3dParametric = 1,
+        BlockFamily = eBlockBased,
+        eP3dBlock = eBlockBased
     }
 }

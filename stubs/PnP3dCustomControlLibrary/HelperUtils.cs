@@ -11,7 +11,7 @@ using System.Windows.Media.Imaging;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
-    public static class HelperUtils
+    public static partial class HelperUtils
     {
         // Part and port property names, as the parts repository stores them.
         public const string ActuatorHeight = "ActuatorHeight";

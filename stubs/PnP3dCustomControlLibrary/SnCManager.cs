@@ -17,6 +17,21 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         SnC_NewFromExisting_Spec,
         SnC_OpenCatalog,
         SnC_NewFromExisting_Catalog,
+        // raised by the catalog properties panel and the catalog editor
+        ModifyCatalogProps,
+        DuplicateComponent,
+        DeleteComponent,
+        UpdateOldRecords,
+        FindNode,
+        ReInitCatalogListview,
+        eMainPortIndexChanged,
+        kPortIndexClicked,
+        NewFamilyRejected,
+        ModifyRejected,
+        NewOrDuplicateFamilyRejected,
+        eShowOrHideSnCOverView,
+        eShowOrHidePropertyOverView,
+        ePopDownActuatorProperties,
         SnC_File,
         SnC_LogonForOnlineHelp,
         SnC_LogonForSampleFiles,
@@ -64,6 +79,28 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public string Type { get; private set; }
     }
 
+    /// <summary>A number an event carries, such as a port index.</summary>
+    public class IntData : RootEventArgsData
+    {
+        public IntData(int value)
+        {
+            Int = value;
+        }
+
+        public int Int { get; private set; }
+    }
+
+    /// <summary>The state a chevron (collapse/expand) click asks for: true to minimize.</summary>
+    public class ChevronData : RootEventArgsData
+    {
+        public ChevronData(bool minimize)
+        {
+            Minimize = minimize;
+        }
+
+        public bool Minimize { get; private set; }
+    }
+
     public class SpecAndCatalog_EventArgs : EventArgs
     {
         public SpecAndCatalog_EventArgs(SnCEventType eventType, RootEventArgsData data)
@@ -77,25 +114,28 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public RootEventArgsData Data { get; private set; }
     }
 
-    public delegate void SnCEventHandler(object sender, SpecAndCatalog_EventArgs e);
+    public delegate void SpecAndCatalog_EventHandler(object sender, SpecAndCatalog_EventArgs e);
 
     public class SnCManager
     {
-        private event SnCEventHandler m_handlers;
+        private event SpecAndCatalog_EventHandler m_handlers;
 
-        public void AddHandler(SnCEventHandler handler)
+        /// <summary>The editor's main window, owner of the dialogs its panels open.</summary>
+        public System.Windows.Window MainWindow { get; set; }
+
+        public void AddHandler(SpecAndCatalog_EventHandler handler)
         {
             m_handlers += handler;
         }
 
-        public void RemoveHandler(SnCEventHandler handler)
+        public void RemoveHandler(SpecAndCatalog_EventHandler handler)
         {
             m_handlers -= handler;
         }
 
         public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)
         {
-            SnCEventHandler handlers = m_handlers;
+            SpecAndCatalog_EventHandler handlers = m_handlers;
             if (handlers != null)
                 handlers(sender, e);
         }

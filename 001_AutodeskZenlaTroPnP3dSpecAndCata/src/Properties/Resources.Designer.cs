@@ -142,6 +142,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No large preview image is available for this part..
+        /// </summary>
+        internal static string IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drawing files (*.dwg)|*.dwg.
+        /// </summary>
+        internal static string IDS_CATALOG_PROPERTIES_BROWSER_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_BROWSER_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Properties.
+        /// </summary>
+        internal static string IDS_CATALOG_PROPERTIES_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to needs a correct value..
         /// </summary>
         internal static string IDS_CE_CORRECT_VALUE {
@@ -150,6 +177,51 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
 
+        /// <summary>
+        ///   Looks up a localized string similar to Displaying units: .
+        /// </summary>
+        internal static string IDS_CE_DISPLAYING_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The units the sizes of this catalog are shown and edited in..
+        /// </summary>
+        internal static string IDS_CE_DISPLAYING_UNIT_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Imperial.
+        /// </summary>
+        internal static string IDS_CE_IMPERIAL_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_IMPERIAL_UNIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric.
+        /// </summary>
+        internal static string IDS_CE_METRIC_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_METRIC_UNIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has not been converted for the catalog. Convert it first, then select it again..
+        /// </summary>
+        internal static string IDS_CE_PLANT_CONVERT {
+            get {
+                return ResourceManager.GetString("IDS_CE_PLANT_CONVERT", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Reminder.
         /// </summary>
@@ -201,6 +273,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_CONVERSION_DLG_CW_TITLE {
             get {
                 return ResourceManager.GetString("IDS_CONVERSION_DLG_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All Ports.
+        /// </summary>
+        internal static string IDS_CP_ALL_PORTS {
+            get {
+                return ResourceManager.GetString("IDS_CP_ALL_PORTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port {0} (S{1}).
+        /// </summary>
+        internal static string IDS_CP_CURRENT_PORT {
+            get {
+                return ResourceManager.GetString("IDS_CP_CURRENT_PORT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port.
+        /// </summary>
+        internal static string IDS_CP_CURRENT_PORT_S {
+            get {
+                return ResourceManager.GetString("IDS_CP_CURRENT_PORT_S", resourceCulture);
             }
         }
         
@@ -385,6 +484,51 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Properties shared by all sizes of the part family..
+        /// </summary>
+        internal static string IDS_GENERALPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_GENERALPROPTAB_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Height.
+        /// </summary>
+        internal static string IDS_H_ACTUATOR_HEIGHT {
+            get {
+                return ResourceManager.GetString("IDS_H_ACTUATOR_HEIGHT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large block preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Width.
+        /// </summary>
+        internal static string IDS_L_ACTUATOR_WIDTH {
+            get {
+                return ResourceManager.GetString("IDS_L_ACTUATOR_WIDTH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Catalogs:.
         /// </summary>
         internal static string IDS_MIGRATE_CATALOGS {
@@ -520,11 +664,110 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The piping component has been modified. Save the changes to the catalog?.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Discard the changes.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_DISCARD {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_DISCARD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save the changes to the catalog.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_SAVE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Piping Component Modified.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
         /// </summary>
         internal static string IDS_PLANTPART_CONVERT_BLOCK_MSG {
             get {
                 return ResourceManager.GetString("IDS_PLANTPART_CONVERT_BLOCK_MSG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The other ports of the part keep their values unless they are changed too..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAINCONTENT {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAINCONTENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A port property of this part family has been modified..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAININSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAININSTRUCTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undo the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_NO {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_NO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port Modified.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_YES {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_YES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO SKEY.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO Type.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME", resourceCulture);
             }
         }
         
@@ -579,6 +822,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_NEW_PART_REQUIRED {
             get {
                 return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Every size of a block-based part family needs a block before it can be saved to the catalog..
+        /// </summary>
+        internal static string IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK", resourceCulture);
             }
         }
         
@@ -669,6 +921,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_SELECT_DWG_MSG {
             get {
                 return ResourceManager.GetString("IDS_SELECT_DWG_MSG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Properties of each size of the part family..
+        /// </summary>
+        internal static string IDS_SIZEPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_SIZEPROPTAB_DESCRIPTION", resourceCulture);
             }
         }
         
@@ -1411,6 +1672,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The value cannot be converted to the type of the property..
+        /// </summary>
+        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to *Varies*.
         /// </summary>
         internal static string IDS_VARIES {
@@ -1541,6 +1811,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
             get {
                 return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap CatalogEditorPreview {
+            get {
+                object obj = ResourceManager.GetObject("CatalogEditorPreview", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 

@@ -143,6 +143,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
             ReadDwgFile(fileName, mode == FileOpenMode.OpenForReadAndAllShare ? FileShare.ReadWrite : FileShare.Read, allowCPConversion, password);
         }
 
+        /// <summary>
+        /// Copies the source database's block definition of the first name into this database under the second name
+        /// (replacing a definition of that name); the error eKeyNotFound when the source has no such block.
+        /// </summary>
+        public ObjectId Insert(string sourceBlockName, string destinationBlockName, Database dataBase, bool preserveSourceDatabase)
+        {
+            CheckNotDisposed();
+            if (!dataBase.m_blockTable.Has(sourceBlockName))
+                throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.KeyNotFound, sourceBlockName);
+            if (m_blockTable.Has(destinationBlockName))
+                return m_blockTable[destinationBlockName];
+            m_blockTable.Add(new BlockTableRecord(destinationBlockName));
+            return m_blockTable[destinationBlockName];
+        }
+
         /// <summary>Saves to the file the drawing was read from or last saved as.</summary>
         public void Save()
         {

@@ -10,7 +10,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum DwgVersion
     {
-        Current = 0
+        Current = 0,
+        AC1021 = 1
     }
 
     // Names an object of one database by its handle; the handle is never reused within a database.

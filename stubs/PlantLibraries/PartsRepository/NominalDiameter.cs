@@ -14,7 +14,11 @@ namespace Autodesk.ZenlaTro.PartsRepository
         None = Unknown,
         English = 1,
         Imperial = English,
+        Inch = English,
+        @in = English,
         Metric = 2,
+        Millimeter = Metric,
+        mm = Metric,
         Mixed = 3,
         /// <summary>Sizes in the unit each part was made in.</summary>
         OriginatingValue = 4

@@ -204,6 +204,13 @@ namespace Autodesk.ZenlaTro.PartsRepository
         {
             m_database.AcceptChanges();
         }
+
+        /// <summary>Puts back every row changed since the last accept; cached families are dropped.</summary>
+        public void RejectChanges()
+        {
+            m_database.RejectChanges();
+            m_familyCache.Clear();
+        }
     }
 
     /// <summary>A forward-only reader over the parts a query found.</summary>

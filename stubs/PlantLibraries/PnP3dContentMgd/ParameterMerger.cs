@@ -33,5 +33,22 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
             }
             parameters = string.Join(",", merged.ToArray());
         }
+
+        /// <summary>
+        /// Gives the actuator's size parameters of a valve whose script combines an actuator (actuatorScene) the names
+        /// the editor shows: the actuator's height parameter H and width parameter L are renamed in the list, in place.
+        /// </summary>
+        public void RetrieveActuatorParamsForSCEditor(List<string> parameterNames, string actuatorScene, string heightName, string widthName)
+        {
+            if (parameterNames == null || string.IsNullOrEmpty(actuatorScene))
+                return;
+            for (int i = 0; i < parameterNames.Count; i++)
+            {
+                if (parameterNames[i] == "H")
+                    parameterNames[i] = heightName;
+                else if (parameterNames[i] == "L")
+                    parameterNames[i] = widthName;
+            }
+        }
     }
 }
