@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Autodesk.ZenlaTro.PartsRepository;
+using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
+using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
+using Xunit;
+
+namespace SpecAndCatalogEditor.Tests
+{
+    public class CatalogFamilyTests : IDisposable
+    {
+        private readonly string m_source = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
+        private readonly string m_target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
+        private readonly string m_family = Guid.NewGuid().ToString();
+
+        public void Dispose()
+        {
+            foreach (string file in new[] { m_source, m_target })
+                if (File.Exists(file))
+                    File.Delete(file);
+        }
+
+        // A new catalog with one family of one size: a flange with two ports.
+        private CatalogFileObject NewCatalogWithFamily()
+        {
+            CatalogFileObject catalog = new CatalogFileObject(m_source);
+            Part p = catalog.PipePartCatalog.NewPart("Flange");
+            p[HelperUtils.PartFamilyId] = m_family;
+            p[HelperUtils.PartFamilyLongDesc] = "Flange WN";
+            p[HelperUtils.PartSizeLongDesc] = "Flange WN 2";
+            p[HelperUtils.ContentDomain] = "P3D";
+            for (int j = 1; j <= 2; j++)
+            {
+                Port port = p.NewPort("S" + j);
+                port[HelperUtils.EndType] = j == 1 ? "FL" : "BV";
+                port[HelperUtils.NominalDiameter] = 2.0;
+                port[HelperUtils.NominalUnit] = NominalDiameter.Imperial;
+                p.Ports.Add(port);
+            }
+            catalog.PipePartCatalog.AddPart(p);
+            return catalog;
+        }
+
+        [Fact]
+        public void FamilyWithAnAddedSizeIsSavedAndReadBackFromTheReopenedCatalog()
+        {
+            var wrapper = new PartFamilyWrapper(NewCatalogWithFamily(), "Flange", m_family);
+            wrapper.PrepareProperties();
+            Part added;
+            Assert.True(wrapper.AttachNewPart(wrapper.Parts[0], true, new Dictionary<string, object>(), AddedSizeType.eCopyFromOther, out added));
+            added.Ports[0][HelperUtils.NominalDiameter] = 3.0;
+            added.Ports[1][HelperUtils.NominalDiameter] = 3.0;
+            wrapper.PartGeneralProperties.UpdateGeneralProperty(HelperUtils.PartFamilyLongDesc, "Flange WN class 150");
+            wrapper.Update();
+
+            var reopened = new PartFamilyWrapper(new CatalogFileObject(m_source), "Flange", m_family);
+            Assert.Equal(2, reopened.Count);
+            foreach (Part part in reopened.Parts)
+            {
+                Assert.Equal("Flange WN class 150", part[HelperUtils.PartFamilyLongDesc]);
+                Assert.Equal(new[] { "S1", "S2" }, new[] { part.Ports[0].Name, part.Ports[1].Name });
+                Assert.Equal("FL", part.Ports[0][HelperUtils.EndType]);
+            }
+            Assert.Equal(3.0, reopened.Parts[added.PartGuid].Ports[1].NominalDiameter.Value);
+        }
+
+        [Fact]
+        public void DuplicatedFamilyHasNewIdsAndTheSameSizesAndPortsAndAnUnknownFamilyCopiesNothing()
+        {
+            CatalogFileObject source = NewCatalogWithFamily();
+            CatalogFileObject target = new CatalogFileObject(m_target);
+            var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            Assert.Empty(source.PartsRepository.ClonePartsFamilyTo(Guid.NewGuid().ToString(), target.PartsRepository, map));
+
+            Part[] copies = source.PartsRepository.ClonePartsFamilyTo(m_family, target.PartsRepository, map);
+            foreach (Part copy in copies)
+                target.PartsRepository.AddPart(copy);
+            target.PartsRepository.AcceptChanges();
+
+            string newFamily = copies[0].PartFamilyID;
+            Assert.NotEqual(m_family, newFamily);
+            var duplicate = new PartFamilyWrapper(new CatalogFileObject(m_target), "Flange", newFamily);
+            Part original = new PartFamilyWrapper(source, "Flange", m_family).Parts[0];
+            Part copied = duplicate.Parts[0];
+            Assert.Equal(1, duplicate.Count);
+            Assert.Equal(original.PartGuid, map[copied.PartGuid]);
+            Assert.NotEqual(original.PartGuid, copied.PartGuid);
+            Assert.Equal(duplicate.GetPartSize(copied.PartGuid), new PartFamilyWrapper(source, "Flange", m_family).GetPartSize(original.PartGuid));
+            Assert.Equal("FL", copied.Ports[0][HelperUtils.EndType]);
+            Assert.Equal(1, new PartFamilyWrapper(source, "Flange", m_family).Count);
+        }
+    }
+}
