@@ -1,8 +1,12 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): HelperUtils' names of
-// actuators, ports and part-list columns, whether a valve takes an actuator, and the value comparisons of the part grids.
+// actuators, ports and part-list columns, the actuator catalog, whether a valve takes an actuator, and the value
+// comparisons of the part grids.
 using System;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
+using Autodesk.ZenlaTro.PartsRepository.Catalog;
+using Autodesk.ZenlaTro.PnP3dContentMgd;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
@@ -13,14 +17,30 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string DefaultOperator = "DefaultOperator";
         public const string CatalogPartFamilyId = "CatalogPartFamilyId";
         public const string DoNotInclude = "DoNotInclude";
+        public const string CatalogId = "CatalogId";
+
+        /// <summary>The file of the actuator catalog, in the content folder.</summary>
+        public const string ActuatorCatalogFileName = "Actuator Catalog.acat";
+
+        /// <summary>Words (lower case) of valve types that take no actuator.</summary>
+        public static readonly string[] ValveWithoutActuators = { "check", "relief" };
+
+        /// <summary>The actuator catalog of the content folder, newly opened (empty when the file is not there yet); the caller closes it.</summary>
+        public static PipePartCatalog GetActuatorCatalog()
+        {
+            return PipePartCatalog.OpenOrCreate(Path.Combine(PnP3dContentConfig.GetInstance().ContentRoot, ActuatorCatalogFileName));
+        }
 
         /// <summary>Whether a valve of the type and description takes an actuator: check and relief valves take none.</summary>
         public static bool HaveActuator(string valveType, string description)
         {
             foreach (string text in new[] { valveType, description })
             {
-                if (text != null && (text.IndexOf(Check, StringComparison.OrdinalIgnoreCase) >= 0 || text.IndexOf(Relief, StringComparison.OrdinalIgnoreCase) >= 0))
-                    return false;
+                foreach (string word in ValveWithoutActuators)
+                {
+                    if (text != null && text.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0)
+                        return false;
+                }
             }
             return true;
         }
