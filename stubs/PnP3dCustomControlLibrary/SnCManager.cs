@@ -11,12 +11,63 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         // raised by the component editor and its dialog
         eShowCreateEdit,
         CreateFirst,
+        // raised by the catalog browser, the filter panels, the parts lists and the part editors
+        AddPartButtonClick,
+        AddToSpecClick,
+        CatalogChevronClick,
+        CatalogComboItemSelected,
+        CatalogFileSelectionChanged,
+        CatalogListSelectionChanged,
+        CatalogOpenedEvent,
+        CatalogPartAddButtonEnablement,
+        CatalogPartsPopUpClose,
+        ChevronClick,
+        ChevronClickBottom,
+        ChevronClickTop,
+        ChevronClickTopIsGroup,
+        EngineeringItemsAdded,
+        ExpandCatalogGroup,
+        FilterChanged,
+        FilterType_CommonFilter,
+        FindPartInCatalog,
+        FocusOpenCatalog,
+        IncludePropertiesChanged,
+        IncrementProgressBar,
+        InvalidCatalogSelection,
+        OnCatalogComboBoxSelectionChanged,
+        OnCatalogComboBoxSelectionChangedTermination,
+        OnCatalogNew,
+        OnCatalogOpen,
+        PartViewSwitched,
+        ProgressInfoPopupShow,
+        ResolutionChanged,
+        SelectionChangedEvent,
+        SetStatusMessage,
+        SnCEvent_ModifiedCatalogProperty,
+        SpecFilterChanged,
+        eSpecCommonFilterValueChanged,
+        shModifyingCatalogPropertiesComplete,
         RefreshSpec,
         SnC_OpenSpec,
         SnC_CreateSpec,
         SnC_NewFromExisting_Spec,
         SnC_OpenCatalog,
         SnC_NewFromExisting_Catalog,
+        // raised by the catalog properties panel and the catalog editor
+        ModifyCatalogProps,
+        DuplicateComponent,
+        DeleteComponent,
+        UpdateOldRecords,
+        FindNode,
+        ReInitCatalogListview,
+        eMainPortIndexChanged,
+        kPortIndexClicked,
+        NewFamilyRejected,
+        ModifyRejected,
+        NewOrDuplicateFamilyRejected,
+        eShowOrHideSnCOverView,
+        eShowOrHidePropertyOverView,
+        ePopDownActuatorProperties,
         SnC_File,
         SnC_LogonForOnlineHelp,
         SnC_LogonForSampleFiles,
@@ -48,6 +99,38 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public string String { get; private set; }
     }
 
+    /// <summary>A panel's chevron state: whether it is minimized.</summary>
+    public class ChevronData : RootEventArgsData
+    {
+        public ChevronData(bool minimize)
+        {
+            Minimize = minimize;
+        }
+
+        public bool Minimize { get; private set; }
+    }
+
+    /// <summary>A number an event carries, such as a port index.</summary>
+    public class IntData : RootEventArgsData
+    {
+        public IntData(int value)
+        {
+            Int = value;
+        }
+
+        public int Int { get; private set; }
+    }
+
+    public class BooleanData : RootEventArgsData
+    {
+        public BooleanData(bool flag)
+        {
+            Flag = flag;
+        }
+
+        public bool Flag { get; private set; }
+    }
+
     /// <summary>An event's object: its name and kind.</summary>
     public class ObjectData : RootEventArgsData
     {
@@ -76,6 +159,11 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 
     public class SpecAndCatalog_EventArgs : EventArgs
     {
+        public SpecAndCatalog_EventArgs(SnCEventType eventType)
+            : this(eventType, null)
+        {
+        }
+
         public SpecAndCatalog_EventArgs(SnCEventType eventType, RootEventArgsData data)
         {
             EventType = eventType;
@@ -92,6 +180,15 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     public class SnCManager
     {
         private event SpecAndCatalog_EventHandler m_handlers;
+        // kept as object, so that the manager's type needs no WPF until MainWindow is asked for
+        protected object m_mainWindow;
+
+        /// <summary>The window that dialogs opened by the manager's panels belong to: the window that made it.</summary>
+        public System.Windows.Window MainWindow
+        {
+            get { return m_mainWindow as System.Windows.Window; }
+            set { m_mainWindow = value; }
+        }
 
         public void AddHandler(SpecAndCatalog_EventHandler handler)
         {
@@ -102,9 +199,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             m_handlers -= handler;
         }
-
-        /// <summary>The window that owns the dialogs the manager's views open.</summary>
-        public System.Windows.Window MainWindow { get; set; }
 
         public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)
         {
@@ -120,6 +214,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public SpecAndCatalogManager(object owner)
         {
             Owner = owner;
+            m_mainWindow = owner;
         }
 
         public object Owner { get; private set; }
