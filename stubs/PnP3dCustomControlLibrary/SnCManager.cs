@@ -8,12 +8,66 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     {
         SEVENT_UpdateNCIsDataToMdb,
         moduleSelectionChanged,
+        // raised by the component editor and its dialog
+        eShowCreateEdit,
+        CreateFirst,
+        // raised by the catalog browser, the filter panels, the parts lists and the part editors
+        AddPartButtonClick,
+        AddToSpecClick,
+        CatalogChevronClick,
+        CatalogComboItemSelected,
+        CatalogFileSelectionChanged,
+        CatalogListSelectionChanged,
+        CatalogOpenedEvent,
+        CatalogPartAddButtonEnablement,
+        CatalogPartsPopUpClose,
+        ChevronClick,
+        ChevronClickBottom,
+        ChevronClickTop,
+        ChevronClickTopIsGroup,
+        EngineeringItemsAdded,
+        ExpandCatalogGroup,
+        FilterChanged,
+        FilterType_CommonFilter,
+        FindPartInCatalog,
+        FocusOpenCatalog,
+        IncludePropertiesChanged,
+        IncrementProgressBar,
+        InvalidCatalogSelection,
+        OnCatalogComboBoxSelectionChanged,
+        OnCatalogComboBoxSelectionChangedTermination,
+        OnCatalogNew,
+        OnCatalogOpen,
+        PartViewSwitched,
+        ProgressInfoPopupShow,
+        ResolutionChanged,
+        SelectionChangedEvent,
+        SetStatusMessage,
+        SnCEvent_ModifiedCatalogProperty,
+        SpecFilterChanged,
+        eSpecCommonFilterValueChanged,
+        shModifyingCatalogPropertiesComplete,
         RefreshSpec,
         SnC_OpenSpec,
         SnC_CreateSpec,
         SnC_NewFromExisting_Spec,
         SnC_OpenCatalog,
         SnC_NewFromExisting_Catalog,
+        // raised by the catalog properties panel and the catalog editor
+        ModifyCatalogProps,
+        DuplicateComponent,
+        DeleteComponent,
+        UpdateOldRecords,
+        FindNode,
+        ReInitCatalogListview,
+        eMainPortIndexChanged,
+        kPortIndexClicked,
+        NewFamilyRejected,
+        ModifyRejected,
+        NewOrDuplicateFamilyRejected,
+        eShowOrHideSnCOverView,
+        eShowOrHidePropertyOverView,
+        ePopDownActuatorProperties,
         SnC_File,
         SnC_LogonForOnlineHelp,
         SnC_LogonForSampleFiles,
@@ -45,6 +99,38 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public string String { get; private set; }
     }
 
+    /// <summary>A panel's chevron state: whether it is minimized.</summary>
+    public class ChevronData : RootEventArgsData
+    {
+        public ChevronData(bool minimize)
+        {
+            Minimize = minimize;
+        }
+
+        public bool Minimize { get; private set; }
+    }
+
+    /// <summary>A number an event carries, such as a port index.</summary>
+    public class IntData : RootEventArgsData
+    {
+        public IntData(int value)
+        {
+            Int = value;
+        }
+
+        public int Int { get; private set; }
+    }
+
+    public class BooleanData : RootEventArgsData
+    {
+        public BooleanData(bool flag)
+        {
+            Flag = flag;
+        }
+
+        public bool Flag { get; private set; }
+    }
+
     /// <summary>An event's object: its name and kind.</summary>
     public class ObjectData : RootEventArgsData
     {
@@ -52,7 +138,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             Name = name;
             Type = type;
+            US = name;
+            O = type;
         }
+
+        /// <summary>An event's object under a name: the name is US, the object O.</summary>
+        public ObjectData(string us, object o)
+        {
+            Name = us;
+            US = us;
+            O = o;
+        }
+
+        public string US { get; private set; }
+        public object O { get; private set; }
 
         public string Name { get; private set; }
         public string Type { get; private set; }
@@ -60,6 +159,11 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 
     public class SpecAndCatalog_EventArgs : EventArgs
     {
+        public SpecAndCatalog_EventArgs(SnCEventType eventType)
+            : this(eventType, null)
+        {
+        }
+
         public SpecAndCatalog_EventArgs(SnCEventType eventType, RootEventArgsData data)
         {
             EventType = eventType;
@@ -87,8 +191,15 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             m_handlers -= handler;
         }
 
-        /// <summary>The window that owns the dialogs the manager's views open.</summary>
-        public System.Windows.Window MainWindow { get; set; }
+        // kept as object, so that the manager's type needs no WPF until MainWindow is asked for
+        protected object m_mainWindow;
+
+        /// <summary>The window that owns the dialogs the manager's views open (for a window's own manager: that window).</summary>
+        public System.Windows.Window MainWindow
+        {
+            get { return m_mainWindow as System.Windows.Window; }
+            set { m_mainWindow = value; }
+        }
 
         public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)
         {
@@ -96,5 +207,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             if (handlers != null)
                 handlers(sender, e);
         }
+    }
+
+    /// <summary>A manager made by a window for its own panels.</summary>
+    public class SpecAndCatalogManager : SnCManager
+    {
+        public SpecAndCatalogManager(object owner)
+        {
+            Owner = owner;
+            m_mainWindow = owner;
+        }
+
+        public object Owner { get; private set; }
     }
 }

@@ -241,6 +241,114 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No large preview image is available for this part..
+        /// </summary>
+        internal static string IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drawing files (*.dwg)|*.dwg.
+        /// </summary>
+        internal static string IDS_CATALOG_PROPERTIES_BROWSER_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_BROWSER_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Properties.
+        /// </summary>
+        internal static string IDS_CATALOG_PROPERTIES_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to needs a correct value..
+        /// </summary>
+        internal static string IDS_CE_CORRECT_VALUE {
+            get {
+                return ResourceManager.GetString("IDS_CE_CORRECT_VALUE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Displaying units: .
+        /// </summary>
+        internal static string IDS_CE_DISPLAYING_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The units the sizes of this catalog are shown and edited in..
+        /// </summary>
+        internal static string IDS_CE_DISPLAYING_UNIT_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Imperial.
+        /// </summary>
+        internal static string IDS_CE_IMPERIAL_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_IMPERIAL_UNIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric.
+        /// </summary>
+        internal static string IDS_CE_METRIC_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_METRIC_UNIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has not been converted for the catalog. Convert it first, then select it again..
+        /// </summary>
+        internal static string IDS_CE_PLANT_CONVERT {
+            get {
+                return ResourceManager.GetString("IDS_CE_PLANT_CONVERT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reminder.
+        /// </summary>
+        internal static string IDS_CE_REMINDER {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select a graphic for the component..
+        /// </summary>
+        internal static string IDS_CE_REMINDER_GRAPHIC {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER_GRAPHIC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select at least one size for the component..
+        /// </summary>
+        internal static string IDS_CE_REMINDER_SIZE {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER_SIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Convert AutoPLANT Spec and Catalog Files.
         /// </summary>
         internal static string IDS_CONVERSION_DLG_ATP_TITLE {
@@ -267,6 +375,42 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to All Ports.
+        /// </summary>
+        internal static string IDS_CP_ALL_PORTS {
+            get {
+                return ResourceManager.GetString("IDS_CP_ALL_PORTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port {0} (S{1}).
+        /// </summary>
+        internal static string IDS_CP_CURRENT_PORT {
+            get {
+                return ResourceManager.GetString("IDS_CP_CURRENT_PORT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port.
+        /// </summary>
+        internal static string IDS_CP_CURRENT_PORT_S {
+            get {
+                return ResourceManager.GetString("IDS_CP_CURRENT_PORT_S", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create New Component.
+        /// </summary>
+        internal static string IDS_CREATE_NEW_COMP_DLG_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CREATE_NEW_COMP_DLG_TITLE", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Duplicate property.
         /// </summary>
@@ -412,6 +556,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to The file is read-only..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog file {0} is read-only: a component cannot be created in it..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY_CANNOT_CREATE {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_CREATE", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The file is read-only and cannot be saved..
         /// </summary>
         internal static string IDS_FILE_READ_ONLY_CANNOT_SAVE {
@@ -430,11 +592,56 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Properties shared by all sizes of the part family..
+        /// </summary>
+        internal static string IDS_GENERALPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_GENERALPROPTAB_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Notes: .
         /// </summary>
         internal static string IDS_LEGEND_NOTES {
             get {
                 return ResourceManager.GetString("IDS_LEGEND_NOTES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Height.
+        /// </summary>
+        internal static string IDS_H_ACTUATOR_HEIGHT {
+            get {
+                return ResourceManager.GetString("IDS_H_ACTUATOR_HEIGHT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large block preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Width.
+        /// </summary>
+        internal static string IDS_L_ACTUATOR_WIDTH {
+            get {
+                return ResourceManager.GetString("IDS_L_ACTUATOR_WIDTH", resourceCulture);
             }
         }
         
@@ -583,6 +790,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The piping component has been modified. Save the changes to the catalog?.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Legend Name.
         /// </summary>
         internal static string IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME {
@@ -592,11 +808,29 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Discard the changes.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_DISCARD {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_DISCARD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Part Use Priority.
         /// </summary>
         internal static string IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY {
             get {
                 return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save the changes to the catalog.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_SAVE", resourceCulture);
             }
         }
         
@@ -619,11 +853,83 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Piping Component Modified.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
         /// </summary>
         internal static string IDS_PLANTPART_CONVERT_BLOCK_MSG {
             get {
                 return ResourceManager.GetString("IDS_PLANTPART_CONVERT_BLOCK_MSG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The other ports of the part keep their values unless they are changed too..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAINCONTENT {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAINCONTENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A port property of this part family has been modified..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAININSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAININSTRUCTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undo the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_NO {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_NO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port Modified.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_YES {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_YES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO SKEY.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO Type.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME", resourceCulture);
             }
         }
         
@@ -678,6 +984,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_NEW_PART_REQUIRED {
             get {
                 return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Every size of a block-based part family needs a block before it can be saved to the catalog..
+        /// </summary>
+        internal static string IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK", resourceCulture);
             }
         }
         
@@ -768,6 +1083,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_SELECT_DWG_MSG {
             get {
                 return ResourceManager.GetString("IDS_SELECT_DWG_MSG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Properties of each size of the part family..
+        /// </summary>
+        internal static string IDS_SIZEPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_SIZEPROPTAB_DESCRIPTION", resourceCulture);
             }
         }
         
@@ -1483,6 +1807,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Create Component.
+        /// </summary>
+        internal static string IDS_TITLE_COMPONENT_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Undefined.
         /// </summary>
         internal static string IDS_UNDEFINED {
@@ -1506,6 +1839,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_UNIT_METRIC {
             get {
                 return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The value cannot be converted to the type of the property..
+        /// </summary>
+        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
             }
         }
         
@@ -1640,6 +1982,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
             get {
                 return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap CatalogEditorPreview {
+            get {
+                object obj = ResourceManager.GetObject("CatalogEditorPreview", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
