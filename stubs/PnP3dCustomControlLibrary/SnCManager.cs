@@ -180,15 +180,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     public class SnCManager
     {
         private event SpecAndCatalog_EventHandler m_handlers;
-        // kept as object, so that the manager's type needs no WPF until MainWindow is asked for
-        protected object m_mainWindow;
-
-        /// <summary>The window that dialogs opened by the manager's panels belong to: the window that made it.</summary>
-        public System.Windows.Window MainWindow
-        {
-            get { return m_mainWindow as System.Windows.Window; }
-            set { m_mainWindow = value; }
-        }
 
         public void AddHandler(SpecAndCatalog_EventHandler handler)
         {
@@ -198,6 +189,16 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public void RemoveHandler(SpecAndCatalog_EventHandler handler)
         {
             m_handlers -= handler;
+        }
+
+        // kept as object, so that the manager's type needs no WPF until MainWindow is asked for
+        protected object m_mainWindow;
+
+        /// <summary>The window that owns the dialogs the manager's views open (for a window's own manager: that window).</summary>
+        public System.Windows.Window MainWindow
+        {
+            get { return m_mainWindow as System.Windows.Window; }
+            set { m_mainWindow = value; }
         }
 
         public void RaiseEvent(object sender, SpecAndCatalog_EventArgs e)
