@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PartsRepository.Standards;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;
 using System.Windows.Controls;
 using System.Windows.Forms;
@@ -46,7 +45,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             this.acat = cat as PipePartCatalog;
             m_graphicsThumbnailCollection.Clear();
-            foreach (GraphicsThumbnail gt in HelperUtils.GetActuatorGraphicsThumbnail(cat))
+            foreach (GraphicsThumbnail gt in OperatorHelperUtils.GetActuatorGraphicsThumbnail(cat))
             {
                 if (gt != null)
                     m_graphicsThumbnailCollection.Add(gt);

@@ -246,7 +246,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 var colPartFamily = gridView.Columns[HelperUtils.PartFamilyLongDesc].Index;
                 var bodyType = gridView.Rows[0].Cells[colBodyType].Value.ToString();
                 var partFamily = gridView.Rows[0].Cells[colPartFamily].Value.ToString();
-                if (HelperUtils.HaveActuator(bodyType, partFamily))
+                if (!HelperUtils.HaveActuator(bodyType, partFamily))
                 {
                     System.Windows.MessageBox.Show(string.Format(Properties.Resources.IDS_NO_ACTUATOR, partFamily));
                     return;

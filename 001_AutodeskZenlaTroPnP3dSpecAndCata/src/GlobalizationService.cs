@@ -62,5 +62,21 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return d;
             return double.Parse(text, NumberStyles.Float, NumericNeutralInfo);
         }
+
+        /// <summary>Stored number text (neutral culture) as shown in the display culture; other text as it is.</summary>
+        public static string Format(object value)
+        {
+            return Format(value, NumericNeutralInfo.NumberFormat, NumberDisplayCultrulInfo.NumberFormat);
+        }
+
+        /// <summary>Reads a number in the given format; throws FormatException for text that is no number in it.</summary>
+        public static double Parse(object value, IFormatProvider format)
+        {
+            if (value == null || value is DBNull)
+                throw new FormatException();
+            if (value is double || value is float || value is decimal || value is int || value is long)
+                return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            return double.Parse(value.ToString().Trim(), NumberStyles.Float, format);
+        }
     }
 }

@@ -1,6 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using Autodesk.ZenlaTro.DataObjects;
+using Autodesk.ZenlaTro.PartsRepository;
+using Autodesk.ZenlaTro.P3dSpecAndCatalogEditorMgd;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
@@ -16,6 +23,292 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// Starts the catalog builder; a failure to start is reported, not thrown.
         /// </summary>
+        // The part properties the filter panels filter on, and the port properties.
+        private static readonly KeyValuePair<FilterType, string>[] s_partFilters =
+        {
+            new KeyValuePair<FilterType, string>(FilterType.PartCategoryFilter, HelperUtils.PartCategory),
+            new KeyValuePair<FilterType, string>(FilterType.CompTypeFilter, HelperUtils.PnPClassName),
+            new KeyValuePair<FilterType, string>(FilterType.ValveTypeFilter, HelperUtils.ValveBodyType),
+            new KeyValuePair<FilterType, string>(FilterType.ActuatorTypeFilter, HelperUtils.ActuatorType),
+            new KeyValuePair<FilterType, string>(FilterType.FlangeTypeFilter, HelperUtils.Facing),
+            new KeyValuePair<FilterType, string>(FilterType.PartFamilyId, HelperUtils.PartFamilyId),
+        };
+
+        private static readonly KeyValuePair<FilterType, string>[] s_portFilters =
+        {
+            new KeyValuePair<FilterType, string>(FilterType.EndConnectionFilter, HelperUtils.EndType),
+            new KeyValuePair<FilterType, string>(FilterType.UnitsFilter, HelperUtils.NominalUnit),
+            new KeyValuePair<FilterType, string>(FilterType.PressureClzFilter, HelperUtils.PressureClass),
+        };
+
+        private static string BuildFilter(Dictionary<FilterType, string> filterDict, KeyValuePair<FilterType, string>[] filters)
+        {
+            List<string> terms = new List<string>();
+            if (filterDict != null)
+            {
+                foreach (KeyValuePair<FilterType, string> filter in filters)
+                {
+                    string value;
+                    if (!filterDict.TryGetValue(filter.Key, out value) || string.IsNullOrEmpty(value)
+                        || string.Compare(value, Properties.Resources.IDS_ALL, true) == 0)
+                        continue;
+                    terms.Add(string.Format("{0} = {1}", PnPDatabase.ToSQLIdentifier(filter.Value), PnPDatabase.ToSQLLiteral(value)));
+                }
+            }
+            return string.Join(" AND ", terms.ToArray());
+        }
+
+        /// <summary>
+        /// The filter of the parts for the values picked in a filter panel: category, class, valve body type,
+        /// actuator type, facing and family; a filter left at "All" filters nothing. Empty when none is picked.
+        /// </summary>
+        public static string GetFilterString(Dictionary<FilterType, string> filterDict)
+        {
+            return BuildFilter(filterDict, s_partFilters);
+        }
+
+        /// <summary>
+        /// The filter of the parts' ports for the values picked in a filter panel: end type, unit and pressure class.
+        /// Empty when none is picked.
+        /// </summary>
+        public static string GetFilterStringForPort(Dictionary<FilterType, string> filterDict)
+        {
+            return BuildFilter(filterDict, s_portFilters);
+        }
+
+        /// <summary>
+        /// The distinct values (as text, sorted) that the rows of the query hold in the property; a property the
+        /// queried class does not have is read from the rows' ports. The choices of a filter panel.
+        /// </summary>
+        public static ArrayList FetchFilterItems(PnPTableQuerySpecification query, PnPDatabase db, string propertyName)
+        {
+            ArrayList items = new ArrayList();
+            if (db == null || query == null || !db.Tables.Contains(query.TableName))
+                return items;
+
+            StringCollection columns = new StringCollection();
+            columns.Add(PnPDatabase.PnPID);
+            PnPQueryResults results = new PnPQuery(db, new PnPQueryDefinition(columns, query, null, null)).Execute();
+            List<int> rowIds = new List<int>();
+            while (results.Next())
+                rowIds.Add(Convert.ToInt32(results.CurrentRow[PnPDatabase.PnPID]));
+            results.Close();
+
+            SortedSet<string> values = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
+            bool onPart = db.Tables[query.TableName].AllColumns.Contains(propertyName);
+            if (onPart)
+            {
+                foreach (int rowId in rowIds)
+                    AddFilterValue(values, db.GetRow(rowId), propertyName);
+            }
+            else if (db.Tables.Contains(HelperUtils.Port) && db.Tables[HelperUtils.Port].AllColumns.Contains(propertyName))
+            {
+                HashSet<int> parts = new HashSet<int>(rowIds);
+                foreach (PnPRow port in db.Tables[HelperUtils.Port].Select())
+                {
+                    if (parts.Contains(Convert.ToInt32(port[PortPartIdColumn])))
+                        AddFilterValue(values, port, propertyName);
+                }
+            }
+            items.AddRange(new List<string>(values));
+            return items;
+        }
+
+        /// <summary>The column of a port row that holds its part's row id.</summary>
+        internal const string PortPartIdColumn = "PartId";
+
+        private static void AddFilterValue(SortedSet<string> values, PnPRow row, string propertyName)
+        {
+            if (row == null)
+                return;
+            object value = row[propertyName];
+            if (value == null || value is DBNull)
+                return;
+            string text = Convert.ToString(value, CultureInfo.CurrentCulture);
+            if (text.Length > 0)
+                values.Add(text);
+        }
+
+        private static void AddListProperty(PartsRepository.PartsRepository repository, string propertyName, bool port, StringCollection names, StringCollection displayNames)
+        {
+            PartProperty property = repository == null ? null : repository.GetPartProperty(HelperUtils.EngineeringItems, propertyName, port);
+            if (property == null)
+                return;
+            names.Add(propertyName);
+            displayNames.Add(property == null || string.IsNullOrEmpty(property.DisplayName) ? propertyName : property.DisplayName);
+        }
+
+        // The class's own property of the picked part category: valve body type, actuator type or facing.
+        private static void AddCategoryProperty(Dictionary<FilterType, string> filterDict, PartsRepository.PartsRepository repository, StringCollection names, StringCollection displayNames)
+        {
+            string category;
+            if (filterDict == null || !filterDict.TryGetValue(FilterType.PartCategoryFilter, out category))
+                return;
+            string property = category == "Valves" ? HelperUtils.ValveBodyType : category == "Actuators" ? HelperUtils.ActuatorType : category == "Flanges" ? HelperUtils.Facing : null;
+            if (property != null)
+            {
+                PartProperty description = repository.GetPartProperty(category == "Valves" ? HelperUtils.ValveBody : category == "Actuators" ? HelperUtils.ValveActuator : HelperUtils.EngineeringItems, property, false);
+                names.Add(property);
+                displayNames.Add(description == null || string.IsNullOrEmpty(description.DisplayName) ? property : description.DisplayName);
+            }
+        }
+
+        /// <summary>
+        /// The columns of the catalog parts list grouped by part family: the family's properties (and the picked
+        /// category's own one) and the end type of the ports; the family rows then show once each.
+        /// </summary>
+        public static void GetGroupCatalogPartsListProperties(Dictionary<FilterType, string> filterDict, ref StringCollection propNames, ref StringCollection displayNames,
+            ref StringCollection portDisplayNames, ref StringCollection portPropNames, CatalogFileObject cfo)
+        {
+            PartsRepository.PartsRepository repository = cfo == null ? null : cfo.PartsRepository;
+            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+                AddListProperty(repository, name, false, propNames, displayNames);
+            if (repository != null)
+                AddCategoryProperty(filterDict, repository, propNames, displayNames);
+            AddListProperty(repository, HelperUtils.EndType, true, portPropNames, portDisplayNames);
+        }
+
+        /// <summary>
+        /// The columns of the catalog parts list with a row per part size: the group columns, the size's
+        /// description, and the size, unit, end type and pressure class of the ports.
+        /// </summary>
+        public static void GetExpandCatalogPartsListProperties(Dictionary<FilterType, string> filterDict, ref StringCollection propNames, ref StringCollection displayNames,
+            ref StringCollection portDisplayNames, ref StringCollection portPropNames, CatalogFileObject cfo)
+        {
+            PartsRepository.PartsRepository repository = cfo == null ? null : cfo.PartsRepository;
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+                AddListProperty(repository, name, false, propNames, displayNames);
+            if (repository != null)
+                AddCategoryProperty(filterDict, repository, propNames, displayNames);
+            foreach (string name in new[] { HelperUtils.NominalDiameter, HelperUtils.NominalUnit, HelperUtils.EndType, HelperUtils.PressureClass })
+                AddListProperty(repository, name, true, portPropNames, portDisplayNames);
+        }
+
+        /// <summary>The display name of a property of engineering items (a part property, else a port property); the name itself when it has none.</summary>
+        public static string GetPropertyDisplayName(PartsRepository.PartsRepository repository, string propertyName)
+        {
+            return GetPropertyDisplayName(repository, HelperUtils.EngineeringItems, propertyName);
+        }
+
+        /// <summary>The display name of a property of the class (a part property, else a port property); the name itself when it has none.</summary>
+        public static string GetPropertyDisplayName(PartsRepository.PartsRepository repository, string className, string propertyName)
+        {
+            PartProperty property = repository == null ? null : repository.GetPartProperty(className, propertyName, false) ?? repository.GetPartProperty(className, propertyName, true);
+            return property == null || string.IsNullOrEmpty(property.DisplayName) ? propertyName : property.DisplayName;
+        }
+
+        /// <summary>The file of the catalogs' edit units: a line "unit|catalog file" per catalog.</summary>
+        internal static string EditUnitsFile
+        {
+            get { return Path.Combine(Path.Combine(P3dSpecAndCatalogEditorUtils.GetRoamingRootFolderPath(), "Support"), "CatalogEditUnits.txt"); }
+        }
+
+        /// <summary>The unit the catalog's sizes are edited in; Units.None when none was set for it.</summary>
+        public static Units GetEditUnit(string catalogFileName)
+        {
+            if (string.IsNullOrEmpty(catalogFileName) || !File.Exists(EditUnitsFile))
+                return Units.None;
+            foreach (string line in File.ReadAllLines(EditUnitsFile))
+            {
+                int bar = line.IndexOf('|');
+                Units unit;
+                if (bar > 0 && string.Compare(line.Substring(bar + 1), catalogFileName, true) == 0 && Enum.TryParse(line.Substring(0, bar), out unit))
+                    return unit;
+            }
+            return Units.None;
+        }
+
+        /// <summary>Sets the unit the catalog's sizes are edited in; Units.None forgets it.</summary>
+        public static void SetEditUnit(string catalogFileName, Units unit)
+        {
+            List<string> lines = new List<string>();
+            if (File.Exists(EditUnitsFile))
+            {
+                foreach (string line in File.ReadAllLines(EditUnitsFile))
+                {
+                    int bar = line.IndexOf('|');
+                    if (bar > 0 && string.Compare(line.Substring(bar + 1), catalogFileName, true) != 0)
+                        lines.Add(line);
+                }
+            }
+            if (unit != Units.None)
+                lines.Add(unit + "|" + catalogFileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(EditUnitsFile));
+            File.WriteAllLines(EditUnitsFile, lines.ToArray());
+        }
+
+        /// <summary>Whether the spec holds the part (a part of the same guid, which a part copied from a catalog keeps).</summary>
+        public static bool DoesPartExistInSpec(PartsRepository.Specification.PipePartSpecification spec, string partFamilyId, Part part)
+        {
+            if (spec == null || part == null)
+                return false;
+            Part specPart = spec.FindPart(part.PartGuid);
+            return specPart != null && (string.IsNullOrEmpty(partFamilyId) || string.Compare(specPart.PartFamilyID, partFamilyId, true) == 0);
+        }
+
+        /// <summary>The actuator size assigned to a valve (its ActuatorPartSizeId), from the valve's repository; null when it has none.</summary>
+        public static Part GetValveActuatorPartFromBody(Part valve)
+        {
+            if (valve == null || !valve.PropertyNames.Contains(HelperUtils.ActuatorPartSizeId))
+                return null;
+            object id = valve[HelperUtils.ActuatorPartSizeId];
+            if (id == null || id is DBNull || id.ToString().Length == 0)
+                return null;
+            return valve.Repository.FindPart(id.ToString());
+        }
+
+        /// <summary>
+        /// Copies catalog parts (PartTransferData or Part; disabled ones are left out) into the spec with their
+        /// ports, each keeping its guid and its catalog family (CatalogPartFamilyId), into the given family when one
+        /// is named; a part's actuator comes along. Overridden properties (DictionaryEntry: name, value) are set on
+        /// every copy.
+        /// </summary>
+        public static void AddCatalogPartsToSpec(ref SpecFileObject specFileObject, ArrayList parts, ArrayList overriddenProps, string catalogFileName, string partFamilyId = null)
+        {
+            PartsRepository.PartsRepository spec = specFileObject.PartsRepository;
+            foreach (object item in parts)
+            {
+                PartTransferData data = item as PartTransferData ?? new PartTransferData(item as Part, null, true);
+                if (data.Part == null || !data.IsEnabled)
+                    continue;
+                Part actuator = data.ActuatorPart == null ? null : spec.FindPart(data.ActuatorPart.PartGuid) ?? CopyPartToSpec(spec, data.ActuatorPart, null);
+                if (spec.FindPart(data.Part.PartGuid) != null)
+                    continue;
+                Part copy = CopyPartToSpec(spec, data.Part, partFamilyId, overriddenProps, actuator);
+            }
+        }
+
+        private static Part CopyPartToSpec(PartsRepository.PartsRepository spec, Part part, string partFamilyId, ArrayList overriddenProps = null, Part actuator = null)
+        {
+            Part copy = spec.NewPart(part, partFamilyId, true);
+            copy.PartGuid = part.PartGuid;
+            if (copy.PropertyNames.Contains(HelperUtils.CatalogPartFamilyId))
+                copy[HelperUtils.CatalogPartFamilyId] = part.PartFamilyID;
+            if (actuator != null && copy.PropertyNames.Contains(HelperUtils.ActuatorPartSizeId))
+                copy[HelperUtils.ActuatorPartSizeId] = actuator.PartGuid;
+            if (overriddenProps != null)
+            {
+                foreach (object o in overriddenProps)
+                {
+                    if (o is DictionaryEntry && copy.PropertyNames.Contains(((DictionaryEntry)o).Key.ToString()))
+                        copy[((DictionaryEntry)o).Key.ToString()] = ((DictionaryEntry)o).Value;
+                }
+            }
+            spec.AddPart(copy);
+            return copy;
+        }
+
+        /// <summary>Deletes the parts from the spec.</summary>
+        public static void RemovePartsFromSpec(ref SpecFileObject specFileObject, List<Part> parts)
+        {
+            foreach (Part part in parts)
+            {
+                Part specPart = specFileObject.PartsRepository.FindPart(part.PartGuid);
+                if (specPart != null)
+                    specPart.Delete();
+            }
+        }
+
         public static void StartCatalogBuilder()
         {
             try
@@ -28,5 +321,20 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 ex.PrintException(false);
             }
         }
+    }
+
+    /// <summary>A catalog part to copy into a spec, with its actuator, and whether it is to be copied.</summary>
+    public class PartTransferData
+    {
+        public PartTransferData(Part part, Part actuatorPart, bool isEnabled)
+        {
+            Part = part;
+            ActuatorPart = actuatorPart;
+            IsEnabled = isEnabled;
+        }
+
+        public Part Part { get; private set; }
+        public Part ActuatorPart { get; private set; }
+        public bool IsEnabled { get; set; }
     }
 }

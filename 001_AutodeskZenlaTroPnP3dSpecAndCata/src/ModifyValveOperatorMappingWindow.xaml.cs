@@ -20,6 +20,8 @@ using Autodesk.ZenlaTro.PnPAcExeBrandRes;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 
 using Application = System.Windows.Application;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
@@ -326,6 +328,91 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
 
             return m_treeContextMenu;
+        }
+
+        /// <summary>
+        /// Copies the mapping shown for the selected type or family, so that it can be pasted on another one by size.
+        /// </summary>
+        private void copyMenu_Click(object sender, RoutedEventArgs e)
+        {
+            if (!(ValveTypeTreeView.SelectedItem is TreeViewItem))
+                return;
+
+            m_copySource = m_ValveActuatorRecordTable.Copy();
+        }
+
+        /// <summary>
+        /// Takes the grid's edits into the family cache: the edited rows of a type into each of its families, the
+        /// table of a family as it stands (with its row states, so that SaveToSpecDB writes only the edited rows).
+        /// </summary>
+        private void CollectData()
+        {
+            SizeRecordGridView.EndEdit();
+            if (CurrentSelectMode == SelectMode.eGroup && CurrentFamilyList != null)
+            {
+                foreach (string familyGuid in CurrentFamilyList)
+                {
+                    TranslateGroupTableToFamilyTableInfo(familyGuid, m_ValveActuatorRecordTable);
+                }
+            }
+            else if (CurrentSelectMode == SelectMode.eFamily && !string.IsNullOrEmpty(CurrentPartFamilyGuid))
+            {
+                VavleFamilyMappingInfo info;
+                if (!m_FamilyMappingdic.TryGetValue(CurrentPartFamilyGuid, out info))
+                {
+                    info = new VavleFamilyMappingInfo(CurrentPartFamilyGuid);
+                    m_FamilyMappingdic.Add(CurrentPartFamilyGuid, info);
+                }
+                info.SizeMappingTable = m_ValveActuatorRecordTable.Copy();
+            }
+        }
+
+        /// <summary>
+        /// Opens the actuator shapes of the actuator catalog; the one picked becomes the operator of the selected sizes.
+        /// </summary>
+        private void EditBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (SizeRecordGridView.SelectedCells.Count < 1)
+            {
+                return;
+            }
+
+            if (cat == null)
+            {
+                cat = HelperUtils.GetActuatorCatalog();
+            }
+
+            CustomizeValveOperatorWindow dlg = new CustomizeValveOperatorWindow(cat);
+            dlg.Owner = this;
+            if (dlg.ShowDialog() != true)
+            {
+                return;
+            }
+
+            Part actuator = dlg.GetSelectedActuator();
+            if (actuator == null)
+            {
+                return;
+            }
+
+            HashSet<int> rows = new HashSet<int>();
+            foreach (System.Windows.Forms.DataGridViewCell cell in SizeRecordGridView.SelectedCells)
+            {
+                rows.Add(cell.RowIndex);
+            }
+
+            foreach (int index in rows)
+            {
+                DataRow row = m_ValveActuatorRecordTable.Rows[index];
+                row[OperatorHelperUtils.ActuatorTypeColName] = actuator[HelperUtils.ActuatorType].ToString();
+                row[OperatorHelperUtils.ActuatorGeometryDefinition] = actuator[HelperUtils.ContentGeometryParamDefinition].ToString();
+                row[OperatorHelperUtils.RepositoryColName] = ActuaotrCatalogName;
+                row[OperatorHelperUtils.ActuatorFamilyGuidColName] = actuator.PartFamilyID;
+            }
+
+            BeCurrentSpecSaved = false;
+            Part part = UpdatePreview(SizeRecordGridView);
+            UpdateParameterSizes(part);
         }
 
         private void pasteMenu_Click(object sender, RoutedEventArgs e)

@@ -4,6 +4,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Data;
 
@@ -122,6 +123,118 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public ArrayList GetSelectedList()
         {
             return new ArrayList(m_listView.SelectedItems);
+        }
+
+        /// <summary>The rows in the order shown.</summary>
+        public ArrayList GetAllListItems()
+        {
+            return new ArrayList(m_listView.Items);
+        }
+
+        /// <summary>Sorts the rows again by the column last sorted on (the first column when none was).</summary>
+        public void ReSort()
+        {
+            CatalogListViewData data = m_listView.Tag as CatalogListViewData;
+            if (data == null || data.PropertyNames.Count == 0)
+                return;
+            string property = m_sortProperty ?? data.PropertyNames[0];
+            ICollectionView view = CollectionViewSource.GetDefaultView(m_listView.ItemsSource);
+            if (view is ListCollectionView)
+                ((ListCollectionView)view).CustomSort = new RowComparer(property, m_sortDirection);
+        }
+
+        /// <summary>Selects the row at the index, unselecting the others.</summary>
+        public void SetSelectedItemIndex(int index)
+        {
+            if (index >= 0 && index < m_listView.Items.Count)
+                m_listView.SelectedIndex = index;
+        }
+
+        /// <summary>Selects the rows whose property holds one of the values.</summary>
+        public void SetSelectedItem(string propertyName, ArrayList propertyValues)
+        {
+            m_listView.SelectedItems.Clear();
+            foreach (object item in m_listView.Items)
+            {
+                CatalogPartRow row = item as CatalogPartRow;
+                if (row != null && propertyValues != null && propertyValues.Contains(row.PropertyValueAsString(propertyName)))
+                    m_listView.SelectedItems.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// The list laid out for printing on pages of the size: a page of as many rows as fit, each page a grid of the
+        /// columns' headings and the rows' values.
+        /// </summary>
+        public ArrayList GetPrintElement(double width, double height)
+        {
+            ArrayList pages = new ArrayList();
+            CatalogListViewData data = m_listView.Tag as CatalogListViewData;
+            if (data == null)
+                return pages;
+            const double rowHeight = 20;
+            int rowsPerPage = System.Math.Max(1, (int)(height / rowHeight) - 1);
+            List<CatalogPartRow> rows = new List<CatalogPartRow>();
+            foreach (object item in m_listView.Items)
+            {
+                if (item is CatalogPartRow)
+                    rows.Add((CatalogPartRow)item);
+            }
+            for (int first = 0; first == 0 || first < rows.Count; first += rowsPerPage)
+            {
+                Grid page = new Grid { Width = width, Height = height };
+                for (int c = 0; c < data.PropertyNames.Count; c++)
+                    page.ColumnDefinitions.Add(new ColumnDefinition());
+                int count = System.Math.Min(rowsPerPage, rows.Count - first);
+                for (int r = 0; r <= count; r++)
+                    page.RowDefinitions.Add(new RowDefinition { Height = new System.Windows.GridLength(rowHeight) });
+                for (int c = 0; c < data.PropertyNames.Count; c++)
+                {
+                    AddCell(page, 0, c, c < data.DisplayNames.Count ? data.DisplayNames[c] : data.PropertyNames[c]);
+                    for (int r = 0; r < count; r++)
+                        AddCell(page, r + 1, c, rows[first + r].PropertyValueAsString(data.PropertyNames[c]));
+                }
+                pages.Add(page);
+            }
+            return pages;
+        }
+
+        private static void AddCell(Grid page, int row, int column, string text)
+        {
+            TextBlock cell = new TextBlock { Text = text, TextTrimming = System.Windows.TextTrimming.CharacterEllipsis };
+            Grid.SetRow(cell, row);
+            Grid.SetColumn(cell, column);
+            page.Children.Add(cell);
+        }
+
+        private string m_sortProperty;
+        private System.ComponentModel.ListSortDirection m_sortDirection = System.ComponentModel.ListSortDirection.Ascending;
+
+        // Orders rows by a property's value: numbers by value, other values as text.
+        private class RowComparer : IComparer
+        {
+            private readonly string m_property;
+            private readonly int m_sign;
+
+            public RowComparer(string property, System.ComponentModel.ListSortDirection direction)
+            {
+                m_property = property;
+                m_sign = direction == System.ComponentModel.ListSortDirection.Descending ? -1 : 1;
+            }
+
+            public int Compare(object x, object y)
+            {
+                CatalogPartRow a = x as CatalogPartRow;
+                CatalogPartRow b = y as CatalogPartRow;
+                if (a == null || b == null)
+                    return 0;
+                double na, nb;
+                string sa = a.PropertyValueAsString(m_property);
+                string sb = b.PropertyValueAsString(m_property);
+                if (double.TryParse(sa, out na) && double.TryParse(sb, out nb))
+                    return m_sign * na.CompareTo(nb);
+                return m_sign * string.Compare(sa, sb, System.StringComparison.CurrentCultureIgnoreCase);
+            }
         }
 
         public void SaveUserSettings()

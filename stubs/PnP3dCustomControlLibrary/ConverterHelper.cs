@@ -62,9 +62,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         }
     }
 
+}
+
+// The end conditions (end types) of the parts repository, from the end codes file.
+namespace Autodesk.ZenlaTro.PartsRepository
+{
     public class P3dEndCondition
     {
         public string Name { get; set; }
+
+        /// <summary>Whether the end joins like a flange (attribute IsFlangeLike="true" in the end codes file).</summary>
+        public bool IsFlangeLike { get; set; }
     }
 
     public class P3dEndConditionsConfiguration
@@ -89,8 +97,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             doc.Load(fileName);
             P3dEndConditionsConfiguration configuration = new P3dEndConditionsConfiguration();
             foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("EndCondition"))
-                configuration.EndConditions.Add(new P3dEndCondition { Name = e.GetAttribute("Name") });
+                configuration.EndConditions.Add(new P3dEndCondition { Name = e.GetAttribute("Name"), IsFlangeLike = string.Equals(e.GetAttribute("IsFlangeLike"), "true", StringComparison.OrdinalIgnoreCase) });
             Instance = configuration;
+        }
+
+        /// <summary>Whether the named end type of the configuration in use joins like a flange; false for an unknown one.</summary>
+        public static bool IsFlangeLike(string endType)
+        {
+            if (Instance == null)
+                return false;
+            P3dEndCondition condition = Instance.EndConditions.Find(c => string.Equals(c.Name, endType, StringComparison.OrdinalIgnoreCase));
+            return condition != null && condition.IsFlangeLike;
         }
     }
 }

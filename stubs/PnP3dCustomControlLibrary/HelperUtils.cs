@@ -11,7 +11,7 @@ using System.Windows.Media.Imaging;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
-    public static class HelperUtils
+    public static partial class HelperUtils
     {
         // Part and port property names, as the parts repository stores them.
         public const string ActuatorHeight = "ActuatorHeight";
@@ -131,7 +131,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         }
 
         /// <summary>The bitmap as a WPF image; null for no bitmap.</summary>
-        public static ImageSource loadBitmap(Bitmap bitmap)
+        public static BitmapSource loadBitmap(Bitmap bitmap)
         {
             if (bitmap == null)
                 return null;

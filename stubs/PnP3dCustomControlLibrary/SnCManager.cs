@@ -11,6 +11,42 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         // raised by the component editor and its dialog
         eShowCreateEdit,
         CreateFirst,
+        // raised by the catalog browser, the filter panels, the parts lists and the part editors
+        AddPartButtonClick,
+        AddToSpecClick,
+        CatalogChevronClick,
+        CatalogComboItemSelected,
+        CatalogFileSelectionChanged,
+        CatalogListSelectionChanged,
+        CatalogOpenedEvent,
+        CatalogPartAddButtonEnablement,
+        CatalogPartsPopUpClose,
+        ChevronClick,
+        ChevronClickBottom,
+        ChevronClickTop,
+        ChevronClickTopIsGroup,
+        EngineeringItemsAdded,
+        ExpandCatalogGroup,
+        FilterChanged,
+        FilterType_CommonFilter,
+        FindPartInCatalog,
+        FocusOpenCatalog,
+        IncludePropertiesChanged,
+        IncrementProgressBar,
+        InvalidCatalogSelection,
+        OnCatalogComboBoxSelectionChanged,
+        OnCatalogComboBoxSelectionChangedTermination,
+        OnCatalogNew,
+        OnCatalogOpen,
+        PartViewSwitched,
+        ProgressInfoPopupShow,
+        ResolutionChanged,
+        SelectionChangedEvent,
+        SetStatusMessage,
+        SnCEvent_ModifiedCatalogProperty,
+        SpecFilterChanged,
+        eSpecCommonFilterValueChanged,
+        shModifyingCatalogPropertiesComplete,
         RefreshSpec,
         SnC_OpenSpec,
         SnC_CreateSpec,
@@ -36,6 +72,27 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         }
 
         public string String { get; private set; }
+    }
+
+    /// <summary>A panel's chevron state: whether it is minimized.</summary>
+    public class ChevronData : RootEventArgsData
+    {
+        public ChevronData(bool minimize)
+        {
+            Minimize = minimize;
+        }
+
+        public bool Minimize { get; private set; }
+    }
+
+    public class BooleanData : RootEventArgsData
+    {
+        public BooleanData(bool flag)
+        {
+            Flag = flag;
+        }
+
+        public bool Flag { get; private set; }
     }
 
     /// <summary>An event's object: its name and kind.</summary>
@@ -66,6 +123,11 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 
     public class SpecAndCatalog_EventArgs : EventArgs
     {
+        public SpecAndCatalog_EventArgs(SnCEventType eventType)
+            : this(eventType, null)
+        {
+        }
+
         public SpecAndCatalog_EventArgs(SnCEventType eventType, RootEventArgsData data)
         {
             EventType = eventType;
@@ -82,6 +144,14 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     public class SnCManager
     {
         private event SnCEventHandler m_handlers;
+        // kept as object, so that the manager's type needs no WPF until MainWindow is asked for
+        protected object m_mainWindow;
+
+        /// <summary>The window that dialogs opened by the manager's panels belong to: the window that made it.</summary>
+        public System.Windows.Window MainWindow
+        {
+            get { return m_mainWindow as System.Windows.Window; }
+        }
 
         public void AddHandler(SnCEventHandler handler)
         {
@@ -107,6 +177,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public SpecAndCatalogManager(object owner)
         {
             Owner = owner;
+            m_mainWindow = owner;
         }
 
         public object Owner { get; private set; }

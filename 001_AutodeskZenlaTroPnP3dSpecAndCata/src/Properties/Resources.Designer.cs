@@ -358,6 +358,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Parts checked here are removed from the spec..
+        /// </summary>
+        internal static string IDS_EDITPARTS_WARNING {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_WARNING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Edit assignment....
+        /// </summary>
+        internal static string IDS_EP_EDIT_ASSIGNMENT {
+            get {
+                return ResourceManager.GetString("IDS_EP_EDIT_ASSIGNMENT", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The file is read-only..
         /// </summary>
         internal static string IDS_FILE_READ_ONLY {
@@ -520,6 +538,132 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Copy.
+        /// </summary>
+        internal static string IDS_MVOW_COPY_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_COPY_MENU", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Copy mapping.
+        /// </summary>
+        internal static string IDS_MVOW_GROUP_COPY_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_GROUP_COPY_MENU", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Paste mapping.
+        /// </summary>
+        internal static string IDS_MVOW_GROUP_PASTE_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_GROUP_PASTE_MENU", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Operator.
+        /// </summary>
+        internal static string IDS_MVOW_OPERATORCOLUMN_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_HEADER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The operator assigned to the valve size.
+        /// </summary>
+        internal static string IDS_MVOW_OPERATORCOLUMN_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_TOOLTIP", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Paste.
+        /// </summary>
+        internal static string IDS_MVOW_PASTE_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_PASTE_MENU", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Size.
+        /// </summary>
+        internal static string IDS_MVOW_SIZECOLUMN_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_HEADER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The nominal size of the valve.
+        /// </summary>
+        internal static string IDS_MVOW_SIZECOLUMN_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_TOOLTIP", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} takes no actuator..
+        /// </summary>
+        internal static string IDS_NO_ACTUATOR {
+            get {
+                return ResourceManager.GetString("IDS_NO_ACTUATOR", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to All properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ALL {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ALL", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Hide parts.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_HIDE_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_HIDE_PARTS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Only custom properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ONLY_CUSTOM {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_CUSTOM", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Only part family properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTFAMILY {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTFAMILY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Only part size properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
         /// </summary>
         internal static string IDS_PLANTPART_CONVERT_BLOCK_MSG {
@@ -528,6 +672,42 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Now saving: .
+        /// </summary>
+        internal static string IDS_PROGRESS_NOWSAVING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_NOWSAVING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Saving part properties.
+        /// </summary>
+        internal static string IDS_PROGRESS_SAVINGPARTPROPERTIES {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_SAVINGPARTPROPERTIES", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Property Editor.
+        /// </summary>
+        internal static string IDS_PROPERTY_EDITOR_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_EDITOR_CATALOG", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Property Editor.
+        /// </summary>
+        internal static string IDS_PROPERTY_EDITOR_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_EDITOR_SPEC", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Part group: .
         /// </summary>
@@ -552,6 +732,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_PROGRESS_POPULATINGCECF {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCECF", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Remove from spec.
+        /// </summary>
+        internal static string IDS_REMOVE_FROM_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_REMOVE_FROM_SPEC", resourceCulture);
             }
         }
 
@@ -1410,6 +1599,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to The value cannot be converted to the property's type..
+        /// </summary>
+        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to *Varies*.
         /// </summary>

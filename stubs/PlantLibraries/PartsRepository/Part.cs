@@ -269,6 +269,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
             get { return Convert.ToString(this["NominalUnit"]) == NominalDiameter.Imperial ? Units.Imperial : Units.Metric; }
         }
 
+        /// <summary>Whether the port is its part's principal (first) port, whose size is the part's size.</summary>
+        public bool IsPrincipalPort
+        {
+            get { return m_part == null || m_part.Ports.Count == 0 || m_part.Ports[0] == this; }
+        }
+
         /// <summary>The end type of the port (property EndType).</summary>
         public string EndCondition
         {

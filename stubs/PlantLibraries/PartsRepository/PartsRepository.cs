@@ -194,6 +194,19 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return new PartQueryResults(this, result.ToArray());
         }
 
+        /// <summary>The parts of one family of a class that have the nominal diameter (value and unit).</summary>
+        public PartQueryResults SelectPartByFamilyGuidNominalDiameter(string className, string partFamilyGuid, NominalDiameter nd)
+        {
+            List<PnPRow> rows = new List<PnPRow>();
+            PartQueryResults family = SelectPartsByFamilyGuid(className, partFamilyGuid);
+            for (Part part = family.NextPart(); part != null; part = family.NextPart())
+            {
+                if (nd != null && part.NominalDiameter.Value == nd.Value && string.Equals(part.NominalDiameter.Units, nd.Units, StringComparison.OrdinalIgnoreCase))
+                    rows.Add(part.Row);
+            }
+            return new PartQueryResults(this, rows.ToArray());
+        }
+
         /// <summary>Drops what was cached of the class's families.</summary>
         public void ClearFilterCache(string className)
         {

@@ -60,12 +60,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
         }
 
         /// <summary>The ValveActuatorMap rows of a valve family.</summary>
-        public List<ValveActuatorMapEntry> SelectValveActuatorMapEntries(Guid valvePartFamilyId)
+        public ValveActuatorMapEntry[] SelectValveActuatorMapEntries(Guid valvePartFamilyId)
         {
             List<ValveActuatorMapEntry> entries = new List<ValveActuatorMapEntry>();
             PnPTable table = GetPartTable("ValveActuatorMap");
             if (table == null || !table.AllColumns.Contains("ValvePartFamilyId"))
-                return entries;
+                return entries.ToArray();
             foreach (PnPRow row in table.Select())
             {
                 Guid family;
@@ -79,7 +79,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                     ActuatorSizeRecordId = Convert.ToString(row["ActuatorPartSizeId"]),
                 });
             }
-            return entries;
+            return entries.ToArray();
         }
 
         /// <summary>Drops what is not accepted and lets go of the file.</summary>

@@ -29,6 +29,23 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
             return null;
         }
 
+        internal virtual string SizingImagePath(Part part)
+        {
+            return null;
+        }
+
+        /// <summary>The preview image of the part's content; null when it has none.</summary>
+        public Bitmap getPreviewImage(Part part)
+        {
+            return LoadImage(PreviewImagePath(part)) as Bitmap;
+        }
+
+        /// <summary>The sizing image of the part's geometry; null when it has none.</summary>
+        public Bitmap getSizingImage(Part part)
+        {
+            return LoadImage(SizingImagePath(part)) as Bitmap;
+        }
+
         internal static Image LoadImage(string path)
         {
             return string.IsNullOrEmpty(path) || !File.Exists(path) ? null : Image.FromFile(path);
@@ -133,6 +150,11 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
             foreach (PnP3dACPParam param in parameters)
                 pairs.Add(param.ParamName + "=" + (param.DefaultValue ?? string.Empty));
             return string.Join(",", pairs);
+        }
+
+        internal override string SizingImagePath(Part part)
+        {
+            return part == null || string.IsNullOrEmpty(part.Geometry.Name) ? null : ScriptFile(part.Geometry.Name, ".png");
         }
 
         /// <summary>The sizing image of the script; null when it has none.</summary>

@@ -10,7 +10,7 @@ namespace Autodesk.Windows.Themes
     {
         /// <summary>The image at the light-theme resource path ("Assembly;Component/path"), or null where no
         /// assembly holds that resource.</summary>
-        public object this[string lightPath, string darkPath]
+        public System.Windows.Media.ImageSource this[string lightPath, string darkPath]
         {
             get
             {
