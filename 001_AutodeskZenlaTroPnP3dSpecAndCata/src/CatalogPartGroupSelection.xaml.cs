@@ -1,7 +1,6 @@
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
-using Autodesk.ZenlaTro.PnP3dCatalogMigration.ExportImportXML;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using System;
@@ -11,7 +10,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static Autodesk.ZenlaTro.PnP3dCatalogMigration.CommonCode.CommonCSVUtils;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

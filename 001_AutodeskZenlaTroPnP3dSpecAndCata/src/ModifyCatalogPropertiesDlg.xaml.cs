@@ -11,7 +11,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
 #region Custom namespace
     using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-    using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Utils;
 #endregion Custom namespace
 
     /// <summary>

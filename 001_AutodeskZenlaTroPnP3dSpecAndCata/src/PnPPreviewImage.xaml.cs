@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using PnP3dCustomControlLibrary;
-using UILog = Autodesk.ZenlaTro.PnP3dPlantContentUpgrade.PnPLogger;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

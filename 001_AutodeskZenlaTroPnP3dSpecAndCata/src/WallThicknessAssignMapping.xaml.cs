@@ -1,5 +1,4 @@
 using Autodesk.ZenlaTro.DataObjects;
-using Autodesk.ZenlaTro.ProjectManager;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;

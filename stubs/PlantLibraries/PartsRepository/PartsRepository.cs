@@ -78,9 +78,15 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return table;
         }
 
+        /// <summary>The part object of a row: a catalog's parts are CatalogParts.</summary>
+        internal virtual Part NewPartObject(PnPRow row)
+        {
+            return new Part(this, row);
+        }
+
         internal Part Load(PnPRow row)
         {
-            Part part = new Part(this, row);
+            Part part = NewPartObject(row);
             PnPRow[] portRows = PortTable.Select(string.Format("{0} = {1}", PortPartIdColumn, row.RowId));
             Array.Sort(portRows, (a, b) => Convert.ToInt32(a[PortIndexColumn]).CompareTo(Convert.ToInt32(b[PortIndexColumn])));
             foreach (PnPRow portRow in portRows)
@@ -92,7 +98,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public Part NewPart(string className)
         {
             PnPTable table = ClassTable(className, true);
-            Part part = new Part(this, table.NewRow());
+            Part part = NewPartObject(table.NewRow());
             part[ClassNameProperty] = className;
             part.PartGuid = Guid.NewGuid().ToString();
             return part;

@@ -48,11 +48,25 @@ namespace Autodesk.ZenlaTro.PartsRepository.Catalog
             return new PipePartCatalog(database);
         }
 
+        internal override Part NewPartObject(PnPRow row)
+        {
+            return new CatalogPart(this, row);
+        }
+
         /// <summary>The kind of content the catalog holds (e.g. "Standard"), kept as an attribute of its port table.</summary>
         public string ContentType
         {
             get { return PortTable.GetTableAttributeValue("CONTENTTYPE"); }
             set { PortTable.SetTableAttribute("CONTENTTYPE", value, "String"); }
+        }
+    }
+
+    /// <summary>A part of a catalog.</summary>
+    public class CatalogPart : Part
+    {
+        internal CatalogPart(PipePartCatalog catalog, PnPRow row)
+            : base(catalog, row)
+        {
         }
     }
 }
