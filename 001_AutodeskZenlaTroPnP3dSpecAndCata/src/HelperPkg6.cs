@@ -48,32 +48,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
         }
 
-        /// <summary>The file in a catalog's support folder that names the units its sizes are edited in.</summary>
-        internal const string EditUnitFileName = "EditUnit.txt";
-
-        /// <summary>
-        /// The units the catalog's sizes are shown and edited in, as named in its support folder's edit-unit file;
-        /// OriginatingValue (each size in its own units) when none is set.
-        /// </summary>
-        public static Units GetEditUnit(string catalogFile)
-        {
-            string directory;
-            if (!GetCatalogSupportDirectory(catalogFile, out directory))
-                return Units.OriginatingValue;
-            string file = Path.Combine(directory, EditUnitFileName);
-            Units unit;
-            if (File.Exists(file) && System.Enum.TryParse(File.ReadAllText(file).Trim(), true, out unit) && (unit == Units.English || unit == Units.Metric))
-                return unit;
-            return Units.OriginatingValue;
-        }
-
-        /// <summary>The display name of a property of the class; the name itself when the class has no such property.</summary>
-        public static string GetPropertyDisplayName(PartsRepository.PartsRepository repository, string className, string propertyName)
-        {
-            PartProperty property = repository == null ? null : repository.GetPartProperty(className, propertyName, false);
-            return property == null ? propertyName : property.DisplayName;
-        }
-
         /// <summary>A port that can be saved: it has a name and a nominal diameter.</summary>
         public static bool IsValidPort(Port port)
         {

@@ -131,7 +131,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         }
 
         /// <summary>The bitmap as a WPF image; null for no bitmap.</summary>
-        public static ImageSource loadBitmap(Bitmap bitmap)
+        public static BitmapSource loadBitmap(Bitmap bitmap)
         {
             if (bitmap == null)
                 return null;

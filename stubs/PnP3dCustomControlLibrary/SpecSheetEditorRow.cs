@@ -18,6 +18,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     {
         public SpecialRowType SpecialRow { get; set; }
         public string ClassName { get; set; }
+        public string PartFamilyId { get; set; }
         public string SpecName { get; set; }
         public string SpecDetails { get; set; }
         public string MinSize { get; set; }
@@ -25,7 +26,5 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public string MaxSize { get; set; }
         public string LongDesc { get; set; }
         public string SpecialRowData { get; set; }
-        /// <summary>The part family of the row's parts.</summary>
-        public string PartFamilyId { get; set; }
     }
 }

@@ -78,9 +78,15 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return table;
         }
 
+        /// <summary>The part object of a row: a catalog's parts are CatalogParts.</summary>
+        internal virtual Part NewPartObject(PnPRow row)
+        {
+            return new Part(this, row);
+        }
+
         internal Part Load(PnPRow row)
         {
-            Part part = new Part(this, row);
+            Part part = NewPartObject(row);
             PnPRow[] portRows = PortTable.Select(string.Format("{0} = {1}", PortPartIdColumn, row.RowId));
             Array.Sort(portRows, (a, b) => Convert.ToInt32(a[PortIndexColumn]).CompareTo(Convert.ToInt32(b[PortIndexColumn])));
             foreach (PnPRow portRow in portRows)
@@ -92,7 +98,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public Part NewPart(string className)
         {
             PnPTable table = ClassTable(className, true);
-            Part part = new Part(this, table.NewRow());
+            Part part = NewPartObject(table.NewRow());
             part[ClassNameProperty] = className;
             part.PartGuid = Guid.NewGuid().ToString();
             return part;
@@ -192,6 +198,19 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 }
             }
             return new PartQueryResults(this, result.ToArray());
+        }
+
+        /// <summary>The parts of one family of a class that have the nominal diameter (value and unit).</summary>
+        public PartQueryResults SelectPartByFamilyGuidNominalDiameter(string className, string partFamilyGuid, NominalDiameter nd)
+        {
+            List<PnPRow> rows = new List<PnPRow>();
+            PartQueryResults family = SelectPartsByFamilyGuid(className, partFamilyGuid);
+            for (Part part = family.NextPart(); part != null; part = family.NextPart())
+            {
+                if (nd != null && part.NominalDiameter.Value == nd.Value && string.Equals(part.NominalDiameter.Units, nd.Units, StringComparison.OrdinalIgnoreCase))
+                    rows.Add(part.Row);
+            }
+            return new PartQueryResults(this, rows.ToArray());
         }
 
         /// <summary>Drops what was cached of the class's families.</summary>
