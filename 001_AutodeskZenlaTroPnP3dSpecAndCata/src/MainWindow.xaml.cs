@@ -14,8 +14,6 @@ using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
-using Autodesk.ZenlaTro.PartsRepository.Spec;
-using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorMgd;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
@@ -278,13 +276,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                     break;
                 case SnCEventType.eSpecEditorRequestedToOpen:
-                    OpenFile(Resources.IDS_SPEC_FILE_FILTER);
+                    OpenFile(Properties.Resources.IDS_SPEC_FILE_FILTER);
                     break;
                 case SnCEventType.eSpecEditorRequestedToCreate:
                     NewFile(false, false);
                     break;
                 case SnCEventType.eSpecEditorRequestedToOpenCatalog:
-                    OpenFile(Resources.IDS_SPEC_CATALOG_FILE_FILTER);
+                    OpenFile(Properties.Resources.IDS_SPEC_CATALOG_FILE_FILTER);
                     break;
                 case SnCEventType.eSpecEditorPartSizeRenamed:
                     // A renamed part size is passed on unchanged to the branch table manager,
@@ -318,17 +316,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             SnCEventType eventType = e.EventType;
             switch (eventType)
             {
-                case SnCEventType.eBranchTableEditorRequestedToSetFile:
+                case SnCEventType.BranchTableSetCurrentSpecFileEvent:
                     string specFilePath = ((StringData)data).String;
                     // The true argument marks the request as coming from the branch table editor.
                     SetSpec(specFilePath, true);
                     break;
 
-                case SnCEventType.eBranchTableEditorRequestedToOpen:
-                    OpenFile(Resources.IDS_SPEC_FILE_FILTER);
+                case SnCEventType.BranchTableOpenSpecFileEvent:
+                    OpenFile(Properties.Resources.IDS_SPEC_FILE_FILTER);
                     break;
 
-                case SnCEventType.eBranchTableEditorRequestedToCreate:
+                case SnCEventType.BranchTableNewSpecFileEvent:
                     NewFile(false, false);
                     break;
 
@@ -354,7 +352,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     NewFile(true, true);
                     break;
                 case SnCEventType.eCatalogEditorRequestedToOpen:
-                    OpenFile(Resources.IDS_CATALOG_FILE_FILTER);
+                    OpenFile(Properties.Resources.IDS_CATALOG_FILE_FILTER);
                     break;
                 case SnCEventType.eCatalogEditorRefreshForSpecUpdates:
                     // Catalog changes can leave specs pointing at outdated or invalid parts, so
@@ -375,7 +373,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             switch (eventType)
             {
                 case SnCEventType.eWelcomeScreenRequestedToOpenSpec:
-                    OpenFile(Resources.IDS_SPEC_FILE_FILTER);
+                    OpenFile(Properties.Resources.IDS_SPEC_FILE_FILTER);
                     break;
 
                 case SnCEventType.eWelcomeScreenRequestedToViewResources:
@@ -409,11 +407,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     // The general open uses IDS_FILE_FILTER. OpenFile then falls into its default
                     // content folder branch, because this filter matches neither the spec filter
                     // nor the catalog filter.
-                    OpenFile(Resources.IDS_FILE_FILTER);
+                    OpenFile(Properties.Resources.IDS_FILE_FILTER);
                     break;
 
                 case SnCEventType.eWelcomeScreenRequestedToOpenCatalog:
-                    OpenFile(Resources.IDS_CATALOG_FILE_FILTER);
+                    OpenFile(Properties.Resources.IDS_CATALOG_FILE_FILTER);
                     break;
 
                 case SnCEventType.eWelcomeScreenRequestedToCreateCustom:
@@ -566,7 +564,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 System.Windows.Forms.OpenFileDialog openFileDialog = null;
                 // Catalog browsing gets a fresh dialog that restores the working directory. Other
                 // filters reuse the shared m_OpenFile_Dialog, which keeps its last folder.
-                if (String.Compare(FileTypeFilter, Resources.IDS_CATALOG_FILE_FILTER, true) == 0)
+                if (String.Compare(FileTypeFilter, Properties.Resources.IDS_CATALOG_FILE_FILTER, true) == 0)
                 {
                     openFileDialog = new System.Windows.Forms.OpenFileDialog();
                     openFileDialog.RestoreDirectory = true;
@@ -580,13 +578,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 openFileDialog.FilterIndex = 1;
                 openFileDialog.CheckFileExists = true;
                 openFileDialog.Multiselect = true;
-                if (string.Compare(FileTypeFilter, Resources.IDS_SPEC_FILE_FILTER, true) == 0)
+                if (string.Compare(FileTypeFilter, Properties.Resources.IDS_SPEC_FILE_FILTER, true) == 0)
                 {
                     // The last folder a spec was opened from wins. The default spec path is used
                     // only when none has been stored yet.
                     openFileDialog.InitialDirectory = string.IsNullOrEmpty(Settings.Default.SpecFileOpenPath) ? Helper.GetDefaultSpecPath() : Settings.Default.SpecFileOpenPath;
                 }
-                else if (string.Compare(FileTypeFilter, Resources.IDS_CATALOG_FILE_FILTER, true) == 0)
+                else if (string.Compare(FileTypeFilter, Properties.Resources.IDS_CATALOG_FILE_FILTER, true) == 0)
                 {
                     openFileDialog.InitialDirectory = string.IsNullOrEmpty(Settings.Default.CatalogFileOpenPath) ?
                                                         Helper.GetDefaultCatalogPath() : Settings.Default.CatalogFileOpenPath;
@@ -619,7 +617,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                     if (!bIsSpec && !bIsCatalog)
                     {
-                        System.Windows.MessageBox.Show(Resources.IDS_ERR_INVALID_FILE_TYPE, Resources.IDS_DLG_TITLE_ERROR);
+                        System.Windows.MessageBox.Show(Properties.Resources.IDS_ERR_INVALID_FILE_TYPE, Properties.Resources.IDS_DLG_TITLE_ERROR);
                         return;
                     }
 
@@ -689,9 +687,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         // loaded.
                         if (prEx != null && prEx.ErrorCode == ErrorStatus.eInvalidDataInFile)
                         {
-                            TaskDialog dlg = new(Resources.IDS_INVALIDFILE,
-                                                 Resources.IDS_INVALIDFILE,
-                                                 string.Format(Resources.IDS_INVALIDFILE_MESSAGE, filePath),
+                            TaskDialog dlg = new(Properties.Resources.IDS_INVALIDFILE,
+                                                 Properties.Resources.IDS_INVALIDFILE,
+                                                 string.Format(Properties.Resources.IDS_INVALIDFILE_MESSAGE, filePath),
                                                  MessageBoxImage.Error)
                             {
                                 Owner = this
@@ -747,7 +745,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                     if (!(bIsSpec || bIsCatalog))
                     {
-                        System.Windows.MessageBox.Show(Resources.IDS_ERR_INVALID_FILE_TYPE, Resources.IDS_DLG_TITLE_ERROR);
+                        System.Windows.MessageBox.Show(Properties.Resources.IDS_ERR_INVALID_FILE_TYPE, Properties.Resources.IDS_DLG_TITLE_ERROR);
                         return;
                     }
                     // Check whether user wants to open read-only if it's read-only file
@@ -761,9 +759,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     if (retVal == OpenReadOnlyFile.OpenReadOnlyFileReturnStatus.eOpenDlg)
                     {
                         if (bIsSpec)
-                            OpenFile(Resources.IDS_SPEC_FILE_FILTER);
+                            OpenFile(Properties.Resources.IDS_SPEC_FILE_FILTER);
                         else if (bIsCatalog)
-                            OpenFile(Resources.IDS_CATALOG_FILE_FILTER);
+                            OpenFile(Properties.Resources.IDS_CATALOG_FILE_FILTER);
 
                         return;
                     }
@@ -811,7 +809,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                 if (!(bIsSpec || bIsCatalog))
                 {
-                    System.Windows.MessageBox.Show(Resources.IDS_ERR_INVALID_FILE_TYPE, Resources.IDS_DLG_TITLE_ERROR);
+                    System.Windows.MessageBox.Show(Properties.Resources.IDS_ERR_INVALID_FILE_TYPE, Properties.Resources.IDS_DLG_TITLE_ERROR);
                     return;
                 }
 

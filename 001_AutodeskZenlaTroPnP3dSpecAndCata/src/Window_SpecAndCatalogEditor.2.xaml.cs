@@ -12,7 +12,6 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.ZenlaTro.Common;
 using Autodesk.ZenlaTro.PnP3dContentMgd;
 using Autodesk.ZenlaTro.PartsRepository;
-using Autodesk.ZenlaTro.ProjectManager;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;

@@ -7,26 +7,17 @@ using System.Collections.Specialized;
 using System.Windows.Controls;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
-using Autodesk.ZenlaTro.ProjectManager;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.ContentUpgrade;
-using PnP3dContentMgd;
 using System.Windows.Shapes;
 using System.ComponentModel;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.Common;
 using System.Windows.Media.Animation;
-using Autodesk.ZenlaTro.Phemex.CustomControlUtils;
-using ContentBldrDataUtilsMgd;
-using AcEdContentMgdApp;
-using PnPAcExeBrandRes;
-using Autodesk.ZenlaTro.SpecEditor.BranchTableEditor;
-using Autodesk.ZenlaTro.Content;
 using System.Linq;
 using Microsoft.Win32;
 using System.Runtime.CompilerServices;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
-using Autodesk.ZenlaTro.PartsManager;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
@@ -536,7 +527,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     // can refresh.
                     RootEventArgsData RED = new RootEventArgsData();
                     m_SpecManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.eSpecEvent_SavedSpec, RED));
-                    m_BrachTableManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.eSpecEvent_SavedSpec, RED));
+                    m_BrachTableManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.BranchTableSaveSpecFileEvent, RED));
                 }
             }
             catch (System.Exception /*e*/)

@@ -15,29 +15,21 @@ using System.Collections;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
-using Autodesk.ZenlaTro.PartsRepository.Utils;
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.ZenlaTro.PartsRepository.Validator;
 using Autodesk.ZenlaTro.DataObjects;
 using System.Windows.Markup;
-using Autodesk.ZenlaTro.ContentDbMigration;
-using Autodesk.ZenlaTro.PnP3dWelcomeScreenMgd;
 
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using System.Windows.Forms;
 using System.Collections.Specialized;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
-using Autodesk.ZenlaTro.TransactableObjects;
 using Autodesk.ZenlaTro.Common;
 using System.IO.Packaging;
 
 using System.Xml; //used for XmlException
 using ClosedXML.Excel;
-using Autodesk.ZenlaTro.DataObjects.PnPLogger;
-using Autodesk.ZenlaTro.PnP3dCustomControlLibrary.AutoCADStyles;
 using System.Linq;
 using System.Windows.Forms.Integration;
-using Autodesk.ZenlaTro.PnP3dCatalogEditorControl;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

@@ -1,10 +1,5 @@
 using Autodesk.ZenlaTro.PnP3dContentMigration;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Autodesk.ZenlaTro.PnP3dDataTypes;
-using Autodesk.ZenlaTro.PnP3dPartLibraryAccess;
-using Autodesk.ZenlaTro.PnP3dPartsRepository;
-using Autodesk.ZenlaTro.PnP3dPlantContentUpgrade;
-using Autodesk.ZenlaTro.PnSpecsCatalogsSettingsManagement;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

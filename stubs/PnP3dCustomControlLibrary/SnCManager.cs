@@ -81,7 +81,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         BranchTableTitleNameChangedEvent,
         BranchTableOpenSpecFileEvent,
         BranchTableNewSpecFileEvent,
-        BranchTableSetCurrentSpecFileEvent
+        BranchTableSetCurrentSpecFileEvent,
+        // raised by the spec sheet's list and the main window
+        SpecPartsSelected,
+        SpecGridDoubleClick,
+        SpecSheetModified,
+        eSpecEvent_SavedSpec
     }
 
     /// <summary>The data an event carries.</summary>

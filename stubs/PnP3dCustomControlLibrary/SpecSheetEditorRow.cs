@@ -11,7 +11,15 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         ColumnNames,
         SpecialCase,
         EndSeparator,
-        ComplimentSize
+        ComplimentSize,
+        tHeader,
+        tFileDetails,
+        Operator,
+        // the names the spec sheet editor gives the rows that the sheet's export reads under the names above
+        tPart = Normal,
+        tClassSeperator = StartSeparator,
+        tEmptySeperator = EndSeparator,
+        tNote = SpecialCase
     }
 
     public class SpecSheetEditorRow

@@ -21,7 +21,11 @@ namespace Autodesk.ZenlaTro.PartsRepository
         mm = Metric,
         Mixed = 3,
         /// <summary>Sizes in the unit each part was made in.</summary>
-        OriginatingValue = 4
+        OriginatingValue = 4,
+        // the names the editor's unit menu gives them
+        eUnknown = Unknown,
+        eImperial = English,
+        eMetric = Metric
     }
 
     /// <summary>
