@@ -30,6 +30,7 @@ using System.Xml; //used for XmlException
 using ClosedXML.Excel;
 using System.Linq;
 using System.Windows.Forms.Integration;
+using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {

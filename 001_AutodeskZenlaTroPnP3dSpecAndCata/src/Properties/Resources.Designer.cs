@@ -131,6 +131,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_ALL", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Group: {0}.
+        /// </summary>
+        internal static string IDS_ANTGD_GROUP_NAME {
+            get {
+                return ResourceManager.GetString("IDS_ANTGD_GROUP_NAME", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to Copy.
@@ -232,11 +241,29 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        internal static string IDS_CANCEL {
+            get {
+                return ResourceManager.GetString("IDS_CANCEL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Catalogs.
         /// </summary>
         internal static string IDS_CATALOGS {
             get {
                 return ResourceManager.GetString("IDS_CATALOGS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog could not be saved as {0}..
+        /// </summary>
+        internal static string IDS_CATALOGSAVEASFAILED {
+            get {
+                return ResourceManager.GetString("IDS_CATALOGSAVEASFAILED", resourceCulture);
             }
         }
         
@@ -273,6 +300,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_CE_REMINDER_SIZE {
             get {
                 return ResourceManager.GetString("IDS_CE_REMINDER_SIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The shared content folder cannot be found..
+        /// </summary>
+        internal static string IDS_CONTENTROOT_MISSING_DLGINSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_CONTENTROOT_MISSING_DLGINSTRUCTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shared Content Folder Missing.
+        /// </summary>
+        internal static string IDS_CONTENTROOT_MISSING_DLGTITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONTENTROOT_MISSING_DLGTITLE", resourceCulture);
             }
         }
 
@@ -502,11 +547,92 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Clear List.
+        /// </summary>
+        internal static string IDS_MI_CLEARLIST {
+            get {
+                return ResourceManager.GetString("IDS_MI_CLEARLIST", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Catalogs:.
         /// </summary>
         internal static string IDS_MIGRATE_CATALOGS {
             get {
                 return ResourceManager.GetString("IDS_MIGRATE_CATALOGS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the folder of the migrated files.
+        /// </summary>
+        internal static string IDS_MIGRATE_COMPLETE_OPT1 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_COMPLETE_OPT1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        internal static string IDS_MIGRATE_COMPLETE_OPT2 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_COMPLETE_OPT2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The migration is complete..
+        /// </summary>
+        internal static string IDS_MIGRATE_COMPLETE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_COMPLETE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Migration Complete.
+        /// </summary>
+        internal static string IDS_MIGRATE_COMPLETE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_COMPLETE_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The migrated files are written to {0}..
+        /// </summary>
+        internal static string IDS_MIGRATE_DESC1 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_DESC1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel the migration..
+        /// </summary>
+        internal static string IDS_MIGRATE_DESC2 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_DESC2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the files to migrate.
+        /// </summary>
+        internal static string IDS_MIGRATE_OPT1 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_OPT1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        internal static string IDS_MIGRATE_OPT2 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_OPT2", resourceCulture);
             }
         }
         
@@ -583,11 +709,47 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Spec Files (*.mdb;*.txt;*.csv)|*.mdb;*.txt;*.csv|Access Databases (*.mdb)|*.mdb|Text Files (*.txt)|*.txt|CSV Files (*.csv)|*.csv|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_MIGRATE_SELECT_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_SELECT_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Files to Migrate.
+        /// </summary>
+        internal static string IDS_MIGRATE_SELECT_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_SELECT_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Specs:.
         /// </summary>
         internal static string IDS_MIGRATE_SPECS {
             get {
                 return ResourceManager.GetString("IDS_MIGRATE_SPECS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Migrate specs and catalogs from other formats..
+        /// </summary>
+        internal static string IDS_MIGRATE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Migrate Specs and Catalogs.
+        /// </summary>
+        internal static string IDS_MIGRATE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_TITLE", resourceCulture);
             }
         }
         
@@ -716,6 +878,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCECF", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Removing parts from the spec....
+        /// </summary>
+        internal static string IDS_PROGRESS_REMOVINGFROMSPEC {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_REMOVINGFROMSPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving the catalog file....
+        /// </summary>
+        internal static string IDS_PROGRESS_SAVINGCATALOGFILE {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_SAVINGCATALOGFILE", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
@@ -723,6 +903,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_REQUIRED_VALUE_MISSING {
             get {
                 return ResourceManager.GetString("IDS_REQUIRED_VALUE_MISSING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save As Error.
+        /// </summary>
+        internal static string IDS_SAVEASERROR {
+            get {
+                return ResourceManager.GetString("IDS_SAVEASERROR", resourceCulture);
             }
         }
         
@@ -1006,6 +1195,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Spec Already Open.
+        /// </summary>
+        internal static string IDS_SPEC_ALREADY_OPEN {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_ALREADY_OPEN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A spec of that name is already open..
+        /// </summary>
+        internal static string IDS_SPEC_ALREADY_OPEN_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_ALREADY_OPEN_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Files (*.pspc;*.pcat)|*.pspc;*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_SPEC_CATALOG_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_CATALOG_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The class cannot be found..
         /// </summary>
         internal static string IDS_SM_CANNOTFINDCLASS {
@@ -1119,6 +1335,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_SM_ERRLOG_ERROR {
             get {
                 return ResourceManager.GetString("IDS_SM_ERRLOG_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}_Resolved{1}.
+        /// </summary>
+        internal static string IDS_SM_ERRORLOGRESOLVED {
+            get {
+                return ResourceManager.GetString("IDS_SM_ERRORLOGRESOLVED", resourceCulture);
             }
         }
         
@@ -1465,6 +1690,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Editor.
+        /// </summary>
+        internal static string IDS_SPECS_AND_CATALOGS_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_SPECS_AND_CATALOGS_EDITOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec could not be saved as {0}..
+        /// </summary>
+        internal static string IDS_SPECSAVEASFAILED {
+            get {
+                return ResourceManager.GetString("IDS_SPECSAVEASFAILED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to CADWorx data files (*.*)|*.*.
         /// </summary>
         internal static string IDS_SPEC_FILE_FILTER_CW {
@@ -1497,6 +1740,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_SPEC_MAPPING_CW_TITLE {
             get {
                 return ResourceManager.GetString("IDS_SPEC_MAPPING_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file may have been moved, renamed or deleted..
+        /// </summary>
+        internal static string IDS_SPEC_NOT_FOUND_MAIN_CONTENT {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_NOT_FOUND_MAIN_CONTENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec {0} cannot be found..
+        /// </summary>
+        internal static string IDS_SPEC_NOT_FOUND_MAIN_INSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_NOT_FOUND_MAIN_INSTRUCTION", resourceCulture);
             }
         }
         
@@ -1553,6 +1814,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet.
+        /// </summary>
+        internal static string IDS_TITLE_SPEC_SHEET_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_SPEC_SHEET_EDITOR", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to Undefined.
@@ -1578,6 +1848,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_UNIT_METRIC {
             get {
                 return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save the changes to {0}?.
+        /// </summary>
+        internal static string IDS_UNSAVED_PROMPT_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_UNSAVED_PROMPT_TEXT", resourceCulture);
             }
         }
         
@@ -1615,6 +1894,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_PRINT_MINSIZE", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Editor.
+        /// </summary>
+        internal static string IDS_PRINT_PRINTJOBDESC {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_PRINTJOBDESC", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to To.
@@ -1622,6 +1910,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_PRINT_TO {
             get {
                 return ResourceManager.GetString("IDS_PRINT_TO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Refreshing the spec view....
+        /// </summary>
+        internal static string IDS_PROGRES_REFRESHSPECVIEW {
+            get {
+                return ResourceManager.GetString("IDS_PROGRES_REFRESHSPECVIEW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Creating a copy of .
+        /// </summary>
+        internal static string IDS_PROGRESS_CREATINGCOPYOF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_CREATINGCOPYOF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading {0}.
+        /// </summary>
+        internal static string IDS_PROGRESS_LOADING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_LOADING", resourceCulture);
             }
         }
 
@@ -1660,6 +1975,42 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EXPORT_BRANCHTABLE", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export Error.
+        /// </summary>
+        internal static string IDS_EXPORT_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The export failed..
+        /// </summary>
+        internal static string IDS_EXPORT_ERRORTEXT {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_ERRORTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file to export to is open in another program. Close it and try again..
+        /// </summary>
+        internal static string IDS_EXPORT_FILENOTOPEN {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_FILENOTOPEN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to File In Use.
+        /// </summary>
+        internal static string IDS_EXPORT_FILENOTOPEN_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_FILENOTOPEN_TITLE", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to Spec: {0}.
@@ -1687,6 +2038,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_FRMT_SPEC_PARTS", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet - {0}.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC_SHEET {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC_SHEET", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export to Excel.
+        /// </summary>
+        internal static string IDS_G2_EXPORT_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_G2_EXPORT_TITLE", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to Catalog parts.
@@ -1712,6 +2081,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
             get {
                 return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid File.
+        /// </summary>
+        internal static string IDS_INVALIDFILE {
+            get {
+                return ResourceManager.GetString("IDS_INVALIDFILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} is not a valid spec or catalog file..
+        /// </summary>
+        internal static string IDS_INVALIDFILE_MESSAGE {
+            get {
+                return ResourceManager.GetString("IDS_INVALIDFILE_MESSAGE", resourceCulture);
             }
         }
 
@@ -1829,6 +2216,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_ADDNOTES_SPECDESC", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alert.
+        /// </summary>
+        internal static string IDS_ALERT {
+            get {
+                return ResourceManager.GetString("IDS_ALERT", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to The branch size is not available in the spec. {0} cannot place the branch in this size..
@@ -1883,6 +2279,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CREATE_SPEC", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string IDS_DLG_TITLE_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_DLG_TITLE_ERROR", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to  - Copy.
@@ -1908,6 +2313,51 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_EXPORT_TO_EXCEL_FILTER {
             get {
                 return ResourceManager.GetString("IDS_EXPORT_TO_EXCEL_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog could not be created..
+        /// </summary>
+        internal static string IDS_FAILED_TO_CREATE_CAT {
+            get {
+                return ResourceManager.GetString("IDS_FAILED_TO_CREATE_CAT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec could not be created..
+        /// </summary>
+        internal static string IDS_FAILED_TO_CREATE_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_FAILED_TO_CREATE_SPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Files (*.pspc;*.pcat)|*.pspc;*.pcat|Spec Files (*.pspc)|*.pspc|Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_FILE_FILTER_CATALOGPRIORITY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_FILTER_CATALOGPRIORITY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_FILE_FILTER_SPECPRIORITY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_FILTER_SPECPRIORITY", resourceCulture);
             }
         }
 
@@ -2108,6 +2558,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_NEW_FILE_EXISTS", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A file of that name is already open..
+        /// </summary>
+        internal static string IDS_NEW_FILEALREADYOPEN {
+            get {
+                return ResourceManager.GetString("IDS_NEW_FILEALREADYOPEN", resourceCulture);
+            }
+        }
 
         /// <summary>
         ///   Looks up a localized string similar to Invalid Existing File.
@@ -2272,6 +2731,69 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The catalog {0} that the spec refers to cannot be opened..
+        /// </summary>
+        internal static string IDS_SYNC_CANNOTOPENREFERENCE {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_CANNOTOPENREFERENCE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Initializing....
+        /// </summary>
+        internal static string IDS_SYNC_INITIALIZING {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_INITIALIZING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Missing Catalog.
+        /// </summary>
+        internal static string IDS_SYNC_MISSINGREFERENCE {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_MISSINGREFERENCE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No Catalogs.
+        /// </summary>
+        internal static string IDS_SYNC_NOREFERENCES {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_NOREFERENCES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec refers to no catalog..
+        /// </summary>
+        internal static string IDS_SYNC_NOREFERENCESTEXT {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_NOREFERENCESTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Synchronizing the spec with its catalogs....
+        /// </summary>
+        internal static string IDS_SYNC_PROGRESS {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_PROGRESS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Synchronizing {0} with {1}.
+        /// </summary>
+        internal static string IDS_SYNC_SYNCING {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_SYNCING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
         /// </summary>
         internal static string IDS_SPEC_FILE_FILTER {
@@ -2349,6 +2871,51 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_WARNING {
             get {
                 return ResourceManager.GetString("IDS_WARNING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec holds placeholder parts..
+        /// </summary>
+        internal static string IDS_WRNG_PLACEHOLDER_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_WRNG_PLACEHOLDER_HEADER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Placeholder parts have no catalog part behind them; replace them before the spec is used..
+        /// </summary>
+        internal static string IDS_WRNG_PLACEHOLDER_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_WRNG_PLACEHOLDER_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Placeholder Parts.
+        /// </summary>
+        internal static string IDS_WRNG_PLACEHOLDER_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_WRNG_PLACEHOLDER_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The template is not a catalog..
+        /// </summary>
+        internal static string IDS_WRONG_CAT_TEMPLATE {
+            get {
+                return ResourceManager.GetString("IDS_WRONG_CAT_TEMPLATE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The template is not a spec..
+        /// </summary>
+        internal static string IDS_WRONG_SPEC_TEMPLATE {
+            get {
+                return ResourceManager.GetString("IDS_WRONG_SPEC_TEMPLATE", resourceCulture);
             }
         }
 
@@ -2489,6 +3056,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The file may have been moved, renamed or deleted..
+        /// </summary>
+        internal static string IDS_CATALOG_NOT_FOUND_MAIN_CONTENT {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NOT_FOUND_MAIN_CONTENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog {0} cannot be found..
+        /// </summary>
+        internal static string IDS_CATALOG_NOT_FOUND_MAIN_INSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NOT_FOUND_MAIN_INSTRUCTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Drawing files (*.dwg)|*.dwg.
         /// </summary>
         internal static string IDS_CATALOG_PROPERTIES_BROWSER_FILTER {
@@ -2611,6 +3196,60 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
             get {
                 return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workbook holds spec data that cannot be imported..
+        /// </summary>
+        internal static string IDS_IMPORT_ERROR_NOTIMPORTABLESPECDATA {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_ERROR_NOTIMPORTABLESPECDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workbook does not hold spec data..
+        /// </summary>
+        internal static string IDS_IMPORT_ERROR_NOTSPECDATA {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_ERROR_NOTSPECDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Failed.
+        /// </summary>
+        internal static string IDS_IMPORT_FAILD {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FAILD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workbook could not be imported..
+        /// </summary>
+        internal static string IDS_IMPORT_FAILD_MESSAGE {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FAILD_MESSAGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import from Excel.
+        /// </summary>
+        internal static string IDS_IMPORT_FROM {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checking the workbook....
+        /// </summary>
+        internal static string IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL", resourceCulture);
             }
         }
         
@@ -2778,6 +3417,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The file is not a spec or catalog file..
+        /// </summary>
+        internal static string IDS_ERR_INVALID_FILE_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_ERR_INVALID_FILE_TYPE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string IDS_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_EXCEL_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_EXCEL_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Copy.
         /// </summary>
         internal static string IDS_MVOW_COPY_MENU {
@@ -2909,6 +3575,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_PROGRESS_NOWSAVING {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_NOWSAVING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Opening the file....
+        /// </summary>
+        internal static string IDS_PROGRESS_OPENINGFILE {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_OPENINGFILE", resourceCulture);
             }
         }
         
