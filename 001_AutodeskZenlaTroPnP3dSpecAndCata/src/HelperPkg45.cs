@@ -275,6 +275,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (spec.FindPart(data.Part.PartGuid) != null)
                     continue;
                 Part copy = CopyPartToSpec(spec, data.Part, partFamilyId, overriddenProps, actuator);
+                if (!string.IsNullOrEmpty(catalogFileName))
+                    specFileObject.PipePartSpecification.AddCatalogPart(Path.GetFileNameWithoutExtension(catalogFileName), copy.PartGuid);
             }
         }
 

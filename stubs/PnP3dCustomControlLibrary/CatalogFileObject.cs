@@ -18,8 +18,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             get { return m_marks.AsReadOnly(); }
         }
 
+        private bool m_recording = true;
+
+        /// <summary>Turns the writing of marks on or off; gives whether it was on.</summary>
+        public bool EnableRecording(bool enable)
+        {
+            bool was = m_recording;
+            m_recording = enable;
+            return was;
+        }
+
         public override void WriteStartMark(string name)
         {
+            if (!m_recording)
+                return;
             m_marks.Add(name);
             base.WriteStartMark(name);
         }
@@ -36,6 +48,14 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             FileName = fileName;
             m_catalog = PipePartCatalog.OpenOrCreate(fileName);
+            m_undoRecorder.Database = m_catalog.Database;
+        }
+
+        /// <summary>The catalog already opened from the file.</summary>
+        public CatalogFileObject(PipePartCatalog catalog, string fileName)
+        {
+            FileName = fileName;
+            m_catalog = catalog;
             m_undoRecorder.Database = m_catalog.Database;
         }
 
@@ -70,6 +90,23 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             FileName = fileName;
             m_spec = PipePartSpecification.OpenOrCreate(fileName);
             m_undoRecorder.Database = m_spec.Database;
+        }
+
+        /// <summary>The spec already opened from the file.</summary>
+        public SpecFileObject(PipePartSpecification spec, string fileName)
+        {
+            FileName = fileName;
+            m_spec = spec;
+            m_undoRecorder.Database = m_spec.Database;
+        }
+
+        private EditorCatalogFileReferences m_catalogFileReferences = new EditorCatalogFileReferences();
+
+        /// <summary>Where the editor found the spec's catalogs.</summary>
+        public EditorCatalogFileReferences CatalogFileReferences
+        {
+            get { return m_catalogFileReferences; }
+            set { m_catalogFileReferences = value; }
         }
 
         private readonly UndoRecorder m_undoRecorder = new UndoRecorder();

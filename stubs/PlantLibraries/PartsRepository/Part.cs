@@ -337,7 +337,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
         OK = 0,
         NotFound,
         DuplicateKey,
-        InvalidInput
+        InvalidInput,
+        ErrException,
+        eInvalidDataInFile
     }
 
     public class PartRepositoryException : Exception
@@ -349,5 +351,10 @@ namespace Autodesk.ZenlaTro.PartsRepository
         }
 
         public ErrorStatus Status { get; private set; }
+
+        public ErrorStatus ErrorCode
+        {
+            get { return Status; }
+        }
     }
 }

@@ -70,3 +70,18 @@ namespace Autodesk.ZenlaTro.PartsRepository.Catalog
         }
     }
 }
+
+namespace Autodesk.ZenlaTro.PartsRepository.Catalog
+{
+    public partial class PipePartCatalog
+    {
+        /// <summary>A copy of the catalog, its parts and attributes included, as a new catalog of the name in the file the link names.</summary>
+        public static PipePartCatalog CreateCopy(string name, PnPDatabaseLink link, PipePartCatalog from)
+        {
+            PnPDatabase database = new PnPDatabaseLink(from.Database).OpenCopy();
+            database.DataSetName = name;
+            database.FileName = link.FileName;
+            return new PipePartCatalog(database);
+        }
+    }
+}

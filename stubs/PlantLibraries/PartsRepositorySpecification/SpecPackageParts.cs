@@ -1,0 +1,127 @@
+// Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): what a spec keeps beside
+// its parts (extra package parts, XML kept as attributes of its EngineeringItems table; the catalogs its parts came from),
+// and a copy of a spec under a new name.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using Autodesk.ZenlaTro.DataObjects;
+
+namespace Autodesk.ZenlaTro.PartsRepository.Specification
+{
+    public partial class PipePartSpecification
+    {
+        private const string PackagePartAttributePrefix = "XPACKAGEPART:";
+        private const string CatalogPartsAttributePrefix = "CATALOGPARTS:";
+
+        /// <summary>Reads the package part of the name into the object; nothing is read when the spec has no such part.</summary>
+        public void LoadXPackagePart(string name, string contentType, string uri, IXmlSerializable part)
+        {
+            string xml = EngineeringItemsTable.GetTableAttributeValue(PackagePartAttributePrefix + name);
+            if (string.IsNullOrEmpty(xml))
+                return;
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
+            {
+                reader.MoveToContent();
+                part.ReadXml(reader);
+            }
+        }
+
+        /// <summary>Writes the object as the package part of the name; it is stored with the spec's next accepted changes.</summary>
+        public void SaveXPackagePart(string name, string contentType, string uri, IXmlSerializable part)
+        {
+            StringBuilder xml = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement(XmlConvert.EncodeLocalName(name));
+                part.WriteXml(writer);
+                writer.WriteEndElement();
+            }
+            EngineeringItemsTable.SetTableAttribute(PackagePartAttributePrefix + name, xml.ToString(), "String");
+        }
+
+        /// <summary>A spec file that cannot be written.</summary>
+        public bool IsReadOnly
+        {
+            get
+            {
+                string file = Database.FileName;
+                return !string.IsNullOrEmpty(file) && File.Exists(file) && (File.GetAttributes(file) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+            }
+        }
+
+        /// <summary>Records that the part (by its guid) came from the catalog of the name.</summary>
+        public void AddCatalogPart(string catalogName, string partGuid)
+        {
+            List<string> guids = CatalogPartGuids(catalogName);
+            if (guids.Contains(partGuid))
+                return;
+            guids.Add(partGuid);
+            EngineeringItemsTable.SetTableAttribute(CatalogPartsAttributePrefix + catalogName, string.Join(",", guids.ToArray()), "String");
+        }
+
+        private List<string> CatalogPartGuids(string catalogName)
+        {
+            string value = EngineeringItemsTable.GetTableAttributeValue(CatalogPartsAttributePrefix + catalogName);
+            return new List<string>(string.IsNullOrEmpty(value) ? new string[0] : value.Split(','));
+        }
+
+        /// <summary>The names of the catalogs that parts still in the spec came from.</summary>
+        public StringCollection ReferencedCatalogs
+        {
+            get
+            {
+                StringCollection names = new StringCollection();
+                foreach (object key in EngineeringItemsTable.ExtendedProperties.Keys)
+                {
+                    string attribute = key.ToString();
+                    if (!attribute.StartsWith(CatalogPartsAttributePrefix, StringComparison.Ordinal))
+                        continue;
+                    string catalogName = attribute.Substring(CatalogPartsAttributePrefix.Length);
+                    foreach (string guid in CatalogPartGuids(catalogName))
+                    {
+                        if (FindPart(guid) != null)
+                        {
+                            names.Add(catalogName);
+                            break;
+                        }
+                    }
+                }
+                return names;
+            }
+        }
+
+        /// <summary>
+        /// The row ids of the spec's parts of the class that came from the catalog, and the filter that selects their
+        /// catalog parts (by guid) in the catalog (empty when there are none).
+        /// </summary>
+        public PnPRowIdArray SelectPartIdsByCatalogName(string className, string catalogName, ref string catalogFilter)
+        {
+            PnPRowIdArray ids = new PnPRowIdArray();
+            List<string> literals = new List<string>();
+            PnPTable table = GetPartTable(className);
+            foreach (string guid in CatalogPartGuids(catalogName))
+            {
+                PnPRow[] rows = table == null ? new PnPRow[0] : table.Select(string.Format("{0} = {1}", PartGuidProperty, PnPDatabase.ToSQLLiteral(guid)), null);
+                foreach (PnPRow row in rows)
+                    ids.AddLast(row.RowId);
+                if (rows.Length > 0)
+                    literals.Add(PnPDatabase.ToSQLLiteral(guid));
+            }
+            catalogFilter = literals.Count == 0 ? string.Empty : string.Format("{0} in ({1})", PartGuidProperty, string.Join(", ", literals.ToArray()));
+            return ids;
+        }
+
+        /// <summary>A copy of the spec, its parts and attributes included, as a new spec of the name in the file.</summary>
+        public static PipePartSpecification CreateCopy(string name, string fileName, PipePartSpecification from)
+        {
+            PnPDatabase database = new PnPDatabaseLink(from.Database).OpenCopy();
+            database.DataSetName = name;
+            database.FileName = fileName;
+            return new PipePartSpecification(database);
+        }
+    }
+}
