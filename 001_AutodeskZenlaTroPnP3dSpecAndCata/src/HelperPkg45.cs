@@ -276,7 +276,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     continue;
                 Part copy = CopyPartToSpec(spec, data.Part, partFamilyId, overriddenProps, actuator);
                 if (!string.IsNullOrEmpty(catalogFileName))
-                    specFileObject.PipePartSpecification.AddCatalogPart(Path.GetFileNameWithoutExtension(catalogFileName), copy.PartGuid);
+                    copy[HelperUtils.CatalogId] = Path.GetFileNameWithoutExtension(catalogFileName);
             }
         }
 

@@ -29,6 +29,24 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             get { return new SpecSheetSettings(GetPartTable(EngineeringItemsTableName)); }
         }
 
+        /// <summary>The catalogs the spec's parts were taken from: the distinct CatalogId values of its parts.</summary>
+        public StringCollection ReferencedCatalogs
+        {
+            get
+            {
+                StringCollection names = new StringCollection();
+                foreach (PnPRow row in GetPartTable(EngineeringItemsTableName).Select())
+                {
+                    if (!row.Table.AllColumns.Contains("CatalogId") || row.IsNull("CatalogId"))
+                        continue;
+                    string name = Convert.ToString(row["CatalogId"]);
+                    if (name.Length > 0 && !names.Contains(name))
+                        names.Add(name);
+                }
+                return names;
+            }
+        }
+
         /// <summary>The parts of a class (derived classes included).</summary>
         public PnPDataView CreateDataView(string className)
         {

@@ -1,6 +1,6 @@
 // Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): what a spec keeps beside
-// its parts (extra package parts, XML kept as attributes of its EngineeringItems table; the catalogs its parts came from),
-// and a copy of a spec under a new name.
+// its parts (extra package parts, XML kept as attributes of its EngineeringItems table), the parts that came from one
+// catalog (by their CatalogId), and a copy of a spec under a new name.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -15,7 +15,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     public partial class PipePartSpecification
     {
         private const string PackagePartAttributePrefix = "XPACKAGEPART:";
-        private const string CatalogPartsAttributePrefix = "CATALOGPARTS:";
+        private const string CatalogIdProperty = "CatalogId";
 
         /// <summary>Reads the package part of the name into the object; nothing is read when the spec has no such part.</summary>
         public void LoadXPackagePart(string name, string contentType, string uri, IXmlSerializable part)
@@ -53,47 +53,6 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             }
         }
 
-        /// <summary>Records that the part (by its guid) came from the catalog of the name.</summary>
-        public void AddCatalogPart(string catalogName, string partGuid)
-        {
-            List<string> guids = CatalogPartGuids(catalogName);
-            if (guids.Contains(partGuid))
-                return;
-            guids.Add(partGuid);
-            EngineeringItemsTable.SetTableAttribute(CatalogPartsAttributePrefix + catalogName, string.Join(",", guids.ToArray()), "String");
-        }
-
-        private List<string> CatalogPartGuids(string catalogName)
-        {
-            string value = EngineeringItemsTable.GetTableAttributeValue(CatalogPartsAttributePrefix + catalogName);
-            return new List<string>(string.IsNullOrEmpty(value) ? new string[0] : value.Split(','));
-        }
-
-        /// <summary>The names of the catalogs that parts still in the spec came from.</summary>
-        public StringCollection ReferencedCatalogs
-        {
-            get
-            {
-                StringCollection names = new StringCollection();
-                foreach (object key in EngineeringItemsTable.ExtendedProperties.Keys)
-                {
-                    string attribute = key.ToString();
-                    if (!attribute.StartsWith(CatalogPartsAttributePrefix, StringComparison.Ordinal))
-                        continue;
-                    string catalogName = attribute.Substring(CatalogPartsAttributePrefix.Length);
-                    foreach (string guid in CatalogPartGuids(catalogName))
-                    {
-                        if (FindPart(guid) != null)
-                        {
-                            names.Add(catalogName);
-                            break;
-                        }
-                    }
-                }
-                return names;
-            }
-        }
-
         /// <summary>
         /// The row ids of the spec's parts of the class that came from the catalog, and the filter that selects their
         /// catalog parts (by guid) in the catalog (empty when there are none).
@@ -103,13 +62,13 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             PnPRowIdArray ids = new PnPRowIdArray();
             List<string> literals = new List<string>();
             PnPTable table = GetPartTable(className);
-            foreach (string guid in CatalogPartGuids(catalogName))
+            if (table != null && table.AllColumns.Contains(CatalogIdProperty))
             {
-                PnPRow[] rows = table == null ? new PnPRow[0] : table.Select(string.Format("{0} = {1}", PartGuidProperty, PnPDatabase.ToSQLLiteral(guid)), null);
-                foreach (PnPRow row in rows)
+                foreach (PnPRow row in table.Select(string.Format("{0} = {1}", CatalogIdProperty, PnPDatabase.ToSQLLiteral(catalogName)), null))
+                {
                     ids.AddLast(row.RowId);
-                if (rows.Length > 0)
-                    literals.Add(PnPDatabase.ToSQLLiteral(guid));
+                    literals.Add(PnPDatabase.ToSQLLiteral(Convert.ToString(row[PartGuidProperty])));
+                }
             }
             catalogFilter = literals.Count == 0 ? string.Empty : string.Format("{0} in ({1})", PartGuidProperty, string.Join(", ", literals.ToArray()));
             return ids;
