@@ -13,7 +13,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         internal const string PortPartIdColumn = "PartId";
         internal const string PortIndexColumn = "PortIndex";
         internal const string PortNameProperty = "PortName";
-        internal const string PartGuidProperty = "PartGuid";
+        internal const string PartGuidProperty = "SizeRecordId";
         internal const string ClassNameProperty = "PnPClassName";
         internal const string FamilyIdProperty = "PartFamilyId";
         internal const string ContentDomainProperty = "ContentDomain";

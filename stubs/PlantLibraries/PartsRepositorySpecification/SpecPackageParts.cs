@@ -74,6 +74,26 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             return ids;
         }
 
+        /// <summary>
+        /// The row ids of the spec's valves that came from the catalog (also added to valveIds), the filter that selects
+        /// their valve bodies in the catalog (by the valves' ValveBodyPartSizeId) and the one that selects their catalog
+        /// valves (both empty when there are none).
+        /// </summary>
+        public PnPRowIdArray SelectValveIdsByCatalogName(string catalogName, ref string valveBodyFilter, PnPRowIdArray valveIds, ref string valveFilter)
+        {
+            PnPRowIdArray ids = SelectPartIdsByCatalogName("Valve", catalogName, ref valveFilter);
+            List<string> bodies = new List<string>();
+            foreach (int id in ids)
+            {
+                valveIds.AddLast(id);
+                PnPRow row = Database.GetRow(id);
+                if (row.Table.AllColumns.Contains("ValveBodyPartSizeId") && !row.IsNull("ValveBodyPartSizeId"))
+                    bodies.Add(PnPDatabase.ToSQLLiteral(Convert.ToString(row["ValveBodyPartSizeId"])));
+            }
+            valveBodyFilter = bodies.Count == 0 ? string.Empty : string.Format("{0} in ({1})", PartGuidProperty, string.Join(", ", bodies.ToArray()));
+            return ids;
+        }
+
         /// <summary>A copy of the spec, its parts and attributes included, as a new spec of the name in the file.</summary>
         public static PipePartSpecification CreateCopy(string name, string fileName, PipePartSpecification from)
         {
