@@ -21,5 +21,10 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             settings = Read<PageSetupSettings>("PageSetup");
         }
+
+        public static void WritePageSetupUserSettingsXML(PageSetupSettings settings)
+        {
+            Write("PageSetup", settings);
+        }
     }
 }

@@ -64,6 +64,12 @@ namespace Autodesk.ZenlaTro.ContentUpgrade
             }
         }
 
+        /// <summary>The version of an open spec or catalog.</summary>
+        public static string RepositoryVersion(PartsRepository.PartsRepository repository)
+        {
+            return repository.Version;
+        }
+
         public static Upgrader CurrentUpgrader()
         {
             return new Upgrader(CURRENT);

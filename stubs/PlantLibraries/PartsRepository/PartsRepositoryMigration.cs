@@ -12,6 +12,8 @@ namespace Autodesk.ZenlaTro.PartsRepository
         public NominalDiameter NdFrom { get; set; }
         public NominalDiameter NdTo { get; set; }
         public string ActuatorSizeRecordId { get; set; }
+        /// <summary>The valve (body) family the entry maps (the row's ValvePartFamilyId).</summary>
+        public Guid ValveBodyFamilyId { get; set; }
     }
 
     public partial class PartsRepository
@@ -59,8 +61,19 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return row == null ? null : Load(row);
         }
 
+        /// <summary>All ValveActuatorMap rows.</summary>
+        public ValveActuatorMapEntry[] SelectValveActuatorMapEntries()
+        {
+            return SelectValveActuatorMapEntries(null);
+        }
+
         /// <summary>The ValveActuatorMap rows of a valve family.</summary>
         public ValveActuatorMapEntry[] SelectValveActuatorMapEntries(Guid valvePartFamilyId)
+        {
+            return SelectValveActuatorMapEntries((Guid?)valvePartFamilyId);
+        }
+
+        private ValveActuatorMapEntry[] SelectValveActuatorMapEntries(Guid? valvePartFamilyId)
         {
             List<ValveActuatorMapEntry> entries = new List<ValveActuatorMapEntry>();
             PnPTable table = GetPartTable("ValveActuatorMap");
@@ -69,7 +82,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
             foreach (PnPRow row in table.Select())
             {
                 Guid family;
-                if (!Guid.TryParse(Convert.ToString(row["ValvePartFamilyId"]), out family) || family != valvePartFamilyId)
+                if (!Guid.TryParse(Convert.ToString(row["ValvePartFamilyId"]), out family) || (valvePartFamilyId.HasValue && family != valvePartFamilyId.Value))
                     continue;
                 string unit = Convert.ToString(row["NominalUnit"]);
                 entries.Add(new ValveActuatorMapEntry
@@ -77,6 +90,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                     NdFrom = new NominalDiameter(unit, Convert.ToDouble(row["ValveNominalDiameterFrom"])),
                     NdTo = new NominalDiameter(unit, Convert.ToDouble(row["ValveNominalDiameterTo"])),
                     ActuatorSizeRecordId = Convert.ToString(row["ActuatorPartSizeId"]),
+                    ValveBodyFamilyId = family,
                 });
             }
             return entries.ToArray();

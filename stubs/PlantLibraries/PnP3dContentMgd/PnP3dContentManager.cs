@@ -169,6 +169,36 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
             }
         }
 
+        public static string getContentRootPath()
+        {
+            return GetInstance().ContentRoot;
+        }
+
+        /// <summary>
+        /// Whether the setting of the content folder can be changed: here the setting is the environment, and the
+        /// folder it names must be one the user can write in (made when missing).
+        /// </summary>
+        public static bool isLocalPlantContentFolderKeyRW()
+        {
+            try
+            {
+                string root = GetInstance().ContentRoot;
+                Directory.CreateDirectory(root);
+                string probe = Path.Combine(root, Guid.NewGuid().ToString() + ".tmp");
+                File.WriteAllText(probe, string.Empty);
+                File.Delete(probe);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
         /// <summary>The common content pack, whose specs and catalogs sit in a folder of that name.</summary>
         public PnP3dContentPack CPackCommon
         {

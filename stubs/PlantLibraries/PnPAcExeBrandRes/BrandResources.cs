@@ -48,6 +48,11 @@ namespace Autodesk.ZenlaTro.PnPAcExeBrandRes
             return PlantProductName + " " + ReleaseYear;
         }
 
+        public static string GetSpecCatalogName()
+        {
+            return SpecCatalogName;
+        }
+
         public static string GetSpecCatalogNameWithReleaseYear()
         {
             return SpecCatalogName + " " + ReleaseYear;
