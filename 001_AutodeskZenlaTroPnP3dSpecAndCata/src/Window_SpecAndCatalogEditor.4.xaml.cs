@@ -513,9 +513,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         if (Helper.CreateCatalogSupportFolder(ExistingFile, FileName))
                         {
                             string oldCatalogSupportDir = string.Empty;
-                            bool hasOldFolder = Helper.GetCatalogSupportDirectory(ExistingFile, ref oldCatalogSupportDir);
+                            bool hasOldFolder = Helper.GetCatalogSupportDirectory(ExistingFile, out oldCatalogSupportDir);
                             string newCatalogSupportDir = string.Empty;
-                            bool hasNewFolder = Helper.GetCatalogSupportDirectory(FileName, ref newCatalogSupportDir);
+                            bool hasNewFolder = Helper.GetCatalogSupportDirectory(FileName, out newCatalogSupportDir);
                             if (hasOldFolder && hasNewFolder)
                             {
                                 Helper.copyDirectory(oldCatalogSupportDir, newCatalogSupportDir);

@@ -28,6 +28,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             return was;
         }
 
+        /// <summary>Undoes the last step.</summary>
+        public void Undo()
+        {
+            Undo(1);
+        }
+
         public override void WriteStartMark(string name)
         {
             if (!m_recording)

@@ -153,7 +153,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             Flag = flag;
         }
 
-        public bool Flag { get; private set; }
+        public bool Flag { get; set; }
     }
 
     /// <summary>An event's object: its name and kind.</summary>

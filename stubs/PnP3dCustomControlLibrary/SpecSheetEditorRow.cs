@@ -27,6 +27,8 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public SpecialRowType SpecialRow { get; set; }
         public string ClassName { get; set; }
         public string PartFamilyId { get; set; }
+        /// <summary>The family in its catalog that the row's parts were taken from.</summary>
+        public string CatalogPartFamilyId { get; set; }
         public string SpecName { get; set; }
         public string SpecDetails { get; set; }
         public string MinSize { get; set; }

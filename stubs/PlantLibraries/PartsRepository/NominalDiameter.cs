@@ -119,6 +119,19 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return ToDisplayString();
         }
 
+        /// <summary>
+        /// The size in the unit system (the map's paired size when it is of the other one), with or without its unit;
+        /// empty for the null size.
+        /// </summary>
+        public string ToDisplayString(NominalDiameterMap map, Units units, bool withUnit)
+        {
+            string wanted = units == global::Autodesk.ZenlaTro.PartsRepository.Units.Metric ? Metric : units == global::Autodesk.ZenlaTro.PartsRepository.Units.English ? Imperial : m_units;
+            NominalDiameter size = IsNull || string.Compare(m_units, wanted, true) == 0 ? this : GetAlternativeND(map);
+            if (size.IsNull)
+                return string.Empty;
+            return withUnit ? size.ToDisplayString() : size.m_value.ToString("0.###", CultureInfo.InvariantCulture);
+        }
+
         /// <summary>Reads "2in", "2\"", "2 in" or "50mm"; a plain number takes the map's first unit system.</summary>
         public static NominalDiameter FromDisplayString(NominalDiameterMap map, string text)
         {
