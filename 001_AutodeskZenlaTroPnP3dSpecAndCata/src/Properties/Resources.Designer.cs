@@ -2740,6 +2740,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Synchronization Complete.
+        /// </summary>
+        internal static string IDS_SYNC_COMPLETE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_COMPLETE_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specs that could not be synchronized:.
+        /// </summary>
+        internal static string IDS_SYNC_FAILED {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_FAILED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Initializing....
         /// </summary>
         internal static string IDS_SYNC_INITIALIZING {
@@ -2776,6 +2794,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Specs partly synchronized:.
+        /// </summary>
+        internal static string IDS_SYNC_PARTIALLYUPDATED {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_PARTIALLYUPDATED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Synchronizing the spec with its catalogs....
         /// </summary>
         internal static string IDS_SYNC_PROGRESS {
@@ -2790,6 +2817,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_SYNC_SYNCING {
             get {
                 return ResourceManager.GetString("IDS_SYNC_SYNCING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specs synchronized:.
+        /// </summary>
+        internal static string IDS_SYNC_UPDATED {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_UPDATED", resourceCulture);
             }
         }
         
@@ -3521,6 +3557,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_NO_ACTUATOR {
             get {
                 return ResourceManager.GetString("IDS_NO_ACTUATOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        internal static string IDS_OK {
+            get {
+                return ResourceManager.GetString("IDS_OK", resourceCulture);
             }
         }
         
