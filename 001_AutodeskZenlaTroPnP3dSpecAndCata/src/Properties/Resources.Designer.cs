@@ -1861,6 +1861,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Update.
+        /// </summary>
+        internal static string IDS_UPDATE {
+            get {
+                return ResourceManager.GetString("IDS_UPDATE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to *Varies*.
         /// </summary>
         internal static string IDS_VARIES {
@@ -2794,6 +2803,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The spec is up to date with its catalogs..
+        /// </summary>
+        internal static string IDS_SYNC_NOUPDATES {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_NOUPDATES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Specs partly synchronized:.
         /// </summary>
         internal static string IDS_SYNC_PARTIALLYUPDATED {
@@ -2821,11 +2839,29 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Spec Update.
+        /// </summary>
+        internal static string IDS_SYNC_UPDATE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_UPDATE_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Specs synchronized:.
         /// </summary>
         internal static string IDS_SYNC_UPDATED {
             get {
                 return ResourceManager.GetString("IDS_SYNC_UPDATED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to These parts of the spec differ from their catalogs. Update them?.
+        /// </summary>
+        internal static string IDS_SYNC_UPDATEPROMPT {
+            get {
+                return ResourceManager.GetString("IDS_SYNC_UPDATEPROMPT", resourceCulture);
             }
         }
         
