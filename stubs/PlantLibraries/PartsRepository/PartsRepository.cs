@@ -19,6 +19,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         internal const string ContentDomainProperty = "ContentDomain";
         internal const string CustomSizePropertiesAttribute = "CUSTOMSIZEPROPERTIES";
         internal const string VersionAttribute = "VERSION";
+        internal const string NameAttribute = "NAME";
 
         private readonly PnPDatabase m_database;
         private readonly Dictionary<string, Dictionary<string, List<int>>> m_familyCache = new Dictionary<string, Dictionary<string, List<int>>>(StringComparer.OrdinalIgnoreCase);
@@ -37,9 +38,17 @@ namespace Autodesk.ZenlaTro.PartsRepository
         /// <summary>When set, every added or deleted part is accepted into the database at once.</summary>
         public bool AutoAccept { get; set; }
 
+        /// <summary>The name given to the repository; until one is given, its file's name.</summary>
         public string Name
         {
-            get { return string.IsNullOrEmpty(m_database.FileName) ? string.Empty : Path.GetFileNameWithoutExtension(m_database.FileName); }
+            get
+            {
+                string name = PortTable.GetTableAttributeValue(NameAttribute);
+                if (!string.IsNullOrEmpty(name))
+                    return name;
+                return string.IsNullOrEmpty(m_database.FileName) ? string.Empty : Path.GetFileNameWithoutExtension(m_database.FileName);
+            }
+            set { PortTable.SetTableAttribute(NameAttribute, value, "String"); }
         }
 
         public string Version
