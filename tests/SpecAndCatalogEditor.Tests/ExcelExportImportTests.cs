@@ -176,6 +176,29 @@ namespace SpecAndCatalogEditor.Tests
         }
 
         [Fact]
+        public void ResolveChangesFormOffersTheChangedWorkbookCellsForAcceptance()
+        {
+            string xlsx = ExportCatalog();
+            using (var wb = new XLWorkbook(xlsx))
+            {
+                IXLWorksheet ws = wb.Worksheet("ELBOW 90");
+                int material = ws.Row(1).CellsUsed().First(c => c.GetString() == HelperUtils.Material).Address.ColumnNumber;
+                ws.Cell(4, material).SetValue("SS");
+                wb.Save();
+            }
+            CatalogFileObject catalog = m_catalog;
+            ProgressDialog progress = new ProgressDialog();
+            using (var form = new ResolveExcelImportChanges(ref catalog, ref progress, xlsx))
+            {
+                Assert.True(form.Prepare());
+                var grid = (PnP3dDataGridViewControl)typeof(ResolveExcelImportChanges)
+                    .GetField("m_PnP3dDataGridViewControl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+                Assert.Equal("SS", grid.changeCells[new MapCellKey { id = m_ids[1], colName = HelperUtils.Material }]);
+                Assert.Equal(1, grid.changeCells.Count);
+            }
+        }
+
+        [Fact]
         public void RowsWithoutAnIntegerKeyPreviewsAndEmptySpecSheetsGiveNothingToImportOrExport()
         {
             var dt = new DataTable();
