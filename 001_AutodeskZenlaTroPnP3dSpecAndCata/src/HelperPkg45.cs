@@ -77,8 +77,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// The distinct values (as text, sorted) that the rows of the query hold in the property; a property the
-        /// queried class does not have is read from the rows' ports. The choices of a filter panel.
+        /// The distinct values (as text, sorted) that the rows of the query hold in the property; for a part whose
+        /// class does not have the property, its ports' values. The choices of a filter panel.
         /// </summary>
         public static ArrayList FetchFilterItems(PnPTableQuerySpecification query, PnPDatabase db, string propertyName)
         {
@@ -95,18 +95,20 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             results.Close();
 
             SortedSet<string> values = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
-            bool onPart = db.Tables[query.TableName].AllColumns.Contains(propertyName);
-            if (onPart)
+            HashSet<int> partsWithoutProperty = new HashSet<int>();
+            foreach (int rowId in rowIds)
             {
-                foreach (int rowId in rowIds)
-                    AddFilterValue(values, db.GetRow(rowId), propertyName);
+                PnPRow row = db.GetRow(rowId);
+                if (row != null && row.Table.AllColumns.Contains(propertyName))
+                    AddFilterValue(values, row, propertyName);
+                else
+                    partsWithoutProperty.Add(rowId);
             }
-            else if (db.Tables.Contains(HelperUtils.Port) && db.Tables[HelperUtils.Port].AllColumns.Contains(propertyName))
+            if (partsWithoutProperty.Count > 0 && db.Tables.Contains(HelperUtils.Port) && db.Tables[HelperUtils.Port].AllColumns.Contains(propertyName))
             {
-                HashSet<int> parts = new HashSet<int>(rowIds);
                 foreach (PnPRow port in db.Tables[HelperUtils.Port].Select())
                 {
-                    if (parts.Contains(Convert.ToInt32(port[PortPartIdColumn])))
+                    if (partsWithoutProperty.Contains(Convert.ToInt32(port[PortPartIdColumn])))
                         AddFilterValue(values, port, propertyName);
                 }
             }
@@ -132,8 +134,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private static void AddListProperty(PartsRepository.PartsRepository repository, string propertyName, bool port, StringCollection names, StringCollection displayNames)
         {
             PartProperty property = repository == null ? null : repository.GetPartProperty(HelperUtils.EngineeringItems, propertyName, port);
-            if (property == null)
-                return;
             names.Add(propertyName);
             displayNames.Add(property == null || string.IsNullOrEmpty(property.DisplayName) ? propertyName : property.DisplayName);
         }
