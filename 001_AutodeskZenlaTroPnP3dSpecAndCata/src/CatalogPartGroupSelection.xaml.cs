@@ -748,7 +748,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             //Set Column fileters for selected SSER
             Dictionary<string, string> ColumnFilterDict = new Dictionary<string, string>();
-            ColumnFilterDict.Add(HelperUtils.CatalogPartFamilyId, SSER.CatalogPartFamilyId);
+            ColumnFilterDict.Add(HelperUtils.PartFamilyId, SSER.CatalogPartFamilyId);
 
             m_CatalogView.SetColumnFilters(ColumnFilterDict);
 

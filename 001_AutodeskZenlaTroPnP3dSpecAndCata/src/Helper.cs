@@ -34,14 +34,21 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return table.Select(filter).Length > 0;
         }
 
-        /// <summary>Takes the maximize and minimize buttons off the window's title bar once it has a handle.</summary>
+        /// <summary>
+        /// Takes the maximize and minimize buttons off the window's title bar: at once when it has a handle (the
+        /// dialogs call this when loaded), else once it gets one.
+        /// </summary>
         public static void DisableMaxmizeAndMinimizBox(System.Windows.Window window)
         {
-            window.SourceInitialized += (sender, e) =>
+            Action disable = () =>
             {
                 IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(window).Handle;
                 SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~(WS_MAXIMIZEBOX | WS_MINIMIZEBOX));
             };
+            if (new System.Windows.Interop.WindowInteropHelper(window).Handle != IntPtr.Zero)
+                disable();
+            else
+                window.SourceInitialized += (sender, e) => disable();
         }
 
         private const int GWL_STYLE = -16;

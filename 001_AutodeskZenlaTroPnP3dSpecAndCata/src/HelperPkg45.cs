@@ -197,6 +197,86 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return property == null || string.IsNullOrEmpty(property.DisplayName) ? propertyName : property.DisplayName;
         }
 
+        /// <summary>The hidden (system) properties of engineering items and of their ports.</summary>
+        public static void GetSystemProperties(PartsRepository.PartsRepository repository, ref StringCollection propertyNames, ref StringCollection portPropertyNames)
+        {
+            foreach (bool port in new[] { false, true })
+            {
+                StringCollection names = port ? portPropertyNames : propertyNames;
+                StringCollection all = port ? repository.GetPortPropertyNames(HelperUtils.EngineeringItems, true) : repository.GetPartPropertyNames(HelperUtils.EngineeringItems, true);
+                foreach (string name in all)
+                {
+                    PartProperty property = repository.GetPartProperty(HelperUtils.EngineeringItems, name, port);
+                    if (property != null && property.IsHidden)
+                        names.Add(name);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The parts of the class that pass the part filter and have a port passing the port filter, each as a
+        /// PartTransferData with its actuator: what the part group selection adds to a spec.
+        /// </summary>
+        public static ArrayList GetTransferPartsByQuery(string className, string filter, string portFilter, PartsRepository.PartsRepository repository)
+        {
+            ArrayList parts = new ArrayList();
+            HashSet<int> withPort = null;
+            if (!string.IsNullOrEmpty(portFilter) && repository.Database.Tables.Contains(HelperUtils.Port))
+            {
+                withPort = new HashSet<int>();
+                foreach (PnPRow port in repository.Database.Tables[HelperUtils.Port].Select(portFilter))
+                    withPort.Add(Convert.ToInt32(port[PortPartIdColumn]));
+            }
+            PartQueryResults results = repository.SelectParts(className, filter);
+            for (Part part = results.NextPart(); part != null; part = results.NextPart())
+            {
+                if (withPort == null || withPort.Contains(part.PartId))
+                    parts.Add(new PartTransferData(part, GetValveActuatorPartFromBody(part), true));
+            }
+            return parts;
+        }
+
+        /// <summary>The columns of the part group selection list: the family properties, under their display names.</summary>
+        public static void GetCatalogPartGroupSelectionProperties(PartsRepository.PartsRepository repository, Dictionary<FilterType, string> filterDict,
+            ref StringCollection propertyNames, ref StringCollection displayNames)
+        {
+            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(repository, name));
+            }
+        }
+
+        /// <summary>The columns of an expanded group: the class's size properties, and the ports' size, unit and end type.</summary>
+        public static void GetExpandCatalogGroupProperties(PartsRepository.PartsRepository repository, string className, ref StringCollection propertyNames,
+            ref StringCollection displayNames, ref StringCollection portPropertyNames, ref StringCollection portDisplayNames)
+        {
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.ItemCode, HelperUtils.Material, HelperUtils.Schedule, HelperUtils.PartFamilyId })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(repository, className, name));
+            }
+            foreach (string name in new[] { HelperUtils.NominalDiameter, HelperUtils.NominalUnit, HelperUtils.EndType })
+            {
+                portPropertyNames.Add(name);
+                PartProperty property = repository.GetPartProperty(className, name, true);
+                portDisplayNames.Add(property == null || string.IsNullOrEmpty(property.DisplayName) ? name : property.DisplayName);
+            }
+        }
+
+        /// <summary>The row ids of the selected list rows.</summary>
+        public static PnPRowIdArray GetSelectedPartIds(ArrayList selectedRows, PartsRepository.PartsRepository repository)
+        {
+            PnPRowIdArray ids = new PnPRowIdArray();
+            foreach (object item in selectedRows)
+            {
+                CatalogPartRow row = item as CatalogPartRow;
+                if (row != null)
+                    ids.AddLast(row.RowId());
+            }
+            return ids;
+        }
+
         /// <summary>The file of the catalogs' edit units: a line "unit|catalog file" per catalog.</summary>
         internal static string EditUnitsFile
         {
@@ -260,8 +340,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// Copies catalog parts (PartTransferData or Part; disabled ones are left out) into the spec with their
         /// ports, each keeping its guid and its catalog family (CatalogPartFamilyId), into the given family when one
-        /// is named; a part's actuator comes along. Overridden properties (DictionaryEntry: name, value) are set on
-        /// every copy.
+        /// is named; a part's actuator comes along. The overridden values (material, material code, schedule, in that
+        /// order, as the part group selection sends them) replace the parts' own where given.
         /// </summary>
         public static void AddCatalogPartsToSpec(ref SpecFileObject specFileObject, ArrayList parts, ArrayList overriddenProps, string catalogFileName, string partFamilyId = null)
         {
@@ -288,10 +368,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 copy[HelperUtils.ActuatorPartSizeId] = actuator.PartGuid;
             if (overriddenProps != null)
             {
-                foreach (object o in overriddenProps)
+                string[] names = { HelperUtils.Material, HelperUtils.MaterialCode, HelperUtils.Schedule };
+                for (int i = 0; i < names.Length && i < overriddenProps.Count; i++)
                 {
-                    if (o is DictionaryEntry && copy.PropertyNames.Contains(((DictionaryEntry)o).Key.ToString()))
-                        copy[((DictionaryEntry)o).Key.ToString()] = ((DictionaryEntry)o).Value;
+                    if (overriddenProps[i] != null && overriddenProps[i].ToString().Length > 0)
+                        copy[names[i]] = overriddenProps[i];
                 }
             }
             spec.AddPart(copy);

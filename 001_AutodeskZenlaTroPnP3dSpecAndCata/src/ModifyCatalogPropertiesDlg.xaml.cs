@@ -156,7 +156,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             // This runs on Loaded because the native window handle must exist before its caption
             // buttons can be changed.
-            Utils.Helper.DisableMaxmizeAndMinimizBox(this);
+            Helper.DisableMaxmizeAndMinimizBox(this);
         }
 
         /// <summary>

@@ -118,6 +118,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             m_listView.View = view;
             m_listView.Tag = data;
             m_listView.ItemsSource = data.CatalogPartRows;
+            ApplyColumnFilters();
         }
 
         public ArrayList GetSelectedList()
@@ -141,6 +142,40 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             ICollectionView view = CollectionViewSource.GetDefaultView(m_listView.ItemsSource);
             if (view is ListCollectionView)
                 ((ListCollectionView)view).CustomSort = new RowComparer(property, m_sortDirection);
+        }
+
+        private Dictionary<string, string> m_columnFilters = new Dictionary<string, string>();
+
+        /// <summary>Shows only the rows whose columns hold the given values (column name to value, compared as text).</summary>
+        public void SetColumnFilters(Dictionary<string, string> columnFilters)
+        {
+            m_columnFilters = new Dictionary<string, string>(columnFilters);
+            ApplyColumnFilters();
+        }
+
+        /// <summary>Shows every row again.</summary>
+        public void ResetAllFilters()
+        {
+            m_columnFilters.Clear();
+            ApplyColumnFilters();
+        }
+
+        private void ApplyColumnFilters()
+        {
+            if (m_listView.ItemsSource == null)
+                return;
+            ICollectionView view = CollectionViewSource.GetDefaultView(m_listView.ItemsSource);
+            Dictionary<string, string> filters = m_columnFilters;
+            view.Filter = filters.Count == 0 ? (System.Predicate<object>)null : item =>
+            {
+                CatalogPartRow row = item as CatalogPartRow;
+                foreach (KeyValuePair<string, string> filter in filters)
+                {
+                    if (row == null || string.Compare(row.PropertyValueAsString(filter.Key), filter.Value, System.StringComparison.OrdinalIgnoreCase) != 0)
+                        return false;
+                }
+                return true;
+            };
         }
 
         /// <summary>Selects the row at the index, unselecting the others.</summary>

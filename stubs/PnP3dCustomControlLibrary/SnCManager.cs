@@ -95,6 +95,45 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public bool Flag { get; private set; }
     }
 
+    /// <summary>Two lists and a text: parts to add to a spec, their overridden property values and the catalog file.</summary>
+    public class DoubleArrayListData : RootEventArgsData
+    {
+        public DoubleArrayListData(System.Collections.ArrayList arrayList1, System.Collections.ArrayList arrayList2, string utilString)
+        {
+            ArrayList1 = arrayList1;
+            ArrayList2 = arrayList2;
+            UtilString = utilString;
+        }
+
+        public System.Collections.ArrayList ArrayList1 { get; private set; }
+        public System.Collections.ArrayList ArrayList2 { get; private set; }
+        public string UtilString { get; private set; }
+    }
+
+    /// <summary>Whether properties are to be included with added parts, and their values by name.</summary>
+    public class IncludePropertiesData : RootEventArgsData
+    {
+        public IncludePropertiesData(bool includeProperties, System.Collections.Generic.Dictionary<string, string> propertiesDict)
+        {
+            IncludeProperties = includeProperties;
+            PropertiesDict = propertiesDict;
+        }
+
+        public bool IncludeProperties { get; private set; }
+        public System.Collections.Generic.Dictionary<string, string> PropertiesDict { get; private set; }
+    }
+
+    /// <summary>A row of the spec sheet.</summary>
+    public class SpecSheetEditorRowData : RootEventArgsData
+    {
+        public SpecSheetEditorRowData(SpecSheetEditorRow row)
+        {
+            Row = row;
+        }
+
+        public SpecSheetEditorRow Row { get; private set; }
+    }
+
     /// <summary>An event's object: its name and kind.</summary>
     public class ObjectData : RootEventArgsData
     {

@@ -19,6 +19,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public SpecialRowType SpecialRow { get; set; }
         public string ClassName { get; set; }
         public string PartFamilyId { get; set; }
+        public string CatalogPartFamilyId { get; set; }
         public string SpecName { get; set; }
         public string SpecDetails { get; set; }
         public string MinSize { get; set; }

@@ -673,6 +673,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Adding parts to the spec.
+        /// </summary>
+        internal static string IDS_PROGRESS_ADDINGTOSPEC {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_ADDINGTOSPEC", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Now saving: .
         /// </summary>
         internal static string IDS_PROGRESS_NOWSAVING {
@@ -682,11 +691,38 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog filters.
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCPGSCF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCPGSCF", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog parts list.
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCPGSLV {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCPGSLV", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Saving part properties.
         /// </summary>
         internal static string IDS_PROGRESS_SAVINGPARTPROPERTIES {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_SAVINGPARTPROPERTIES", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refreshing the spec view.
+        /// </summary>
+        internal static string IDS_PROGRES_REFRESHSPECVIEW {
+            get {
+                return ResourceManager.GetString("IDS_PROGRES_REFRESHSPECVIEW", resourceCulture);
             }
         }
 
@@ -1563,6 +1599,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog.
+        /// </summary>
+        internal static string IDS_TITLE_CATALOG_PGS {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_CATALOG_PGS", resourceCulture);
+            }
+        }
+
         /// <summary>
         ///   Looks up a localized string similar to Create Component.
         /// </summary>
