@@ -277,6 +277,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return ids;
         }
 
+        /// <summary>Whether the catalog maps wall thicknesses (DIN): its wall-thickness mapping has an entry.</summary>
+        public static bool IsValidDINCatalog(PartsRepository.PartsRepository repository)
+        {
+            PartsRepository.Catalog.PipePartCatalog catalog = repository as PartsRepository.Catalog.PipePartCatalog;
+            return catalog != null && catalog.WallThicknessMappingTable.Select().Next() != null;
+        }
+
+        /// <summary>The columns of the spec parts list of the wall-thickness assignment: the part's id, description and class.</summary>
+        public static void GetWallThicknessPreviewListProperties(SpecFileObject specFileObject, ref StringCollection propertyNames, ref StringCollection displayNames)
+        {
+            foreach (string name in new[] { PnPDatabase.PnPID, HelperUtils.PartSizeLongDesc, HelperUtils.PnPClassName, HelperUtils.PartFamilyLongDesc })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(specFileObject.PartsRepository, name));
+            }
+        }
+
+        /// <summary>The columns of the ports list of the wall-thickness assignment: the port, its size, the matching properties and the wall thickness.</summary>
+        public static void GetWallThicknessPortListProperties(SpecFileObject specFileObject, ref StringCollection propertyNames, ref StringCollection displayNames)
+        {
+            foreach (string name in new[] { HelperUtils.PortName, HelperUtils.NominalDiameter, HelperUtils.PressureClass, HelperUtils.Schedule, HelperUtils.Material, HelperUtils.WallThickness })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(specFileObject.PartsRepository, name));
+            }
+        }
+
         /// <summary>The file of the catalogs' edit units: a line "unit|catalog file" per catalog.</summary>
         internal static string EditUnitsFile
         {
@@ -340,7 +367,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// Copies catalog parts (PartTransferData or Part; disabled ones are left out) into the spec with their
         /// ports, each keeping its guid and its catalog family (CatalogPartFamilyId), into the given family when one
-        /// is named; a part's actuator comes along. The overridden values (material, material code, schedule, in that
+        /// is named, and the catalog's name (CatalogId); a part's actuator comes along. The overridden values (material, material code, schedule, in that
         /// order, as the part group selection sends them) replace the parts' own where given.
         /// </summary>
         public static void AddCatalogPartsToSpec(ref SpecFileObject specFileObject, ArrayList parts, ArrayList overriddenProps, string catalogFileName, string partFamilyId = null)
@@ -351,17 +378,19 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 PartTransferData data = item as PartTransferData ?? new PartTransferData(item as Part, null, true);
                 if (data.Part == null || !data.IsEnabled)
                     continue;
-                Part actuator = data.ActuatorPart == null ? null : spec.FindPart(data.ActuatorPart.PartGuid) ?? CopyPartToSpec(spec, data.ActuatorPart, null);
+                Part actuator = data.ActuatorPart == null ? null : spec.FindPart(data.ActuatorPart.PartGuid) ?? CopyPartToSpec(spec, data.ActuatorPart, catalogFileName, null);
                 if (spec.FindPart(data.Part.PartGuid) != null)
                     continue;
-                Part copy = CopyPartToSpec(spec, data.Part, partFamilyId, overriddenProps, actuator);
+                CopyPartToSpec(spec, data.Part, catalogFileName, partFamilyId, overriddenProps, actuator);
             }
         }
 
-        private static Part CopyPartToSpec(PartsRepository.PartsRepository spec, Part part, string partFamilyId, ArrayList overriddenProps = null, Part actuator = null)
+        private static Part CopyPartToSpec(PartsRepository.PartsRepository spec, Part part, string catalogFileName, string partFamilyId, ArrayList overriddenProps = null, Part actuator = null)
         {
             Part copy = spec.NewPart(part, partFamilyId, true);
             copy.PartGuid = part.PartGuid;
+            if (!string.IsNullOrEmpty(catalogFileName))
+                copy[HelperUtils.CatalogId] = Path.GetFileNameWithoutExtension(catalogFileName);
             if (copy.PropertyNames.Contains(HelperUtils.CatalogPartFamilyId))
                 copy[HelperUtils.CatalogPartFamilyId] = part.PartFamilyID;
             if (actuator != null && copy.PropertyNames.Contains(HelperUtils.ActuatorPartSizeId))

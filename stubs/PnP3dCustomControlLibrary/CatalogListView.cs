@@ -1,6 +1,6 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the catalog list
 // view, a WPF list of catalog part rows with a column per property; a change of selection is raised on the spec and
-// catalog manager, and the column widths are kept in the user's settings.
+// catalog manager (as the event the list's parent listens for), and the column widths are kept in the user's settings.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -83,7 +83,9 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             CatalogParts,
             CatalogPartGroupSelection,
-            eCatalogEditor_ExpandGroupDialogType
+            eCatalogEditor_ExpandGroupDialogType,
+            AssignDialog,
+            AssignPortsDialog
         }
 
         private readonly SnCManager m_sncManager;
@@ -96,8 +98,25 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             m_parentType = parentType;
             m_listView.SelectionMode = SelectionMode.Extended;
             m_listView.SelectionChanged += (sender, e) =>
-                m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.moduleSelectionChanged, new RootEventArgsData()));
+                m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SelectionEvent(parentType), new RootEventArgsData()));
             Content = m_listView;
+        }
+
+        /// <summary>The event a change of selection raises: the one the list's parent listens for.</summary>
+        private static SnCEventType SelectionEvent(ParentType parentType)
+        {
+            switch (parentType)
+            {
+                case ParentType.CatalogParts:
+                    return SnCEventType.CatalogSelectionChange;
+                case ParentType.CatalogPartGroupSelection:
+                    return SnCEventType.CatalogListSelectionChanged;
+                case ParentType.AssignDialog:
+                case ParentType.AssignPortsDialog:
+                    return SnCEventType.SelectionChangedEvent;
+                default:
+                    return SnCEventType.moduleSelectionChanged;
+            }
         }
 
         /// <summary>Shows the rows, a column per property, with the widths the user last left.</summary>

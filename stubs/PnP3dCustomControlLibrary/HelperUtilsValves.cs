@@ -18,6 +18,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string CatalogPartFamilyId = "CatalogPartFamilyId";
         public const string DoNotInclude = "DoNotInclude";
         public const string CatalogId = "CatalogId";
+        public const string DesignPressureFactor = "DesignPressureFactor";
 
         /// <summary>The file of the actuator catalog, in the content folder.</summary>
         public const string ActuatorCatalogFileName = "Actuator Catalog.acat";

@@ -13,6 +13,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         CreateFirst,
         // raised by the catalog browser, the filter panels, the parts lists and the part editors
         AddPartButtonClick,
+        CatalogSelectionChange,
         AddToSpecClick,
         CatalogChevronClick,
         CatalogComboItemSelected,

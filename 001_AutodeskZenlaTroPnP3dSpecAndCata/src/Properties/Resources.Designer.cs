@@ -133,6 +133,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Parts of the spec {0}.
+        /// </summary>
+        internal static string IDS_AWTM_CURRENTSPECPARTS {
+            get {
+                return ResourceManager.GetString("IDS_AWTM_CURRENTSPECPARTS", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Catalogs.
         /// </summary>
         internal static string IDS_CATALOGS {
@@ -678,6 +687,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_PROGRESS_ADDINGTOSPEC {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_ADDINGTOSPEC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Updating the wall thicknesses of the spec's parts.
+        /// </summary>
+        internal static string IDS_PROGRESS_AWTM_UPDATING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_AWTM_UPDATING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Updating: .
+        /// </summary>
+        internal static string IDS_PROGRESS_AWTM_UPDATINGPART {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_AWTM_UPDATINGPART", resourceCulture);
             }
         }
 
@@ -2548,6 +2575,30 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_WTAD_MAINTEXT {
             get {
                 return ResourceManager.GetString("IDS_WTAD_MAINTEXT", resourceCulture);
+            }
+        }
+        /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        internal static string IDS_WTEMD_EDITCOLUMN {
+            get {
+                return ResourceManager.GetString("IDS_WTEMD_EDITCOLUMN", resourceCulture);
+            }
+        }
+        /// <summary>
+        ///   Looks up a localized string similar to Filtering the wall-thickness mapping.
+        /// </summary>
+        internal static string IDS_WTEMD_PROGRESS_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_WTEMD_PROGRESS_FILTER", resourceCulture);
+            }
+        }
+        /// <summary>
+        ///   Looks up a localized string similar to Saving the wall-thickness mapping.
+        /// </summary>
+        internal static string IDS_WTEMD_PROGRESS_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_WTEMD_PROGRESS_SAVE", resourceCulture);
             }
         }
     }

@@ -59,6 +59,13 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return row == null ? null : Load(row);
         }
 
+        /// <summary>The part of the row id; null when there is none.</summary>
+        public Part FindPart(int partId)
+        {
+            PnPRow row = m_database.GetRow(partId);
+            return row == null || !row.Table.IsKindOf(EngineeringItemsTableName) ? null : Load(row);
+        }
+
         /// <summary>The ValveActuatorMap rows of a valve family.</summary>
         public ValveActuatorMapEntry[] SelectValveActuatorMapEntries(Guid valvePartFamilyId)
         {

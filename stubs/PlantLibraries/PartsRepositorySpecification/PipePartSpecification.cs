@@ -29,6 +29,24 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             get { return new SpecSheetSettings(GetPartTable(EngineeringItemsTableName)); }
         }
 
+        /// <summary>The catalogs the spec's parts were taken from: the distinct CatalogId values of its parts.</summary>
+        public StringCollection ReferencedCatalogs
+        {
+            get
+            {
+                StringCollection names = new StringCollection();
+                foreach (PnPRow row in GetPartTable(EngineeringItemsTableName).Select())
+                {
+                    if (!row.Table.AllColumns.Contains("CatalogId") || row.IsNull("CatalogId"))
+                        continue;
+                    string name = Convert.ToString(row["CatalogId"]);
+                    if (name.Length > 0 && !names.Contains(name))
+                        names.Add(name);
+                }
+                return names;
+            }
+        }
+
         /// <summary>The parts of a class (derived classes included).</summary>
         public PnPDataView CreateDataView(string className)
         {
@@ -115,6 +133,60 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         {
             get { return m_table.GetTableAttributeValue(SizeStyleAttribute); }
             set { m_table.SetTableAttribute(SizeStyleAttribute, value, "String"); }
+        }
+
+        /// <summary>The properties a port's wall thickness is matched on (attribute WALLTHICKNESSMATCHPROPERTIES, "|"-separated); changes are kept at once.</summary>
+        public System.Collections.ObjectModel.Collection<string> WallThicknessMatchProperties
+        {
+            get { return new AttributeList(m_table, "WALLTHICKNESSMATCHPROPERTIES"); }
+        }
+
+        // A list kept in a table attribute: every change writes the attribute again.
+        private class AttributeList : System.Collections.ObjectModel.Collection<string>
+        {
+            private readonly PnPTable m_table;
+            private readonly string m_attribute;
+
+            public AttributeList(PnPTable table, string attribute)
+            {
+                m_table = table;
+                m_attribute = attribute;
+                string value = table.GetTableAttributeValue(attribute);
+                if (!string.IsNullOrEmpty(value))
+                {
+                    foreach (string item in value.Split('|'))
+                        Items.Add(item);
+                }
+            }
+
+            private void Store()
+            {
+                m_table.SetTableAttribute(m_attribute, string.Join("|", new System.Collections.Generic.List<string>(Items).ToArray()), "String");
+            }
+
+            protected override void InsertItem(int index, string item)
+            {
+                base.InsertItem(index, item);
+                Store();
+            }
+
+            protected override void SetItem(int index, string item)
+            {
+                base.SetItem(index, item);
+                Store();
+            }
+
+            protected override void RemoveItem(int index)
+            {
+                base.RemoveItem(index);
+                Store();
+            }
+
+            protected override void ClearItems()
+            {
+                base.ClearItems();
+                Store();
+            }
         }
     }
 }
