@@ -177,7 +177,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         break;
                     }
 
-                case SnCEventType.FilterChanged:
+                case SnCEventType.eSpecCommonFilterValueChanged:
                     {
                         Dictionary<FilterType, string> filterDict = (oData as FilterData).FilterDict;
                         FilterChanged(filterDict);

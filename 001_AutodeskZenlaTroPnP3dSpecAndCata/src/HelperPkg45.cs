@@ -68,12 +68,23 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// The filter of the parts' ports for the values picked in a filter panel: end type, unit and pressure class.
-        /// Empty when none is picked.
+        /// The filter of the parts' ports for the values picked in a filter panel: end type, unit and pressure class,
+        /// and the smallest and largest size. Empty when none is picked.
         /// </summary>
         public static string GetFilterStringForPort(Dictionary<FilterType, string> filterDict)
         {
-            return BuildFilter(filterDict, s_portFilters);
+            List<string> terms = new List<string>();
+            string filter = BuildFilter(filterDict, s_portFilters);
+            if (filter.Length > 0)
+                terms.Add(filter);
+            foreach (KeyValuePair<FilterType, string> bound in new[] { new KeyValuePair<FilterType, string>(FilterType.FilterMinValue, ">="), new KeyValuePair<FilterType, string>(FilterType.FilterMaxValue, "<=") })
+            {
+                string value;
+                double size;
+                if (filterDict != null && filterDict.TryGetValue(bound.Key, out value) && double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out size))
+                    terms.Add(string.Format("{0} {1} {2}", PnPDatabase.ToSQLIdentifier(HelperUtils.NominalDiameter), bound.Value, PnPDatabase.ToSQLLiteral(size)));
+            }
+            return string.Join(" AND ", terms.ToArray());
         }
 
         /// <summary>

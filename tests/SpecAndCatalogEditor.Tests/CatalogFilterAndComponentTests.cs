@@ -92,6 +92,8 @@ namespace SpecAndCatalogEditor.Tests
             Assert.All(rows, r => Assert.Equal("Valve", r.ClassName()));
             Assert.Equal("Gate", rows[0].PropertyValueAsString(HelperUtils.ValveBodyType));
             Assert.Equal("FL", rows[1].PropertyValueAsString(HelperUtils.EndType));
+            picked[FilterType.FilterMinValue] = "3";
+            Assert.Equal("Valve 4", Assert.Single(ListParts(picked, false)).PropertyValueAsString(HelperUtils.PartSizeLongDesc));
 
             // A body type picked: classes without that property list nothing; no valve of a type no part has.
             picked = new Dictionary<FilterType, string> { { FilterType.ValveTypeFilter, "Check" } };
