@@ -58,7 +58,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// Reacts only to eShowCreateEdit events whose data is an ObjectData; "CreateEdit" closes the
-        /// dialog and hands the object on to the catalog manager as a CreateFirst event,
+        /// dialog and hands the object on to the catalog manager as a PartFamilyCreatedOrModified event,
         /// "CancelEdit" just closes.
         /// </summary>
         public void Component_Handler(object sender, SpecAndCatalog_EventArgs e)
@@ -71,13 +71,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     if (objData.US == "CreateEdit")
                     {
-                        // Close runs before the outward event, so whatever handles CreateFirst no
+                        // Close runs before the outward event, so whatever handles PartFamilyCreatedOrModified no
                         // longer sees this dialog open.
                         Close();
                         // The object O is passed through unchanged under the id
                         // "PartFamilyIdCreateEdit".
                         ObjectData newObjData = new ObjectData("PartFamilyIdCreateEdit", objData.O);
-                        m_CatalogManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.CreateFirst, newObjData));
+                        m_CatalogManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.PartFamilyCreatedOrModified, newObjData));
                     }
                     else if (objData.US == "CancelEdit")
                     {

@@ -10,7 +10,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         moduleSelectionChanged,
         // raised by the component editor and its dialog
         eShowCreateEdit,
-        CreateFirst,
+        PartFamilyCreatedOrModified,
         // raised by the catalog browser, the filter panels, the parts lists and the part editors
         AddPartButtonClick,
         CatalogSelectionChange,
