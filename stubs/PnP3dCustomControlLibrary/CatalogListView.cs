@@ -99,6 +99,13 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             m_listView.SelectionMode = SelectionMode.Extended;
             m_listView.SelectionChanged += (sender, e) =>
                 m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SelectionEvent(parentType), new RootEventArgsData()));
+            // A group row opened (double-clicked) in the part group selection asks for its parts.
+            m_listView.MouseDoubleClick += (sender, e) =>
+            {
+                CatalogPartRow row = m_listView.SelectedItem as CatalogPartRow;
+                if (row != null && m_parentType == ParentType.CatalogPartGroupSelection)
+                    m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.ExpandCatalogGroup, new ObjectData(string.Empty, (object)row)));
+            };
             Content = m_listView;
         }
 
