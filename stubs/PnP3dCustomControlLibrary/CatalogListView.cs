@@ -1,6 +1,6 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the catalog list
 // view, a WPF list of catalog part rows with a column per property; a change of selection is raised on the spec and
-// catalog manager, and the column widths are kept in the user's settings.
+// catalog manager (as the event the list's parent listens for), and the column widths are kept in the user's settings.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -83,7 +83,9 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             CatalogParts,
             CatalogPartGroupSelection,
-            eCatalogEditor_ExpandGroupDialogType
+            eCatalogEditor_ExpandGroupDialogType,
+            AssignDialog,
+            AssignPortsDialog
         }
 
         private readonly SnCManager m_sncManager;
@@ -96,8 +98,32 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             m_parentType = parentType;
             m_listView.SelectionMode = SelectionMode.Extended;
             m_listView.SelectionChanged += (sender, e) =>
-                m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.moduleSelectionChanged, new RootEventArgsData()));
+                m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SelectionEvent(parentType), new RootEventArgsData()));
+            // A group row opened (double-clicked) in the part group selection asks for its parts.
+            m_listView.MouseDoubleClick += (sender, e) =>
+            {
+                CatalogPartRow row = m_listView.SelectedItem as CatalogPartRow;
+                if (row != null && m_parentType == ParentType.CatalogPartGroupSelection)
+                    m_sncManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.ExpandCatalogGroup, new ObjectData(string.Empty, (object)row)));
+            };
             Content = m_listView;
+        }
+
+        /// <summary>The event a change of selection raises: the one the list's parent listens for.</summary>
+        private static SnCEventType SelectionEvent(ParentType parentType)
+        {
+            switch (parentType)
+            {
+                case ParentType.CatalogParts:
+                    return SnCEventType.CatalogSelectionChange;
+                case ParentType.CatalogPartGroupSelection:
+                    return SnCEventType.CatalogListSelectionChanged;
+                case ParentType.AssignDialog:
+                case ParentType.AssignPortsDialog:
+                    return SnCEventType.SelectionChangedEvent;
+                default:
+                    return SnCEventType.moduleSelectionChanged;
+            }
         }
 
         /// <summary>Shows the rows, a column per property, with the widths the user last left.</summary>
@@ -118,6 +144,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             m_listView.View = view;
             m_listView.Tag = data;
             m_listView.ItemsSource = data.CatalogPartRows;
+            ApplyColumnFilters();
         }
 
         public ArrayList GetSelectedList()
@@ -141,6 +168,40 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             ICollectionView view = CollectionViewSource.GetDefaultView(m_listView.ItemsSource);
             if (view is ListCollectionView)
                 ((ListCollectionView)view).CustomSort = new RowComparer(property, m_sortDirection);
+        }
+
+        private Dictionary<string, string> m_columnFilters = new Dictionary<string, string>();
+
+        /// <summary>Shows only the rows whose columns hold the given values (column name to value, compared as text).</summary>
+        public void SetColumnFilters(Dictionary<string, string> columnFilters)
+        {
+            m_columnFilters = new Dictionary<string, string>(columnFilters);
+            ApplyColumnFilters();
+        }
+
+        /// <summary>Shows every row again.</summary>
+        public void ResetAllFilters()
+        {
+            m_columnFilters.Clear();
+            ApplyColumnFilters();
+        }
+
+        private void ApplyColumnFilters()
+        {
+            if (m_listView.ItemsSource == null)
+                return;
+            ICollectionView view = CollectionViewSource.GetDefaultView(m_listView.ItemsSource);
+            Dictionary<string, string> filters = m_columnFilters;
+            view.Filter = filters.Count == 0 ? (System.Predicate<object>)null : item =>
+            {
+                CatalogPartRow row = item as CatalogPartRow;
+                foreach (KeyValuePair<string, string> filter in filters)
+                {
+                    if (row == null || string.Compare(row.PropertyValueAsString(filter.Key), filter.Value, System.StringComparison.OrdinalIgnoreCase) != 0)
+                        return false;
+                }
+                return true;
+            };
         }
 
         /// <summary>Selects the row at the index, unselecting the others.</summary>

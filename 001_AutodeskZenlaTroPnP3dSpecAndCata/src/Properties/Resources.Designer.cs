@@ -64,2304 +64,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Error {
-            get {
-                object obj = ResourceManager.GetObject("Error", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Fasteners {
-            get {
-                object obj = ResourceManager.GetObject("Fasteners", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Fittings {
-            get {
-                object obj = ResourceManager.GetObject("Fittings", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Flanges {
-            get {
-                object obj = ResourceManager.GetObject("Flanges", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Actuator Height.
-        /// </summary>
-        internal static string IDS_ACTUATOR_HEIGHT {
-            get {
-                return ResourceManager.GetString("IDS_ACTUATOR_HEIGHT", resourceCulture);
-            }
-        }
         
-        /// <summary>
-        ///   Looks up a localized string similar to Actuator Width.
-        /// </summary>
-        internal static string IDS_ACTUATOR_WIDTH {
-            get {
-                return ResourceManager.GetString("IDS_ACTUATOR_WIDTH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to All.
-        /// </summary>
-        internal static string IDS_ALL {
-            get {
-                return ResourceManager.GetString("IDS_ALL", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Copy.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_COPY {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_COPY", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Cut.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_CUT {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_CUT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Paste.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Description.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_LEGEND_DESCRIPTION {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_DESCRIPTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Legend.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_LEGEND_LEGEND {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_LEGEND", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Symbol.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_LEGEND_SYMBOL {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_SYMBOL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Add Part.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_SETUP_COL_ADD_PART {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_ADD_PART", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Legend Name.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_SETUP_COL_LEGEND_NAME {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_LEGEND_NAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Legend Symbol.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_SETUP_COL_LEGEND_SYMBOL {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_LEGEND_SYMBOL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Part Type.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Part.
-        /// </summary>
-        internal static string IDS_BRANCH_TABLE_SETUP_COL_SPEC_PART {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_SPEC_PART", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Catalogs.
-        /// </summary>
-        internal static string IDS_CATALOGS {
-            get {
-                return ResourceManager.GetString("IDS_CATALOGS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to needs a correct value..
-        /// </summary>
-        internal static string IDS_CE_CORRECT_VALUE {
-            get {
-                return ResourceManager.GetString("IDS_CE_CORRECT_VALUE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Reminder.
-        /// </summary>
-        internal static string IDS_CE_REMINDER {
-            get {
-                return ResourceManager.GetString("IDS_CE_REMINDER", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Select a graphic for the component..
-        /// </summary>
-        internal static string IDS_CE_REMINDER_GRAPHIC {
-            get {
-                return ResourceManager.GetString("IDS_CE_REMINDER_GRAPHIC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Select at least one size for the component..
-        /// </summary>
-        internal static string IDS_CE_REMINDER_SIZE {
-            get {
-                return ResourceManager.GetString("IDS_CE_REMINDER_SIZE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Convert AutoPLANT Spec and Catalog Files.
-        /// </summary>
-        internal static string IDS_CONVERSION_DLG_ATP_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_CONVERSION_DLG_ATP_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Import Spec and Catalog Data from CSV.
-        /// </summary>
-        internal static string IDS_CONVERSION_DLG_CSV_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_CONVERSION_DLG_CSV_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Convert CADWorx Spec and Catalog Files.
-        /// </summary>
-        internal static string IDS_CONVERSION_DLG_CW_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_CONVERSION_DLG_CW_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Create New Component.
-        /// </summary>
-        internal static string IDS_CREATE_NEW_COMP_DLG_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_CREATE_NEW_COMP_DLG_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Duplicate property.
-        /// </summary>
-        internal static string IDS_EDITPARTS_DUPLICATEPROPERTY {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to A property of this name already exists. Enter another name..
-        /// </summary>
-        internal static string IDS_EDITPARTS_DUPLICATEPROPERTYTEXT {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTYTEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid field size.
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDFIELDSIZE {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a field size as a whole number..
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDFIELDSIZETEXT {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZETEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The field size must be larger than the longest value the ....
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDFIELDSIZEVALUE {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The field size must be between 1 and 64..
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64 {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid input.
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDINPUT {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The default value does not match the property's data type..
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The default value is longer than the field size..
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a numeric value..
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid selection.
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDSELECTION {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTION", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Select a data type for the property..
-        /// </summary>
-        internal static string IDS_EDITPARTS_INVALIDSELECTIONTEXT {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTIONTEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Missing fields.
-        /// </summary>
-        internal static string IDS_EDITPARTS_MISSINGFIELDS {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a name and a display name for the property..
-        /// </summary>
-        internal static string IDS_EDITPARTS_MISSINGFIELDSTEXT {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDSTEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to {0} (Multiple).
-        /// </summary>
-        internal static string IDS_EDITPARTS_MULTIPLE {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_MULTIPLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to {0} ({1}).
-        /// </summary>
-        internal static string IDS_EDITPARTS_SIMPLEBRACKETS {
-            get {
-                return ResourceManager.GetString("IDS_EDITPARTS_SIMPLEBRACKETS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file is read-only..
-        /// </summary>
-        internal static string IDS_FILE_READ_ONLY {
-            get {
-                return ResourceManager.GetString("IDS_FILE_READ_ONLY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The catalog file {0} is read-only: a component cannot be created in it..
-        /// </summary>
-        internal static string IDS_FILE_READ_ONLY_CANNOT_CREATE {
-            get {
-                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_CREATE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file is read-only and cannot be saved..
-        /// </summary>
-        internal static string IDS_FILE_READ_ONLY_CANNOT_SAVE {
-            get {
-                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_SAVE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Branch Table - {0}.
-        /// </summary>
-        internal static string IDS_FRMT_BRANCH_TABLE {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_BRANCH_TABLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Notes: .
-        /// </summary>
-        internal static string IDS_LEGEND_NOTES {
-            get {
-                return ResourceManager.GetString("IDS_LEGEND_NOTES", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Catalogs:.
-        /// </summary>
-        internal static string IDS_MIGRATE_CATALOGS {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_CATALOGS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The file was made with {0}. Its upgrade needs the content folder of {0}..
-        /// </summary>
-        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The original content folder is needed.
-        /// </summary>
-        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_HEADER {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_HEADER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Browse to the content folder of {0}.
-        /// </summary>
-        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1 {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Continue without the original content.
-        /// </summary>
-        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP2 {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP2", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
-        /// </summary>
-        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Select the content folder of {0}.
-        /// </summary>
-        internal static string IDS_MIGRATE_ORIG_FOLDER_SELECT {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_ORIG_FOLDER_SELECT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Plant Design 2010.
-        /// </summary>
-        internal static string IDS_MIGRATE_PLANT2010 {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_PLANT2010", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Plant Design 2011.
-        /// </summary>
-        internal static string IDS_MIGRATE_PLANT2011 {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_PLANT2011", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Specs:.
-        /// </summary>
-        internal static string IDS_MIGRATE_SPECS {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATE_SPECS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to {0} file(s) could not be upgraded. .
-        /// </summary>
-        internal static string IDS_MIGRATION_FILES_FAILED {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
-        /// </summary>
-        internal static string IDS_MIGRATION_FILES_FAILED_HEADER {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED_HEADER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to {0} file(s) are already up to date. .
-        /// </summary>
-        internal static string IDS_MIGRATION_FILES_UP_TO_DATE {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATION_FILES_UP_TO_DATE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Upgrading files....
-        /// </summary>
-        internal static string IDS_MIGRATION_PROGRESS {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATION_PROGRESS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to These files were made with an earlier release. Upgrade them to edit them in {0}..
-        /// </summary>
-        internal static string IDS_MIGRATION_TIP {
-            get {
-                return ResourceManager.GetString("IDS_MIGRATION_TIP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Branch Symbol.
-        /// </summary>
-        internal static string IDS_MULTI_BRANCH_DLG_COL_BRANCH_SYMBOL {
-            get {
-                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_BRANCH_SYMBOL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Legend Name.
-        /// </summary>
-        internal static string IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME {
-            get {
-                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Part Use Priority.
-        /// </summary>
-        internal static string IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY {
-            get {
-                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Use.
-        /// </summary>
-        internal static string IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH {
-            get {
-                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Multiple Branches....
-        /// </summary>
-        internal static string IDS_MULTI_BRANCH_SELECTION {
-            get {
-                return ResourceManager.GetString("IDS_MULTI_BRANCH_SELECTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
-        /// </summary>
-        internal static string IDS_PLANTPART_CONVERT_BLOCK_MSG {
-            get {
-                return ResourceManager.GetString("IDS_PLANTPART_CONVERT_BLOCK_MSG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Part group: .
-        /// </summary>
-        internal static string IDS_PUP_PARTGROUP {
-            get {
-                return ResourceManager.GetString("IDS_PUP_PARTGROUP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Populating the catalog parts list....
-        /// </summary>
-        internal static string IDS_PROGRESS_POPULATINGCE {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Populating the catalog filters....
-        /// </summary>
-        internal static string IDS_PROGRESS_POPULATINGCECF {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCECF", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
-        /// </summary>
-        internal static string IDS_REQUIRED_VALUE_MISSING {
-            get {
-                return ResourceManager.GetString("IDS_REQUIRED_VALUE_MISSING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to New part size.
-        /// </summary>
-        internal static string IDS_NEW_PARTSIZE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_PARTSIZE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to New part (required).
-        /// </summary>
-        internal static string IDS_NEW_PART_REQUIRED {
-            get {
-                return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Adding standard bolt lengths....
-        /// </summary>
-        internal static string IDS_SBLAM_ADD_PROGRESS {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Bolt size {0}.
-        /// </summary>
-        internal static string IDS_SBLAM_ADD_PROGRESS_BOLTSIZE {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS_BOLTSIZE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to &lt;Enter the bolt standard name&gt;.
-        /// </summary>
-        internal static string IDS_SBLAM_STDNAMEMSG {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_STDNAMEMSG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to This bolt standard already has lengths in this unit..
-        /// </summary>
-        internal static string IDS_SBLAM_TASKDIALOG_HEADER {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_HEADER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Change the standard name.
-        /// </summary>
-        internal static string IDS_SBLAM_TASKDIALOG_OPT1 {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT1", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Add the lengths to {0}.
-        /// </summary>
-        internal static string IDS_SBLAM_TASKDIALOG_OPT2 {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Lengths the standard already has are left as they are..
-        /// </summary>
-        internal static string IDS_SBLAM_TASKDIALOG_OPT2_HLP {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2_HLP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Standard Bolt Lengths.
-        /// </summary>
-        internal static string IDS_SBLAM_TASKDIALOG_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Lengths used for bolts of any standard without lengths of its own.
-        /// </summary>
-        internal static string IDS_SBLAM_UNITDEFAULT_TOOLTIP {
-            get {
-                return ResourceManager.GetString("IDS_SBLAM_UNITDEFAULT_TOOLTIP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Select a drawing.
-        /// </summary>
-        internal static string IDS_SELECT_DWG_MSG {
-            get {
-                return ResourceManager.GetString("IDS_SELECT_DWG_MSG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to AutoPLANT spec and catalog files (*.mdb)|*.mdb.
-        /// </summary>
-        internal static string IDS_SMC_AUTOPLANTSC {
-            get {
-                return ResourceManager.GetString("IDS_SMC_AUTOPLANTSC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to CADWorx spec and catalog files (*.txt)|*.txt.
-        /// </summary>
-        internal static string IDS_SMC_CADWORXSL {
-            get {
-                return ResourceManager.GetString("IDS_SMC_CADWORXSL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid Path.
-        /// </summary>
-        internal static string IDS_SMC_INVALIDPATH {
-            get {
-                return ResourceManager.GetString("IDS_SMC_INVALIDPATH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Select a folder that exists..
-        /// </summary>
-        internal static string IDS_SMC_INVALIDPATHCORRECTION {
-            get {
-                return ResourceManager.GetString("IDS_SMC_INVALIDPATHCORRECTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Select the folders that hold the CSV data.
-        /// </summary>
-        internal static string IDS_SMC_SELECTCSVFOLDERS {
-            get {
-                return ResourceManager.GetString("IDS_SMC_SELECTCSVFOLDERS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Select a folder.
-        /// </summary>
-        internal static string IDS_SMC_SELECTFODLER {
-            get {
-                return ResourceManager.GetString("IDS_SMC_SELECTFODLER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Select spec or catalog files.
-        /// </summary>
-        internal static string IDS_SMC_SELECTSC {
-            get {
-                return ResourceManager.GetString("IDS_SMC_SELECTSC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to External Value.
-        /// </summary>
-        internal static string IDS_SMM_COLUMN_EXTERNALVALUE {
-            get {
-                return ResourceManager.GetString("IDS_SMM_COLUMN_EXTERNALVALUE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Native Value.
-        /// </summary>
-        internal static string IDS_SMM_COLUMN_VALUE {
-            get {
-                return ResourceManager.GetString("IDS_SMM_COLUMN_VALUE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a name that is not used yet..
-        /// </summary>
-        internal static string IDS_SMM_ENTERUNIQUENAME {
-            get {
-                return ResourceManager.GetString("IDS_SMM_ENTERUNIQUENAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a name..
-        /// </summary>
-        internal static string IDS_SMM_ENTERVALIDNAME {
-            get {
-                return ResourceManager.GetString("IDS_SMM_ENTERVALIDNAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Components Not Converted.
-        /// </summary>
-        internal static string IDS_SMR_COMPONENTSUNCONVERTED {
-            get {
-                return ResourceManager.GetString("IDS_SMR_COMPONENTSUNCONVERTED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to  ({0} converted).
-        /// </summary>
-        internal static string IDS_SMR_CONVERTED {
-            get {
-                return ResourceManager.GetString("IDS_SMR_CONVERTED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Date Converted: .
-        /// </summary>
-        internal static string IDS_SMR_DATECONVERTED {
-            get {
-                return ResourceManager.GetString("IDS_SMR_DATECONVERTED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Output Folder: .
-        /// </summary>
-        internal static string IDS_SMR_OUTPUTFOLDER {
-            get {
-                return ResourceManager.GetString("IDS_SMR_OUTPUTFOLDER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Source File: .
-        /// </summary>
-        internal static string IDS_SMR_SOURCEFILE {
-            get {
-                return ResourceManager.GetString("IDS_SMR_SOURCEFILE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Converted: .
-        /// </summary>
-        internal static string IDS_SMR_SUCCESSPERCENT {
-            get {
-                return ResourceManager.GetString("IDS_SMR_SUCCESSPERCENT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Total Components Failed: {0}.
-        /// </summary>
-        internal static string IDS_SMR_TOTALCOMPONENTSFAILED {
-            get {
-                return ResourceManager.GetString("IDS_SMR_TOTALCOMPONENTSFAILED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Total Files Processed: {0}.
-        /// </summary>
-        internal static string IDS_SMR_TOTALPROCESSED {
-            get {
-                return ResourceManager.GetString("IDS_SMR_TOTALPROCESSED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The class cannot be found..
-        /// </summary>
-        internal static string IDS_SM_CANNOTFINDCLASS {
-            get {
-                return ResourceManager.GetString("IDS_SM_CANNOTFINDCLASS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The geometry data cannot be set..
-        /// </summary>
-        internal static string IDS_SM_CANNOTSETGEOMDATA {
-            get {
-                return ResourceManager.GetString("IDS_SM_CANNOTSETGEOMDATA", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The port data cannot be set..
-        /// </summary>
-        internal static string IDS_SM_CANNOTSETPORTDATA {
-            get {
-                return ResourceManager.GetString("IDS_SM_CANNOTSETPORTDATA", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The record ids cannot be set..
-        /// </summary>
-        internal static string IDS_SM_CANNOTSETRECORDIDS {
-            get {
-                return ResourceManager.GetString("IDS_SM_CANNOTSETRECORDIDS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Conversion Complete.
-        /// </summary>
-        internal static string IDS_SM_CCR_CONVCOMPLETE {
-            get {
-                return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to {0} file(s) were processed for {1}..
-        /// </summary>
-        internal static string IDS_SM_CCR_CONVCOMPLETEDESC {
-            get {
-                return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETEDESC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Open the output folder.
-        /// </summary>
-        internal static string IDS_SM_CCR_OPENFOLDER {
-            get {
-                return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Shows the folder of the converted files..
-        /// </summary>
-        internal static string IDS_SM_CCR_OPENFOLDERDESC {
-            get {
-                return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDERDESC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to View the conversion report.
-        /// </summary>
-        internal static string IDS_SM_CCR_VIEWREPORT {
-            get {
-                return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Shows what was converted and what failed..
-        /// </summary>
-        internal static string IDS_SM_CCR_VIEWREPORTDESC {
-            get {
-                return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORTDESC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Converting {0}....
-        /// </summary>
-        internal static string IDS_SM_CONVERTING {
-            get {
-                return ResourceManager.GetString("IDS_SM_CONVERTING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Details.
-        /// </summary>
-        internal static string IDS_SM_ERRLOG_DETAILS {
-            get {
-                return ResourceManager.GetString("IDS_SM_ERRLOG_DETAILS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Error.
-        /// </summary>
-        internal static string IDS_SM_ERRLOG_ERROR {
-            get {
-                return ResourceManager.GetString("IDS_SM_ERRLOG_ERROR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Check the value of {0}..
-        /// </summary>
-        internal static string IDS_SM_HINT_CHECK {
-            get {
-                return ResourceManager.GetString("IDS_SM_HINT_CHECK", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The class {0} has no class mapping..
-        /// </summary>
-        internal static string IDS_SM_HINT_INVALIDCLASSMAPPING {
-            get {
-                return ResourceManager.GetString("IDS_SM_HINT_INVALIDCLASSMAPPING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The class {0} has no geometry mapping..
-        /// </summary>
-        internal static string IDS_SM_HINT_INVALIDGEOMMAPPING {
-            get {
-                return ResourceManager.GetString("IDS_SM_HINT_INVALIDGEOMMAPPING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The geometry parameter {0} has no value..
-        /// </summary>
-        internal static string IDS_SM_HINT_MISSINGPARAMETER {
-            get {
-                return ResourceManager.GetString("IDS_SM_HINT_MISSINGPARAMETER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to No geometry script matches .
-        /// </summary>
-        internal static string IDS_SM_HINT_MISSINGSCRIPT {
-            get {
-                return ResourceManager.GetString("IDS_SM_HINT_MISSINGSCRIPT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Initializing....
-        /// </summary>
-        internal static string IDS_SM_INITIALIZING {
-            get {
-                return ResourceManager.GetString("IDS_SM_INITIALIZING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Migrating the parts of {0}....
-        /// </summary>
-        internal static string IDS_SM_MIGRATINGPARTS {
-            get {
-                return ResourceManager.GetString("IDS_SM_MIGRATINGPARTS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The conversion failed: no conversion log was written..
-        /// </summary>
-        internal static string IDS_SM_MIGRATIONFAILED {
-            get {
-                return ResourceManager.GetString("IDS_SM_MIGRATIONFAILED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The actuator configuration file {0} is missing..
-        /// </summary>
-        internal static string IDS_SM_MISSINGACTUATORCONFIG {
-            get {
-                return ResourceManager.GetString("IDS_SM_MISSINGACTUATORCONFIG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The mapping files of the conversion are missing or cannot be read..
-        /// </summary>
-        internal static string IDS_SM_MISSINGMAPPINGFILES {
-            get {
-                return ResourceManager.GetString("IDS_SM_MISSINGMAPPINGFILES", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Conversion Date.
-        /// </summary>
-        internal static string IDS_SM_OEL_CONVERSIONDATE {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_CONVERSIONDATE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Details.
-        /// </summary>
-        internal static string IDS_SM_OEL_DETAILS {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_DETAILS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to External File.
-        /// </summary>
-        internal static string IDS_SM_OEL_EXTERNALNAME {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_EXTERNALNAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to External Path.
-        /// </summary>
-        internal static string IDS_SM_OEL_EXTERNALPATH {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_EXTERNALPATH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Log Path.
-        /// </summary>
-        internal static string IDS_SM_OEL_LOGPATH {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_LOGPATH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Converted.
-        /// </summary>
-        internal static string IDS_SM_OEL_PERCENTAGECONVERTED {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_PERCENTAGECONVERTED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Native Path.
-        /// </summary>
-        internal static string IDS_SM_OEL_PLANT3DPATH {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_PLANT3DPATH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Status.
-        /// </summary>
-        internal static string IDS_SM_OEL_STATUS {
-            get {
-                return ResourceManager.GetString("IDS_SM_OEL_STATUS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Processing the actuator of {0}.
-        /// </summary>
-        internal static string IDS_SM_PROCESSACTUATOR {
-            get {
-                return ResourceManager.GetString("IDS_SM_PROCESSACTUATOR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Processing actuators....
-        /// </summary>
-        internal static string IDS_SM_PROCESSINGACTUATORS {
-            get {
-                return ResourceManager.GetString("IDS_SM_PROCESSINGACTUATORS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The mapping files are read-only.
-        /// </summary>
-        internal static string IDS_SM_READONLY_HEADING {
-            get {
-                return ResourceManager.GetString("IDS_SM_READONLY_HEADING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Ignore.
-        /// </summary>
-        internal static string IDS_SM_READONLY_IGNORE {
-            get {
-                return ResourceManager.GetString("IDS_SM_READONLY_IGNORE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Open the folder of the mapping files.
-        /// </summary>
-        internal static string IDS_SM_READONLY_OPENDIR {
-            get {
-                return ResourceManager.GetString("IDS_SM_READONLY_OPENDIR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Save (after making the files writable).
-        /// </summary>
-        internal static string IDS_SM_READONLY_SAVE {
-            get {
-                return ResourceManager.GetString("IDS_SM_READONLY_SAVE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to These mapping files are read-only: {0}.
-        /// </summary>
-        internal static string IDS_SM_READONLY_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_SM_READONLY_TEXT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Save Mapping.
-        /// </summary>
-        internal static string IDS_SM_READONLY_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SM_READONLY_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The catalog cannot be created..
-        /// </summary>
-        internal static string IDS_SM_STATUS_CANNOTCREATECATALOG {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATECATALOG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The spec cannot be created..
-        /// </summary>
-        internal static string IDS_SM_STATUS_CANNOTCREATESPEC {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATESPEC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The CSV data cannot be opened..
-        /// </summary>
-        internal static string IDS_SM_STATUS_CANNOTOPENCSVDATA {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTOPENCSVDATA", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The catalog cannot be updated..
-        /// </summary>
-        internal static string IDS_SM_STATUS_CANNOTUPDATECATALOG {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATECATALOG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The spec cannot be updated..
-        /// </summary>
-        internal static string IDS_SM_STATUS_CANNOTUPDATESPEC {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATESPEC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Failed.
-        /// </summary>
-        internal static string IDS_SM_STATUS_FAILURE {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_FAILURE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Partly converted.
-        /// </summary>
-        internal static string IDS_SM_STATUS_PARTIALSUCCESS {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_PARTIALSUCCESS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Converted.
-        /// </summary>
-        internal static string IDS_SM_STATUS_SUCCESS {
-            get {
-                return ResourceManager.GetString("IDS_SM_STATUS_SUCCESS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec and Catalog Editor.
-        /// </summary>
-        internal static string IDS_SPECCATALOGNAME {
-            get {
-                return ResourceManager.GetString("IDS_SPECCATALOGNAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Hide the files.
-        /// </summary>
-        internal static string IDS_SPECLISTVIEWEXPANDER_HEADER_HIDE {
-            get {
-                return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_HIDE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Show the files.
-        /// </summary>
-        internal static string IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW {
-            get {
-                return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Specs.
-        /// </summary>
-        internal static string IDS_SPECS {
-            get {
-                return ResourceManager.GetString("IDS_SPECS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to CADWorx data files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_SPEC_FILE_FILTER_CW {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER_CW", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to AutoPLANT Mapping.
-        /// </summary>
-        internal static string IDS_SPEC_MAPPING_ATP_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_MAPPING_ATP_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to CSV Mapping.
-        /// </summary>
-        internal static string IDS_SPEC_MAPPING_CSV_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_MAPPING_CSV_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to CADWorx Mapping.
-        /// </summary>
-        internal static string IDS_SPEC_MAPPING_CW_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_MAPPING_CW_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to This version of {0} has expired..
-        /// </summary>
-        internal static string IDS_TIMEBOMB_MESSAGE1 {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE1", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The program will close now..
-        /// </summary>
-        internal static string IDS_TIMEBOMB_MESSAGE2 {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE2", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to This version expires in {0} day(s)..
-        /// </summary>
-        internal static string IDS_TIMEBOMB_MESSAGE3 {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE3", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Version Expired.
-        /// </summary>
-        internal static string IDS_TIMEBOMB_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Branch Table Editor.
-        /// </summary>
-        internal static string IDS_TITLE_BRANCH_TABLE_EDITOR {
-            get {
-                return ResourceManager.GetString("IDS_TITLE_BRANCH_TABLE_EDITOR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Create Component.
-        /// </summary>
-        internal static string IDS_TITLE_COMPONENT_EDITOR {
-            get {
-                return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Undefined.
-        /// </summary>
-        internal static string IDS_UNDEFINED {
-            get {
-                return ResourceManager.GetString("IDS_UNDEFINED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Imperial.
-        /// </summary>
-        internal static string IDS_UNIT_IMPERIAL {
-            get {
-                return ResourceManager.GetString("IDS_UNIT_IMPERIAL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Metric.
-        /// </summary>
-        internal static string IDS_UNIT_METRIC {
-            get {
-                return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to *Varies*.
-        /// </summary>
-        internal static string IDS_VARIES {
-            get {
-                return ResourceManager.GetString("IDS_VARIES", resourceCulture);
-            }
-        }
-            /// <summary>
-        ///   Looks up a localized string similar to The Excel file is read-only. Choose another file or clear its read-only attribute..
-        /// </summary>
-        internal static string IDS_CB_EXPORTING_READONLY_ALERT {
-            get {
-                return ResourceManager.GetString("IDS_CB_EXPORTING_READONLY_ALERT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Accept Excel values.
-        /// </summary>
-        internal static string IDS_ACCEPT_EXCEL_CHANGES {
-            get {
-                return ResourceManager.GetString("IDS_ACCEPT_EXCEL_CHANGES", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Min Size.
-        /// </summary>
-        internal static string IDS_PRINT_MINSIZE {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_MINSIZE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to To.
-        /// </summary>
-        internal static string IDS_PRINT_TO {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_TO", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Max Size.
-        /// </summary>
-        internal static string IDS_PRINT_MAXSIZE {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_MAXSIZE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Long Description.
-        /// </summary>
-        internal static string IDS_PRINT_LONGDESC {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_LONGDESC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Sheet.
-        /// </summary>
-        internal static string IDS_EXPORT_SPECSHEET {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_SPECSHEET", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Branch Table.
-        /// </summary>
-        internal static string IDS_EXPORT_BRANCHTABLE {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_BRANCHTABLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec: {0}.
-        /// </summary>
-        internal static string IDS_FRMT_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SPEC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog: {0}.
-        /// </summary>
-        internal static string IDS_FRMT_CATALOG {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_CATALOG", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec parts.
-        /// </summary>
-        internal static string IDS_FRMT_SPEC_PARTS {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SPEC_PARTS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog parts.
-        /// </summary>
-        internal static string IDS_FRMT_CATALOG_PARTS {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_CATALOG_PARTS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Differs from sheet "{0}" of {1}.
-        /// </summary>
-        internal static string IDS_CB_TREENODE_TOOLTIP_DIFF {
-            get {
-                return ResourceManager.GetString("IDS_CB_TREENODE_TOOLTIP_DIFF", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Comparing the Excel file with the part families....
-        /// </summary>
-        internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap First {
-            get {
-                object obj = ResourceManager.GetObject("First", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Instruments {
-            get {
-                object obj = ResourceManager.GetObject("Instruments", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Miscellaneous {
-            get {
-                object obj = ResourceManager.GetObject("Miscellaneous", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Olets {
-            get {
-                object obj = ResourceManager.GetObject("Olets", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Pipe {
-            get {
-                object obj = ResourceManager.GetObject("Pipe", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap Previous {
-            get {
-                object obj = ResourceManager.GetObject("Previous", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap Next {
-            get {
-                object obj = ResourceManager.GetObject("Next", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap Last {
-            get {
-                object obj = ResourceManager.GetObject("Last", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-            /// <summary>
-        ///   Looks up a localized string similar to Enter the description of the spec..
-        /// </summary>
-        internal static string IDS_ADDNOTES_DESCRIPTION {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_DESCRIPTION", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Edit Spec Description.
-        /// </summary>
-        internal static string IDS_ADDNOTES_EDITSPECDESC_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_EDITSPECDESC_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter the notes of the group..
-        /// </summary>
-        internal static string IDS_ADDNOTES_NOTES {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_NOTES", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec description:.
-        /// </summary>
-        internal static string IDS_ADDNOTES_SPECDESC {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_SPECDESC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The branch size is not available in the spec. {0} cannot place the branch in this size..
-        /// </summary>
-        internal static string IDS_BRANCH_SIZE_UNAVALIABLE {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_SIZE_UNAVALIABLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The catalog "{0}" was not found. {1} needs it to show the parts of the spec. Browse to the catalog?.
-        /// </summary>
-        internal static string IDS_CATALOGNOTFOUND {
-            get {
-                return ResourceManager.GetString("IDS_CATALOGNOTFOUND", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_CATALOG_FILE_FILTER {
-            get {
-                return ResourceManager.GetString("IDS_CATALOG_FILE_FILTER", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to {0} - Copy{1}.
-        /// </summary>
-        internal static string IDS_COPIEDFILENAME {
-            get {
-                return ResourceManager.GetString("IDS_COPIEDFILENAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Create Catalog.
-        /// </summary>
-        internal static string IDS_CREATE_CATALOG {
-            get {
-                return ResourceManager.GetString("IDS_CREATE_CATALOG", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Create Spec.
-        /// </summary>
-        internal static string IDS_CREATE_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_CREATE_SPEC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to  - Copy.
-        /// </summary>
-        internal static string IDS_DUPLICATE_PARTFAMILY_COPY {
-            get {
-                return ResourceManager.GetString("IDS_DUPLICATE_PARTFAMILY_COPY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Export To.
-        /// </summary>
-        internal static string IDS_EXPORT_TO {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_TO", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx.
-        /// </summary>
-        internal static string IDS_EXPORT_TO_EXCEL_FILTER {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_TO_EXCEL_FILTER", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file name is not valid..
-        /// </summary>
-        internal static string IDS_FILENAME_ERROR {
-            get {
-                return ResourceManager.GetString("IDS_FILENAME_ERROR", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file "{0}" is read-only..
-        /// </summary>
-        internal static string IDS_FRMT_READONLY {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_READONLY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file "{0}" is read-only and cannot be saved..
-        /// </summary>
-        internal static string IDS_FRMT_SAVEREADONLY {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SAVEREADONLY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Part family long description style: {0}.
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_DETAIL1 {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL1", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Part size long description style: {0}.
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_DETAIL2 {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL2", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The long descriptions of the chosen specs were updated..
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Batch Assign Long Description Styles.
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Delete the style "{0}"?.
-        /// </summary>
-        internal static string IDS_LDS_DEL_MAINTEXT {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_MAINTEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Delete "{0}".
-        /// </summary>
-        internal static string IDS_LDS_DEL_OPTION_DEL {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_DEL", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Do not delete "{0}".
-        /// </summary>
-        internal static string IDS_LDS_DEL_OPTION_NODEL {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_NODEL", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Delete Style.
-        /// </summary>
-        internal static string IDS_LDS_DEL_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No change.
-        /// </summary>
-        internal static string IDS_LDS_NOCHANGE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_NOCHANGE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No style.
-        /// </summary>
-        internal static string IDS_LDS_NONE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_NONE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to &lt;No style&gt;.
-        /// </summary>
-        internal static string IDS_LDS_NOSTYLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_NOSTYLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Prefix.
-        /// </summary>
-        internal static string IDS_LDS_PREFIX {
-            get {
-                return ResourceManager.GetString("IDS_LDS_PREFIX", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Property.
-        /// </summary>
-        internal static string IDS_LDS_PROPNAME {
-            get {
-                return ResourceManager.GetString("IDS_LDS_PROPNAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Save Style As.
-        /// </summary>
-        internal static string IDS_LDS_SAVEASTITLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_SAVEASTITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Suffix.
-        /// </summary>
-        internal static string IDS_LDS_SUFFIX {
-            get {
-                return ResourceManager.GetString("IDS_LDS_SUFFIX", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Browse....
-        /// </summary>
-        internal static string IDS_NEW_BROWSE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_BROWSE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Existing catalog:.
-        /// </summary>
-        internal static string IDS_NEW_CATALOG_EXISTING {
-            get {
-                return ResourceManager.GetString("IDS_NEW_CATALOG_EXISTING", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to New catalog name:.
-        /// </summary>
-        internal static string IDS_NEW_CATALOG_NAME {
-            get {
-                return ResourceManager.GetString("IDS_NEW_CATALOG_NAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file already exists. Do you want to replace it?.
-        /// </summary>
-        internal static string IDS_NEW_FILE_EXISTS {
-            get {
-                return ResourceManager.GetString("IDS_NEW_FILE_EXISTS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid Existing File.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_EXISITNG_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The existing file cannot be found. Choose an existing file..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_EXISITNG_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid File.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file name is not valid. Enter another name..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid Name.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_NAME {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_NAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a name for the new file..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_NAME_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_NAME_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Template Not Found.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_TEMPLATE_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The template file cannot be found in the content folder..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_TEMPLATE_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No Existing File.
-        /// </summary>
-        internal static string IDS_NEW_MISSING_EXISITNG_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No existing file is chosen. Do you want to go on without one?.
-        /// </summary>
-        internal static string IDS_NEW_MISSING_EXISITNG_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The new file must not be the existing file..
-        /// </summary>
-        internal static string IDS_NEW_SAMEFILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_SAMEFILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Updating {0} ({1} of {2}).
-        /// </summary>
-        internal static string IDS_PROGRESS_UPDATESTYLEMAIN {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLEMAIN", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Updating the long descriptions of {0}.
-        /// </summary>
-        internal static string IDS_PROGRESS_UPDATESTYLESUB {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLESUB", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The drawing has no block with {0} ports..
-        /// </summary>
-        internal static string IDS_SBDW_DONOT_HAVE_BLOCKS {
-            get {
-                return ResourceManager.GetString("IDS_SBDW_DONOT_HAVE_BLOCKS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Select a block with {0} ports..
-        /// </summary>
-        internal static string IDS_SBDW_HAVE_BLOCKS {
-            get {
-                return ResourceManager.GetString("IDS_SBDW_HAVE_BLOCKS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No property of this class is updated.
-        /// </summary>
-        internal static string IDS_SPECUPDATE_NOPROP_TOOLTIP {
-            get {
-                return ResourceManager.GetString("IDS_SPECUPDATE_NOPROP_TOOLTIP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec components.
-        /// </summary>
-        internal static string IDS_SPECUPDATE_SPECCOMPONENTS {
-            get {
-                return ResourceManager.GetString("IDS_SPECUPDATE_SPECCOMPONENTS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to  ({0}/{1}).
-        /// </summary>
-        internal static string IDS_SPECUPDATE_TREENODE_HEADERSUFFIX {
-            get {
-                return ResourceManager.GetString("IDS_SPECUPDATE_TREENODE_HEADERSUFFIX", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_SPEC_FILE_FILTER {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Max Size.
-        /// </summary>
-        internal static string IDS_VM_COL_MAX {
-            get {
-                return ResourceManager.GetString("IDS_VM_COL_MAX", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Min Size.
-        /// </summary>
-        internal static string IDS_VM_COL_MIN {
-            get {
-                return ResourceManager.GetString("IDS_VM_COL_MIN", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Operator.
-        /// </summary>
-        internal static string IDS_VM_COL_SIZE {
-            get {
-                return ResourceManager.GetString("IDS_VM_COL_SIZE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to No operator is mapped to the sizes: {0}.
-        /// </summary>
-        internal static string IDS_VM_MISS_OPERATOR {
-            get {
-                return ResourceManager.GetString("IDS_VM_MISS_OPERATOR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The spec is not linked to a catalog..
-        /// </summary>
-        internal static string IDS_VM_NO_CATALOG {
-            get {
-                return ResourceManager.GetString("IDS_VM_NO_CATALOG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Valve Operator Mapping - {0}.
-        /// </summary>
-        internal static string IDS_VM_SPEC_NAME {
-            get {
-                return ResourceManager.GetString("IDS_VM_SPEC_NAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to No actuators.
-        /// </summary>
-        internal static string IDS_VOMH_NO_ACTUATORS {
-            get {
-                return ResourceManager.GetString("IDS_VOMH_NO_ACTUATORS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Warning.
-        /// </summary>
-        internal static string IDS_WARNING {
-            get {
-                return ResourceManager.GetString("IDS_WARNING", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Exclamation {
-            get {
-                object obj = ResourceManager.GetObject("Exclamation", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
@@ -2371,77 +74,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
+        
         /// <summary>
-        ///   Looks up a localized string similar to Create a catalog from an existing one in {0}..
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
         /// </summary>
-        internal static string IDS_WS_CATALOG_NEW_FROM_EXST {
+        internal static System.Drawing.Bitmap CatalogEditorPreview {
             get {
-                return ResourceManager.GetString("IDS_WS_CATALOG_NEW_FROM_EXST", resourceCulture);
+                object obj = ResourceManager.GetObject("CatalogEditorPreview", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         
-        /// <summary>
-        ///   Looks up a localized string similar to Open a catalog in {0}..
-        /// </summary>
-        internal static string IDS_WS_CATALOG_OPEN {
-            get {
-                return ResourceManager.GetString("IDS_WS_CATALOG_OPEN", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Open the help of {0}..
-        /// </summary>
-        internal static string IDS_WS_HELP {
-            get {
-                return ResourceManager.GetString("IDS_WS_HELP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Visit the exchange site of {0}..
-        /// </summary>
-        internal static string IDS_WS_PLANT_EXCHANGE {
-            get {
-                return ResourceManager.GetString("IDS_WS_PLANT_EXCHANGE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Get sample files for {0}..
-        /// </summary>
-        internal static string IDS_WS_SAMPLE_FILES {
-            get {
-                return ResourceManager.GetString("IDS_WS_SAMPLE_FILES", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Create a spec in {0}..
-        /// </summary>
-        internal static string IDS_WS_SPEC_NEW {
-            get {
-                return ResourceManager.GetString("IDS_WS_SPEC_NEW", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Create a spec from an existing one in {0}..
-        /// </summary>
-        internal static string IDS_WS_SPEC_NEW_FROM_EXST {
-            get {
-                return ResourceManager.GetString("IDS_WS_SPEC_NEW_FROM_EXST", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Open a spec in {0}..
-        /// </summary>
-        internal static string IDS_WS_SPEC_OPEN {
-            get {
-                return ResourceManager.GetString("IDS_WS_SPEC_OPEN", resourceCulture);
-            }
-        }
         
         /// <summary>
         ///   The welcome screen's close glyph: a cross drawn on a 16 x 16 icon (no image files are kept as resources).
@@ -2458,24 +101,294 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 }
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static System.Drawing.Icon Valves {
+        internal static System.Drawing.Icon Error {
             get {
-                object obj = ResourceManager.GetObject("Valves", resourceCulture);
+                object obj = ResourceManager.GetObject("Error", resourceCulture);
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
         
         /// <summary>
-        ///   Looks up a localized string similar to Add the wall thickness {0} to the mapping table?.
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static string IDS_WTAD_MAINTEXT {
+        internal static System.Drawing.Icon Exclamation {
             get {
-                return ResourceManager.GetString("IDS_WTAD_MAINTEXT", resourceCulture);
+                object obj = ResourceManager.GetObject("Exclamation", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Fasteners {
+            get {
+                object obj = ResourceManager.GetObject("Fasteners", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap First {
+            get {
+                object obj = ResourceManager.GetObject("First", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Fittings {
+            get {
+                object obj = ResourceManager.GetObject("Fittings", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Flanges {
+            get {
+                object obj = ResourceManager.GetObject("Flanges", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accept Excel values.
+        /// </summary>
+        internal static string IDS_ACCEPT_EXCEL_CHANGES {
+            get {
+                return ResourceManager.GetString("IDS_ACCEPT_EXCEL_CHANGES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Height.
+        /// </summary>
+        internal static string IDS_ACTUATOR_HEIGHT {
+            get {
+                return ResourceManager.GetString("IDS_ACTUATOR_HEIGHT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Width.
+        /// </summary>
+        internal static string IDS_ACTUATOR_WIDTH {
+            get {
+                return ResourceManager.GetString("IDS_ACTUATOR_WIDTH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the description of the spec..
+        /// </summary>
+        internal static string IDS_ADDNOTES_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit Spec Description.
+        /// </summary>
+        internal static string IDS_ADDNOTES_EDITSPECDESC_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_EDITSPECDESC_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the notes of the group..
+        /// </summary>
+        internal static string IDS_ADDNOTES_NOTES {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_NOTES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec description:.
+        /// </summary>
+        internal static string IDS_ADDNOTES_SPECDESC {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_SPECDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All.
+        /// </summary>
+        internal static string IDS_ALL {
+            get {
+                return ResourceManager.GetString("IDS_ALL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Parts of the spec {0}.
+        /// </summary>
+        internal static string IDS_AWTM_CURRENTSPECPARTS {
+            get {
+                return ResourceManager.GetString("IDS_AWTM_CURRENTSPECPARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The branch size is not available in the spec. {0} cannot place the branch in this size..
+        /// </summary>
+        internal static string IDS_BRANCH_SIZE_UNAVALIABLE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_SIZE_UNAVALIABLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_COPY {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_COPY", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cut.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_CUT {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_CUT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Description.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_LEGEND_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_LEGEND_LEGEND {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_LEGEND", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Symbol.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_LEGEND_SYMBOL {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_SYMBOL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add Part.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_ADD_PART {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_ADD_PART", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend Name.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_LEGEND_NAME {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_LEGEND_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend Symbol.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_LEGEND_SYMBOL {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_LEGEND_SYMBOL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part Type.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Part.
+        /// </summary>
+        internal static string IDS_BRANCH_TABLE_SETUP_COL_SPEC_PART {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_SPEC_PART", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog "{0}" was not found. {1} needs it to show the parts of the spec. Browse to the catalog?.
+        /// </summary>
+        internal static string IDS_CATALOGNOTFOUND {
+            get {
+                return ResourceManager.GetString("IDS_CATALOGNOTFOUND", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalogs.
+        /// </summary>
+        internal static string IDS_CATALOGS {
+            get {
+                return ResourceManager.GetString("IDS_CATALOGS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_CATALOG_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_FILE_FILTER", resourceCulture);
             }
         }
         
@@ -2488,6 +401,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Drawing files (*.dwg)|*.dwg.
         /// </summary>
@@ -2497,12 +411,41 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Catalog Properties.
         /// </summary>
         internal static string IDS_CATALOG_PROPERTIES_TITLE {
             get {
                 return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The Excel file is read-only. Choose another file or clear its read-only attribute..
+        /// </summary>
+        internal static string IDS_CB_EXPORTING_READONLY_ALERT {
+            get {
+                return ResourceManager.GetString("IDS_CB_EXPORTING_READONLY_ALERT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Differs from sheet "{0}" of {1}.
+        /// </summary>
+        internal static string IDS_CB_TREENODE_TOOLTIP_DIFF {
+            get {
+                return ResourceManager.GetString("IDS_CB_TREENODE_TOOLTIP_DIFF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to needs a correct value..
+        /// </summary>
+        internal static string IDS_CE_CORRECT_VALUE {
+            get {
+                return ResourceManager.GetString("IDS_CE_CORRECT_VALUE", resourceCulture);
             }
         }
         
@@ -2515,6 +458,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The units the sizes of this catalog are shown and edited in..
         /// </summary>
@@ -2523,6 +467,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT_TOOLTIP", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Imperial.
@@ -2533,6 +478,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Metric.
         /// </summary>
@@ -2542,12 +488,80 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The drawing has not been converted for the catalog. Convert it first, then select it again..
         /// </summary>
         internal static string IDS_CE_PLANT_CONVERT {
             get {
                 return ResourceManager.GetString("IDS_CE_PLANT_CONVERT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reminder.
+        /// </summary>
+        internal static string IDS_CE_REMINDER {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a graphic for the component..
+        /// </summary>
+        internal static string IDS_CE_REMINDER_GRAPHIC {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER_GRAPHIC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select at least one size for the component..
+        /// </summary>
+        internal static string IDS_CE_REMINDER_SIZE {
+            get {
+                return ResourceManager.GetString("IDS_CE_REMINDER_SIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Convert AutoPLANT Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_CONVERSION_DLG_ATP_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONVERSION_DLG_ATP_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Spec and Catalog Data from CSV.
+        /// </summary>
+        internal static string IDS_CONVERSION_DLG_CSV_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONVERSION_DLG_CSV_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Convert CADWorx Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_CONVERSION_DLG_CW_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CONVERSION_DLG_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} - Copy{1}.
+        /// </summary>
+        internal static string IDS_COPIEDFILENAME {
+            get {
+                return ResourceManager.GetString("IDS_COPIEDFILENAME", resourceCulture);
             }
         }
         
@@ -2560,6 +574,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Port {0} (S{1}).
         /// </summary>
@@ -2568,6 +583,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CP_CURRENT_PORT", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Port.
@@ -2578,184 +594,184 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
-        ///   Looks up a localized string similar to Properties shared by all sizes of the part family..
+        ///   Looks up a localized string similar to Create Catalog.
         /// </summary>
-        internal static string IDS_GENERALPROPTAB_DESCRIPTION {
+        internal static string IDS_CREATE_CATALOG {
             get {
-                return ResourceManager.GetString("IDS_GENERALPROPTAB_DESCRIPTION", resourceCulture);
+                return ResourceManager.GetString("IDS_CREATE_CATALOG", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Actuator Height.
+        ///   Looks up a localized string similar to Create New Component.
         /// </summary>
-        internal static string IDS_H_ACTUATOR_HEIGHT {
+        internal static string IDS_CREATE_NEW_COMP_DLG_TITLE {
             get {
-                return ResourceManager.GetString("IDS_H_ACTUATOR_HEIGHT", resourceCulture);
+                return ResourceManager.GetString("IDS_CREATE_NEW_COMP_DLG_TITLE", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to View large preview.
+        ///   Looks up a localized string similar to Create Spec.
         /// </summary>
-        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW {
+        internal static string IDS_CREATE_SPEC {
             get {
-                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW", resourceCulture);
+                return ResourceManager.GetString("IDS_CREATE_SPEC", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to View large block preview.
+        ///   Looks up a localized string similar to  - Copy.
         /// </summary>
-        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
+        internal static string IDS_DUPLICATE_PARTFAMILY_COPY {
             get {
-                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
+                return ResourceManager.GetString("IDS_DUPLICATE_PARTFAMILY_COPY", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Actuator Width.
+        ///   Looks up a localized string similar to Duplicate property.
         /// </summary>
-        internal static string IDS_L_ACTUATOR_WIDTH {
+        internal static string IDS_EDITPARTS_DUPLICATEPROPERTY {
             get {
-                return ResourceManager.GetString("IDS_L_ACTUATOR_WIDTH", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTY", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The piping component has been modified. Save the changes to the catalog?.
+        ///   Looks up a localized string similar to A property of this name already exists. Enter another name..
         /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_MAINTEXT {
+        internal static string IDS_EDITPARTS_DUPLICATEPROPERTYTEXT {
             get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_MAINTEXT", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTYTEXT", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Discard the changes.
+        ///   Looks up a localized string similar to Invalid field size.
         /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_OPT_DISCARD {
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZE {
             get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_DISCARD", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZE", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Save the changes to the catalog.
+        ///   Looks up a localized string similar to Enter a field size as a whole number..
         /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_OPT_SAVE {
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZETEXT {
             get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_SAVE", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZETEXT", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Piping Component Modified.
+        ///   Looks up a localized string similar to The field size must be larger than the longest value the ....
         /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_TITLE {
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZEVALUE {
             get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_TITLE", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The other ports of the part keep their values unless they are changed too..
+        ///   Looks up a localized string similar to The field size must be between 1 and 64..
         /// </summary>
-        internal static string IDS_PORT_MODIFIED_MAINCONTENT {
+        internal static string IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64 {
             get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAINCONTENT", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A port property of this part family has been modified..
+        ///   Looks up a localized string similar to Invalid input.
         /// </summary>
-        internal static string IDS_PORT_MODIFIED_MAININSTRUCTION {
+        internal static string IDS_EDITPARTS_INVALIDINPUT {
             get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAININSTRUCTION", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Undo the port change.
+        ///   Looks up a localized string similar to The default value does not match the property's data type..
         /// </summary>
-        internal static string IDS_PORT_MODIFIED_NO {
+        internal static string IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE {
             get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_NO", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Port Modified.
+        ///   Looks up a localized string similar to The default value is longer than the field size..
         /// </summary>
-        internal static string IDS_PORT_MODIFIED_TITLE {
+        internal static string IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH {
             get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_TITLE", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Keep the port change.
+        ///   Looks up a localized string similar to Enter a numeric value..
         /// </summary>
-        internal static string IDS_PORT_MODIFIED_YES {
+        internal static string IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC {
             get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_YES", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ISO SKEY.
+        ///   Looks up a localized string similar to Invalid selection.
         /// </summary>
-        internal static string IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME {
+        internal static string IDS_EDITPARTS_INVALIDSELECTION {
             get {
-                return ResourceManager.GetString("IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTION", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ISO Type.
+        ///   Looks up a localized string similar to Select a data type for the property..
         /// </summary>
-        internal static string IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME {
+        internal static string IDS_EDITPARTS_INVALIDSELECTIONTEXT {
             get {
-                return ResourceManager.GetString("IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTIONTEXT", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Every size of a block-based part family needs a block before it can be saved to the catalog..
+        ///   Looks up a localized string similar to Missing fields.
         /// </summary>
-        internal static string IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK {
+        internal static string IDS_EDITPARTS_MISSINGFIELDS {
             get {
-                return ResourceManager.GetString("IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDS", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Properties of each size of the part family..
+        ///   Looks up a localized string similar to Enter a name and a display name for the property..
         /// </summary>
-        internal static string IDS_SIZEPROPTAB_DESCRIPTION {
+        internal static string IDS_EDITPARTS_MISSINGFIELDSTEXT {
             get {
-                return ResourceManager.GetString("IDS_SIZEPROPTAB_DESCRIPTION", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDSTEXT", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The value cannot be converted to the type of the property..
+        ///   Looks up a localized string similar to {0} (Multiple).
         /// </summary>
-        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
+        internal static string IDS_EDITPARTS_MULTIPLE {
             get {
-                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
+                return ResourceManager.GetString("IDS_EDITPARTS_MULTIPLE", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        ///   Looks up a localized string similar to {0} ({1}).
         /// </summary>
-        internal static System.Drawing.Bitmap CatalogEditorPreview {
+        internal static string IDS_EDITPARTS_SIMPLEBRACKETS {
             get {
-                object obj = ResourceManager.GetObject("CatalogEditorPreview", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ResourceManager.GetString("IDS_EDITPARTS_SIMPLEBRACKETS", resourceCulture);
             }
         }
         
@@ -2768,6 +784,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Edit assignment....
         /// </summary>
@@ -2776,6 +793,548 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EP_EDIT_ASSIGNMENT", resourceCulture);
             }
         }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table.
+        /// </summary>
+        internal static string IDS_EXPORT_BRANCHTABLE {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_BRANCHTABLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet.
+        /// </summary>
+        internal static string IDS_EXPORT_SPECSHEET {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_SPECSHEET", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export To.
+        /// </summary>
+        internal static string IDS_EXPORT_TO {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_TO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx.
+        /// </summary>
+        internal static string IDS_EXPORT_TO_EXCEL_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_TO_EXCEL_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid..
+        /// </summary>
+        internal static string IDS_FILENAME_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_FILENAME_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file is read-only..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog file {0} is read-only: a component cannot be created in it..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY_CANNOT_CREATE {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_CREATE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file is read-only and cannot be saved..
+        /// </summary>
+        internal static string IDS_FILE_READ_ONLY_CANNOT_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_SAVE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table - {0}.
+        /// </summary>
+        internal static string IDS_FRMT_BRANCH_TABLE {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_BRANCH_TABLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog: {0}.
+        /// </summary>
+        internal static string IDS_FRMT_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_CATALOG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog parts.
+        /// </summary>
+        internal static string IDS_FRMT_CATALOG_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_CATALOG_PARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file "{0}" is read-only..
+        /// </summary>
+        internal static string IDS_FRMT_READONLY {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_READONLY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file "{0}" is read-only and cannot be saved..
+        /// </summary>
+        internal static string IDS_FRMT_SAVEREADONLY {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SAVEREADONLY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec: {0}.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec parts.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC_PARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Properties shared by all sizes of the part family..
+        /// </summary>
+        internal static string IDS_GENERALPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_GENERALPROPTAB_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Height.
+        /// </summary>
+        internal static string IDS_H_ACTUATOR_HEIGHT {
+            get {
+                return ResourceManager.GetString("IDS_H_ACTUATOR_HEIGHT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large block preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Comparing the Excel file with the part families....
+        /// </summary>
+        internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part family long description style: {0}.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_DETAIL1 {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part size long description style: {0}.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_DETAIL2 {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The long descriptions of the chosen specs were updated..
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Batch Assign Long Description Styles.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete the style "{0}"?.
+        /// </summary>
+        internal static string IDS_LDS_DEL_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete "{0}".
+        /// </summary>
+        internal static string IDS_LDS_DEL_OPTION_DEL {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_DEL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not delete "{0}".
+        /// </summary>
+        internal static string IDS_LDS_DEL_OPTION_NODEL {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_NODEL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete Style.
+        /// </summary>
+        internal static string IDS_LDS_DEL_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No change.
+        /// </summary>
+        internal static string IDS_LDS_NOCHANGE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NOCHANGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No style.
+        /// </summary>
+        internal static string IDS_LDS_NONE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NONE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;No style&gt;.
+        /// </summary>
+        internal static string IDS_LDS_NOSTYLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NOSTYLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Prefix.
+        /// </summary>
+        internal static string IDS_LDS_PREFIX {
+            get {
+                return ResourceManager.GetString("IDS_LDS_PREFIX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Property.
+        /// </summary>
+        internal static string IDS_LDS_PROPNAME {
+            get {
+                return ResourceManager.GetString("IDS_LDS_PROPNAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save Style As.
+        /// </summary>
+        internal static string IDS_LDS_SAVEASTITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_SAVEASTITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Suffix.
+        /// </summary>
+        internal static string IDS_LDS_SUFFIX {
+            get {
+                return ResourceManager.GetString("IDS_LDS_SUFFIX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notes: .
+        /// </summary>
+        internal static string IDS_LEGEND_NOTES {
+            get {
+                return ResourceManager.GetString("IDS_LEGEND_NOTES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Width.
+        /// </summary>
+        internal static string IDS_L_ACTUATOR_WIDTH {
+            get {
+                return ResourceManager.GetString("IDS_L_ACTUATOR_WIDTH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalogs:.
+        /// </summary>
+        internal static string IDS_MIGRATE_CATALOGS {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_CATALOGS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file was made with {0}. Its upgrade needs the content folder of {0}..
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The original content folder is needed.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_HEADER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Browse to the content folder of {0}.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Continue without the original content.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP2 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP2", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the content folder of {0}.
+        /// </summary>
+        internal static string IDS_MIGRATE_ORIG_FOLDER_SELECT {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_ORIG_FOLDER_SELECT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plant Design 2010.
+        /// </summary>
+        internal static string IDS_MIGRATE_PLANT2010 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_PLANT2010", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plant Design 2011.
+        /// </summary>
+        internal static string IDS_MIGRATE_PLANT2011 {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_PLANT2011", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specs:.
+        /// </summary>
+        internal static string IDS_MIGRATE_SPECS {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATE_SPECS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} file(s) could not be upgraded. .
+        /// </summary>
+        internal static string IDS_MIGRATION_FILES_FAILED {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
+        /// </summary>
+        internal static string IDS_MIGRATION_FILES_FAILED_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED_HEADER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} file(s) are already up to date. .
+        /// </summary>
+        internal static string IDS_MIGRATION_FILES_UP_TO_DATE {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_FILES_UP_TO_DATE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrading files....
+        /// </summary>
+        internal static string IDS_MIGRATION_PROGRESS {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_PROGRESS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to These files were made with an earlier release. Upgrade them to edit them in {0}..
+        /// </summary>
+        internal static string IDS_MIGRATION_TIP {
+            get {
+                return ResourceManager.GetString("IDS_MIGRATION_TIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Symbol.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_BRANCH_SYMBOL {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_BRANCH_SYMBOL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Legend Name.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part Use Priority.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_PART_USE_PRIORITY", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use.
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Multiple Branches....
+        /// </summary>
+        internal static string IDS_MULTI_BRANCH_SELECTION {
+            get {
+                return ResourceManager.GetString("IDS_MULTI_BRANCH_SELECTION", resourceCulture);
+            }
+        }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Copy.
@@ -2786,6 +1345,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Copy mapping.
         /// </summary>
@@ -2794,6 +1354,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MVOW_GROUP_COPY_MENU", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Paste mapping.
@@ -2804,6 +1365,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Operator.
         /// </summary>
@@ -2812,6 +1374,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_HEADER", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The operator assigned to the valve size.
@@ -2822,6 +1385,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Paste.
         /// </summary>
@@ -2830,6 +1394,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MVOW_PASTE_MENU", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Size.
@@ -2840,12 +1405,169 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The nominal size of the valve.
         /// </summary>
         internal static string IDS_MVOW_SIZECOLUMN_TOOLTIP {
             get {
                 return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Browse....
+        /// </summary>
+        internal static string IDS_NEW_BROWSE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_BROWSE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Existing catalog:.
+        /// </summary>
+        internal static string IDS_NEW_CATALOG_EXISTING {
+            get {
+                return ResourceManager.GetString("IDS_NEW_CATALOG_EXISTING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New catalog name:.
+        /// </summary>
+        internal static string IDS_NEW_CATALOG_NAME {
+            get {
+                return ResourceManager.GetString("IDS_NEW_CATALOG_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file already exists. Do you want to replace it?.
+        /// </summary>
+        internal static string IDS_NEW_FILE_EXISTS {
+            get {
+                return ResourceManager.GetString("IDS_NEW_FILE_EXISTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Existing File.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_EXISITNG_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The existing file cannot be found. Choose an existing file..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_EXISITNG_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid File.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid. Enter another name..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Name.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_NAME {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name for the new file..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_NAME_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_NAME_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Template Not Found.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_TEMPLATE_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The template file cannot be found in the content folder..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_TEMPLATE_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No Existing File.
+        /// </summary>
+        internal static string IDS_NEW_MISSING_EXISITNG_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No existing file is chosen. Do you want to go on without one?.
+        /// </summary>
+        internal static string IDS_NEW_MISSING_EXISITNG_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New part size.
+        /// </summary>
+        internal static string IDS_NEW_PARTSIZE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_PARTSIZE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New part (required).
+        /// </summary>
+        internal static string IDS_NEW_PART_REQUIRED {
+            get {
+                return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The new file must not be the existing file..
+        /// </summary>
+        internal static string IDS_NEW_SAMEFILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_SAMEFILE", resourceCulture);
             }
         }
         
@@ -2858,6 +1580,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to All properties.
         /// </summary>
@@ -2866,6 +1589,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ALL", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Hide parts.
@@ -2876,6 +1600,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Only custom properties.
         /// </summary>
@@ -2884,6 +1609,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_CUSTOM", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Only part family properties.
@@ -2894,12 +1620,177 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Only part size properties.
         /// </summary>
         internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE {
             get {
                 return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The piping component has been modified. Save the changes to the catalog?.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Discard the changes.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_DISCARD {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_DISCARD", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save the changes to the catalog.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_SAVE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Piping Component Modified.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
+        /// </summary>
+        internal static string IDS_PLANTPART_CONVERT_BLOCK_MSG {
+            get {
+                return ResourceManager.GetString("IDS_PLANTPART_CONVERT_BLOCK_MSG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The other ports of the part keep their values unless they are changed too..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAINCONTENT {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAINCONTENT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A port property of this part family has been modified..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAININSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAININSTRUCTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undo the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_NO {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_NO", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port Modified.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_YES {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_YES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Long Description.
+        /// </summary>
+        internal static string IDS_PRINT_LONGDESC {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_LONGDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Max Size.
+        /// </summary>
+        internal static string IDS_PRINT_MAXSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_MAXSIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Min Size.
+        /// </summary>
+        internal static string IDS_PRINT_MINSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_MINSIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to To.
+        /// </summary>
+        internal static string IDS_PRINT_TO {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_TO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adding parts to the spec.
+        /// </summary>
+        internal static string IDS_PROGRESS_ADDINGTOSPEC {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_ADDINGTOSPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating the wall thicknesses of the spec's parts.
+        /// </summary>
+        internal static string IDS_PROGRESS_AWTM_UPDATING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_AWTM_UPDATING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating: .
+        /// </summary>
+        internal static string IDS_PROGRESS_AWTM_UPDATINGPART {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_AWTM_UPDATINGPART", resourceCulture);
             }
         }
         
@@ -2912,12 +1803,77 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog parts list....
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCE {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog filters....
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCECF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCECF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog filters.
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCPGSCF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCPGSCF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog parts list.
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCPGSLV {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCPGSLV", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Saving part properties.
         /// </summary>
         internal static string IDS_PROGRESS_SAVINGPARTPROPERTIES {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_SAVINGPARTPROPERTIES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating {0} ({1} of {2}).
+        /// </summary>
+        internal static string IDS_PROGRESS_UPDATESTYLEMAIN {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLEMAIN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating the long descriptions of {0}.
+        /// </summary>
+        internal static string IDS_PROGRESS_UPDATESTYLESUB {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLESUB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Refreshing the spec view.
+        /// </summary>
+        internal static string IDS_PROGRES_REFRESHSPECVIEW {
+            get {
+                return ResourceManager.GetString("IDS_PROGRES_REFRESHSPECVIEW", resourceCulture);
             }
         }
         
@@ -2930,6 +1886,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Spec Property Editor.
         /// </summary>
@@ -2939,12 +1896,1363 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO SKEY.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO Type.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part group: .
+        /// </summary>
+        internal static string IDS_PUP_PARTGROUP {
+            get {
+                return ResourceManager.GetString("IDS_PUP_PARTGROUP", resourceCulture);
+            }
+        }
+        
+        
         /// <summary>
         ///   Looks up a localized string similar to Remove from spec.
         /// </summary>
         internal static string IDS_REMOVE_FROM_SPEC {
             get {
                 return ResourceManager.GetString("IDS_REMOVE_FROM_SPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
+        /// </summary>
+        internal static string IDS_REQUIRED_VALUE_MISSING {
+            get {
+                return ResourceManager.GetString("IDS_REQUIRED_VALUE_MISSING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Every size of a block-based part family needs a block before it can be saved to the catalog..
+        /// </summary>
+        internal static string IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has no block with {0} ports..
+        /// </summary>
+        internal static string IDS_SBDW_DONOT_HAVE_BLOCKS {
+            get {
+                return ResourceManager.GetString("IDS_SBDW_DONOT_HAVE_BLOCKS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a block with {0} ports..
+        /// </summary>
+        internal static string IDS_SBDW_HAVE_BLOCKS {
+            get {
+                return ResourceManager.GetString("IDS_SBDW_HAVE_BLOCKS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adding standard bolt lengths....
+        /// </summary>
+        internal static string IDS_SBLAM_ADD_PROGRESS {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Bolt size {0}.
+        /// </summary>
+        internal static string IDS_SBLAM_ADD_PROGRESS_BOLTSIZE {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS_BOLTSIZE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;Enter the bolt standard name&gt;.
+        /// </summary>
+        internal static string IDS_SBLAM_STDNAMEMSG {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_STDNAMEMSG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This bolt standard already has lengths in this unit..
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_HEADER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Change the standard name.
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_OPT1 {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT1", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add the lengths to {0}.
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_OPT2 {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lengths the standard already has are left as they are..
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_OPT2_HLP {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2_HLP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Standard Bolt Lengths.
+        /// </summary>
+        internal static string IDS_SBLAM_TASKDIALOG_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lengths used for bolts of any standard without lengths of its own.
+        /// </summary>
+        internal static string IDS_SBLAM_UNITDEFAULT_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_SBLAM_UNITDEFAULT_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a drawing.
+        /// </summary>
+        internal static string IDS_SELECT_DWG_MSG {
+            get {
+                return ResourceManager.GetString("IDS_SELECT_DWG_MSG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Properties of each size of the part family..
+        /// </summary>
+        internal static string IDS_SIZEPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_SIZEPROPTAB_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AutoPLANT spec and catalog files (*.mdb)|*.mdb.
+        /// </summary>
+        internal static string IDS_SMC_AUTOPLANTSC {
+            get {
+                return ResourceManager.GetString("IDS_SMC_AUTOPLANTSC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx spec and catalog files (*.txt)|*.txt.
+        /// </summary>
+        internal static string IDS_SMC_CADWORXSL {
+            get {
+                return ResourceManager.GetString("IDS_SMC_CADWORXSL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Path.
+        /// </summary>
+        internal static string IDS_SMC_INVALIDPATH {
+            get {
+                return ResourceManager.GetString("IDS_SMC_INVALIDPATH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a folder that exists..
+        /// </summary>
+        internal static string IDS_SMC_INVALIDPATHCORRECTION {
+            get {
+                return ResourceManager.GetString("IDS_SMC_INVALIDPATHCORRECTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the folders that hold the CSV data.
+        /// </summary>
+        internal static string IDS_SMC_SELECTCSVFOLDERS {
+            get {
+                return ResourceManager.GetString("IDS_SMC_SELECTCSVFOLDERS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a folder.
+        /// </summary>
+        internal static string IDS_SMC_SELECTFODLER {
+            get {
+                return ResourceManager.GetString("IDS_SMC_SELECTFODLER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select spec or catalog files.
+        /// </summary>
+        internal static string IDS_SMC_SELECTSC {
+            get {
+                return ResourceManager.GetString("IDS_SMC_SELECTSC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External Value.
+        /// </summary>
+        internal static string IDS_SMM_COLUMN_EXTERNALVALUE {
+            get {
+                return ResourceManager.GetString("IDS_SMM_COLUMN_EXTERNALVALUE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Native Value.
+        /// </summary>
+        internal static string IDS_SMM_COLUMN_VALUE {
+            get {
+                return ResourceManager.GetString("IDS_SMM_COLUMN_VALUE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name that is not used yet..
+        /// </summary>
+        internal static string IDS_SMM_ENTERUNIQUENAME {
+            get {
+                return ResourceManager.GetString("IDS_SMM_ENTERUNIQUENAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name..
+        /// </summary>
+        internal static string IDS_SMM_ENTERVALIDNAME {
+            get {
+                return ResourceManager.GetString("IDS_SMM_ENTERVALIDNAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Components Not Converted.
+        /// </summary>
+        internal static string IDS_SMR_COMPONENTSUNCONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_COMPONENTSUNCONVERTED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  ({0} converted).
+        /// </summary>
+        internal static string IDS_SMR_CONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_CONVERTED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Date Converted: .
+        /// </summary>
+        internal static string IDS_SMR_DATECONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_DATECONVERTED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Output Folder: .
+        /// </summary>
+        internal static string IDS_SMR_OUTPUTFOLDER {
+            get {
+                return ResourceManager.GetString("IDS_SMR_OUTPUTFOLDER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source File: .
+        /// </summary>
+        internal static string IDS_SMR_SOURCEFILE {
+            get {
+                return ResourceManager.GetString("IDS_SMR_SOURCEFILE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converted: .
+        /// </summary>
+        internal static string IDS_SMR_SUCCESSPERCENT {
+            get {
+                return ResourceManager.GetString("IDS_SMR_SUCCESSPERCENT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total Components Failed: {0}.
+        /// </summary>
+        internal static string IDS_SMR_TOTALCOMPONENTSFAILED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_TOTALCOMPONENTSFAILED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total Files Processed: {0}.
+        /// </summary>
+        internal static string IDS_SMR_TOTALPROCESSED {
+            get {
+                return ResourceManager.GetString("IDS_SMR_TOTALPROCESSED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The class cannot be found..
+        /// </summary>
+        internal static string IDS_SM_CANNOTFINDCLASS {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTFINDCLASS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The geometry data cannot be set..
+        /// </summary>
+        internal static string IDS_SM_CANNOTSETGEOMDATA {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTSETGEOMDATA", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The port data cannot be set..
+        /// </summary>
+        internal static string IDS_SM_CANNOTSETPORTDATA {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTSETPORTDATA", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The record ids cannot be set..
+        /// </summary>
+        internal static string IDS_SM_CANNOTSETRECORDIDS {
+            get {
+                return ResourceManager.GetString("IDS_SM_CANNOTSETRECORDIDS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conversion Complete.
+        /// </summary>
+        internal static string IDS_SM_CCR_CONVCOMPLETE {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} file(s) were processed for {1}..
+        /// </summary>
+        internal static string IDS_SM_CCR_CONVCOMPLETEDESC {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETEDESC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the output folder.
+        /// </summary>
+        internal static string IDS_SM_CCR_OPENFOLDER {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shows the folder of the converted files..
+        /// </summary>
+        internal static string IDS_SM_CCR_OPENFOLDERDESC {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDERDESC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View the conversion report.
+        /// </summary>
+        internal static string IDS_SM_CCR_VIEWREPORT {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shows what was converted and what failed..
+        /// </summary>
+        internal static string IDS_SM_CCR_VIEWREPORTDESC {
+            get {
+                return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORTDESC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converting {0}....
+        /// </summary>
+        internal static string IDS_SM_CONVERTING {
+            get {
+                return ResourceManager.GetString("IDS_SM_CONVERTING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        internal static string IDS_SM_ERRLOG_DETAILS {
+            get {
+                return ResourceManager.GetString("IDS_SM_ERRLOG_DETAILS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string IDS_SM_ERRLOG_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_SM_ERRLOG_ERROR", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check the value of {0}..
+        /// </summary>
+        internal static string IDS_SM_HINT_CHECK {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_CHECK", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The class {0} has no class mapping..
+        /// </summary>
+        internal static string IDS_SM_HINT_INVALIDCLASSMAPPING {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_INVALIDCLASSMAPPING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The class {0} has no geometry mapping..
+        /// </summary>
+        internal static string IDS_SM_HINT_INVALIDGEOMMAPPING {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_INVALIDGEOMMAPPING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The geometry parameter {0} has no value..
+        /// </summary>
+        internal static string IDS_SM_HINT_MISSINGPARAMETER {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_MISSINGPARAMETER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No geometry script matches .
+        /// </summary>
+        internal static string IDS_SM_HINT_MISSINGSCRIPT {
+            get {
+                return ResourceManager.GetString("IDS_SM_HINT_MISSINGSCRIPT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Initializing....
+        /// </summary>
+        internal static string IDS_SM_INITIALIZING {
+            get {
+                return ResourceManager.GetString("IDS_SM_INITIALIZING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Migrating the parts of {0}....
+        /// </summary>
+        internal static string IDS_SM_MIGRATINGPARTS {
+            get {
+                return ResourceManager.GetString("IDS_SM_MIGRATINGPARTS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The conversion failed: no conversion log was written..
+        /// </summary>
+        internal static string IDS_SM_MIGRATIONFAILED {
+            get {
+                return ResourceManager.GetString("IDS_SM_MIGRATIONFAILED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The actuator configuration file {0} is missing..
+        /// </summary>
+        internal static string IDS_SM_MISSINGACTUATORCONFIG {
+            get {
+                return ResourceManager.GetString("IDS_SM_MISSINGACTUATORCONFIG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The mapping files of the conversion are missing or cannot be read..
+        /// </summary>
+        internal static string IDS_SM_MISSINGMAPPINGFILES {
+            get {
+                return ResourceManager.GetString("IDS_SM_MISSINGMAPPINGFILES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conversion Date.
+        /// </summary>
+        internal static string IDS_SM_OEL_CONVERSIONDATE {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_CONVERSIONDATE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        internal static string IDS_SM_OEL_DETAILS {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_DETAILS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External File.
+        /// </summary>
+        internal static string IDS_SM_OEL_EXTERNALNAME {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_EXTERNALNAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External Path.
+        /// </summary>
+        internal static string IDS_SM_OEL_EXTERNALPATH {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_EXTERNALPATH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log Path.
+        /// </summary>
+        internal static string IDS_SM_OEL_LOGPATH {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_LOGPATH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converted.
+        /// </summary>
+        internal static string IDS_SM_OEL_PERCENTAGECONVERTED {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_PERCENTAGECONVERTED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Native Path.
+        /// </summary>
+        internal static string IDS_SM_OEL_PLANT3DPATH {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_PLANT3DPATH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status.
+        /// </summary>
+        internal static string IDS_SM_OEL_STATUS {
+            get {
+                return ResourceManager.GetString("IDS_SM_OEL_STATUS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing the actuator of {0}.
+        /// </summary>
+        internal static string IDS_SM_PROCESSACTUATOR {
+            get {
+                return ResourceManager.GetString("IDS_SM_PROCESSACTUATOR", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing actuators....
+        /// </summary>
+        internal static string IDS_SM_PROCESSINGACTUATORS {
+            get {
+                return ResourceManager.GetString("IDS_SM_PROCESSINGACTUATORS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The mapping files are read-only.
+        /// </summary>
+        internal static string IDS_SM_READONLY_HEADING {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_HEADING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignore.
+        /// </summary>
+        internal static string IDS_SM_READONLY_IGNORE {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_IGNORE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the folder of the mapping files.
+        /// </summary>
+        internal static string IDS_SM_READONLY_OPENDIR {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_OPENDIR", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save (after making the files writable).
+        /// </summary>
+        internal static string IDS_SM_READONLY_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_SAVE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to These mapping files are read-only: {0}.
+        /// </summary>
+        internal static string IDS_SM_READONLY_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_TEXT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save Mapping.
+        /// </summary>
+        internal static string IDS_SM_READONLY_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SM_READONLY_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog cannot be created..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTCREATECATALOG {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATECATALOG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec cannot be created..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTCREATESPEC {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATESPEC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The CSV data cannot be opened..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTOPENCSVDATA {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTOPENCSVDATA", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog cannot be updated..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTUPDATECATALOG {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATECATALOG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec cannot be updated..
+        /// </summary>
+        internal static string IDS_SM_STATUS_CANNOTUPDATESPEC {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATESPEC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed.
+        /// </summary>
+        internal static string IDS_SM_STATUS_FAILURE {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_FAILURE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Partly converted.
+        /// </summary>
+        internal static string IDS_SM_STATUS_PARTIALSUCCESS {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_PARTIALSUCCESS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Converted.
+        /// </summary>
+        internal static string IDS_SM_STATUS_SUCCESS {
+            get {
+                return ResourceManager.GetString("IDS_SM_STATUS_SUCCESS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Editor.
+        /// </summary>
+        internal static string IDS_SPECCATALOGNAME {
+            get {
+                return ResourceManager.GetString("IDS_SPECCATALOGNAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide the files.
+        /// </summary>
+        internal static string IDS_SPECLISTVIEWEXPANDER_HEADER_HIDE {
+            get {
+                return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_HIDE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show the files.
+        /// </summary>
+        internal static string IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW {
+            get {
+                return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specs.
+        /// </summary>
+        internal static string IDS_SPECS {
+            get {
+                return ResourceManager.GetString("IDS_SPECS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No property of this class is updated.
+        /// </summary>
+        internal static string IDS_SPECUPDATE_NOPROP_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_SPECUPDATE_NOPROP_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec components.
+        /// </summary>
+        internal static string IDS_SPECUPDATE_SPECCOMPONENTS {
+            get {
+                return ResourceManager.GetString("IDS_SPECUPDATE_SPECCOMPONENTS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  ({0}/{1}).
+        /// </summary>
+        internal static string IDS_SPECUPDATE_TREENODE_HEADERSUFFIX {
+            get {
+                return ResourceManager.GetString("IDS_SPECUPDATE_TREENODE_HEADERSUFFIX", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_SPEC_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx data files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_SPEC_FILE_FILTER_CW {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER_CW", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AutoPLANT Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_ATP_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_ATP_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CSV Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_CSV_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_CSV_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_CW_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version of {0} has expired..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE1 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE1", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The program will close now..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE2 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE2", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version expires in {0} day(s)..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE3 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE3", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version Expired.
+        /// </summary>
+        internal static string IDS_TIMEBOMB_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table Editor.
+        /// </summary>
+        internal static string IDS_TITLE_BRANCH_TABLE_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_BRANCH_TABLE_EDITOR", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog.
+        /// </summary>
+        internal static string IDS_TITLE_CATALOG_PGS {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_CATALOG_PGS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create Component.
+        /// </summary>
+        internal static string IDS_TITLE_COMPONENT_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undefined.
+        /// </summary>
+        internal static string IDS_UNDEFINED {
+            get {
+                return ResourceManager.GetString("IDS_UNDEFINED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Imperial.
+        /// </summary>
+        internal static string IDS_UNIT_IMPERIAL {
+            get {
+                return ResourceManager.GetString("IDS_UNIT_IMPERIAL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric.
+        /// </summary>
+        internal static string IDS_UNIT_METRIC {
+            get {
+                return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The value cannot be converted to the type of the property..
+        /// </summary>
+        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to *Varies*.
+        /// </summary>
+        internal static string IDS_VARIES {
+            get {
+                return ResourceManager.GetString("IDS_VARIES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Max Size.
+        /// </summary>
+        internal static string IDS_VM_COL_MAX {
+            get {
+                return ResourceManager.GetString("IDS_VM_COL_MAX", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Min Size.
+        /// </summary>
+        internal static string IDS_VM_COL_MIN {
+            get {
+                return ResourceManager.GetString("IDS_VM_COL_MIN", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Operator.
+        /// </summary>
+        internal static string IDS_VM_COL_SIZE {
+            get {
+                return ResourceManager.GetString("IDS_VM_COL_SIZE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No operator is mapped to the sizes: {0}.
+        /// </summary>
+        internal static string IDS_VM_MISS_OPERATOR {
+            get {
+                return ResourceManager.GetString("IDS_VM_MISS_OPERATOR", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec is not linked to a catalog..
+        /// </summary>
+        internal static string IDS_VM_NO_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_VM_NO_CATALOG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Valve Operator Mapping - {0}.
+        /// </summary>
+        internal static string IDS_VM_SPEC_NAME {
+            get {
+                return ResourceManager.GetString("IDS_VM_SPEC_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No actuators.
+        /// </summary>
+        internal static string IDS_VOMH_NO_ACTUATORS {
+            get {
+                return ResourceManager.GetString("IDS_VOMH_NO_ACTUATORS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Warning.
+        /// </summary>
+        internal static string IDS_WARNING {
+            get {
+                return ResourceManager.GetString("IDS_WARNING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create a catalog from an existing one in {0}..
+        /// </summary>
+        internal static string IDS_WS_CATALOG_NEW_FROM_EXST {
+            get {
+                return ResourceManager.GetString("IDS_WS_CATALOG_NEW_FROM_EXST", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open a catalog in {0}..
+        /// </summary>
+        internal static string IDS_WS_CATALOG_OPEN {
+            get {
+                return ResourceManager.GetString("IDS_WS_CATALOG_OPEN", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open the help of {0}..
+        /// </summary>
+        internal static string IDS_WS_HELP {
+            get {
+                return ResourceManager.GetString("IDS_WS_HELP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Visit the exchange site of {0}..
+        /// </summary>
+        internal static string IDS_WS_PLANT_EXCHANGE {
+            get {
+                return ResourceManager.GetString("IDS_WS_PLANT_EXCHANGE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Get sample files for {0}..
+        /// </summary>
+        internal static string IDS_WS_SAMPLE_FILES {
+            get {
+                return ResourceManager.GetString("IDS_WS_SAMPLE_FILES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create a spec in {0}..
+        /// </summary>
+        internal static string IDS_WS_SPEC_NEW {
+            get {
+                return ResourceManager.GetString("IDS_WS_SPEC_NEW", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create a spec from an existing one in {0}..
+        /// </summary>
+        internal static string IDS_WS_SPEC_NEW_FROM_EXST {
+            get {
+                return ResourceManager.GetString("IDS_WS_SPEC_NEW_FROM_EXST", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open a spec in {0}..
+        /// </summary>
+        internal static string IDS_WS_SPEC_OPEN {
+            get {
+                return ResourceManager.GetString("IDS_WS_SPEC_OPEN", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add the wall thickness {0} to the mapping table?.
+        /// </summary>
+        internal static string IDS_WTAD_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_WTAD_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        internal static string IDS_WTEMD_EDITCOLUMN {
+            get {
+                return ResourceManager.GetString("IDS_WTEMD_EDITCOLUMN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Filtering the wall-thickness mapping.
+        /// </summary>
+        internal static string IDS_WTEMD_PROGRESS_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_WTEMD_PROGRESS_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving the wall-thickness mapping.
+        /// </summary>
+        internal static string IDS_WTEMD_PROGRESS_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_WTEMD_PROGRESS_SAVE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Instruments {
+            get {
+                object obj = ResourceManager.GetObject("Instruments", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap Last {
+            get {
+                object obj = ResourceManager.GetObject("Last", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Miscellaneous {
+            get {
+                object obj = ResourceManager.GetObject("Miscellaneous", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap Next {
+            get {
+                object obj = ResourceManager.GetObject("Next", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Olets {
+            get {
+                object obj = ResourceManager.GetObject("Olets", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Pipe {
+            get {
+                object obj = ResourceManager.GetObject("Pipe", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap Previous {
+            get {
+                object obj = ResourceManager.GetObject("Previous", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Valves {
+            get {
+                object obj = ResourceManager.GetObject("Valves", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
     }
