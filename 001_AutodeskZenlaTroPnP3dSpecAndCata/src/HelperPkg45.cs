@@ -68,17 +68,28 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// The filter of the parts' ports for the values picked in a filter panel: end type, unit and pressure class.
-        /// Empty when none is picked.
+        /// The filter of the parts' ports for the values picked in a filter panel: end type, unit and pressure class,
+        /// and the smallest and largest size. Empty when none is picked.
         /// </summary>
         public static string GetFilterStringForPort(Dictionary<FilterType, string> filterDict)
         {
-            return BuildFilter(filterDict, s_portFilters);
+            List<string> terms = new List<string>();
+            string filter = BuildFilter(filterDict, s_portFilters);
+            if (filter.Length > 0)
+                terms.Add(filter);
+            foreach (KeyValuePair<FilterType, string> bound in new[] { new KeyValuePair<FilterType, string>(FilterType.FilterMinValue, ">="), new KeyValuePair<FilterType, string>(FilterType.FilterMaxValue, "<=") })
+            {
+                string value;
+                double size;
+                if (filterDict != null && filterDict.TryGetValue(bound.Key, out value) && double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out size))
+                    terms.Add(string.Format("{0} {1} {2}", PnPDatabase.ToSQLIdentifier(HelperUtils.NominalDiameter), bound.Value, PnPDatabase.ToSQLLiteral(size)));
+            }
+            return string.Join(" AND ", terms.ToArray());
         }
 
         /// <summary>
-        /// The distinct values (as text, sorted) that the rows of the query hold in the property; a property the
-        /// queried class does not have is read from the rows' ports. The choices of a filter panel.
+        /// The distinct values (as text, sorted) that the rows of the query hold in the property; for a part whose
+        /// class does not have the property, its ports' values. The choices of a filter panel.
         /// </summary>
         public static ArrayList FetchFilterItems(PnPTableQuerySpecification query, PnPDatabase db, string propertyName)
         {
@@ -95,18 +106,20 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             results.Close();
 
             SortedSet<string> values = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
-            bool onPart = db.Tables[query.TableName].AllColumns.Contains(propertyName);
-            if (onPart)
+            HashSet<int> partsWithoutProperty = new HashSet<int>();
+            foreach (int rowId in rowIds)
             {
-                foreach (int rowId in rowIds)
-                    AddFilterValue(values, db.GetRow(rowId), propertyName);
+                PnPRow row = db.GetRow(rowId);
+                if (row != null && row.Table.AllColumns.Contains(propertyName))
+                    AddFilterValue(values, row, propertyName);
+                else
+                    partsWithoutProperty.Add(rowId);
             }
-            else if (db.Tables.Contains(HelperUtils.Port) && db.Tables[HelperUtils.Port].AllColumns.Contains(propertyName))
+            if (partsWithoutProperty.Count > 0 && db.Tables.Contains(HelperUtils.Port) && db.Tables[HelperUtils.Port].AllColumns.Contains(propertyName))
             {
-                HashSet<int> parts = new HashSet<int>(rowIds);
                 foreach (PnPRow port in db.Tables[HelperUtils.Port].Select())
                 {
-                    if (parts.Contains(Convert.ToInt32(port[PortPartIdColumn])))
+                    if (partsWithoutProperty.Contains(Convert.ToInt32(port[PortPartIdColumn])))
                         AddFilterValue(values, port, propertyName);
                 }
             }
@@ -132,8 +145,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private static void AddListProperty(PartsRepository.PartsRepository repository, string propertyName, bool port, StringCollection names, StringCollection displayNames)
         {
             PartProperty property = repository == null ? null : repository.GetPartProperty(HelperUtils.EngineeringItems, propertyName, port);
-            if (property == null)
-                return;
             names.Add(propertyName);
             displayNames.Add(property == null || string.IsNullOrEmpty(property.DisplayName) ? propertyName : property.DisplayName);
         }
@@ -195,6 +206,113 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             PartProperty property = repository == null ? null : repository.GetPartProperty(className, propertyName, false) ?? repository.GetPartProperty(className, propertyName, true);
             return property == null || string.IsNullOrEmpty(property.DisplayName) ? propertyName : property.DisplayName;
+        }
+
+        /// <summary>The hidden (system) properties of engineering items and of their ports.</summary>
+        public static void GetSystemProperties(PartsRepository.PartsRepository repository, ref StringCollection propertyNames, ref StringCollection portPropertyNames)
+        {
+            foreach (bool port in new[] { false, true })
+            {
+                StringCollection names = port ? portPropertyNames : propertyNames;
+                StringCollection all = port ? repository.GetPortPropertyNames(HelperUtils.EngineeringItems, true) : repository.GetPartPropertyNames(HelperUtils.EngineeringItems, true);
+                foreach (string name in all)
+                {
+                    PartProperty property = repository.GetPartProperty(HelperUtils.EngineeringItems, name, port);
+                    if (property != null && property.IsHidden)
+                        names.Add(name);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The parts of the class that pass the part filter and have a port passing the port filter, each as a
+        /// PartTransferData with its actuator: what the part group selection adds to a spec.
+        /// </summary>
+        public static ArrayList GetTransferPartsByQuery(string className, string filter, string portFilter, PartsRepository.PartsRepository repository)
+        {
+            ArrayList parts = new ArrayList();
+            HashSet<int> withPort = null;
+            if (!string.IsNullOrEmpty(portFilter) && repository.Database.Tables.Contains(HelperUtils.Port))
+            {
+                withPort = new HashSet<int>();
+                foreach (PnPRow port in repository.Database.Tables[HelperUtils.Port].Select(portFilter))
+                    withPort.Add(Convert.ToInt32(port[PortPartIdColumn]));
+            }
+            PartQueryResults results = repository.SelectParts(className, filter);
+            for (Part part = results.NextPart(); part != null; part = results.NextPart())
+            {
+                if (withPort == null || withPort.Contains(part.PartId))
+                    parts.Add(new PartTransferData(part, GetValveActuatorPartFromBody(part), true));
+            }
+            return parts;
+        }
+
+        /// <summary>The columns of the part group selection list: the family properties, under their display names.</summary>
+        public static void GetCatalogPartGroupSelectionProperties(PartsRepository.PartsRepository repository, Dictionary<FilterType, string> filterDict,
+            ref StringCollection propertyNames, ref StringCollection displayNames)
+        {
+            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(repository, name));
+            }
+        }
+
+        /// <summary>The columns of an expanded group: the class's size properties, and the ports' size, unit and end type.</summary>
+        public static void GetExpandCatalogGroupProperties(PartsRepository.PartsRepository repository, string className, ref StringCollection propertyNames,
+            ref StringCollection displayNames, ref StringCollection portPropertyNames, ref StringCollection portDisplayNames)
+        {
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.ItemCode, HelperUtils.Material, HelperUtils.Schedule, HelperUtils.PartFamilyId })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(repository, className, name));
+            }
+            foreach (string name in new[] { HelperUtils.NominalDiameter, HelperUtils.NominalUnit, HelperUtils.EndType })
+            {
+                portPropertyNames.Add(name);
+                PartProperty property = repository.GetPartProperty(className, name, true);
+                portDisplayNames.Add(property == null || string.IsNullOrEmpty(property.DisplayName) ? name : property.DisplayName);
+            }
+        }
+
+        /// <summary>The row ids of the selected list rows.</summary>
+        public static PnPRowIdArray GetSelectedPartIds(ArrayList selectedRows, PartsRepository.PartsRepository repository)
+        {
+            PnPRowIdArray ids = new PnPRowIdArray();
+            foreach (object item in selectedRows)
+            {
+                CatalogPartRow row = item as CatalogPartRow;
+                if (row != null)
+                    ids.AddLast(row.RowId());
+            }
+            return ids;
+        }
+
+        /// <summary>Whether the catalog maps wall thicknesses (DIN): its wall-thickness mapping has an entry.</summary>
+        public static bool IsValidDINCatalog(PartsRepository.PartsRepository repository)
+        {
+            PartsRepository.Catalog.PipePartCatalog catalog = repository as PartsRepository.Catalog.PipePartCatalog;
+            return catalog != null && catalog.WallThicknessMappingTable.Select().Next() != null;
+        }
+
+        /// <summary>The columns of the spec parts list of the wall-thickness assignment: the part's id, description and class.</summary>
+        public static void GetWallThicknessPreviewListProperties(SpecFileObject specFileObject, ref StringCollection propertyNames, ref StringCollection displayNames)
+        {
+            foreach (string name in new[] { PnPDatabase.PnPID, HelperUtils.PartSizeLongDesc, HelperUtils.PnPClassName, HelperUtils.PartFamilyLongDesc })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(specFileObject.PartsRepository, name));
+            }
+        }
+
+        /// <summary>The columns of the ports list of the wall-thickness assignment: the port, its size, the matching properties and the wall thickness.</summary>
+        public static void GetWallThicknessPortListProperties(SpecFileObject specFileObject, ref StringCollection propertyNames, ref StringCollection displayNames)
+        {
+            foreach (string name in new[] { HelperUtils.PortName, HelperUtils.NominalDiameter, HelperUtils.PressureClass, HelperUtils.Schedule, HelperUtils.Material, HelperUtils.WallThickness })
+            {
+                propertyNames.Add(name);
+                displayNames.Add(GetPropertyDisplayName(specFileObject.PartsRepository, name));
+            }
         }
 
         /// <summary>The file of the catalogs' edit units: a line "unit|catalog file" per catalog.</summary>
@@ -260,8 +378,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// Copies catalog parts (PartTransferData or Part; disabled ones are left out) into the spec with their
         /// ports, each keeping its guid and its catalog family (CatalogPartFamilyId), into the given family when one
-        /// is named; a part's actuator comes along. Overridden properties (DictionaryEntry: name, value) are set on
-        /// every copy.
+        /// is named, and the catalog's name (CatalogId); a part's actuator comes along. The overridden values (material, material code, schedule, in that
+        /// order, as the part group selection sends them) replace the parts' own where given.
         /// </summary>
         public static void AddCatalogPartsToSpec(ref SpecFileObject specFileObject, ArrayList parts, ArrayList overriddenProps, string catalogFileName, string partFamilyId = null)
         {
@@ -271,29 +389,30 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 PartTransferData data = item as PartTransferData ?? new PartTransferData(item as Part, null, true);
                 if (data.Part == null || !data.IsEnabled)
                     continue;
-                Part actuator = data.ActuatorPart == null ? null : spec.FindPart(data.ActuatorPart.PartGuid) ?? CopyPartToSpec(spec, data.ActuatorPart, null);
+                Part actuator = data.ActuatorPart == null ? null : spec.FindPart(data.ActuatorPart.PartGuid) ?? CopyPartToSpec(spec, data.ActuatorPart, catalogFileName, null);
                 if (spec.FindPart(data.Part.PartGuid) != null)
                     continue;
-                Part copy = CopyPartToSpec(spec, data.Part, partFamilyId, overriddenProps, actuator);
-                if (!string.IsNullOrEmpty(catalogFileName))
-                    copy[HelperUtils.CatalogId] = Path.GetFileNameWithoutExtension(catalogFileName);
+                CopyPartToSpec(spec, data.Part, catalogFileName, partFamilyId, overriddenProps, actuator);
             }
         }
 
-        private static Part CopyPartToSpec(PartsRepository.PartsRepository spec, Part part, string partFamilyId, ArrayList overriddenProps = null, Part actuator = null)
+        private static Part CopyPartToSpec(PartsRepository.PartsRepository spec, Part part, string catalogFileName, string partFamilyId, ArrayList overriddenProps = null, Part actuator = null)
         {
             Part copy = spec.NewPart(part, partFamilyId, true);
             copy.PartGuid = part.PartGuid;
+            if (!string.IsNullOrEmpty(catalogFileName))
+                copy[HelperUtils.CatalogId] = Path.GetFileNameWithoutExtension(catalogFileName);
             if (copy.PropertyNames.Contains(HelperUtils.CatalogPartFamilyId))
                 copy[HelperUtils.CatalogPartFamilyId] = part.PartFamilyID;
             if (actuator != null && copy.PropertyNames.Contains(HelperUtils.ActuatorPartSizeId))
                 copy[HelperUtils.ActuatorPartSizeId] = actuator.PartGuid;
             if (overriddenProps != null)
             {
-                foreach (object o in overriddenProps)
+                string[] names = { HelperUtils.Material, HelperUtils.MaterialCode, HelperUtils.Schedule };
+                for (int i = 0; i < names.Length && i < overriddenProps.Count; i++)
                 {
-                    if (o is DictionaryEntry && copy.PropertyNames.Contains(((DictionaryEntry)o).Key.ToString()))
-                        copy[((DictionaryEntry)o).Key.ToString()] = ((DictionaryEntry)o).Value;
+                    if (overriddenProps[i] != null && overriddenProps[i].ToString().Length > 0)
+                        copy[names[i]] = overriddenProps[i];
                 }
             }
             spec.AddPart(copy);

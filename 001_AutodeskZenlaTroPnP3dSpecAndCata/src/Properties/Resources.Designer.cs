@@ -64,7 +64,44 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Bullet {
+            get {
+                object obj = ResourceManager.GetObject("Bullet", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap CatalogEditorPreview {
+            get {
+                object obj = ResourceManager.GetObject("CatalogEditorPreview", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        
+        /// <summary>
+        ///   The welcome screen's close glyph: a cross drawn on a 16 x 16 icon (no image files are kept as resources).
+        /// </summary>
+        internal static global::System.Drawing.Icon CloseWS {
+            get {
+                using (global::System.Drawing.Bitmap bitmap = new global::System.Drawing.Bitmap(16, 16)) {
+                    using (global::System.Drawing.Graphics g = global::System.Drawing.Graphics.FromImage(bitmap))
+                    using (global::System.Drawing.Pen pen = new global::System.Drawing.Pen(global::System.Drawing.Color.DimGray, 2)) {
+                        g.DrawLine(pen, 3, 3, 12, 12);
+                        g.DrawLine(pen, 12, 3, 3, 12);
+                    }
+                    return global::System.Drawing.Icon.FromHandle(bitmap.GetHicon());
+                }
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
@@ -74,7 +111,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Icon Exclamation {
+            get {
+                object obj = ResourceManager.GetObject("Exclamation", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
@@ -84,7 +131,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
+        /// </summary>
+        internal static System.Drawing.Bitmap First {
+            get {
+                object obj = ResourceManager.GetObject("First", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
@@ -94,7 +151,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
@@ -104,7 +161,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accept Excel values.
+        /// </summary>
+        internal static string IDS_ACCEPT_EXCEL_CHANGES {
+            get {
+                return ResourceManager.GetString("IDS_ACCEPT_EXCEL_CHANGES", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Actuator Height.
         /// </summary>
@@ -114,12 +180,59 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Actuator Width.
         /// </summary>
         internal static string IDS_ACTUATOR_WIDTH {
             get {
                 return ResourceManager.GetString("IDS_ACTUATOR_WIDTH", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the description of the spec..
+        /// </summary>
+        internal static string IDS_ADDNOTES_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit Spec Description.
+        /// </summary>
+        internal static string IDS_ADDNOTES_EDITSPECDESC_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_EDITSPECDESC_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the notes of the group..
+        /// </summary>
+        internal static string IDS_ADDNOTES_NOTES {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_NOTES", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec description:.
+        /// </summary>
+        internal static string IDS_ADDNOTES_SPECDESC {
+            get {
+                return ResourceManager.GetString("IDS_ADDNOTES_SPECDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alert.
+        /// </summary>
+        internal static string IDS_ALERT {
+            get {
+                return ResourceManager.GetString("IDS_ALERT", resourceCulture);
             }
         }
         
@@ -140,7 +253,25 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_ANTGD_GROUP_NAME", resourceCulture);
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Parts of the spec {0}.
+        /// </summary>
+        internal static string IDS_AWTM_CURRENTSPECPARTS {
+            get {
+                return ResourceManager.GetString("IDS_AWTM_CURRENTSPECPARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The branch size is not available in the spec. {0} cannot place the branch in this size..
+        /// </summary>
+        internal static string IDS_BRANCH_SIZE_UNAVALIABLE {
+            get {
+                return ResourceManager.GetString("IDS_BRANCH_SIZE_UNAVALIABLE", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Copy.
         /// </summary>
@@ -149,6 +280,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_COPY", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Cut.
@@ -159,6 +291,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Paste.
         /// </summary>
@@ -167,6 +300,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_BRANCH_TABLE_CONTEXT_MENU_PASTE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Description.
@@ -177,6 +311,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Legend.
         /// </summary>
@@ -185,6 +320,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_BRANCH_TABLE_LEGEND_LEGEND", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Symbol.
@@ -195,6 +331,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Add Part.
         /// </summary>
@@ -203,6 +340,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_ADD_PART", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Legend Name.
@@ -213,6 +351,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Legend Symbol.
         /// </summary>
@@ -222,6 +361,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Part Type.
         /// </summary>
@@ -230,6 +370,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_BRANCH_TABLE_SETUP_COL_PART_TYPE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Spec Part.
@@ -246,6 +387,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         internal static string IDS_CANCEL {
             get {
                 return ResourceManager.GetString("IDS_CANCEL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog "{0}" was not found. {1} needs it to show the parts of the spec. Browse to the catalog?.
+        /// </summary>
+        internal static string IDS_CATALOGNOTFOUND {
+            get {
+                return ResourceManager.GetString("IDS_CATALOGNOTFOUND", resourceCulture);
             }
         }
         
@@ -267,6 +418,82 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_CATALOG_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No large preview image is available for this part..
+        /// </summary>
+        internal static string IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file may have been moved, renamed or deleted..
+        /// </summary>
+        internal static string IDS_CATALOG_NOT_FOUND_MAIN_CONTENT {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NOT_FOUND_MAIN_CONTENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog {0} cannot be found..
+        /// </summary>
+        internal static string IDS_CATALOG_NOT_FOUND_MAIN_INSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_NOT_FOUND_MAIN_INSTRUCTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drawing files (*.dwg)|*.dwg.
+        /// </summary>
+        internal static string IDS_CATALOG_PROPERTIES_BROWSER_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_BROWSER_FILTER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Properties.
+        /// </summary>
+        internal static string IDS_CATALOG_PROPERTIES_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The Excel file is read-only. Choose another file or clear its read-only attribute..
+        /// </summary>
+        internal static string IDS_CB_EXPORTING_READONLY_ALERT {
+            get {
+                return ResourceManager.GetString("IDS_CB_EXPORTING_READONLY_ALERT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Differs from sheet "{0}" of {1}.
+        /// </summary>
+        internal static string IDS_CB_TREENODE_TOOLTIP_DIFF {
+            get {
+                return ResourceManager.GetString("IDS_CB_TREENODE_TOOLTIP_DIFF", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to needs a correct value..
         /// </summary>
@@ -275,7 +502,57 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CE_CORRECT_VALUE", resourceCulture);
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Displaying units: .
+        /// </summary>
+        internal static string IDS_CE_DISPLAYING_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The units the sizes of this catalog are shown and edited in..
+        /// </summary>
+        internal static string IDS_CE_DISPLAYING_UNIT_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Imperial.
+        /// </summary>
+        internal static string IDS_CE_IMPERIAL_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_IMPERIAL_UNIT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric.
+        /// </summary>
+        internal static string IDS_CE_METRIC_UNIT {
+            get {
+                return ResourceManager.GetString("IDS_CE_METRIC_UNIT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has not been converted for the catalog. Convert it first, then select it again..
+        /// </summary>
+        internal static string IDS_CE_PLANT_CONVERT {
+            get {
+                return ResourceManager.GetString("IDS_CE_PLANT_CONVERT", resourceCulture);
+            }
+        }
+        
+        
         /// <summary>
         ///   Looks up a localized string similar to Reminder.
         /// </summary>
@@ -284,7 +561,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CE_REMINDER", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Select a graphic for the component..
         /// </summary>
@@ -293,7 +570,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CE_REMINDER_GRAPHIC", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Select at least one size for the component..
         /// </summary>
@@ -320,7 +597,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CONTENTROOT_MISSING_DLGTITLE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Convert AutoPLANT Spec and Catalog Files.
         /// </summary>
@@ -329,6 +606,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CONVERSION_DLG_ATP_TITLE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Import Spec and Catalog Data from CSV.
@@ -339,12 +617,62 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Convert CADWorx Spec and Catalog Files.
         /// </summary>
         internal static string IDS_CONVERSION_DLG_CW_TITLE {
             get {
                 return ResourceManager.GetString("IDS_CONVERSION_DLG_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} - Copy{1}.
+        /// </summary>
+        internal static string IDS_COPIEDFILENAME {
+            get {
+                return ResourceManager.GetString("IDS_COPIEDFILENAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All Ports.
+        /// </summary>
+        internal static string IDS_CP_ALL_PORTS {
+            get {
+                return ResourceManager.GetString("IDS_CP_ALL_PORTS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port {0} (S{1}).
+        /// </summary>
+        internal static string IDS_CP_CURRENT_PORT {
+            get {
+                return ResourceManager.GetString("IDS_CP_CURRENT_PORT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port.
+        /// </summary>
+        internal static string IDS_CP_CURRENT_PORT_S {
+            get {
+                return ResourceManager.GetString("IDS_CP_CURRENT_PORT_S", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create Catalog.
+        /// </summary>
+        internal static string IDS_CREATE_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_CREATE_CATALOG", resourceCulture);
             }
         }
         
@@ -356,7 +684,34 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_CREATE_NEW_COMP_DLG_TITLE", resourceCulture);
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create Spec.
+        /// </summary>
+        internal static string IDS_CREATE_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_CREATE_SPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string IDS_DLG_TITLE_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_DLG_TITLE_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  - Copy.
+        /// </summary>
+        internal static string IDS_DUPLICATE_PARTFAMILY_COPY {
+            get {
+                return ResourceManager.GetString("IDS_DUPLICATE_PARTFAMILY_COPY", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Duplicate property.
         /// </summary>
@@ -365,7 +720,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTY", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to A property of this name already exists. Enter another name..
         /// </summary>
@@ -374,7 +729,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_DUPLICATEPROPERTYTEXT", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Invalid field size.
         /// </summary>
@@ -383,7 +738,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Enter a field size as a whole number..
         /// </summary>
@@ -392,7 +747,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZETEXT", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to The field size must be larger than the longest value the ....
         /// </summary>
@@ -401,7 +756,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to The field size must be between 1 and 64..
         /// </summary>
@@ -410,7 +765,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDFIELDSIZEVALUE64", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Invalid input.
         /// </summary>
@@ -419,7 +774,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to The default value does not match the property's data type..
         /// </summary>
@@ -428,7 +783,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to The default value is longer than the field size..
         /// </summary>
@@ -437,7 +792,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_DEFAULTVALUELENGTH", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Enter a numeric value..
         /// </summary>
@@ -446,7 +801,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDINPUT_NONNUMERIC", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Invalid selection.
         /// </summary>
@@ -455,7 +810,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTION", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Select a data type for the property..
         /// </summary>
@@ -464,7 +819,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_INVALIDSELECTIONTEXT", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Missing fields.
         /// </summary>
@@ -473,7 +828,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDS", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Enter a name and a display name for the property..
         /// </summary>
@@ -482,7 +837,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_MISSINGFIELDSTEXT", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to {0} (Multiple).
         /// </summary>
@@ -491,7 +846,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_MULTIPLE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to {0} ({1}).
         /// </summary>
@@ -500,7 +855,180 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_EDITPARTS_SIMPLEBRACKETS", resourceCulture);
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Parts checked here are removed from the spec..
+        /// </summary>
+        internal static string IDS_EDITPARTS_WARNING {
+            get {
+                return ResourceManager.GetString("IDS_EDITPARTS_WARNING", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit assignment....
+        /// </summary>
+        internal static string IDS_EP_EDIT_ASSIGNMENT {
+            get {
+                return ResourceManager.GetString("IDS_EP_EDIT_ASSIGNMENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file is not a spec or catalog file..
+        /// </summary>
+        internal static string IDS_ERR_INVALID_FILE_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_ERR_INVALID_FILE_TYPE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string IDS_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_EXCEL_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_EXCEL_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table.
+        /// </summary>
+        internal static string IDS_EXPORT_BRANCHTABLE {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_BRANCHTABLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export Error.
+        /// </summary>
+        internal static string IDS_EXPORT_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The export failed..
+        /// </summary>
+        internal static string IDS_EXPORT_ERRORTEXT {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_ERRORTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file to export to is open in another program. Close it and try again..
+        /// </summary>
+        internal static string IDS_EXPORT_FILENOTOPEN {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_FILENOTOPEN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to File In Use.
+        /// </summary>
+        internal static string IDS_EXPORT_FILENOTOPEN_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_FILENOTOPEN_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet.
+        /// </summary>
+        internal static string IDS_EXPORT_SPECSHEET {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_SPECSHEET", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export To.
+        /// </summary>
+        internal static string IDS_EXPORT_TO {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_TO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx.
+        /// </summary>
+        internal static string IDS_EXPORT_TO_EXCEL_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_EXPORT_TO_EXCEL_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The catalog could not be created..
+        /// </summary>
+        internal static string IDS_FAILED_TO_CREATE_CAT {
+            get {
+                return ResourceManager.GetString("IDS_FAILED_TO_CREATE_CAT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec could not be created..
+        /// </summary>
+        internal static string IDS_FAILED_TO_CREATE_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_FAILED_TO_CREATE_SPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Files (*.pspc;*.pcat)|*.pspc;*.pcat|Spec Files (*.pspc)|*.pspc|Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_FILE_FILTER {
+            get {
+                return ResourceManager.GetString("IDS_FILE_FILTER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_FILE_FILTER_CATALOGPRIORITY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_FILTER_CATALOGPRIORITY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_FILE_FILTER_SPECPRIORITY {
+            get {
+                return ResourceManager.GetString("IDS_FILE_FILTER_SPECPRIORITY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid..
+        /// </summary>
+        internal static string IDS_FILENAME_ERROR {
+            get {
+                return ResourceManager.GetString("IDS_FILENAME_ERROR", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to The file is read-only..
         /// </summary>
@@ -509,7 +1037,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_FILE_READ_ONLY", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to The catalog file {0} is read-only: a component cannot be created in it..
         /// </summary>
@@ -518,7 +1046,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_FILE_READ_ONLY_CANNOT_CREATE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to The file is read-only and cannot be saved..
         /// </summary>
@@ -528,12 +1056,342 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Branch Table - {0}.
         /// </summary>
         internal static string IDS_FRMT_BRANCH_TABLE {
             get {
                 return ResourceManager.GetString("IDS_FRMT_BRANCH_TABLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog: {0}.
+        /// </summary>
+        internal static string IDS_FRMT_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_CATALOG", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog parts.
+        /// </summary>
+        internal static string IDS_FRMT_CATALOG_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_CATALOG_PARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file "{0}" is read-only..
+        /// </summary>
+        internal static string IDS_FRMT_READONLY {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_READONLY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file "{0}" is read-only and cannot be saved..
+        /// </summary>
+        internal static string IDS_FRMT_SAVEREADONLY {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SAVEREADONLY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec: {0}.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec parts.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC_PARTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet - {0}.
+        /// </summary>
+        internal static string IDS_FRMT_SPEC_SHEET {
+            get {
+                return ResourceManager.GetString("IDS_FRMT_SPEC_SHEET", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export to Excel.
+        /// </summary>
+        internal static string IDS_G2_EXPORT_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_G2_EXPORT_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Properties shared by all sizes of the part family..
+        /// </summary>
+        internal static string IDS_GENERALPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_GENERALPROPTAB_DESCRIPTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Height.
+        /// </summary>
+        internal static string IDS_H_ACTUATOR_HEIGHT {
+            get {
+                return ResourceManager.GetString("IDS_H_ACTUATOR_HEIGHT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to View large block preview.
+        /// </summary>
+        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
+            get {
+                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workbook holds spec data that cannot be imported..
+        /// </summary>
+        internal static string IDS_IMPORT_ERROR_NOTIMPORTABLESPECDATA {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_ERROR_NOTIMPORTABLESPECDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workbook does not hold spec data..
+        /// </summary>
+        internal static string IDS_IMPORT_ERROR_NOTSPECDATA {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_ERROR_NOTSPECDATA", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Failed.
+        /// </summary>
+        internal static string IDS_IMPORT_FAILD {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FAILD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workbook could not be imported..
+        /// </summary>
+        internal static string IDS_IMPORT_FAILD_MESSAGE {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FAILD_MESSAGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import from Excel.
+        /// </summary>
+        internal static string IDS_IMPORT_FROM {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checking the workbook....
+        /// </summary>
+        internal static string IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Comparing the Excel file with the part families....
+        /// </summary>
+        internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
+            get {
+                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid File.
+        /// </summary>
+        internal static string IDS_INVALIDFILE {
+            get {
+                return ResourceManager.GetString("IDS_INVALIDFILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} is not a valid spec or catalog file..
+        /// </summary>
+        internal static string IDS_INVALIDFILE_MESSAGE {
+            get {
+                return ResourceManager.GetString("IDS_INVALIDFILE_MESSAGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part family long description style: {0}.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_DETAIL1 {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part size long description style: {0}.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_DETAIL2 {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The long descriptions of the chosen specs were updated..
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Batch Assign Long Description Styles.
+        /// </summary>
+        internal static string IDS_LDS_COMPLETE_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_COMPLETE_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete the style "{0}"?.
+        /// </summary>
+        internal static string IDS_LDS_DEL_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete "{0}".
+        /// </summary>
+        internal static string IDS_LDS_DEL_OPTION_DEL {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_DEL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not delete "{0}".
+        /// </summary>
+        internal static string IDS_LDS_DEL_OPTION_NODEL {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_NODEL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete Style.
+        /// </summary>
+        internal static string IDS_LDS_DEL_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_DEL_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No change.
+        /// </summary>
+        internal static string IDS_LDS_NOCHANGE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NOCHANGE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No style.
+        /// </summary>
+        internal static string IDS_LDS_NONE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NONE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;No style&gt;.
+        /// </summary>
+        internal static string IDS_LDS_NOSTYLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_NOSTYLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Prefix.
+        /// </summary>
+        internal static string IDS_LDS_PREFIX {
+            get {
+                return ResourceManager.GetString("IDS_LDS_PREFIX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Property.
+        /// </summary>
+        internal static string IDS_LDS_PROPNAME {
+            get {
+                return ResourceManager.GetString("IDS_LDS_PROPNAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save Style As.
+        /// </summary>
+        internal static string IDS_LDS_SAVEASTITLE {
+            get {
+                return ResourceManager.GetString("IDS_LDS_SAVEASTITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Suffix.
+        /// </summary>
+        internal static string IDS_LDS_SUFFIX {
+            get {
+                return ResourceManager.GetString("IDS_LDS_SUFFIX", resourceCulture);
             }
         }
         
@@ -554,6 +1412,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MI_CLEARLIST", resourceCulture);
             }
         }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actuator Width.
+        /// </summary>
+        internal static string IDS_L_ACTUATOR_WIDTH {
+            get {
+                return ResourceManager.GetString("IDS_L_ACTUATOR_WIDTH", resourceCulture);
+            }
+        }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Catalogs:.
@@ -636,6 +1505,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The file was made with {0}. Its upgrade needs the content folder of {0}..
         /// </summary>
@@ -644,6 +1514,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_DESC", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The original content folder is needed.
@@ -654,6 +1525,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Browse to the content folder of {0}.
         /// </summary>
@@ -662,6 +1534,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_OP1", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Continue without the original content.
@@ -672,6 +1545,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
         /// </summary>
@@ -680,6 +1554,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATE_ORIG_CONTENT_NEEDED_TITLE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Select the content folder of {0}.
@@ -690,6 +1565,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Plant Design 2010.
         /// </summary>
@@ -698,6 +1574,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATE_PLANT2010", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Plant Design 2011.
@@ -726,6 +1603,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Specs:.
         /// </summary>
@@ -753,6 +1631,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to {0} file(s) could not be upgraded. .
         /// </summary>
@@ -761,6 +1640,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATION_FILES_FAILED", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Upgrade Spec and Catalog Files.
@@ -771,6 +1651,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to {0} file(s) are already up to date. .
         /// </summary>
@@ -779,6 +1660,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATION_FILES_UP_TO_DATE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Upgrading files....
@@ -789,6 +1671,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to These files were made with an earlier release. Upgrade them to edit them in {0}..
         /// </summary>
@@ -797,6 +1680,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MIGRATION_TIP", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Branch Symbol.
@@ -807,6 +1691,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Legend Name.
         /// </summary>
@@ -815,6 +1700,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_LEGEND_NAME", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Part Use Priority.
@@ -825,6 +1711,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Use.
         /// </summary>
@@ -833,6 +1720,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_MULTI_BRANCH_DLG_COL_USE_BRANCH", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Multiple Branches....
@@ -843,6 +1731,360 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy.
+        /// </summary>
+        internal static string IDS_MVOW_COPY_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_COPY_MENU", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy mapping.
+        /// </summary>
+        internal static string IDS_MVOW_GROUP_COPY_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_GROUP_COPY_MENU", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste mapping.
+        /// </summary>
+        internal static string IDS_MVOW_GROUP_PASTE_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_GROUP_PASTE_MENU", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Operator.
+        /// </summary>
+        internal static string IDS_MVOW_OPERATORCOLUMN_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_HEADER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The operator assigned to the valve size.
+        /// </summary>
+        internal static string IDS_MVOW_OPERATORCOLUMN_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste.
+        /// </summary>
+        internal static string IDS_MVOW_PASTE_MENU {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_PASTE_MENU", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Size.
+        /// </summary>
+        internal static string IDS_MVOW_SIZECOLUMN_HEADER {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_HEADER", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The nominal size of the valve.
+        /// </summary>
+        internal static string IDS_MVOW_SIZECOLUMN_TOOLTIP {
+            get {
+                return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_TOOLTIP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Browse....
+        /// </summary>
+        internal static string IDS_NEW_BROWSE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_BROWSE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Existing catalog:.
+        /// </summary>
+        internal static string IDS_NEW_CATALOG_EXISTING {
+            get {
+                return ResourceManager.GetString("IDS_NEW_CATALOG_EXISTING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New catalog name:.
+        /// </summary>
+        internal static string IDS_NEW_CATALOG_NAME {
+            get {
+                return ResourceManager.GetString("IDS_NEW_CATALOG_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file already exists. Do you want to replace it?.
+        /// </summary>
+        internal static string IDS_NEW_FILE_EXISTS {
+            get {
+                return ResourceManager.GetString("IDS_NEW_FILE_EXISTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A file of that name is already open..
+        /// </summary>
+        internal static string IDS_NEW_FILEALREADYOPEN {
+            get {
+                return ResourceManager.GetString("IDS_NEW_FILEALREADYOPEN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Existing File.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_EXISITNG_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The existing file cannot be found. Choose an existing file..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_EXISITNG_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid File.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file name is not valid. Enter another name..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Name.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_NAME {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a name for the new file..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_NAME_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_NAME_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Template Not Found.
+        /// </summary>
+        internal static string IDS_NEW_INVALID_TEMPLATE_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The template file cannot be found in the content folder..
+        /// </summary>
+        internal static string IDS_NEW_INVALID_TEMPLATE_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No Existing File.
+        /// </summary>
+        internal static string IDS_NEW_MISSING_EXISITNG_FILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No existing file is chosen. Do you want to go on without one?.
+        /// </summary>
+        internal static string IDS_NEW_MISSING_EXISITNG_FILE_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New part size.
+        /// </summary>
+        internal static string IDS_NEW_PARTSIZE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_PARTSIZE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New part (required).
+        /// </summary>
+        internal static string IDS_NEW_PART_REQUIRED {
+            get {
+                return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The new file must not be the existing file..
+        /// </summary>
+        internal static string IDS_NEW_SAMEFILE {
+            get {
+                return ResourceManager.GetString("IDS_NEW_SAMEFILE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} takes no actuator..
+        /// </summary>
+        internal static string IDS_NO_ACTUATOR {
+            get {
+                return ResourceManager.GetString("IDS_NO_ACTUATOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        internal static string IDS_OK {
+            get {
+                return ResourceManager.GetString("IDS_OK", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ALL {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ALL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide parts.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_HIDE_PARTS {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_HIDE_PARTS", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Only custom properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ONLY_CUSTOM {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_CUSTOM", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Only part family properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTFAMILY {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTFAMILY", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Only part size properties.
+        /// </summary>
+        internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The piping component has been modified. Save the changes to the catalog?.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_MAINTEXT {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_MAINTEXT", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Discard the changes.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_DISCARD {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_DISCARD", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save the changes to the catalog.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_OPT_SAVE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_SAVE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Piping Component Modified.
+        /// </summary>
+        internal static string IDS_PIPING_COMP_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        
         /// <summary>
         ///   Looks up a localized string similar to The drawing has no part description file beside it (the drawing's name followed by .xml). Convert the block to a plant part first..
         /// </summary>
@@ -852,14 +2094,165 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
-        ///   Looks up a localized string similar to Part group: .
+        ///   Looks up a localized string similar to The other ports of the part keep their values unless they are changed too..
         /// </summary>
-        internal static string IDS_PUP_PARTGROUP {
+        internal static string IDS_PORT_MODIFIED_MAINCONTENT {
             get {
-                return ResourceManager.GetString("IDS_PUP_PARTGROUP", resourceCulture);
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAINCONTENT", resourceCulture);
             }
         }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A port property of this part family has been modified..
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_MAININSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAININSTRUCTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undo the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_NO {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_NO", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port Modified.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep the port change.
+        /// </summary>
+        internal static string IDS_PORT_MODIFIED_YES {
+            get {
+                return ResourceManager.GetString("IDS_PORT_MODIFIED_YES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Long Description.
+        /// </summary>
+        internal static string IDS_PRINT_LONGDESC {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_LONGDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Max Size.
+        /// </summary>
+        internal static string IDS_PRINT_MAXSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_MAXSIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Min Size.
+        /// </summary>
+        internal static string IDS_PRINT_MINSIZE {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_MINSIZE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec and Catalog Editor.
+        /// </summary>
+        internal static string IDS_PRINT_PRINTJOBDESC {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_PRINTJOBDESC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to To.
+        /// </summary>
+        internal static string IDS_PRINT_TO {
+            get {
+                return ResourceManager.GetString("IDS_PRINT_TO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adding parts to the spec.
+        /// </summary>
+        internal static string IDS_PROGRESS_ADDINGTOSPEC {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_ADDINGTOSPEC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating the wall thicknesses of the spec's parts.
+        /// </summary>
+        internal static string IDS_PROGRESS_AWTM_UPDATING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_AWTM_UPDATING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating: .
+        /// </summary>
+        internal static string IDS_PROGRESS_AWTM_UPDATINGPART {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_AWTM_UPDATINGPART", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Creating a copy of .
+        /// </summary>
+        internal static string IDS_PROGRESS_CREATINGCOPYOF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_CREATINGCOPYOF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading {0}.
+        /// </summary>
+        internal static string IDS_PROGRESS_LOADING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_LOADING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Now saving: .
+        /// </summary>
+        internal static string IDS_PROGRESS_NOWSAVING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_NOWSAVING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Opening the file....
+        /// </summary>
+        internal static string IDS_PROGRESS_OPENINGFILE {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_OPENINGFILE", resourceCulture);
+            }
+        }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Populating the catalog parts list....
@@ -869,13 +2262,31 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCE", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to Populating the catalog filters....
         /// </summary>
         internal static string IDS_PROGRESS_POPULATINGCECF {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCECF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog filters.
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCPGSCF {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCPGSCF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Populating the catalog parts list.
+        /// </summary>
+        internal static string IDS_PROGRESS_POPULATINGCPGSLV {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_POPULATINGCPGSLV", resourceCulture);
             }
         }
         
@@ -896,7 +2307,103 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_PROGRESS_SAVINGCATALOGFILE", resourceCulture);
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving part properties.
+        /// </summary>
+        internal static string IDS_PROGRESS_SAVINGPARTPROPERTIES {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_SAVINGPARTPROPERTIES", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating {0} ({1} of {2}).
+        /// </summary>
+        internal static string IDS_PROGRESS_UPDATESTYLEMAIN {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLEMAIN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating the long descriptions of {0}.
+        /// </summary>
+        internal static string IDS_PROGRESS_UPDATESTYLESUB {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLESUB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Refreshing the spec view.
+        /// </summary>
+        internal static string IDS_PROGRES_REFRESHSPECVIEW {
+            get {
+                return ResourceManager.GetString("IDS_PROGRES_REFRESHSPECVIEW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Property Editor.
+        /// </summary>
+        internal static string IDS_PROPERTY_EDITOR_CATALOG {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_EDITOR_CATALOG", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Property Editor.
+        /// </summary>
+        internal static string IDS_PROPERTY_EDITOR_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_EDITOR_SPEC", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO SKEY.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO Type.
+        /// </summary>
+        internal static string IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME {
+            get {
+                return ResourceManager.GetString("IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part group: .
+        /// </summary>
+        internal static string IDS_PUP_PARTGROUP {
+            get {
+                return ResourceManager.GetString("IDS_PUP_PARTGROUP", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove from spec.
+        /// </summary>
+        internal static string IDS_REMOVE_FROM_SPEC {
+            get {
+                return ResourceManager.GetString("IDS_REMOVE_FROM_SPEC", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Enter a value for "{0}": it is required..
         /// </summary>
@@ -915,21 +2422,32 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
-        ///   Looks up a localized string similar to New part size.
+        ///   Looks up a localized string similar to Every size of a block-based part family needs a block before it can be saved to the catalog..
         /// </summary>
-        internal static string IDS_NEW_PARTSIZE {
+        internal static string IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK {
             get {
-                return ResourceManager.GetString("IDS_NEW_PARTSIZE", resourceCulture);
+                return ResourceManager.GetString("IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The drawing has no block with {0} ports..
+        /// </summary>
+        internal static string IDS_SBDW_DONOT_HAVE_BLOCKS {
+            get {
+                return ResourceManager.GetString("IDS_SBDW_DONOT_HAVE_BLOCKS", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to New part (required).
+        ///   Looks up a localized string similar to Select a block with {0} ports..
         /// </summary>
-        internal static string IDS_NEW_PART_REQUIRED {
+        internal static string IDS_SBDW_HAVE_BLOCKS {
             get {
-                return ResourceManager.GetString("IDS_NEW_PART_REQUIRED", resourceCulture);
+                return ResourceManager.GetString("IDS_SBDW_HAVE_BLOCKS", resourceCulture);
             }
         }
         
@@ -942,6 +2460,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Bolt size {0}.
         /// </summary>
@@ -950,6 +2469,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SBLAM_ADD_PROGRESS_BOLTSIZE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to &lt;Enter the bolt standard name&gt;.
@@ -960,6 +2480,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to This bolt standard already has lengths in this unit..
         /// </summary>
@@ -968,6 +2489,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_HEADER", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Change the standard name.
@@ -978,6 +2500,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Add the lengths to {0}.
         /// </summary>
@@ -986,6 +2509,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_OPT2", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Lengths the standard already has are left as they are..
@@ -996,6 +2520,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Standard Bolt Lengths.
         /// </summary>
@@ -1004,6 +2529,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SBLAM_TASKDIALOG_TITLE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Lengths used for bolts of any standard without lengths of its own.
@@ -1014,6 +2540,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Select a drawing.
         /// </summary>
@@ -1022,6 +2549,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SELECT_DWG_MSG", resourceCulture);
             }
         }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Properties of each size of the part family..
+        /// </summary>
+        internal static string IDS_SIZEPROPTAB_DESCRIPTION {
+            get {
+                return ResourceManager.GetString("IDS_SIZEPROPTAB_DESCRIPTION", resourceCulture);
+            }
+        }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to AutoPLANT spec and catalog files (*.mdb)|*.mdb.
@@ -1032,6 +2570,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to CADWorx spec and catalog files (*.txt)|*.txt.
         /// </summary>
@@ -1040,6 +2579,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMC_CADWORXSL", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Invalid Path.
@@ -1050,6 +2590,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Select a folder that exists..
         /// </summary>
@@ -1058,6 +2599,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMC_INVALIDPATHCORRECTION", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Select the folders that hold the CSV data.
@@ -1068,6 +2610,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Select a folder.
         /// </summary>
@@ -1076,6 +2619,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMC_SELECTFODLER", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Select spec or catalog files.
@@ -1086,6 +2630,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to External Value.
         /// </summary>
@@ -1094,6 +2639,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMM_COLUMN_EXTERNALVALUE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Native Value.
@@ -1104,6 +2650,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Enter a name that is not used yet..
         /// </summary>
@@ -1112,6 +2659,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMM_ENTERUNIQUENAME", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Enter a name..
@@ -1122,6 +2670,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Components Not Converted.
         /// </summary>
@@ -1130,6 +2679,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMR_COMPONENTSUNCONVERTED", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to  ({0} converted).
@@ -1140,6 +2690,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Date Converted: .
         /// </summary>
@@ -1148,6 +2699,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMR_DATECONVERTED", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Output Folder: .
@@ -1158,6 +2710,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Source File: .
         /// </summary>
@@ -1166,6 +2719,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMR_SOURCEFILE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Converted: .
@@ -1176,6 +2730,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Total Components Failed: {0}.
         /// </summary>
@@ -1184,6 +2739,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SMR_TOTALCOMPONENTSFAILED", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Total Files Processed: {0}.
@@ -1221,6 +2777,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The class cannot be found..
         /// </summary>
@@ -1229,6 +2786,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_CANNOTFINDCLASS", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The geometry data cannot be set..
@@ -1239,6 +2797,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The port data cannot be set..
         /// </summary>
@@ -1247,6 +2806,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_CANNOTSETPORTDATA", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The record ids cannot be set..
@@ -1257,6 +2817,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Conversion Complete.
         /// </summary>
@@ -1265,6 +2826,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_CCR_CONVCOMPLETE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to {0} file(s) were processed for {1}..
@@ -1275,6 +2837,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Open the output folder.
         /// </summary>
@@ -1283,6 +2846,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_CCR_OPENFOLDER", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Shows the folder of the converted files..
@@ -1293,6 +2857,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to View the conversion report.
         /// </summary>
@@ -1301,6 +2866,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_CCR_VIEWREPORT", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Shows what was converted and what failed..
@@ -1311,6 +2877,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Converting {0}....
         /// </summary>
@@ -1320,6 +2887,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Details.
         /// </summary>
@@ -1328,6 +2896,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_ERRLOG_DETAILS", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Error.
@@ -1347,6 +2916,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Check the value of {0}..
         /// </summary>
@@ -1355,6 +2925,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_HINT_CHECK", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The class {0} has no class mapping..
@@ -1365,6 +2936,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The class {0} has no geometry mapping..
         /// </summary>
@@ -1373,6 +2945,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_HINT_INVALIDGEOMMAPPING", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The geometry parameter {0} has no value..
@@ -1383,6 +2956,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to No geometry script matches .
         /// </summary>
@@ -1391,6 +2965,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_HINT_MISSINGSCRIPT", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Initializing....
@@ -1401,6 +2976,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Migrating the parts of {0}....
         /// </summary>
@@ -1409,6 +2985,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_MIGRATINGPARTS", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The conversion failed: no conversion log was written..
@@ -1419,6 +2996,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The actuator configuration file {0} is missing..
         /// </summary>
@@ -1427,6 +3005,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_MISSINGACTUATORCONFIG", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The mapping files of the conversion are missing or cannot be read..
@@ -1437,6 +3016,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Conversion Date.
         /// </summary>
@@ -1445,6 +3025,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_OEL_CONVERSIONDATE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Details.
@@ -1455,6 +3036,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to External File.
         /// </summary>
@@ -1463,6 +3045,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_OEL_EXTERNALNAME", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to External Path.
@@ -1473,6 +3056,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Log Path.
         /// </summary>
@@ -1481,6 +3065,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_OEL_LOGPATH", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Converted.
@@ -1491,6 +3076,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Native Path.
         /// </summary>
@@ -1499,6 +3085,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_OEL_PLANT3DPATH", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Status.
@@ -1509,6 +3096,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Processing the actuator of {0}.
         /// </summary>
@@ -1517,6 +3105,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_PROCESSACTUATOR", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Processing actuators....
@@ -1527,6 +3116,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The mapping files are read-only.
         /// </summary>
@@ -1535,6 +3125,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_READONLY_HEADING", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Ignore.
@@ -1545,6 +3136,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Open the folder of the mapping files.
         /// </summary>
@@ -1553,6 +3145,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_READONLY_OPENDIR", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Save (after making the files writable).
@@ -1563,6 +3156,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to These mapping files are read-only: {0}.
         /// </summary>
@@ -1571,6 +3165,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_READONLY_TEXT", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Save Mapping.
@@ -1581,6 +3176,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The catalog cannot be created..
         /// </summary>
@@ -1589,6 +3185,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_STATUS_CANNOTCREATECATALOG", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The spec cannot be created..
@@ -1599,6 +3196,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The CSV data cannot be opened..
         /// </summary>
@@ -1607,6 +3205,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_STATUS_CANNOTOPENCSVDATA", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to The catalog cannot be updated..
@@ -1617,6 +3216,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The spec cannot be updated..
         /// </summary>
@@ -1625,6 +3225,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_STATUS_CANNOTUPDATESPEC", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Failed.
@@ -1635,6 +3236,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Partly converted.
         /// </summary>
@@ -1643,6 +3245,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SM_STATUS_PARTIALSUCCESS", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Converted.
@@ -1653,6 +3256,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Spec and Catalog Editor.
         /// </summary>
@@ -1661,6 +3265,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SPECCATALOGNAME", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Hide the files.
@@ -1671,6 +3276,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Show the files.
         /// </summary>
@@ -1679,6 +3285,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SPECLISTVIEWEXPANDER_HEADER_SHOW", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Specs.
@@ -1707,1011 +3314,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
-        /// <summary>
-        ///   Looks up a localized string similar to CADWorx data files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_SPEC_FILE_FILTER_CW {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER_CW", resourceCulture);
-            }
-        }
         
-        /// <summary>
-        ///   Looks up a localized string similar to AutoPLANT Mapping.
-        /// </summary>
-        internal static string IDS_SPEC_MAPPING_ATP_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_MAPPING_ATP_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to CSV Mapping.
-        /// </summary>
-        internal static string IDS_SPEC_MAPPING_CSV_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_MAPPING_CSV_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to CADWorx Mapping.
-        /// </summary>
-        internal static string IDS_SPEC_MAPPING_CW_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_MAPPING_CW_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The file may have been moved, renamed or deleted..
-        /// </summary>
-        internal static string IDS_SPEC_NOT_FOUND_MAIN_CONTENT {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_NOT_FOUND_MAIN_CONTENT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The spec {0} cannot be found..
-        /// </summary>
-        internal static string IDS_SPEC_NOT_FOUND_MAIN_INSTRUCTION {
-            get {
-                return ResourceManager.GetString("IDS_SPEC_NOT_FOUND_MAIN_INSTRUCTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to This version of {0} has expired..
-        /// </summary>
-        internal static string IDS_TIMEBOMB_MESSAGE1 {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE1", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The program will close now..
-        /// </summary>
-        internal static string IDS_TIMEBOMB_MESSAGE2 {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE2", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to This version expires in {0} day(s)..
-        /// </summary>
-        internal static string IDS_TIMEBOMB_MESSAGE3 {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE3", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Version Expired.
-        /// </summary>
-        internal static string IDS_TIMEBOMB_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_TIMEBOMB_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Branch Table Editor.
-        /// </summary>
-        internal static string IDS_TITLE_BRANCH_TABLE_EDITOR {
-            get {
-                return ResourceManager.GetString("IDS_TITLE_BRANCH_TABLE_EDITOR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Create Component.
-        /// </summary>
-        internal static string IDS_TITLE_COMPONENT_EDITOR {
-            get {
-                return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Sheet.
-        /// </summary>
-        internal static string IDS_TITLE_SPEC_SHEET_EDITOR {
-            get {
-                return ResourceManager.GetString("IDS_TITLE_SPEC_SHEET_EDITOR", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Undefined.
-        /// </summary>
-        internal static string IDS_UNDEFINED {
-            get {
-                return ResourceManager.GetString("IDS_UNDEFINED", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Imperial.
-        /// </summary>
-        internal static string IDS_UNIT_IMPERIAL {
-            get {
-                return ResourceManager.GetString("IDS_UNIT_IMPERIAL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Metric.
-        /// </summary>
-        internal static string IDS_UNIT_METRIC {
-            get {
-                return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Save the changes to {0}?.
-        /// </summary>
-        internal static string IDS_UNSAVED_PROMPT_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_UNSAVED_PROMPT_TEXT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Update.
-        /// </summary>
-        internal static string IDS_UPDATE {
-            get {
-                return ResourceManager.GetString("IDS_UPDATE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to *Varies*.
-        /// </summary>
-        internal static string IDS_VARIES {
-            get {
-                return ResourceManager.GetString("IDS_VARIES", resourceCulture);
-            }
-        }
-            /// <summary>
-        ///   Looks up a localized string similar to The Excel file is read-only. Choose another file or clear its read-only attribute..
-        /// </summary>
-        internal static string IDS_CB_EXPORTING_READONLY_ALERT {
-            get {
-                return ResourceManager.GetString("IDS_CB_EXPORTING_READONLY_ALERT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Accept Excel values.
-        /// </summary>
-        internal static string IDS_ACCEPT_EXCEL_CHANGES {
-            get {
-                return ResourceManager.GetString("IDS_ACCEPT_EXCEL_CHANGES", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Min Size.
-        /// </summary>
-        internal static string IDS_PRINT_MINSIZE {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_MINSIZE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec and Catalog Editor.
-        /// </summary>
-        internal static string IDS_PRINT_PRINTJOBDESC {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_PRINTJOBDESC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to To.
-        /// </summary>
-        internal static string IDS_PRINT_TO {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_TO", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Refreshing the spec view....
-        /// </summary>
-        internal static string IDS_PROGRES_REFRESHSPECVIEW {
-            get {
-                return ResourceManager.GetString("IDS_PROGRES_REFRESHSPECVIEW", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Creating a copy of .
-        /// </summary>
-        internal static string IDS_PROGRESS_CREATINGCOPYOF {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_CREATINGCOPYOF", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Loading {0}.
-        /// </summary>
-        internal static string IDS_PROGRESS_LOADING {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_LOADING", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Max Size.
-        /// </summary>
-        internal static string IDS_PRINT_MAXSIZE {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_MAXSIZE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Long Description.
-        /// </summary>
-        internal static string IDS_PRINT_LONGDESC {
-            get {
-                return ResourceManager.GetString("IDS_PRINT_LONGDESC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Sheet.
-        /// </summary>
-        internal static string IDS_EXPORT_SPECSHEET {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_SPECSHEET", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Branch Table.
-        /// </summary>
-        internal static string IDS_EXPORT_BRANCHTABLE {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_BRANCHTABLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Export Error.
-        /// </summary>
-        internal static string IDS_EXPORT_ERROR {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_ERROR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The export failed..
-        /// </summary>
-        internal static string IDS_EXPORT_ERRORTEXT {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_ERRORTEXT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The file to export to is open in another program. Close it and try again..
-        /// </summary>
-        internal static string IDS_EXPORT_FILENOTOPEN {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_FILENOTOPEN", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to File In Use.
-        /// </summary>
-        internal static string IDS_EXPORT_FILENOTOPEN_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_FILENOTOPEN_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec: {0}.
-        /// </summary>
-        internal static string IDS_FRMT_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SPEC", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog: {0}.
-        /// </summary>
-        internal static string IDS_FRMT_CATALOG {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_CATALOG", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec parts.
-        /// </summary>
-        internal static string IDS_FRMT_SPEC_PARTS {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SPEC_PARTS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Sheet - {0}.
-        /// </summary>
-        internal static string IDS_FRMT_SPEC_SHEET {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SPEC_SHEET", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Export to Excel.
-        /// </summary>
-        internal static string IDS_G2_EXPORT_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_G2_EXPORT_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog parts.
-        /// </summary>
-        internal static string IDS_FRMT_CATALOG_PARTS {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_CATALOG_PARTS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Differs from sheet "{0}" of {1}.
-        /// </summary>
-        internal static string IDS_CB_TREENODE_TOOLTIP_DIFF {
-            get {
-                return ResourceManager.GetString("IDS_CB_TREENODE_TOOLTIP_DIFF", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Comparing the Excel file with the part families....
-        /// </summary>
-        internal static string IDS_IMPORT_FROM_EXCEL_MAININFO {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_MAININFO", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid File.
-        /// </summary>
-        internal static string IDS_INVALIDFILE {
-            get {
-                return ResourceManager.GetString("IDS_INVALIDFILE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to {0} is not a valid spec or catalog file..
-        /// </summary>
-        internal static string IDS_INVALIDFILE_MESSAGE {
-            get {
-                return ResourceManager.GetString("IDS_INVALIDFILE_MESSAGE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap First {
-            get {
-                object obj = ResourceManager.GetObject("First", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Instruments {
-            get {
-                object obj = ResourceManager.GetObject("Instruments", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Miscellaneous {
-            get {
-                object obj = ResourceManager.GetObject("Miscellaneous", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Olets {
-            get {
-                object obj = ResourceManager.GetObject("Olets", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Pipe {
-            get {
-                object obj = ResourceManager.GetObject("Pipe", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap Previous {
-            get {
-                object obj = ResourceManager.GetObject("Previous", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap Next {
-            get {
-                object obj = ResourceManager.GetObject("Next", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Bitmap Last {
-            get {
-                object obj = ResourceManager.GetObject("Last", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-            /// <summary>
-        ///   Looks up a localized string similar to Enter the description of the spec..
-        /// </summary>
-        internal static string IDS_ADDNOTES_DESCRIPTION {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_DESCRIPTION", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Edit Spec Description.
-        /// </summary>
-        internal static string IDS_ADDNOTES_EDITSPECDESC_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_EDITSPECDESC_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter the notes of the group..
-        /// </summary>
-        internal static string IDS_ADDNOTES_NOTES {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_NOTES", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Spec description:.
-        /// </summary>
-        internal static string IDS_ADDNOTES_SPECDESC {
-            get {
-                return ResourceManager.GetString("IDS_ADDNOTES_SPECDESC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Alert.
-        /// </summary>
-        internal static string IDS_ALERT {
-            get {
-                return ResourceManager.GetString("IDS_ALERT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The branch size is not available in the spec. {0} cannot place the branch in this size..
-        /// </summary>
-        internal static string IDS_BRANCH_SIZE_UNAVALIABLE {
-            get {
-                return ResourceManager.GetString("IDS_BRANCH_SIZE_UNAVALIABLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The catalog "{0}" was not found. {1} needs it to show the parts of the spec. Browse to the catalog?.
-        /// </summary>
-        internal static string IDS_CATALOGNOTFOUND {
-            get {
-                return ResourceManager.GetString("IDS_CATALOGNOTFOUND", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_CATALOG_FILE_FILTER {
-            get {
-                return ResourceManager.GetString("IDS_CATALOG_FILE_FILTER", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to {0} - Copy{1}.
-        /// </summary>
-        internal static string IDS_COPIEDFILENAME {
-            get {
-                return ResourceManager.GetString("IDS_COPIEDFILENAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Create Catalog.
-        /// </summary>
-        internal static string IDS_CREATE_CATALOG {
-            get {
-                return ResourceManager.GetString("IDS_CREATE_CATALOG", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Create Spec.
-        /// </summary>
-        internal static string IDS_CREATE_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_CREATE_SPEC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Error.
-        /// </summary>
-        internal static string IDS_DLG_TITLE_ERROR {
-            get {
-                return ResourceManager.GetString("IDS_DLG_TITLE_ERROR", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to  - Copy.
-        /// </summary>
-        internal static string IDS_DUPLICATE_PARTFAMILY_COPY {
-            get {
-                return ResourceManager.GetString("IDS_DUPLICATE_PARTFAMILY_COPY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Export To.
-        /// </summary>
-        internal static string IDS_EXPORT_TO {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_TO", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx.
-        /// </summary>
-        internal static string IDS_EXPORT_TO_EXCEL_FILTER {
-            get {
-                return ResourceManager.GetString("IDS_EXPORT_TO_EXCEL_FILTER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The catalog could not be created..
-        /// </summary>
-        internal static string IDS_FAILED_TO_CREATE_CAT {
-            get {
-                return ResourceManager.GetString("IDS_FAILED_TO_CREATE_CAT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The spec could not be created..
-        /// </summary>
-        internal static string IDS_FAILED_TO_CREATE_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_FAILED_TO_CREATE_SPEC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec and Catalog Files (*.pspc;*.pcat)|*.pspc;*.pcat|Spec Files (*.pspc)|*.pspc|Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_FILE_FILTER {
-            get {
-                return ResourceManager.GetString("IDS_FILE_FILTER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog Files (*.pcat)|*.pcat|Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_FILE_FILTER_CATALOGPRIORITY {
-            get {
-                return ResourceManager.GetString("IDS_FILE_FILTER_CATALOGPRIORITY", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|Catalog Files (*.pcat)|*.pcat|All Files (*.*)|*.*.
-        /// </summary>
-        internal static string IDS_FILE_FILTER_SPECPRIORITY {
-            get {
-                return ResourceManager.GetString("IDS_FILE_FILTER_SPECPRIORITY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file name is not valid..
-        /// </summary>
-        internal static string IDS_FILENAME_ERROR {
-            get {
-                return ResourceManager.GetString("IDS_FILENAME_ERROR", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file "{0}" is read-only..
-        /// </summary>
-        internal static string IDS_FRMT_READONLY {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_READONLY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file "{0}" is read-only and cannot be saved..
-        /// </summary>
-        internal static string IDS_FRMT_SAVEREADONLY {
-            get {
-                return ResourceManager.GetString("IDS_FRMT_SAVEREADONLY", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Part family long description style: {0}.
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_DETAIL1 {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL1", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Part size long description style: {0}.
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_DETAIL2 {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_DETAIL2", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The long descriptions of the chosen specs were updated..
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Batch Assign Long Description Styles.
-        /// </summary>
-        internal static string IDS_LDS_COMPLETE_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_COMPLETE_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Delete the style "{0}"?.
-        /// </summary>
-        internal static string IDS_LDS_DEL_MAINTEXT {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_MAINTEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Delete "{0}".
-        /// </summary>
-        internal static string IDS_LDS_DEL_OPTION_DEL {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_DEL", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Do not delete "{0}".
-        /// </summary>
-        internal static string IDS_LDS_DEL_OPTION_NODEL {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_OPTION_NODEL", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Delete Style.
-        /// </summary>
-        internal static string IDS_LDS_DEL_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_DEL_TITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No change.
-        /// </summary>
-        internal static string IDS_LDS_NOCHANGE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_NOCHANGE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No style.
-        /// </summary>
-        internal static string IDS_LDS_NONE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_NONE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to &lt;No style&gt;.
-        /// </summary>
-        internal static string IDS_LDS_NOSTYLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_NOSTYLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Prefix.
-        /// </summary>
-        internal static string IDS_LDS_PREFIX {
-            get {
-                return ResourceManager.GetString("IDS_LDS_PREFIX", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Property.
-        /// </summary>
-        internal static string IDS_LDS_PROPNAME {
-            get {
-                return ResourceManager.GetString("IDS_LDS_PROPNAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Save Style As.
-        /// </summary>
-        internal static string IDS_LDS_SAVEASTITLE {
-            get {
-                return ResourceManager.GetString("IDS_LDS_SAVEASTITLE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Suffix.
-        /// </summary>
-        internal static string IDS_LDS_SUFFIX {
-            get {
-                return ResourceManager.GetString("IDS_LDS_SUFFIX", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Browse....
-        /// </summary>
-        internal static string IDS_NEW_BROWSE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_BROWSE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Existing catalog:.
-        /// </summary>
-        internal static string IDS_NEW_CATALOG_EXISTING {
-            get {
-                return ResourceManager.GetString("IDS_NEW_CATALOG_EXISTING", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to New catalog name:.
-        /// </summary>
-        internal static string IDS_NEW_CATALOG_NAME {
-            get {
-                return ResourceManager.GetString("IDS_NEW_CATALOG_NAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file already exists. Do you want to replace it?.
-        /// </summary>
-        internal static string IDS_NEW_FILE_EXISTS {
-            get {
-                return ResourceManager.GetString("IDS_NEW_FILE_EXISTS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to A file of that name is already open..
-        /// </summary>
-        internal static string IDS_NEW_FILEALREADYOPEN {
-            get {
-                return ResourceManager.GetString("IDS_NEW_FILEALREADYOPEN", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid Existing File.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_EXISITNG_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The existing file cannot be found. Choose an existing file..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_EXISITNG_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_EXISITNG_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid File.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The file name is not valid. Enter another name..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Invalid Name.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_NAME {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_NAME", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Enter a name for the new file..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_NAME_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_NAME_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Template Not Found.
-        /// </summary>
-        internal static string IDS_NEW_INVALID_TEMPLATE_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The template file cannot be found in the content folder..
-        /// </summary>
-        internal static string IDS_NEW_INVALID_TEMPLATE_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_INVALID_TEMPLATE_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No Existing File.
-        /// </summary>
-        internal static string IDS_NEW_MISSING_EXISITNG_FILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to No existing file is chosen. Do you want to go on without one?.
-        /// </summary>
-        internal static string IDS_NEW_MISSING_EXISITNG_FILE_TEXT {
-            get {
-                return ResourceManager.GetString("IDS_NEW_MISSING_EXISITNG_FILE_TEXT", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The new file must not be the existing file..
-        /// </summary>
-        internal static string IDS_NEW_SAMEFILE {
-            get {
-                return ResourceManager.GetString("IDS_NEW_SAMEFILE", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Updating {0} ({1} of {2}).
-        /// </summary>
-        internal static string IDS_PROGRESS_UPDATESTYLEMAIN {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLEMAIN", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Updating the long descriptions of {0}.
-        /// </summary>
-        internal static string IDS_PROGRESS_UPDATESTYLESUB {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_UPDATESTYLESUB", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to The drawing has no block with {0} ports..
-        /// </summary>
-        internal static string IDS_SBDW_DONOT_HAVE_BLOCKS {
-            get {
-                return ResourceManager.GetString("IDS_SBDW_DONOT_HAVE_BLOCKS", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Select a block with {0} ports..
-        /// </summary>
-        internal static string IDS_SBDW_HAVE_BLOCKS {
-            get {
-                return ResourceManager.GetString("IDS_SBDW_HAVE_BLOCKS", resourceCulture);
-            }
-        }
-
         /// <summary>
         ///   Looks up a localized string similar to No property of this class is updated.
         /// </summary>
@@ -2721,6 +3324,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Spec components.
         /// </summary>
@@ -2729,6 +3333,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SPECUPDATE_SPECCOMPONENTS", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to  ({0}/{1}).
@@ -2865,6 +3470,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Spec Files (*.pspc)|*.pspc|All Files (*.*)|*.*.
         /// </summary>
@@ -2873,7 +3479,209 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_SPEC_FILE_FILTER", resourceCulture);
             }
         }
-
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx data files (*.*)|*.*.
+        /// </summary>
+        internal static string IDS_SPEC_FILE_FILTER_CW {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_FILE_FILTER_CW", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AutoPLANT Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_ATP_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_ATP_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CSV Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_CSV_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_CSV_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CADWorx Mapping.
+        /// </summary>
+        internal static string IDS_SPEC_MAPPING_CW_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_MAPPING_CW_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file may have been moved, renamed or deleted..
+        /// </summary>
+        internal static string IDS_SPEC_NOT_FOUND_MAIN_CONTENT {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_NOT_FOUND_MAIN_CONTENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The spec {0} cannot be found..
+        /// </summary>
+        internal static string IDS_SPEC_NOT_FOUND_MAIN_INSTRUCTION {
+            get {
+                return ResourceManager.GetString("IDS_SPEC_NOT_FOUND_MAIN_INSTRUCTION", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version of {0} has expired..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE1 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE1", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The program will close now..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE2 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE2", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This version expires in {0} day(s)..
+        /// </summary>
+        internal static string IDS_TIMEBOMB_MESSAGE3 {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_MESSAGE3", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version Expired.
+        /// </summary>
+        internal static string IDS_TIMEBOMB_TITLE {
+            get {
+                return ResourceManager.GetString("IDS_TIMEBOMB_TITLE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Branch Table Editor.
+        /// </summary>
+        internal static string IDS_TITLE_BRANCH_TABLE_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_BRANCH_TABLE_EDITOR", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog.
+        /// </summary>
+        internal static string IDS_TITLE_CATALOG_PGS {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_CATALOG_PGS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create Component.
+        /// </summary>
+        internal static string IDS_TITLE_COMPONENT_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_COMPONENT_EDITOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spec Sheet.
+        /// </summary>
+        internal static string IDS_TITLE_SPEC_SHEET_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_SPEC_SHEET_EDITOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undefined.
+        /// </summary>
+        internal static string IDS_UNDEFINED {
+            get {
+                return ResourceManager.GetString("IDS_UNDEFINED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Imperial.
+        /// </summary>
+        internal static string IDS_UNIT_IMPERIAL {
+            get {
+                return ResourceManager.GetString("IDS_UNIT_IMPERIAL", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metric.
+        /// </summary>
+        internal static string IDS_UNIT_METRIC {
+            get {
+                return ResourceManager.GetString("IDS_UNIT_METRIC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save the changes to {0}?.
+        /// </summary>
+        internal static string IDS_UNSAVED_PROMPT_TEXT {
+            get {
+                return ResourceManager.GetString("IDS_UNSAVED_PROMPT_TEXT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update.
+        /// </summary>
+        internal static string IDS_UPDATE {
+            get {
+                return ResourceManager.GetString("IDS_UPDATE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The value cannot be converted to the type of the property..
+        /// </summary>
+        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
+            get {
+                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
+        ///   Looks up a localized string similar to *Varies*.
+        /// </summary>
+        internal static string IDS_VARIES {
+            get {
+                return ResourceManager.GetString("IDS_VARIES", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Max Size.
         /// </summary>
@@ -2882,6 +3690,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_VM_COL_MAX", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Min Size.
@@ -2892,6 +3701,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Operator.
         /// </summary>
@@ -2900,6 +3710,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_VM_COL_SIZE", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to No operator is mapped to the sizes: {0}.
@@ -2910,6 +3721,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to The spec is not linked to a catalog..
         /// </summary>
@@ -2918,6 +3730,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_VM_NO_CATALOG", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Valve Operator Mapping - {0}.
@@ -2928,6 +3741,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to No actuators.
         /// </summary>
@@ -2936,6 +3750,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_VOMH_NO_ACTUATORS", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Warning.
@@ -2990,26 +3805,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_WRONG_SPEC_TEMPLATE", resourceCulture);
             }
         }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Exclamation {
-            get {
-                object obj = ResourceManager.GetObject("Exclamation", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Bullet {
-            get {
-                object obj = ResourceManager.GetObject("Bullet", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Create a catalog from an existing one in {0}..
         /// </summary>
@@ -3018,6 +3814,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_WS_CATALOG_NEW_FROM_EXST", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Open a catalog in {0}..
@@ -3028,6 +3825,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Open the help of {0}..
         /// </summary>
@@ -3036,6 +3834,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_WS_HELP", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Visit the exchange site of {0}..
@@ -3046,6 +3845,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Get sample files for {0}..
         /// </summary>
@@ -3054,6 +3854,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_WS_SAMPLE_FILES", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Create a spec in {0}..
@@ -3064,6 +3865,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
         ///   Looks up a localized string similar to Create a spec from an existing one in {0}..
         /// </summary>
@@ -3072,6 +3874,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
                 return ResourceManager.GetString("IDS_WS_SPEC_NEW_FROM_EXST", resourceCulture);
             }
         }
+        
         
         /// <summary>
         ///   Looks up a localized string similar to Open a spec in {0}..
@@ -3082,32 +3885,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
-        /// <summary>
-        ///   The welcome screen's close glyph: a cross drawn on a 16 x 16 icon (no image files are kept as resources).
-        /// </summary>
-        internal static global::System.Drawing.Icon CloseWS {
-            get {
-                using (global::System.Drawing.Bitmap bitmap = new global::System.Drawing.Bitmap(16, 16)) {
-                    using (global::System.Drawing.Graphics g = global::System.Drawing.Graphics.FromImage(bitmap))
-                    using (global::System.Drawing.Pen pen = new global::System.Drawing.Pen(global::System.Drawing.Color.DimGray, 2)) {
-                        g.DrawLine(pen, 3, 3, 12, 12);
-                        g.DrawLine(pen, 12, 3, 3, 12);
-                    }
-                    return global::System.Drawing.Icon.FromHandle(bitmap.GetHicon());
-                }
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
-        /// </summary>
-        internal static System.Drawing.Icon Valves {
-            get {
-                object obj = ResourceManager.GetObject("Valves", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-
         
         /// <summary>
         ///   Looks up a localized string similar to Add the wall thickness {0} to the mapping table?.
@@ -3118,589 +3895,111 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
         /// <summary>
-        ///   Looks up a localized string similar to No large preview image is available for this part..
+        ///   Looks up a localized string similar to Edit.
         /// </summary>
-        internal static string IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE {
+        internal static string IDS_WTEMD_EDITCOLUMN {
             get {
-                return ResourceManager.GetString("IDS_CATALOG_NO_LARGE_PREVIEW_IMAGE", resourceCulture);
+                return ResourceManager.GetString("IDS_WTEMD_EDITCOLUMN", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The file may have been moved, renamed or deleted..
+        ///   Looks up a localized string similar to Filtering the wall-thickness mapping.
         /// </summary>
-        internal static string IDS_CATALOG_NOT_FOUND_MAIN_CONTENT {
+        internal static string IDS_WTEMD_PROGRESS_FILTER {
             get {
-                return ResourceManager.GetString("IDS_CATALOG_NOT_FOUND_MAIN_CONTENT", resourceCulture);
+                return ResourceManager.GetString("IDS_WTEMD_PROGRESS_FILTER", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The catalog {0} cannot be found..
+        ///   Looks up a localized string similar to Saving the wall-thickness mapping.
         /// </summary>
-        internal static string IDS_CATALOG_NOT_FOUND_MAIN_INSTRUCTION {
+        internal static string IDS_WTEMD_PROGRESS_SAVE {
             get {
-                return ResourceManager.GetString("IDS_CATALOG_NOT_FOUND_MAIN_INSTRUCTION", resourceCulture);
+                return ResourceManager.GetString("IDS_WTEMD_PROGRESS_SAVE", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Drawing files (*.dwg)|*.dwg.
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static string IDS_CATALOG_PROPERTIES_BROWSER_FILTER {
+        internal static System.Drawing.Icon Instruments {
             get {
-                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_BROWSER_FILTER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog Properties.
-        /// </summary>
-        internal static string IDS_CATALOG_PROPERTIES_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_CATALOG_PROPERTIES_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Displaying units: .
-        /// </summary>
-        internal static string IDS_CE_DISPLAYING_UNIT {
-            get {
-                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The units the sizes of this catalog are shown and edited in..
-        /// </summary>
-        internal static string IDS_CE_DISPLAYING_UNIT_TOOLTIP {
-            get {
-                return ResourceManager.GetString("IDS_CE_DISPLAYING_UNIT_TOOLTIP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Imperial.
-        /// </summary>
-        internal static string IDS_CE_IMPERIAL_UNIT {
-            get {
-                return ResourceManager.GetString("IDS_CE_IMPERIAL_UNIT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Metric.
-        /// </summary>
-        internal static string IDS_CE_METRIC_UNIT {
-            get {
-                return ResourceManager.GetString("IDS_CE_METRIC_UNIT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The drawing has not been converted for the catalog. Convert it first, then select it again..
-        /// </summary>
-        internal static string IDS_CE_PLANT_CONVERT {
-            get {
-                return ResourceManager.GetString("IDS_CE_PLANT_CONVERT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to All Ports.
-        /// </summary>
-        internal static string IDS_CP_ALL_PORTS {
-            get {
-                return ResourceManager.GetString("IDS_CP_ALL_PORTS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Port {0} (S{1}).
-        /// </summary>
-        internal static string IDS_CP_CURRENT_PORT {
-            get {
-                return ResourceManager.GetString("IDS_CP_CURRENT_PORT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Port.
-        /// </summary>
-        internal static string IDS_CP_CURRENT_PORT_S {
-            get {
-                return ResourceManager.GetString("IDS_CP_CURRENT_PORT_S", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Properties shared by all sizes of the part family..
-        /// </summary>
-        internal static string IDS_GENERALPROPTAB_DESCRIPTION {
-            get {
-                return ResourceManager.GetString("IDS_GENERALPROPTAB_DESCRIPTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Actuator Height.
-        /// </summary>
-        internal static string IDS_H_ACTUATOR_HEIGHT {
-            get {
-                return ResourceManager.GetString("IDS_H_ACTUATOR_HEIGHT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to View large preview.
-        /// </summary>
-        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW {
-            get {
-                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to View large block preview.
-        /// </summary>
-        internal static string IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK {
-            get {
-                return ResourceManager.GetString("IDS_IMAGE_VIEW_LARGE_PREVIEW_BLOCK", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The workbook holds spec data that cannot be imported..
-        /// </summary>
-        internal static string IDS_IMPORT_ERROR_NOTIMPORTABLESPECDATA {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_ERROR_NOTIMPORTABLESPECDATA", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The workbook does not hold spec data..
-        /// </summary>
-        internal static string IDS_IMPORT_ERROR_NOTSPECDATA {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_ERROR_NOTSPECDATA", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Import Failed.
-        /// </summary>
-        internal static string IDS_IMPORT_FAILD {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_FAILD", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The workbook could not be imported..
-        /// </summary>
-        internal static string IDS_IMPORT_FAILD_MESSAGE {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_FAILD_MESSAGE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Import from Excel.
-        /// </summary>
-        internal static string IDS_IMPORT_FROM {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_FROM", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Checking the workbook....
-        /// </summary>
-        internal static string IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL {
-            get {
-                return ResourceManager.GetString("IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Actuator Width.
-        /// </summary>
-        internal static string IDS_L_ACTUATOR_WIDTH {
-            get {
-                return ResourceManager.GetString("IDS_L_ACTUATOR_WIDTH", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The piping component has been modified. Save the changes to the catalog?.
-        /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_MAINTEXT {
-            get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_MAINTEXT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Discard the changes.
-        /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_OPT_DISCARD {
-            get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_DISCARD", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Save the changes to the catalog.
-        /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_OPT_SAVE {
-            get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_OPT_SAVE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Piping Component Modified.
-        /// </summary>
-        internal static string IDS_PIPING_COMP_MODIFIED_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_PIPING_COMP_MODIFIED_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The other ports of the part keep their values unless they are changed too..
-        /// </summary>
-        internal static string IDS_PORT_MODIFIED_MAINCONTENT {
-            get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAINCONTENT", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to A port property of this part family has been modified..
-        /// </summary>
-        internal static string IDS_PORT_MODIFIED_MAININSTRUCTION {
-            get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_MAININSTRUCTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Undo the port change.
-        /// </summary>
-        internal static string IDS_PORT_MODIFIED_NO {
-            get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_NO", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Port Modified.
-        /// </summary>
-        internal static string IDS_PORT_MODIFIED_TITLE {
-            get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_TITLE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Keep the port change.
-        /// </summary>
-        internal static string IDS_PORT_MODIFIED_YES {
-            get {
-                return ResourceManager.GetString("IDS_PORT_MODIFIED_YES", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to ISO SKEY.
-        /// </summary>
-        internal static string IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME {
-            get {
-                return ResourceManager.GetString("IDS_PROPERTY_ISO_SKEY_DISPLAY_NAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to ISO Type.
-        /// </summary>
-        internal static string IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME {
-            get {
-                return ResourceManager.GetString("IDS_PROPERTY_ISO_TYPE_DISPLAY_NAME", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Every size of a block-based part family needs a block before it can be saved to the catalog..
-        /// </summary>
-        internal static string IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK {
-            get {
-                return ResourceManager.GetString("IDS_SAVETOCATALOG_PART_SIZES_NO_BLOCK", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Properties of each size of the part family..
-        /// </summary>
-        internal static string IDS_SIZEPROPTAB_DESCRIPTION {
-            get {
-                return ResourceManager.GetString("IDS_SIZEPROPTAB_DESCRIPTION", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The value cannot be converted to the type of the property..
-        /// </summary>
-        internal static string IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE {
-            get {
-                return ResourceManager.GetString("IDS_VALUE_CANNOT_BE_CONVERTED_TO_TARGET_TYPE", resourceCulture);
+                object obj = ResourceManager.GetObject("Instruments", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
         
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
         /// </summary>
-        internal static System.Drawing.Bitmap CatalogEditorPreview {
+        internal static System.Drawing.Bitmap Last {
             get {
-                object obj = ResourceManager.GetObject("CatalogEditorPreview", resourceCulture);
+                object obj = ResourceManager.GetObject("Last", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Parts checked here are removed from the spec..
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static string IDS_EDITPARTS_WARNING {
+        internal static System.Drawing.Icon Miscellaneous {
             get {
-                return ResourceManager.GetString("IDS_EDITPARTS_WARNING", resourceCulture);
+                object obj = ResourceManager.GetObject("Miscellaneous", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Edit assignment....
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
         /// </summary>
-        internal static string IDS_EP_EDIT_ASSIGNMENT {
+        internal static System.Drawing.Bitmap Next {
             get {
-                return ResourceManager.GetString("IDS_EP_EDIT_ASSIGNMENT", resourceCulture);
+                object obj = ResourceManager.GetObject("Next", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The file is not a spec or catalog file..
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static string IDS_ERR_INVALID_FILE_TYPE {
+        internal static System.Drawing.Icon Olets {
             get {
-                return ResourceManager.GetString("IDS_ERR_INVALID_FILE_TYPE", resourceCulture);
+                object obj = ResourceManager.GetObject("Olets", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error.
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static string IDS_ERROR {
+        internal static System.Drawing.Icon Pipe {
             get {
-                return ResourceManager.GetString("IDS_ERROR", resourceCulture);
+                object obj = ResourceManager.GetObject("Pipe", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Excel Workbook (*.xlsx)|*.xlsx|All Files (*.*)|*.*.
+        ///   Looks up a localized resource of type System.Drawing.Bitmap; null when the resources carry none.
         /// </summary>
-        internal static string IDS_EXCEL_FILE_FILTER {
+        internal static System.Drawing.Bitmap Previous {
             get {
-                return ResourceManager.GetString("IDS_EXCEL_FILE_FILTER", resourceCulture);
+                object obj = ResourceManager.GetObject("Previous", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copy.
+        ///   Looks up a localized resource of type System.Drawing.Icon; null when the resources carry none.
         /// </summary>
-        internal static string IDS_MVOW_COPY_MENU {
+        internal static System.Drawing.Icon Valves {
             get {
-                return ResourceManager.GetString("IDS_MVOW_COPY_MENU", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Copy mapping.
-        /// </summary>
-        internal static string IDS_MVOW_GROUP_COPY_MENU {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_GROUP_COPY_MENU", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Paste mapping.
-        /// </summary>
-        internal static string IDS_MVOW_GROUP_PASTE_MENU {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_GROUP_PASTE_MENU", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Operator.
-        /// </summary>
-        internal static string IDS_MVOW_OPERATORCOLUMN_HEADER {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_HEADER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The operator assigned to the valve size.
-        /// </summary>
-        internal static string IDS_MVOW_OPERATORCOLUMN_TOOLTIP {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_OPERATORCOLUMN_TOOLTIP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Paste.
-        /// </summary>
-        internal static string IDS_MVOW_PASTE_MENU {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_PASTE_MENU", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Size.
-        /// </summary>
-        internal static string IDS_MVOW_SIZECOLUMN_HEADER {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_HEADER", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The nominal size of the valve.
-        /// </summary>
-        internal static string IDS_MVOW_SIZECOLUMN_TOOLTIP {
-            get {
-                return ResourceManager.GetString("IDS_MVOW_SIZECOLUMN_TOOLTIP", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to {0} takes no actuator..
-        /// </summary>
-        internal static string IDS_NO_ACTUATOR {
-            get {
-                return ResourceManager.GetString("IDS_NO_ACTUATOR", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to OK.
-        /// </summary>
-        internal static string IDS_OK {
-            get {
-                return ResourceManager.GetString("IDS_OK", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to All properties.
-        /// </summary>
-        internal static string IDS_PART_LIST_DISPLAY_ALL {
-            get {
-                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ALL", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Hide parts.
-        /// </summary>
-        internal static string IDS_PART_LIST_DISPLAY_HIDE_PARTS {
-            get {
-                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_HIDE_PARTS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Only custom properties.
-        /// </summary>
-        internal static string IDS_PART_LIST_DISPLAY_ONLY_CUSTOM {
-            get {
-                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_CUSTOM", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Only part family properties.
-        /// </summary>
-        internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTFAMILY {
-            get {
-                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTFAMILY", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Only part size properties.
-        /// </summary>
-        internal static string IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE {
-            get {
-                return ResourceManager.GetString("IDS_PART_LIST_DISPLAY_ONLY_PARTSIZE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Now saving: .
-        /// </summary>
-        internal static string IDS_PROGRESS_NOWSAVING {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_NOWSAVING", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Opening the file....
-        /// </summary>
-        internal static string IDS_PROGRESS_OPENINGFILE {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_OPENINGFILE", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Saving part properties.
-        /// </summary>
-        internal static string IDS_PROGRESS_SAVINGPARTPROPERTIES {
-            get {
-                return ResourceManager.GetString("IDS_PROGRESS_SAVINGPARTPROPERTIES", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Catalog Property Editor.
-        /// </summary>
-        internal static string IDS_PROPERTY_EDITOR_CATALOG {
-            get {
-                return ResourceManager.GetString("IDS_PROPERTY_EDITOR_CATALOG", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Spec Property Editor.
-        /// </summary>
-        internal static string IDS_PROPERTY_EDITOR_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_PROPERTY_EDITOR_SPEC", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Remove from spec.
-        /// </summary>
-        internal static string IDS_REMOVE_FROM_SPEC {
-            get {
-                return ResourceManager.GetString("IDS_REMOVE_FROM_SPEC", resourceCulture);
+                object obj = ResourceManager.GetObject("Valves", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
     }
