@@ -196,6 +196,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public SpecSheetEditorRow Row { get; private set; }
     }
 
+    /// <summary>A list of objects, such as the selected rows of the spec sheet.</summary>
+    public class ArrayListData : RootEventArgsData
+    {
+        public ArrayListData(System.Collections.ArrayList arrayListOfObjects)
+        {
+            ArrayListOfObjects = arrayListOfObjects;
+        }
+
+        public System.Collections.ArrayList ArrayListOfObjects { get; private set; }
+    }
+
     /// <summary>An event's object: its name and kind.</summary>
     public class ObjectData : RootEventArgsData
     {

@@ -11,7 +11,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
     {
         public NominalDiameter NdFrom { get; set; }
         public NominalDiameter NdTo { get; set; }
-        public string ActuatorSizeRecordId { get; set; }
+        public Guid ActuatorSizeRecordId { get; set; }
         /// <summary>The valve (body) family the entry maps (the row's ValvePartFamilyId).</summary>
         public Guid ValveBodyFamilyId { get; set; }
     }
@@ -67,6 +67,19 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return SelectValveActuatorMapEntries(null);
         }
 
+        // The actuator of a map row; the empty guid when the row names none.
+        private static Guid ActuatorId(PnPRow row)
+        {
+            Guid id;
+            return Guid.TryParse(Convert.ToString(row["ActuatorPartSizeId"]), out id) ? id : Guid.Empty;
+        }
+
+        /// <summary>The part of the guid; null when there is none.</summary>
+        public Part FindPart(Guid partGuid)
+        {
+            return FindPart(partGuid.ToString());
+        }
+
         /// <summary>The part of the row id; null when there is none.</summary>
         public Part FindPart(int partId)
         {
@@ -96,7 +109,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
                 {
                     NdFrom = new NominalDiameter(unit, Convert.ToDouble(row["ValveNominalDiameterFrom"])),
                     NdTo = new NominalDiameter(unit, Convert.ToDouble(row["ValveNominalDiameterTo"])),
-                    ActuatorSizeRecordId = Convert.ToString(row["ActuatorPartSizeId"]),
+                    ActuatorSizeRecordId = ActuatorId(row),
                     ValveBodyFamilyId = family,
                 });
             }
