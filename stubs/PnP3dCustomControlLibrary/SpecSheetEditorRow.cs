@@ -24,6 +24,19 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 
     public class SpecSheetEditorRow
     {
+        public SpecSheetEditorRow()
+        {
+        }
+
+        /// <summary>A row of the kind for the class, with the text of a special row (as the spec sheet's export header is made).</summary>
+        public SpecSheetEditorRow(SpecialRowType specialRow, string className, string partFamilyId, string specialRowData)
+        {
+            SpecialRow = specialRow;
+            ClassName = className;
+            PartFamilyId = partFamilyId;
+            SpecialRowData = specialRowData;
+        }
+
         public SpecialRowType SpecialRow { get; set; }
         public string ClassName { get; set; }
         public string PartFamilyId { get; set; }
