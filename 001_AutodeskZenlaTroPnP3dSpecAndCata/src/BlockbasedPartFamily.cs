@@ -91,6 +91,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // Reached both when the block table is missing and when no block has that name.
                 throw new KeyNotFoundException("No such block");
             }
+            // The size's block is copied from the other family's drawing under this guid.
+            set
+            {
+                m_dwg.Insert(value.SizeRecordId, guid, value.PartFamily.Drawing, true);
+            }
         }
         /// <summary>
         /// Writes the drawing back to its path, creating the folder first when the file does not

@@ -254,11 +254,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         break;
 
                     // event remove parts
-                    case SnCEventType.DeleteParts:
+                    case SnCEventType.DeleteComponent:
 				        RemovePartsFromCatalog();
                         break;
 
-                    case SnCEventType.DuplicateCatalogRow:
+                    case SnCEventType.DuplicateComponent:
                         DuplicateDuplicateComponent();
                         break;
 
@@ -522,7 +522,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (CatalogFile == null) return;
 
-            m_CurCatalogFile.UndoRecorder.Undo();
+            m_CurCatalogFile.UndoRecorder.Undo(1);
             RefreshCatalogListView();
         }
 
@@ -1274,7 +1274,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (Table.Name == ClassName)
                 return true;
-            if (Table.DerivedTables.Contains(ClassName))
+            if (Array.IndexOf(Table.DerivedTables, ClassName) >= 0)
                 return true;
             foreach (string derivedTable in Table.DerivedTables)
             {

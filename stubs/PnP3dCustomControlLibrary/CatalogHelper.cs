@@ -21,6 +21,23 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         private const string PortPartIdColumn = "PartId";
         private const string PortIndexColumn = "PortIndex";
 
+        /// <summary>Whether the selected list rows can be duplicated as a family: there are some, and all are of one part family.</summary>
+        public static bool CanDuplicateSelectedPartFamily(ArrayList selectedRows)
+        {
+            string familyId = null;
+            foreach (object item in selectedRows ?? new ArrayList())
+            {
+                CatalogPartRow row = item as CatalogPartRow;
+                if (row == null)
+                    continue;
+                string id = row.PropertyValueAsString(HelperUtils.PartFamilyId);
+                if (string.IsNullOrEmpty(id) || (familyId != null && familyId != id))
+                    return false;
+                familyId = id;
+            }
+            return familyId != null;
+        }
+
         /// <summary>The rows of the parts of a class (and the classes below it) that pass both filters, with the given columns.</summary>
         public static CatalogListViewData FetchRowArray(PartsRepository.PartsRepository repository, string fileName, string containerClass,
             string filter, string portFilter, StringCollection propNames, StringCollection displayNames)

@@ -42,6 +42,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             return Values != null && Values.TryGetValue(propertyName, out value) ? value : null;
         }
 
+        /// <summary>Whether the row has a value of the property.</summary>
+        public bool Contains(string propertyName)
+        {
+            return Values != null && Values.ContainsKey(propertyName);
+        }
+
         /// <summary>The row's value of a property as text; empty when the row has none.</summary>
         public string PropertyValueAsString(string propertyName)
         {
@@ -115,7 +121,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             switch (parentType)
             {
                 case ParentType.CatalogParts:
-                    return SnCEventType.CatalogSelectionChange;
+                    return SnCEventType.ChangeCatalogListSelection;
                 case ParentType.CatalogPartGroupSelection:
                     return SnCEventType.CatalogListSelectionChanged;
                 case ParentType.AssignDialog:

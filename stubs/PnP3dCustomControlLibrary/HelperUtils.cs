@@ -46,6 +46,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public const string PartFamilyId = "PartFamilyId";
         public const string PartFamilyLongDesc = "PartFamilyLongDesc";
         public const string PartSizeLongDesc = "PartSizeLongDesc";
+        public const string Quantity = "Quantity";
         public const string PartSubType = "PartSubType";
         public const string PnPClassName = "PnPClassName";
         public const string PortName = "PortName";

@@ -1795,6 +1795,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Deleting the selected parts.
+        /// </summary>
+        internal static string IDS_PROGRESS_DELETINGSELECTEDOBJECTS {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_DELETINGSELECTEDOBJECTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Now deleting: .
+        /// </summary>
+        internal static string IDS_PROGRESS_NOWDELETING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_NOWDELETING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Now saving: .
         /// </summary>
         internal static string IDS_PROGRESS_NOWSAVING {
@@ -2912,6 +2930,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Editor.
+        /// </summary>
+        internal static string IDS_TITLE_CATALOG_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_CATALOG_EDITOR", resourceCulture);
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized string similar to Catalog.
