@@ -365,6 +365,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         }
                         break;
 
+                    case SnCEventType.FilterType_CommonFilter:
                     case SnCEventType.CatalogChanged:
                         // removing the rows from repository during every dataview change is causing problems with calumn order.
                         // we do it here to workaround the problem.
