@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
@@ -8,6 +9,7 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
+    [Collection("X display")]
     public class CatalogFamilyTests : IDisposable
     {
         private readonly string m_source = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
@@ -89,6 +91,38 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal(duplicate.GetPartSize(copied.PartGuid), new PartFamilyWrapper(source, "Flange", m_family).GetPartSize(original.PartGuid));
             Assert.Equal("FL", copied.Ports[0][HelperUtils.EndType]);
             Assert.Equal(1, new PartFamilyWrapper(source, "Flange", m_family).Count);
+        }
+
+        // The editor checks a family before saving it: a required value left blank, or a size's nominal diameter still
+        // at the not-filled-in mark a new size starts with, fails the check (with a reminder, closed here).
+        [Fact]
+        public void FamilyCheckFailsOnANewSizeUntilItsSizeIsFilledIn()
+        {
+            var wrapper = new PartFamilyWrapper(NewCatalogWithFamily(), "Flange", m_family);
+            wrapper.PrepareProperties();
+            Assert.True(wrapper.Check());
+            Part added;
+            Assert.True(wrapper.AttachNewPart(wrapper.Parts[0], true, new Dictionary<string, object>(), AddedSizeType.eCopyFromOther, out added));
+            var closer = new System.Windows.Forms.Timer { Interval = 200 };
+            int reminders = 0;
+            closer.Tick += (s, e) =>
+            {
+                foreach (System.Windows.Forms.Form box in new List<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()))
+                {
+                    reminders++;
+                    box.Close();
+                }
+            };
+            closer.Start();
+            Assert.False(wrapper.Check());
+            closer.Stop();
+            Assert.Equal(1, reminders);
+
+            foreach (PortNonGeneralProperties port in wrapper.PartsNonGeneralProperties[added.PartGuid].Ports.Values)
+                foreach (string name in new[] { HelperUtils.NominalDiameter, HelperUtils.OuterDiameter })
+                    if (port.Keys.Contains(name))
+                        port[name].PropertyValue = 3.0;
+            Assert.True(wrapper.Check());
         }
     }
 }
