@@ -254,11 +254,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         break;
 
                     // event remove parts
-                    case SnCEventType.DeleteParts:
+                    case SnCEventType.DeleteComponent:
 				        RemovePartsFromCatalog();
                         break;
 
-                    case SnCEventType.DuplicateCatalogRow:
+                    case SnCEventType.DuplicateComponent:
                         DuplicateDuplicateComponent();
                         break;
 
@@ -365,6 +365,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         }
                         break;
 
+                    case SnCEventType.FilterType_CommonFilter:
                     case SnCEventType.CatalogChanged:
                         // removing the rows from repository during every dataview change is causing problems with calumn order.
                         // we do it here to workaround the problem.
@@ -522,7 +523,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (CatalogFile == null) return;
 
-            m_CurCatalogFile.UndoRecorder.Undo();
+            m_CurCatalogFile.UndoRecorder.Undo(1);
             RefreshCatalogListView();
         }
 
@@ -1274,7 +1275,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (Table.Name == ClassName)
                 return true;
-            if (Table.DerivedTables.Contains(ClassName))
+            if (Array.IndexOf(Table.DerivedTables, ClassName) >= 0)
                 return true;
             foreach (string derivedTable in Table.DerivedTables)
             {

@@ -2227,11 +2227,29 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Deleting the selected parts.
+        /// </summary>
+        internal static string IDS_PROGRESS_DELETINGSELECTEDOBJECTS {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_DELETINGSELECTEDOBJECTS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Loading {0}.
         /// </summary>
         internal static string IDS_PROGRESS_LOADING {
             get {
                 return ResourceManager.GetString("IDS_PROGRESS_LOADING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Now deleting: .
+        /// </summary>
+        internal static string IDS_PROGRESS_NOWDELETING {
+            get {
+                return ResourceManager.GetString("IDS_PROGRESS_NOWDELETING", resourceCulture);
             }
         }
         
@@ -3587,6 +3605,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
             }
         }
         
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Catalog Editor.
+        /// </summary>
+        internal static string IDS_TITLE_CATALOG_EDITOR {
+            get {
+                return ResourceManager.GetString("IDS_TITLE_CATALOG_EDITOR", resourceCulture);
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized string similar to Catalog.
