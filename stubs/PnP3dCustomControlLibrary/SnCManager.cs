@@ -49,11 +49,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         eSpecCommonFilterValueChanged,
         shModifyingCatalogPropertiesComplete,
         RefreshSpec,
-        SnC_OpenSpec,
-        SnC_CreateSpec,
-        SnC_NewFromExisting_Spec,
-        SnC_OpenCatalog,
-        SnC_NewFromExisting_Catalog,
         // raised by the catalog properties panel and the catalog editor
         ModifyCatalogProps,
         DuplicateComponent,
@@ -69,10 +64,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         eShowOrHideSnCOverView,
         eShowOrHidePropertyOverView,
         ePopDownActuatorProperties,
-        SnC_File,
-        SnC_LogonForOnlineHelp,
-        SnC_LogonForSampleFiles,
-        SnC_LogonForPlantExchange,
         // raised by the main window, the welcome screen, the spec editor and the spec sheet editor
         AddNotesToGroup, AddPartInCatalog, AliasChange, AliasReset, CatalogBottomChevron, CatalogPartsSelected,
         CategoryOrder_DownButton_Click, CategoryOrder_UpButton_Click, ChangeSpecSheet, ClassOrder_DownButton_Click,
@@ -129,7 +120,17 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         SpecPartsSelected,
         SpecGridDoubleClick,
         SpecSheetModified,
-        eSpecEvent_SavedSpec
+        eSpecEvent_SavedSpec,
+        // the names the welcome screen raises its requests by, which the main window handles under the names above
+        SnC_OpenSpec = eWelcomeScreenRequestedToOpenSpec,
+        SnC_CreateSpec = eWelcomeScreenRequestedToCreateStandardSpec,
+        SnC_NewFromExisting_Spec = eWelcomeScreenRequestedToCreateCustomCatalog,
+        SnC_OpenCatalog = eWelcomeScreenRequestedToOpenCatalog,
+        SnC_NewFromExisting_Catalog = eWelcomeScreenRequestedToCreateCustom,
+        SnC_File = eWelcomeScreenRecentFileSelected,
+        SnC_LogonForOnlineHelp = eWelcomeScreenRequestedToViewHelp,
+        SnC_LogonForSampleFiles = eWelcomeScreenRequestedToViewResources,
+        SnC_LogonForPlantExchange = eWelcomeScreenRequestedToViewResources
     }
 
     /// <summary>The data an event carries.</summary>
