@@ -12,7 +12,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         eShowCreateEdit,
         PartFamilyCreatedOrModified,
         // raised by the catalog browser, the filter panels, the parts lists and the part editors
-        AddPartButtonClick,
         CatalogSelectionChange,
         AddToSpecClick,
         CatalogChevronClick,
@@ -20,7 +19,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         CatalogFileSelectionChanged,
         CatalogListSelectionChanged,
         CatalogOpenedEvent,
-        CatalogPartAddButtonEnablement,
         CatalogPartsPopUpClose,
         ChevronClick,
         ChevronClickBottom,
@@ -65,12 +63,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         eShowOrHidePropertyOverView,
         ePopDownActuatorProperties,
         // raised by the main window, the welcome screen, the spec editor and the spec sheet editor
-        AddNotesToGroup, AddPartInCatalog, AliasChange, AliasReset, CatalogBottomChevron, CatalogPartsSelected,
-        CategoryOrder_DownButton_Click, CategoryOrder_UpButton_Click, ChangeSpecSheet, ClassOrder_DownButton_Click,
+        AddNotesToGroup, AliasChange, AliasReset, CatalogBottomChevron, CatalogPartsSelected,
+        CategoryOrder_DownButton_Click, CategoryOrder_UpButton_Click, ClassOrder_DownButton_Click,
         ClassOrder_UpButton_Click, EditLDStyle_LevelStyle1, EditLDStyle_LevelStyle2, EditLayout, EditOperatorAssignments,
-        EditPartProperties, EditSelectedParts, EditSelectedPartsAssignments, EditSelectedPartsProperties, EditSpecDescription,
-        EditTheParts, FindCatalogPart, GenerateLongDescription, GridSettingsChanged, LevelStyle1Check, LevelStyle2Check,
-        MigrationCompleted, NewBranchTableEntry, NewSpecFromList, OpenSpecFromList, RemoveNotesFromGroup, RemovePartFromSpec,
+        EditPartProperties, EditSpecDescription,
+        EditTheParts, GenerateLongDescription, GridSettingsChanged, LevelStyle1Check, LevelStyle2Check,
+        MigrationCompleted, NewBranchTableEntry, RemoveNotesFromGroup, RemovePartFromSpec,
         ResolveMigrationError, ShowDuplicatePartsInSpec, ShowLayoutAndSettings, ShowPartUsePriorityDialog, SpecTopChevron,
         ToggleShowClassIdentifier, ToggleShowClassNames, ViewMigrationErrorLog, eBruSpecModifyModified, eCatalogEditorAddToSpec,
         eCatalogEditorCreateCatalogRequested, eCatalogEditorItemDeleted, eCatalogEditorRefreshForSpecUpdates,
@@ -130,7 +128,19 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         SnC_File = eWelcomeScreenRecentFileSelected,
         SnC_LogonForOnlineHelp = eWelcomeScreenRequestedToViewHelp,
         SnC_LogonForSampleFiles = eWelcomeScreenRequestedToViewResources,
-        SnC_LogonForPlantExchange = eWelcomeScreenRequestedToViewResources
+        SnC_LogonForPlantExchange = eWelcomeScreenRequestedToViewResources,
+        // the names the spec sheet editor and the part group selection raise their requests by, which the main window,
+        // the group selection and the spec sheet editor handle under the names above
+        AddPartInCatalog = AddToSpecClick,
+        AddPartButtonClick = ShowDuplicatePartsInSpec,
+        CatalogPartAddButtonEnablement = CatalogPartsSelected,
+        OpenSpecFromList = eSpecEditorRequestedToOpen,
+        NewSpecFromList = eSpecEditorRequestedToCreate,
+        ChangeSpecSheet = eSpecEditorRequestedToSetFile,
+        FindCatalogPart = eSpecEditorOpenFindPartInCatalogDlg,
+        EditSelectedParts = eSpecEditorEditPartRequested,
+        EditSelectedPartsProperties = eSpecEditorEditPartAsNewRequest,
+        EditSelectedPartsAssignments = eSpecEditorOpenOperatorAssignmentsDlg
     }
 
     /// <summary>The data an event carries.</summary>
