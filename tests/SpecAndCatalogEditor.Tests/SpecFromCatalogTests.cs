@@ -62,5 +62,23 @@ namespace SpecAndCatalogEditor.Tests
             string catalogFilter = null;
             Assert.Equal(1, reopened.SelectPartIdsByCatalogName("Flange", catalogName, ref catalogFilter).Count);
         }
+
+        // A spec opened the window's way (its repository handed to the file object): adding catalog parts after an undo
+        // mark is undone and redone.
+        [Fact]
+        public void CatalogPartsAddedToAnOpenedSpecAreUndoneAndRedone()
+        {
+            CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
+            Part flange = NewCatalogPart(catalog, "Flange WN");
+            SpecFileObject spec = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_specFile), m_specFile);
+            spec.UndoRecorder.WriteStartMark("Add parts");
+            Helper.AddCatalogPartsToSpec(ref spec, new ArrayList { flange }, m_catalogFile);
+            Assert.NotNull(spec.PartsRepository.FindPart(flange.PartGuid));
+
+            spec.UndoRecorder.Undo();
+            Assert.Null(spec.PartsRepository.FindPart(flange.PartGuid));
+            spec.UndoRecorder.Redo();
+            Assert.NotNull(spec.PartsRepository.FindPart(flange.PartGuid));
+        }
     }
 }
