@@ -157,7 +157,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // The catalog manager is told to refresh so views pick up the new edit unit. This is
             // skipped when there is no manager.
             if (m_CatalogManager != null)
-                m_CatalogManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.eRefreshManager, new RootEventArgsData()));
+                m_CatalogManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.UpdatePropertiesListView, new RootEventArgsData()));
         }        
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 Helper.SetEditUnit(customCatalogPath, Units.eMetric);
             }
             if (m_CatalogManager != null)
-                m_CatalogManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.eRefreshManager, new RootEventArgsData()));
+                m_CatalogManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.UpdatePropertiesListView, new RootEventArgsData()));
         }
 
         #region Private Methods

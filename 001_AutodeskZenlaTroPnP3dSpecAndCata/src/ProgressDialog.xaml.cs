@@ -159,7 +159,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             Title = Text;
         }
         /// <summary>
-        /// Only the NCIs-to-MDB update event is handled; every such event advances the bar even
+        /// Only the NCIs-to-MDB update and progress-bar step events are handled; every such event advances the bar even
         /// when it carries no text.
         /// </summary>
         private void Events_Handler(object sender, SpecAndCatalog_EventArgs e)
@@ -169,6 +169,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             switch (rootEventType)
             {
                 case SnCEventType.SEVENT_UpdateNCIsDataToMdb:
+                case SnCEventType.IncrementProgressBar:
                     StringData sampleData = rootEventData as StringData;
                     if (sampleData != null && !string.IsNullOrEmpty(sampleData.String))
                     {

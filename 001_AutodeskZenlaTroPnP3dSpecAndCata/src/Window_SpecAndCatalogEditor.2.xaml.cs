@@ -782,9 +782,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         // Handler : Layout And Settings Event
         private void LayoutAndSettings_Click(object sender, RoutedEventArgs e)
         {
-            // Layout settings go only through the spec manager, so SpecEditor_Handler handles them
+            // Layout settings go only through the spec manager, so the spec sheet editor handles them
             // whatever workspace is active.
-            SpecAndCatalog_EventArgs oArgs = new SpecAndCatalog_EventArgs(SnCEventType.eLayoutSettings, new RootEventArgsData());
+            SpecAndCatalog_EventArgs oArgs = new SpecAndCatalog_EventArgs(SnCEventType.ShowLayoutAndSettings, new RootEventArgsData());
 
             // Raise an event with custom event args 
             m_SpecManager.RaiseEvent(this, oArgs);
