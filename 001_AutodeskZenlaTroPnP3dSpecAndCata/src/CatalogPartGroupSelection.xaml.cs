@@ -91,7 +91,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         //load new catalog plugin
                         RootEventArgsData oOpenCatalogData = new RootEventArgsData();
-                        m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.FocusOpenCatalog, oOpenCatalogData));
+                        m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.eSpecEditorRequestedToOpenCatalog, oOpenCatalogData));
                     }
 
                     //The user may have chosen to create catalog from LoadCatalog dialog, "OpenCatalog
@@ -114,7 +114,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             {
                                 // Putting the old catalog item back raises SelectionChanged again.
                                 // That second pass takes the else branch and broadcasts
-                                // CatalogFileSelectionChanged for the same file.
+                                // eCatalogEditorStatusItemLoaded for the same file.
                                 CatalogPartComboBox.SelectedItem = catalogObjectItem;
                                 return;
                             }
@@ -156,7 +156,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             StringData fileNameData = new StringData(strfileName);
             // This handler does not set m_CurCatalogFileObject. It only announces the file path.
             // The catalog is expected to come back through SetCatalog.
-            m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.CatalogFileSelectionChanged, fileNameData));
+            m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.eCatalogEditorStatusItemLoaded, fileNameData));
 
         }
 
@@ -247,7 +247,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     catalogObjectItem.ToolTip.ToString() == CatalogObject.FileName)
                 {
                     // When the catalog already has an entry but another entry is selected,
-                    // changing the selection starts the CatalogFileSelectionChanged round trip.
+                    // changing the selection starts the eCatalogEditorStatusItemLoaded round trip.
                     // SetCatalog returns without refreshing, and the refresh happens when the
                     // catalog comes back through SetCatalog with its entry already selected.
                     if (CatalogPartComboBox.SelectedItem != catalogObjectItem)

@@ -60,13 +60,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         m_SnCManager.RaiseEvent(this,
                         new SpecAndCatalog_EventArgs(
-                        SnCEventType.OnCatalogOpen, data));
+                        SnCEventType.eCatalogEditorRequestedToOpen, data));
                     }
                     else if (ct.Tag as string == "NewCatalog")
                     {
                         m_SnCManager.RaiseEvent(this,
                         new SpecAndCatalog_EventArgs(
-                        SnCEventType.OnCatalogNew, data));
+                        SnCEventType.eCatalogEditorCreateCatalogRequested, data));
                     }
 
                     // Handling open or new may change the selection; the combo box
@@ -110,7 +110,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             StringData catalogFileData = new StringData(catalogPath);
             m_SnCManager.RaiseEvent(this,
                 new SpecAndCatalog_EventArgs(
-                SnCEventType.CatalogComboItemSelected,
+                SnCEventType.eCatalogEditorRequestedToSetFile,
                 catalogFileData));
             return;
         }
