@@ -428,7 +428,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private void Btn_ModifyPropsClick(object sender, RoutedEventArgs e)
         {
             m_SnCManager.RaiseEvent(this,
-                new SpecAndCatalog_EventArgs(SnCEventType.ModifyCatalogProps, new RootEventArgsData()));
+                new SpecAndCatalog_EventArgs(SnCEventType.EditCatalogPropertiesExpanded, new RootEventArgsData()));
         }
         private void Btn_CrtCompClick(object sender, RoutedEventArgs e)
         {
@@ -823,7 +823,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             ObjectData obj = new ObjectData("PartFamilyId", m_CurrentPart.PartFamilyID);
             m_SnCManager.RaiseEvent(this,
-                new SpecAndCatalog_EventArgs(SnCEventType.ReInitCatalogListview, obj));
+                new SpecAndCatalog_EventArgs(SnCEventType.PartFamilyCreatedOrModified, obj));
         }
 
         //Make the item display in ComponentSizesListView change according to the same item.
