@@ -698,7 +698,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             ChevronData data = new ChevronData((bool)this.ChevronButton.Tag);
             // Other views are told the new collapsed state through the manager. The data carries
             // the updated tag, so true means collapsed.
-            SnCEventType eventType = SnCEventType.eShowOrHidePropertyOverView;
+            SnCEventType eventType = SnCEventType.TopCatalogEditorChevronClick;
             m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(eventType, data));
         }
 
