@@ -410,7 +410,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             progressDialog.ProgressStepTo(100);
 
             //Refresh the view
-            m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.SpecFilterChanged, new RootEventArgsData()));
+            m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.SpecSheetModified, new RootEventArgsData()));
             progressDialog.ProgressStepComplete();
         }
 
