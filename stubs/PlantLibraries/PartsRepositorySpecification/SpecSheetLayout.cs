@@ -60,6 +60,39 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         {
             return items.FindIndex(i => string.Compare(i.Key, key, true) == 0);
         }
+
+        /// <summary>The value kept under the key; null when there is none.</summary>
+        public string Get(string key)
+        {
+            List<KeyValuePair<string, string>> items = Load();
+            int index = IndexOf(items, key);
+            return index < 0 ? null : items[index].Value;
+        }
+
+        /// <summary>Keeps the value under the key, replacing the one it had.</summary>
+        public void Set(string key, string value)
+        {
+            List<KeyValuePair<string, string>> items = Load();
+            int index = IndexOf(items, key);
+            KeyValuePair<string, string> item = new KeyValuePair<string, string>(key, value);
+            if (index < 0)
+                items.Add(item);
+            else
+                items[index] = item;
+            Store(items);
+        }
+
+        /// <summary>Takes the key's item away; false when there was none.</summary>
+        public bool Remove(string key)
+        {
+            List<KeyValuePair<string, string>> items = Load();
+            int index = IndexOf(items, key);
+            if (index < 0)
+                return false;
+            items.RemoveAt(index);
+            Store(items);
+            return true;
+        }
     }
 
     public partial class SpecSheetSettings
@@ -194,13 +227,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
         public bool Remove(string className)
         {
-            List<KeyValuePair<string, string>> items = m_items.Load();
-            int index = m_items.IndexOf(items, className);
-            if (index < 0)
-                return false;
-            items.RemoveAt(index);
-            m_items.Store(items);
-            return true;
+            return m_items.Remove(className);
         }
     }
 
@@ -229,37 +256,19 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <summary>The alias of the class; null when it has none.</summary>
         public string this[string className]
         {
-            get
-            {
-                List<KeyValuePair<string, string>> items = m_items.Load();
-                int index = m_items.IndexOf(items, className);
-                return index < 0 ? null : items[index].Value;
-            }
+            get { return m_items.Get(className); }
         }
 
         /// <summary>Sets the class's alias, replacing the one it had.</summary>
         public void AddNewAlias(AliasName alias)
         {
-            List<KeyValuePair<string, string>> items = m_items.Load();
-            int index = m_items.IndexOf(items, alias.ClassName);
-            KeyValuePair<string, string> item = new KeyValuePair<string, string>(alias.ClassName, alias.Alias);
-            if (index < 0)
-                items.Add(item);
-            else
-                items[index] = item;
-            m_items.Store(items);
+            m_items.Set(alias.ClassName, alias.Alias);
         }
 
         /// <summary>Takes the class's alias away; false when it had none.</summary>
         public bool Remove(string className)
         {
-            List<KeyValuePair<string, string>> items = m_items.Load();
-            int index = m_items.IndexOf(items, className);
-            if (index < 0)
-                return false;
-            items.RemoveAt(index);
-            m_items.Store(items);
-            return true;
+            return m_items.Remove(className);
         }
     }
 
@@ -288,12 +297,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <summary>The notes of the group; empty when it has none.</summary>
         public string this[string groupName]
         {
-            get
-            {
-                List<KeyValuePair<string, string>> items = m_items.Load();
-                int index = m_items.IndexOf(items, groupName);
-                return index < 0 ? string.Empty : items[index].Value;
-            }
+            get { return m_items.Get(groupName) ?? string.Empty; }
         }
 
         public void Add(GroupNote note)
@@ -305,13 +309,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
         public bool Remove(string groupName)
         {
-            List<KeyValuePair<string, string>> items = m_items.Load();
-            int index = m_items.IndexOf(items, groupName);
-            if (index < 0)
-                return false;
-            items.RemoveAt(index);
-            m_items.Store(items);
-            return true;
+            return m_items.Remove(groupName);
         }
     }
 
