@@ -10,6 +10,7 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
+    [Collection("content folder")]
     public class LongDescriptionAndNewFileTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

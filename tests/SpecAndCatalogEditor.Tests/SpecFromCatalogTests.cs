@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
+    [Collection("content folder")]
     public class SpecFromCatalogTests : IDisposable
     {
         private readonly string m_catalogFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
@@ -79,6 +80,55 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Null(spec.PartsRepository.FindPart(flange.PartGuid));
             spec.UndoRecorder.Redo();
             Assert.NotNull(spec.PartsRepository.FindPart(flange.PartGuid));
+        }
+
+        // The batch job's synchronization of a spec with its changed catalog (open in the editor, found through the spec's
+        // catalog reference): the property the spec update settings flag (the template's UPDATEAUTOMATICALLY) is taken
+        // over, another is not; a second run finds nothing to update; a spec without catalogs fails.
+        [Fact]
+        public void SpecTakesItsChangedCatalogsFlaggedPropertiesOnce()
+        {
+            string content = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string oldContent = Environment.GetEnvironmentVariable("PNP3D_CONTENT");
+            Environment.SetEnvironmentVariable("PNP3D_CONTENT", content);
+            Directory.CreateDirectory(content);
+            try
+            {
+                PipePartSpecification template = PipePartSpecification.OpenOrCreate(Path.Combine(content, "Pn3DSpecSchema.dcfx"));
+                template.NewPart("Flange")[HelperUtils.Material] = string.Empty;
+                template.GetPartTable("Flange").SetColumnAttribute(HelperUtils.Material, "UPDATEAUTOMATICALLY", "1");
+                template.Database.Save();
+
+                CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
+                Part flange = NewCatalogPart(catalog, "Flange WN");
+                flange[HelperUtils.Material] = "CS";
+                catalog.PipePartCatalog.AcceptChanges();
+                CatalogFileCollection.Add(catalog.FileName, catalog);
+
+                SpecFileObject spec = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_specFile), m_specFile);
+                Helper.AddCatalogPartsToSpec(ref spec, new ArrayList { flange }, m_catalogFile);
+                spec.CatalogFileReferences.Add(new EditorCatalogFileReference(Path.GetFileNameWithoutExtension(m_catalogFile), m_catalogFile));
+
+                flange[HelperUtils.Material] = "SS";
+                flange[HelperUtils.PartFamilyLongDesc] = "Flange RF";
+                catalog.PipePartCatalog.AcceptChanges();
+
+                Window_SpecAndCatalogEditor window = new Window_SpecAndCatalogEditor();
+                Assert.True(window.SynchronizeWithoutPrompts(spec));
+                Part specFlange = spec.PartsRepository.FindPart(flange.PartGuid);
+                Assert.Equal("SS", specFlange[HelperUtils.Material]);
+                Assert.Equal("Flange WN", specFlange[HelperUtils.PartFamilyLongDesc]);
+                Assert.Null(window.SynchronizeWithoutPrompts(spec));
+
+                SpecFileObject noCatalogs = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_catalogFile + ".pspx"), m_catalogFile + ".pspx");
+                Assert.False(window.SynchronizeWithoutPrompts(noCatalogs));
+            }
+            finally
+            {
+                CatalogFileCollection.Remove(m_catalogFile);
+                Environment.SetEnvironmentVariable("PNP3D_CONTENT", oldContent);
+                Directory.Delete(content, true);
+            }
         }
     }
 }

@@ -113,6 +113,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public System.Windows.Threading.Dispatcher Dispatcher { get; } = new System.Windows.Threading.Dispatcher();
         public bool IsVisible { get; set; } = true;
         public SpecFileObject CurrentSpecFile { get; set; }
+        public System.Collections.ArrayList GetPrintElement(double width, double height) { return new System.Collections.ArrayList(); }
         public readonly List<SpecAndCatalog_EventArgs> Events = new List<SpecAndCatalog_EventArgs>();
         public readonly List<BranchTableCellEditedData> Edits = new List<BranchTableCellEditedData>();
 

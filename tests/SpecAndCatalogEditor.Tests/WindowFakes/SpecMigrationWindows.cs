@@ -23,6 +23,11 @@ namespace System.Windows
         {
             Shown.Add(text);
         }
+
+        public static void Show(string text, string caption, MessageBoxButton button, MessageBoxImage image)
+        {
+            Shown.Add(text);
+        }
     }
 
     public enum MessageBoxImage
@@ -121,6 +126,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
     public class ProgressDialog : Window
     {
+        public ProgressDialog() { }
+        public ProgressDialog(ref Autodesk.ZenlaTro.PnP3dCustomControlLibrary.SnCManager sncManager) { }
+        public void ProgressStepTo(double val) { }
         public double ProgressIncrement { get; set; }
         public void SetMainOperationText(string text) { }
         public void SetSubOperationText(string text) { }
