@@ -14,12 +14,18 @@ namespace SpecAndCatalogEditor.Tests
     {
         private readonly string m_catalogFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
         private readonly string m_specFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pspx");
+        private readonly string m_content = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly string m_oldContent = Environment.GetEnvironmentVariable("PNP3D_CONTENT");
 
         public void Dispose()
         {
             foreach (string file in new[] { m_catalogFile, m_specFile })
                 if (File.Exists(file))
                     File.Delete(file);
+            CatalogFileCollection.Remove(m_catalogFile);
+            Environment.SetEnvironmentVariable("PNP3D_CONTENT", m_oldContent);
+            if (Directory.Exists(m_content))
+                Directory.Delete(m_content, true);
         }
 
         private Part NewCatalogPart(CatalogFileObject catalog, string longDesc)
@@ -82,53 +88,103 @@ namespace SpecAndCatalogEditor.Tests
             Assert.NotNull(spec.PartsRepository.FindPart(flange.PartGuid));
         }
 
-        // The batch job's synchronization of a spec with its changed catalog (open in the editor, found through the spec's
-        // catalog reference): the property the spec update settings flag (the template's UPDATEAUTOMATICALLY) is taken
-        // over, another is not; a second run finds nothing to update; a spec without catalogs fails.
+        // The spec template of the content folder: the class's property flagged to be taken over from the catalog.
+        private void UseTemplateFlagging(string className, string property)
+        {
+            Directory.CreateDirectory(m_content);
+            Environment.SetEnvironmentVariable("PNP3D_CONTENT", m_content);
+            PipePartSpecification template = PipePartSpecification.OpenOrCreate(Path.Combine(m_content, "Pn3DSpecSchema.dcfx"));
+            template.NewPart(className)[property] = string.Empty;
+            template.GetPartTable(className).SetColumnAttribute(property, "UPDATEAUTOMATICALLY", "1");
+            template.Database.Save();
+        }
+
+        // The catalog open in the editor (as the window keeps it) and a spec opened the window's way, with the catalog's
+        // parts added and the catalog's file stored as its reference.
+        private SpecFileObject OpenCatalogAndSpec(CatalogFileObject catalog, params object[] parts)
+        {
+            catalog.PipePartCatalog.AcceptChanges();
+            CatalogFileCollection.Add(catalog.FileName, catalog);
+            SpecFileObject spec = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_specFile), m_specFile);
+            Helper.AddCatalogPartsToSpec(ref spec, new ArrayList(parts), m_catalogFile);
+            spec.CatalogFileReferences.Add(new EditorCatalogFileReference(Path.GetFileNameWithoutExtension(m_catalogFile), m_catalogFile));
+            return spec;
+        }
+
+        // The batch job's synchronization of a spec with its changed catalog: the property the spec update settings flag
+        // (the template's UPDATEAUTOMATICALLY) is taken over, another is not; a second run finds nothing to update; a spec
+        // without catalogs fails.
         [Fact]
         public void SpecTakesItsChangedCatalogsFlaggedPropertiesOnce()
         {
-            string content = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            string oldContent = Environment.GetEnvironmentVariable("PNP3D_CONTENT");
-            Environment.SetEnvironmentVariable("PNP3D_CONTENT", content);
-            Directory.CreateDirectory(content);
-            try
-            {
-                PipePartSpecification template = PipePartSpecification.OpenOrCreate(Path.Combine(content, "Pn3DSpecSchema.dcfx"));
-                template.NewPart("Flange")[HelperUtils.Material] = string.Empty;
-                template.GetPartTable("Flange").SetColumnAttribute(HelperUtils.Material, "UPDATEAUTOMATICALLY", "1");
-                template.Database.Save();
+            UseTemplateFlagging("Flange", HelperUtils.Material);
+            CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
+            Part flange = NewCatalogPart(catalog, "Flange WN");
+            flange[HelperUtils.Material] = "CS";
+            SpecFileObject spec = OpenCatalogAndSpec(catalog, flange);
 
-                CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
-                Part flange = NewCatalogPart(catalog, "Flange WN");
-                flange[HelperUtils.Material] = "CS";
-                catalog.PipePartCatalog.AcceptChanges();
-                CatalogFileCollection.Add(catalog.FileName, catalog);
+            flange[HelperUtils.Material] = "SS";
+            flange[HelperUtils.PartFamilyLongDesc] = "Flange RF";
+            catalog.PipePartCatalog.AcceptChanges();
 
-                SpecFileObject spec = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_specFile), m_specFile);
-                Helper.AddCatalogPartsToSpec(ref spec, new ArrayList { flange }, m_catalogFile);
-                spec.CatalogFileReferences.Add(new EditorCatalogFileReference(Path.GetFileNameWithoutExtension(m_catalogFile), m_catalogFile));
+            Window_SpecAndCatalogEditor window = new Window_SpecAndCatalogEditor();
+            Assert.True(window.SynchronizeWithoutPrompts(spec));
+            Part specFlange = spec.PartsRepository.FindPart(flange.PartGuid);
+            Assert.Equal("SS", specFlange[HelperUtils.Material]);
+            Assert.Equal("Flange WN", specFlange[HelperUtils.PartFamilyLongDesc]);
+            Assert.Null(window.SynchronizeWithoutPrompts(spec));
 
-                flange[HelperUtils.Material] = "SS";
-                flange[HelperUtils.PartFamilyLongDesc] = "Flange RF";
-                catalog.PipePartCatalog.AcceptChanges();
+            string noCatalogsFile = m_catalogFile + ".pspx";
+            Assert.False(window.SynchronizeWithoutPrompts(new SpecFileObject(PipePartSpecification.OpenOrCreate(noCatalogsFile), noCatalogsFile)));
+        }
 
-                Window_SpecAndCatalogEditor window = new Window_SpecAndCatalogEditor();
-                Assert.True(window.SynchronizeWithoutPrompts(spec));
-                Part specFlange = spec.PartsRepository.FindPart(flange.PartGuid);
-                Assert.Equal("SS", specFlange[HelperUtils.Material]);
-                Assert.Equal("Flange WN", specFlange[HelperUtils.PartFamilyLongDesc]);
-                Assert.Null(window.SynchronizeWithoutPrompts(spec));
+        private static Part NewPart(PartsRepository repository, string className, params object[] namesAndValues)
+        {
+            Part part = repository.NewPart(className);
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                part[(string)namesAndValues[i]] = namesAndValues[i + 1];
+            repository.AddPart(part);
+            return part;
+        }
 
-                SpecFileObject noCatalogs = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_catalogFile + ".pspx"), m_catalogFile + ".pspx");
-                Assert.False(window.SynchronizeWithoutPrompts(noCatalogs));
-            }
-            finally
-            {
-                CatalogFileCollection.Remove(m_catalogFile);
-                Environment.SetEnvironmentVariable("PNP3D_CONTENT", oldContent);
-                Directory.Delete(content, true);
-            }
+        private static void MapActuator(PartsRepository repository, Guid valveFamily, Part actuator)
+        {
+            NewPart(repository, "ValveActuatorMap", "ValvePartFamilyId", valveFamily, HelperUtils.ActuatorPartSizeId, new Guid(actuator.PartGuid),
+                HelperUtils.NominalUnit, NominalDiameter.Imperial, "ValveNominalDiameterFrom", 1.0, "ValveNominalDiameterTo", 4.0);
+        }
+
+        // The catalog maps a valve family to another actuator now (the spec update settings flag the valve's operator): the
+        // spec's mapping rows of the family become the catalog's, the newly mapped actuator is copied into the spec and
+        // the spec's valve takes it and its type.
+        [Fact]
+        public void SpecTakesItsCatalogsNewActuatorMappingAndItsValvesFollow()
+        {
+            UseTemplateFlagging(HelperUtils.Valve, "DefaultOperator");
+            CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
+            Part gear = NewPart(catalog.PartsRepository, HelperUtils.ValveActuator, "ActuatorType", "Gear");
+            Part lever = NewPart(catalog.PartsRepository, HelperUtils.ValveActuator, "ActuatorType", "Lever");
+            Guid family = Guid.NewGuid();
+            Part valve = catalog.PipePartCatalog.NewPart(HelperUtils.Valve);
+            valve[HelperUtils.PartFamilyId] = family.ToString();
+            valve[HelperUtils.ValveBodyFamilyId] = family.ToString();
+            valve["DefaultOperator"] = "Gear";
+            valve["ActuatorType"] = "Gear";
+            valve[HelperUtils.ActuatorPartSizeId] = gear.PartGuid;
+            Port port = valve.NewPort("S1");
+            port[HelperUtils.NominalDiameter] = 2.0;
+            port[HelperUtils.NominalUnit] = NominalDiameter.Imperial;
+            valve.Ports.Add(port);
+            catalog.PipePartCatalog.AddPart(valve);
+            MapActuator(catalog.PartsRepository, family, lever);
+            SpecFileObject spec = OpenCatalogAndSpec(catalog, new PartTransferData(valve, gear, true));
+            MapActuator(spec.PartsRepository, family, gear);
+
+            Assert.True(new Window_SpecAndCatalogEditor().SynchronizeWithoutPrompts(spec));
+            Assert.Equal(new Guid(lever.PartGuid), Assert.Single(spec.PartsRepository.SelectValveActuatorMapEntries(family)).ActuatorSizeRecordId);
+            Assert.Equal(Path.GetFileNameWithoutExtension(m_catalogFile), spec.PartsRepository.FindPart(lever.PartGuid)[HelperUtils.CatalogId]);
+            Part specValve = spec.PartsRepository.FindPart(valve.PartGuid);
+            Assert.Equal(lever.PartGuid, specValve[HelperUtils.ActuatorPartSizeId].ToString());
+            Assert.Equal("Lever", specValve["ActuatorType"]);
         }
     }
 }

@@ -1,7 +1,7 @@
 // The rest of the main window, for the tests: Window_SpecAndCatalogEditor.5.xaml.cs (synchronize specs with catalogs)
 // is compiled into the test assembly (see the project file) and needs the window's members that live in its other
-// partial files (which need WPF) and the dialogs it opens. Here they are plain: the editors are empty, the dialogs answer
-// as the test set them up, and the catalog look-ups the tests keep off the path (the spec's stored catalog reference is
+// partial files (which need WPF) and the dialogs it opens. Here they are plain: the editors are empty, the dialogs are closed
+// without a choice, and the catalog look-ups the tests keep off the path (the spec's stored catalog reference is
 // used and the catalog is open already) throw.
 using System.Collections;
 using System.Collections.Specialized;
@@ -68,10 +68,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
     public class SpecUpdateNotification : Window
     {
-        public static bool? Answer;
-
         public SpecUpdateNotification(ArrayList specRows) { }
-        public bool? ShowDialog() { return Answer; }
+        public bool? ShowDialog() { return false; }
     }
 
     public class SynchronizationCompleteDialog : Window
