@@ -21,6 +21,11 @@ namespace Autodesk.ZenlaTro.PartsRepository
 
         internal abstract bool IsInternalColumn(string name);
 
+        internal virtual object MissingValue(string name)
+        {
+            return DBNull.Value;
+        }
+
         public StringCollection PropertyNames
         {
             get
@@ -47,9 +52,9 @@ namespace Autodesk.ZenlaTro.PartsRepository
         {
             get
             {
-                // A property the part's class does not have reads as a database null.
+                // A property the part's class does not have reads as a database null (a part's size: see Part).
                 if (!m_row.Table.AllColumns.Contains(name))
-                    return DBNull.Value;
+                    return MissingValue(name);
                 return m_row[name];
             }
             set
@@ -138,6 +143,12 @@ namespace Autodesk.ZenlaTro.PartsRepository
         internal override bool IsInternalColumn(string name)
         {
             return name == PnPDatabase.PnPID;
+        }
+
+        /// <summary>A part whose class has no NominalDiameter of its own reads its size there: its principal port's.</summary>
+        internal override object MissingValue(string name)
+        {
+            return name == "NominalDiameter" && m_ports.Count > 0 ? m_ports[0][name] : DBNull.Value;
         }
 
         internal PnPRow Row
