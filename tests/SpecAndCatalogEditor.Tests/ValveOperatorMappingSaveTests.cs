@@ -69,7 +69,7 @@ namespace SpecAndCatalogEditor.Tests
         }
 
         // Sizes 2 and 4 on a parametric gear operator, 6 and 8 on a block-based lever (the first mapping's bodies reach 6,
-        // past its range); saved to the catalog, then to the spec, as the window does, and read back from the files. No
+        // past its range); saved to the catalog (its first map rows), then to the spec, as the window does, and read back from the files. No
         // mappings with a family id that is not a guid leaves the spec as it is; no mappings with the family removes all.
         [Fact]
         public void MappingsSavedToASpecAndItsCatalogAreReadBackAndRemovedOnlyForAValidFamily()
@@ -87,7 +87,6 @@ namespace SpecAndCatalogEditor.Tests
                 HelperUtils.PartFamilyLongDesc, "Lever", HelperUtils.ActuatorType, "Lever", HelperUtils.ActuatorWidth, "", HelperUtils.ActuatorHeight, "",
                 HelperUtils.ContentGeometryTemplate, "LEVER", HelperUtils.ContentGeometryParamDefinition, "AH=90");
             AddMapRow(spec.PartsRepository, m_body, gear.PartGuid);
-            AddMapRow(catalog.PartsRepository, m_catalogFamily, gear.PartGuid);
 
             Part[] bodies = Valves(spec.PartsRepository, m_family);
             Dictionary<string, Part> actuators = Helper.FetchAllActuatorDesc(spec.PartsRepository.Database, spec.PartsRepository);

@@ -61,6 +61,24 @@ namespace Autodesk.ZenlaTro.PartsRepository
             return row == null ? null : Load(row);
         }
 
+        internal const string ValveActuatorMapTableName = "ValveActuatorMap";
+
+        /// <summary>The valve-actuator map is in the schema of every spec and catalog: it has its columns before its first row.</summary>
+        private PnPTable ValveActuatorMapTable
+        {
+            get
+            {
+                PnPTable table = ClassTable(ValveActuatorMapTableName, true);
+                foreach (string name in new[] { "ValvePartFamilyId", "ActuatorPartSizeId", "NominalUnit", "ValveNominalDiameterFrom", "ValveNominalDiameterTo" })
+                {
+                    Type type = name.StartsWith("ValveNominal") ? typeof(double) : typeof(string);
+                    if (!table.AllColumns.Contains(name))
+                        table.Columns.Add(new PnPColumn(name, type, type == typeof(string) ? PnPDatabase.MaxStringValueLength : 0));
+                }
+                return table;
+            }
+        }
+
         /// <summary>All ValveActuatorMap rows.</summary>
         public ValveActuatorMapEntry[] SelectValveActuatorMapEntries()
         {

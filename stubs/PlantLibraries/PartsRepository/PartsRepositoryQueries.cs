@@ -34,6 +34,8 @@ namespace Autodesk.ZenlaTro.PartsRepository
         {
             if (string.Compare(className, EngineeringItemsTableName, true) == 0)
                 return EngineeringItemsTable;
+            if (string.Compare(className, ValveActuatorMapTableName, true) == 0)
+                return ValveActuatorMapTable;
             return ClassTable(className, false);
         }
 
