@@ -6,6 +6,10 @@ using Autodesk.ZenlaTro.PlantInstance;
 using Autodesk.ZenlaTro.ProjectManager;
 using Xunit;
 
+// Mono's configuration system is not safe to start from two threads at once (DataSet.ReadXml and XmlSerializer both read
+// it on first use: "ConfigurationSectionGroup cannot be edited..."), so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ProjectManager.Tests
 {
     /// <summary>

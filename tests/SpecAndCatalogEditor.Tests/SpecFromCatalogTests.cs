@@ -7,6 +7,10 @@ using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
 using Xunit;
 
+// Mono's configuration system is not safe to start from two threads at once (DataSet.ReadXml and XmlSerializer both read
+// it on first use: "ConfigurationSectionGroup cannot be edited..."), so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SpecAndCatalogEditor.Tests
 {
     [Collection("content folder")]
