@@ -114,10 +114,7 @@ namespace Autodesk.ZenlaTro.PartsRepository
         private ValveActuatorMapEntry[] SelectValveActuatorMapEntries(Guid? valvePartFamilyId)
         {
             List<ValveActuatorMapEntry> entries = new List<ValveActuatorMapEntry>();
-            PnPTable table = GetPartTable("ValveActuatorMap");
-            if (table == null || !table.AllColumns.Contains("ValvePartFamilyId"))
-                return entries.ToArray();
-            foreach (PnPRow row in table.Select())
+            foreach (PnPRow row in ValveActuatorMapTable.Select())
             {
                 Guid family;
                 if (!Guid.TryParse(Convert.ToString(row["ValvePartFamilyId"]), out family) || (valvePartFamilyId.HasValue && family != valvePartFamilyId.Value))
