@@ -20,9 +20,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>The catalog builder program, beside the editor.</summary>
         internal const string CatalogBuilderExe = "CatalogBuilder.exe";
 
-        /// <summary>
-        /// Starts the catalog builder; a failure to start is reported, not thrown.
-        /// </summary>
         // The part properties the filter panels filter on, and the port properties.
         private static readonly KeyValuePair<FilterType, string>[] s_partFilters =
         {
@@ -430,6 +427,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
         }
 
+        /// <summary>
+        /// Starts the catalog builder; a failure to start is reported, not thrown.
+        /// </summary>
         public static void StartCatalogBuilder()
         {
             try

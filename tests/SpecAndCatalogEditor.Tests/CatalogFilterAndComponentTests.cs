@@ -13,7 +13,7 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
-    // Package 5: the catalog browser's filter panel (CatalogTools.UpdateFilters, CommonFilters) and parts list
+    // The catalog browser's filter panel (CatalogTools.UpdateFilters, CommonFilters) and parts list
     // (CatalogPartsList.GetAllRows) as they run under their WPF controls; the component editor's create button
     // (ComponentEditor: a PartFamilyWrapper of a new family, CreatPartSize of the collected properties).
     public class CatalogFilterAndComponentTests : IDisposable

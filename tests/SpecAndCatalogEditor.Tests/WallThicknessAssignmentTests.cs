@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SpecAndCatalogEditor.Tests
 {
-    // Package 4: the wall-thickness assignment (WallThicknessAssignMapping) over spec parts added from a catalog the
+    // The wall-thickness assignment (WallThicknessAssignMapping) over spec parts added from a catalog the
     // editor's way (Helper.AddCatalogPartsToSpec, as the spec sheet and the part editor add them): the catalogs it
     // offers, the matching properties it keeps in the spec, and the thickness each port takes (SaveAllPartPorts).
     public class WallThicknessAssignmentTests : IDisposable
