@@ -192,11 +192,12 @@ namespace ProjectManager.Tests
             Assert.Equal(15, next);
             string detail = Path.Combine(m_dir, "Detail.dwg");
             AddDrawing("Detail.dwg");
-            // typical keys are the items of the part's Instrument_Types pick list
-            System.Xml.XmlElement lists = m_part.CreateElement("PickLists");
-            lists.InnerXml = "<PickList name=\"Instrument_Types\"><Item value=\"T1\" /></PickList>";
-            m_part.DocumentElement.AppendChild(lists);
-            Assert.True(m_part.AddTypcialItem("T1", "Pump typical", detail));
+            // typical keys are the items of the shipped template's Instrument_Types pick list
+            Assert.True(m_part.IsTypicalKey("PT"));
+            Assert.False(m_part.IsTypicalKey("T1"));
+            Assert.False(m_part.AddTypcialItem("T1", "Pump typical", detail));
+            Assert.True(m_part.AddTypcialItem("PT", "Pressure typical", detail));
+            Assert.False(m_part.AddTypcialItem("PT", "Again", detail));
             SaveAndReopen();
             string value;
             Assert.True(m_part.GetProjectVariable("Area", out value));
@@ -205,12 +206,14 @@ namespace ProjectManager.Tests
             int last, inc;
             Assert.True(m_part.GetProjectAutogenPropertyValue("Seq", out last, out inc));
             Assert.Equal(15, last);
+            PnPProjectDrawing detailDrawing;
+            Assert.True(m_part.GetDetailDrawingFileForTypicalKey("PT", out detailDrawing));
+            Assert.Equal(detail, detailDrawing.AbsoluteFileName);
             Typical typical;
-            Assert.True(m_part.GetTypical("T1", out typical));
-            Assert.Equal(detail, typical.Detail.AbsoluteFileName);
-            Assert.True(m_part.IsTypicalKey("T1"));
-            Assert.True(m_part.RemoveTypcialItem("T1"));
-            Assert.False(m_part.IsTypicalKeyUsed("T1"));
+            Assert.True(m_part.GetTypical("PT", out typical));
+            Assert.Equal("Pressure typical", typical.Description);
+            Assert.True(m_part.RemoveTypcialItem("PT"));
+            Assert.False(m_part.IsTypicalKeyUsed("PT"));
         }
     
         PnPTable AddClass(string name, PnPTable baseTable, params string[] columns)
