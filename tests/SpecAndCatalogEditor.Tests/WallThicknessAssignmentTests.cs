@@ -22,7 +22,7 @@ namespace SpecAndCatalogEditor.Tests
 
         public void Dispose()
         {
-            foreach (string file in new[] { m_catalogFile, m_specFile })
+            foreach (string file in new[] { m_catalogFile, m_specFile, Path.ChangeExtension(m_specFile, "pspx") })
             {
                 if (File.Exists(file))
                     File.Delete(file);

@@ -10,7 +10,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     /// <summary>A spec: a parts repository kept in a data-layer file, like a catalog.</summary>
     public partial class PipePartSpecification : PartsRepository, IDisposable
     {
-        /// <summary>The extension of spec files.</summary>
+        /// <summary>The extension of a spec's package file (its package parts); the spec opens by it or by its data file.</summary>
         public const string PackageFileExtension = "pspc";
 
         public PipePartSpecification(PnPDatabase database)
@@ -18,10 +18,18 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         {
         }
 
-        /// <summary>Opens an existing spec file.</summary>
+        /// <summary>Opens an existing spec by its package file or its data file.</summary>
         public static PipePartSpecification OpenSpecification(string fileName)
         {
-            return new PipePartSpecification(PnPDatabase.Open(fileName));
+            return new PipePartSpecification(PnPDatabase.Open(DataFileName(fileName)));
+        }
+
+        // The spec's data file (its parts) of either of its file names.
+        private static string DataFileName(string fileName)
+        {
+            if (string.Compare(Path.GetExtension(fileName), "." + PackageFileExtension, true) == 0)
+                return Path.ChangeExtension(fileName, DataFileExtension);
+            return fileName;
         }
 
         public SpecSheetSettings SpecSettings
@@ -63,9 +71,10 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         {
         }
 
-        /// <summary>Opens the spec file, or makes a new empty spec when the file does not exist yet.</summary>
+        /// <summary>Opens the spec (by its package file or its data file), or makes a new empty spec when its data file does not exist yet.</summary>
         public static PipePartSpecification OpenOrCreate(string fileName)
         {
+            fileName = DataFileName(fileName);
             PnPDatabase database;
             if (File.Exists(fileName))
             {
@@ -79,18 +88,23 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             return new PipePartSpecification(database);
         }
 
-        /// <summary>The extension of a spec (package) file, and of its parts data file.</summary>
+        /// <summary>The extension of a spec's data file (its parts), beside its package file.</summary>
         public const string DataFileExtension = "pspx";
 
         private BranchTableData m_branchTable;
 
-        /// <summary>A new spec of the name in the file, its tables copied from the schema file when there is one; it is written when its changes are accepted.</summary>
+        /// <summary>
+        /// A new spec of the name in the file (package or data file name), its tables copied from the schema file when
+        /// there is one; its empty package file is written at once, its data file when its changes are accepted.
+        /// </summary>
         public static PipePartSpecification CreateSpecificationPackage(string name, string fileName, string schemaFile)
         {
             PnPDatabase database = File.Exists(schemaFile) ? new PnPDatabaseLink(schemaFile).OpenCopy() : new PnPDatabase();
             database.DataSetName = name;
-            database.FileName = fileName;
-            return new PipePartSpecification(database);
+            database.FileName = DataFileName(fileName);
+            PipePartSpecification spec = new PipePartSpecification(database);
+            spec.WritePackage(NewPackage());
+            return spec;
         }
 
         /// <summary>The spec's branch table, kept in its tables BranchTableItems and BranchSymbols.</summary>

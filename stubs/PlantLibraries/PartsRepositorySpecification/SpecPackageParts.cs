@@ -1,6 +1,6 @@
 // Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): what a spec keeps beside
-// its parts (extra package parts, XML kept as attributes of its EngineeringItems table), the parts that came from one
-// catalog (by their CatalogId), and a copy of a spec under a new name.
+// its parts (extra package parts, each as XML in its package file .pspc beside its data file), the parts that came from
+// one catalog (by their CatalogId), and a copy of a spec under a new name.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -14,23 +14,51 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 {
     public partial class PipePartSpecification
     {
-        private const string PackagePartAttributePrefix = "XPACKAGEPART:";
+        private const string PackageElement = "SpecificationPackage";
         private const string CatalogIdProperty = "CatalogId";
 
-        /// <summary>Reads the package part of the name into the object; nothing is read when the spec has no such part.</summary>
+        // The spec's package file: its data file's name with the package extension.
+        private string PackageFileName
+        {
+            get { return Path.ChangeExtension(Database.FileName, PackageFileExtension); }
+        }
+
+        private static XmlDocument NewPackage()
+        {
+            XmlDocument package = new XmlDocument();
+            package.AppendChild(package.CreateElement(PackageElement));
+            return package;
+        }
+
+        // The package file's parts; none when there is no package file yet.
+        private XmlDocument ReadPackage()
+        {
+            if (!File.Exists(PackageFileName))
+                return NewPackage();
+            XmlDocument package = new XmlDocument();
+            package.Load(PackageFileName);
+            return package;
+        }
+
+        private void WritePackage(XmlDocument package)
+        {
+            package.Save(PackageFileName);
+        }
+
+        /// <summary>Reads the package part of the name from the package file into the object; nothing is read when there is no such part.</summary>
         public void LoadXPackagePart(string name, string contentType, string uri, IXmlSerializable part)
         {
-            string xml = EngineeringItemsTable.GetTableAttributeValue(PackagePartAttributePrefix + name);
-            if (string.IsNullOrEmpty(xml))
+            XmlElement element = ReadPackage().DocumentElement[XmlConvert.EncodeLocalName(name)];
+            if (element == null)
                 return;
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
+            using (XmlReader reader = new XmlNodeReader(element))
             {
                 reader.MoveToContent();
                 part.ReadXml(reader);
             }
         }
 
-        /// <summary>Writes the object as the package part of the name; it is stored with the spec's next accepted changes.</summary>
+        /// <summary>Writes the object as the package part of the name into the package file at once (the part of that name is replaced).</summary>
         public void SaveXPackagePart(string name, string contentType, string uri, IXmlSerializable part)
         {
             StringBuilder xml = new StringBuilder();
@@ -40,7 +68,14 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                 part.WriteXml(writer);
                 writer.WriteEndElement();
             }
-            EngineeringItemsTable.SetTableAttribute(PackagePartAttributePrefix + name, xml.ToString(), "String");
+            XmlDocument package = ReadPackage();
+            XmlElement old = package.DocumentElement[XmlConvert.EncodeLocalName(name)];
+            if (old != null)
+                package.DocumentElement.RemoveChild(old);
+            XmlDocumentFragment fragment = package.CreateDocumentFragment();
+            fragment.InnerXml = xml.ToString();
+            package.DocumentElement.AppendChild(fragment);
+            WritePackage(package);
         }
 
         /// <summary>A spec file that cannot be written.</summary>
@@ -94,13 +129,18 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             return ids;
         }
 
-        /// <summary>A copy of the spec, its parts and attributes included, as a new spec of the name in the file.</summary>
+        /// <summary>
+        /// A copy of the spec, its parts and attributes included, as a new spec of the name in the file (package or data
+        /// file name); its package file, with the package parts of the spec's, is written at once.
+        /// </summary>
         public static PipePartSpecification CreateCopy(string name, string fileName, PipePartSpecification from)
         {
             PnPDatabase database = new PnPDatabaseLink(from.Database).OpenCopy();
             database.DataSetName = name;
-            database.FileName = fileName;
-            return new PipePartSpecification(database);
+            database.FileName = DataFileName(fileName);
+            PipePartSpecification copy = new PipePartSpecification(database);
+            copy.WritePackage(from.ReadPackage());
+            return copy;
         }
     }
 }
