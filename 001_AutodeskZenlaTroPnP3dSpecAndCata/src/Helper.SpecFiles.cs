@@ -33,9 +33,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             return Path.ChangeExtension(fileName, PipePartSpecification.DataFileExtension);
         }
 
+        /// <summary>A spec, by its package file (.pspc) or its data file (.pspx).</summary>
         public static bool IsSpecFile(string fileName)
         {
-            return string.Compare(Path.GetExtension(fileName), "." + PipePartSpecification.DataFileExtension, true) == 0;
+            return IsSpecFilePSPC(fileName) || string.Compare(Path.GetExtension(fileName), "." + PipePartSpecification.DataFileExtension, true) == 0;
         }
 
         public static bool IsCatalogFile(string fileName)
