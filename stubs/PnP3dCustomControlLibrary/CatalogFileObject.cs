@@ -2,6 +2,7 @@
 // files the editor has open (each a parts repository file), and the undo marks written while they are edited (undo puts
 // the file's rows back as they were at a mark).
 using System.Collections.Generic;
+using System.IO;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
@@ -83,6 +84,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         {
             get { return m_undoRecorder; }
         }
+
+        /// <summary>The file's name without folder and extension (as the recent files list shows it).</summary>
+        public override string ToString()
+        {
+            return Path.GetFileNameWithoutExtension(FileName);
+        }
     }
 
     /// <summary>An open spec file: its parts repository and modified flag.</summary>
@@ -134,6 +141,12 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public PipePartSpecification PipePartSpecification
         {
             get { return m_spec; }
+        }
+
+        /// <summary>The file's name without folder and extension (as the recent files list shows it).</summary>
+        public override string ToString()
+        {
+            return Path.GetFileNameWithoutExtension(FileName);
         }
     }
 }
