@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
@@ -17,13 +18,14 @@ namespace SpecAndCatalogEditor.Tests
     public class SpecFromCatalogTests : IDisposable
     {
         private readonly string m_catalogFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
+        private readonly string m_secondCatalogFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pcat");
         private readonly string m_specFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pspx");
         private readonly string m_content = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly string m_oldContent = Environment.GetEnvironmentVariable("PNP3D_CONTENT");
 
         public void Dispose()
         {
-            foreach (string file in new[] { m_catalogFile, m_specFile })
+            foreach (string file in new[] { m_catalogFile, m_secondCatalogFile, m_specFile, Path.ChangeExtension(m_specFile, PipePartSpecification.PackageFileExtension) })
                 if (File.Exists(file))
                     File.Delete(file);
             CatalogFileCollection.Remove(m_catalogFile);
@@ -72,6 +74,47 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Null(reopened.FindPart(disabled.PartGuid));
             string catalogFilter = null;
             Assert.Equal(1, reopened.SelectPartIdsByCatalogName("Flange", catalogName, ref catalogFilter).Count);
+        }
+
+        // The window's open of a spec (the open dialog hands it the package file): the spec, its catalog references read.
+        private static SpecFileObject OpenSpecAsTheWindowDoes(string fileName)
+        {
+            Assert.True(Helper.IsSpecFile(fileName));
+            PipePartSpecification spec = PipePartSpecification.OpenSpecification(fileName);
+            spec.AutoAccept = false;
+            EditorCatalogFileReferences references = new EditorCatalogFileReferences();
+            spec.LoadXPackagePart(HelperUtils.CatReferences, HelperUtils.CatReferenceType, HelperUtils.CatReferenceUri, references);
+            return new SpecFileObject(spec, fileName) { CatalogFileReferences = references };
+        }
+
+        // A spec made by the New Spec dialog's code, given parts of two catalogs and their references, saved the window's
+        // way (changes accepted, then the catalog references written), closed, and opened again by its package file: its
+        // parts and both catalog references are back.
+        [Fact]
+        public void SpecSavedAndReopenedByItsPackageFileKeepsItsPartsAndCatalogReferences()
+        {
+            string packageFile = Path.ChangeExtension(m_specFile, PipePartSpecification.PackageFileExtension);
+            PipePartSpecification made = PipePartSpecification.CreateSpecificationPackage("CS150", packageFile, string.Empty);
+            made.AcceptChanges();
+            made.Close();
+            SpecFileObject spec = OpenSpecAsTheWindowDoes(packageFile);
+            var parts = new List<Part>();
+            foreach (string catalogFile in new[] { m_catalogFile, m_secondCatalogFile })
+            {
+                CatalogFileObject catalog = new CatalogFileObject(catalogFile);
+                parts.Add(NewCatalogPart(catalog, "Flange " + parts.Count));
+                Helper.AddCatalogPartsToSpec(ref spec, new ArrayList { parts[parts.Count - 1] }, catalogFile);
+                spec.CatalogFileReferences.Add(new EditorCatalogFileReference(Path.GetFileNameWithoutExtension(catalogFile), catalogFile));
+            }
+            spec.PipePartSpecification.AcceptChanges();
+            spec.PipePartSpecification.SaveXPackagePart(HelperUtils.CatReferences, HelperUtils.CatReferenceType, HelperUtils.CatReferenceUri, spec.CatalogFileReferences);
+            spec.PartsRepository.Close();
+
+            SpecFileObject reopened = OpenSpecAsTheWindowDoes(packageFile);
+            foreach (string catalogFile in new[] { m_catalogFile, m_secondCatalogFile })
+                Assert.Equal(catalogFile, reopened.CatalogFileReferences.GetCatalogFileReference(Path.GetFileNameWithoutExtension(catalogFile)));
+            foreach (Part part in parts)
+                Assert.Equal(part[HelperUtils.PartFamilyLongDesc], reopened.PartsRepository.FindPart(part.PartGuid)[HelperUtils.PartFamilyLongDesc]);
         }
 
         // A spec opened the window's way (its repository handed to the file object): adding catalog parts after an undo
