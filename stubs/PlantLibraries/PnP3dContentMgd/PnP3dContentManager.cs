@@ -148,7 +148,10 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
         }
     }
 
-    /// <summary>Where content lives: the folder named by PNP3D_CONTENT, else a folder under the common application data.</summary>
+    /// <summary>
+    /// Where content lives: the folder named by PNP3D_CONTENT, else a folder under the common application data, else
+    /// (when there is none) the plain content folder that ships beside the program.
+    /// </summary>
     public class PnP3dContentConfig
     {
         private static PnP3dContentConfig s_instance;
@@ -164,7 +167,11 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
             {
                 string root = Environment.GetEnvironmentVariable("PNP3D_CONTENT");
                 if (string.IsNullOrEmpty(root))
+                {
                     root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PnP3dContent");
+                    if (!Directory.Exists(root))
+                        root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content");
+                }
                 return root;
             }
         }
