@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using Autodesk.ZenlaTro.DataObjects.Expression;
 using Autodesk.ZenlaTro.PartsRepository;
@@ -91,6 +92,34 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal(new[] { catalog }, Helper.GetDefaultCatalogs(string.Empty));
             Assert.Equal(new[] { catalog }, Helper.GetDefaultCatalogs("1.0"));
             Assert.Empty(Helper.GetDefaultCatalogs("2.0"));
+        }
+
+        // With no content folder set and none in the common application data (moved aside here when the machine has
+        // one), the content folder is the plain one that ships beside the program: the spec update settings take their
+        // classes and flags from its spec template (with no user settings file, in an empty roaming folder).
+        [Fact]
+        public void SpecUpdateSettingsComeFromTheShippedTemplate()
+        {
+            string common = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PnP3dContent");
+            string aside = common + "." + Guid.NewGuid();
+            bool moved = Directory.Exists(common);
+            if (moved)
+                Directory.Move(common, aside);
+            string oldRoaming = Environment.GetEnvironmentVariable("PNP_ROAMING_ROOT");
+            Environment.SetEnvironmentVariable("PNP3D_CONTENT", null);
+            Environment.SetEnvironmentVariable("PNP_ROAMING_ROOT", m_dir);
+            try
+            {
+                Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "Pn3DSpecSchema.dcfx"), Helper.GetSpecTemplatePath());
+                var settings = Helper.GetSpecEditorUpdateSetting();
+                Assert.Equal(new[] { HelperUtils.ShortDescription, HelperUtils.Material }, new ArrayList(settings.getPartClassUpdateProps(HelperUtils.Pipe, null, false)).ToArray());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PNP_ROAMING_ROOT", oldRoaming);
+                if (moved)
+                    Directory.Move(aside, common);
+            }
         }
     }
 }
