@@ -48,7 +48,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     // Otherwise only CurrentPart is updated.
                     if (SizeListBoxSelectedCount > 1)
                     {
-                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                         {
                             foreach (Autodesk.ZenlaTro.PartsRepository.Part multiCurrentPart in CurrentPartList)
                             {
@@ -72,7 +72,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                     else
                     {
-                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                         {
                             UpdateSizeParameterProperty(CurrentPart.PartGuid, propName, propNewValue);
                         }
@@ -91,7 +91,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 }
                 else if (propertiesGridType == GridType.eComponentRegularPropertyGrid)
                 {
-                    if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                    if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                     {
                         CurrentPartFamilyWrapper.PartGeneralProperties.UpdateGeneralProperty(propName, propNewValue);
                     }
@@ -105,7 +105,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 }
                 else if (propertiesGridType == GridType.ePortRegularPropertyGrid)
                 {
-                    if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                    if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                     {
                         // The port index must lie within this family's port list, or nothing is
                         // written, including the sub-port record ids.
@@ -178,7 +178,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             }
                         }
 
-                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                         {
                             foreach (Autodesk.ZenlaTro.PartsRepository.Part multiCurrentPart in CurrentPartList)
                             {
@@ -200,7 +200,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                     else
                     {
-                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                         {
                             UpdateComponentSizeProperty(CurrentPart.PartGuid, propName, propNewValue);
                         }
@@ -221,7 +221,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     if (SizeListBoxSelectedCount > 1)
                     {
-                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                         {
                             foreach (Autodesk.ZenlaTro.PartsRepository.Part multiCurrentPart in CurrentPartList)
                             {
@@ -256,7 +256,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                     else
                     {
-                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                        if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                         {
                             UpdatePortGraphicProperty(CurrentPart.PartGuid, m_showPortIndex, propName, propNewValue);
                         }
@@ -285,7 +285,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // port index. In mixed mode this is done per selected part.
                 if (propertiesGridType == GridType.ePortGraphicPropertyGrid || propertiesGridType == GridType.ePortRegularPropertyGrid)
                 {
-                    if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                    if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                     {
                         UpdateSubPortSizeRecordId(m_showPortIndex, true);
                     }

@@ -152,7 +152,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             FillPropertiesValueToGrids(false, GridType.eComponentSizePropertyGrid);
             FillPropertiesValueToGrids(false, GridType.eSizeParameterGrid);
 
-            if (m_SizeListMultipleSelect && m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+            if (m_SizeListMultipleSelect && m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
             {
                 // Marks each actuator row as checked when its values differ from the param values.
                 // Columns 1 and 2 are compared with columns 3 and 4, and the result is stored in
@@ -163,7 +163,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     row[5] = !(row[1].ToString() == row[3].ToString() && row[2].ToString() == row[4].ToString());
                 }
             }
-            else if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+            else if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
             {
                 // A single selection keeps its checked state in dic4checked, keyed by part guid.
                 // ParamSizeListView_SelectChanged reads it back as ActuatorEnable.
@@ -293,9 +293,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 UpdatePartPortProperties(curGridType, PropInfo, strValue);
             }
 
-            // In a same-class, same-script selection only the current family is flagged. In the
-            // other multi-select modes every selected family is flagged.
-            if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+            // For a single family only the current family is flagged. In the multi-select modes
+            // every selected family is flagged.
+            if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
             {
                 CurrentPartFamilyWrapper.IsModified = true;
             }
@@ -409,7 +409,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             if (curGridType != GridType.eInvalid)
             {
-                if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                     UpdateParamProperties(curGridType, PropInfo, required_value, TBx.Name);
                 UpdatePartPortProperties(curGridType, PropInfo, required_value);
 
@@ -421,7 +421,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 }
             }
 
-            if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+            if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
             {
                 CurrentPartFamilyWrapper.IsModified = true;
             }
@@ -460,7 +460,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     return;
                 }
 
-                if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                 {
                     PartGuidList.Clear();
                     foreach (SizeListItem szItem in SizeListBox.SelectedItems)
@@ -539,7 +539,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     return;
                 }
 
-                if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSameClassSameScript)
+                if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
                 {
                     string partGuid = szItem.PartGuid;
                     if (m_CurrentPartFamily.Parts.Contains(partGuid))
