@@ -163,13 +163,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// The columns of the catalog parts list grouped by part family: the family's properties (and the picked
-        /// category's own one) and the end type of the ports; the family rows then show once each.
+        /// category's own one) and the end type of the ports; the family rows then show once each, with their number of sizes
+        /// as Quantity.
         /// </summary>
         public static void GetGroupCatalogPartsListProperties(Dictionary<FilterType, string> filterDict, ref StringCollection propNames, ref StringCollection displayNames,
             ref StringCollection portDisplayNames, ref StringCollection portPropNames, CatalogFileObject cfo)
         {
             PartsRepository.PartsRepository repository = cfo == null ? null : cfo.PartsRepository;
-            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId, HelperUtils.Quantity })
                 AddListProperty(repository, name, false, propNames, displayNames);
             if (repository != null)
                 AddCategoryProperty(filterDict, repository, propNames, displayNames);
@@ -184,7 +185,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             ref StringCollection portDisplayNames, ref StringCollection portPropNames, CatalogFileObject cfo)
         {
             PartsRepository.PartsRepository repository = cfo == null ? null : cfo.PartsRepository;
-            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId, HelperUtils.Quantity })
                 AddListProperty(repository, name, false, propNames, displayNames);
             if (repository != null)
                 AddCategoryProperty(filterDict, repository, propNames, displayNames);
@@ -248,7 +249,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public static void GetCatalogPartGroupSelectionProperties(PartsRepository.PartsRepository repository, Dictionary<FilterType, string> filterDict,
             ref StringCollection propertyNames, ref StringCollection displayNames)
         {
-            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
+            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId, HelperUtils.Quantity })
             {
                 propertyNames.Add(name);
                 displayNames.Add(GetPropertyDisplayName(repository, name));
@@ -259,7 +260,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public static void GetExpandCatalogGroupProperties(PartsRepository.PartsRepository repository, string className, ref StringCollection propertyNames,
             ref StringCollection displayNames, ref StringCollection portPropertyNames, ref StringCollection portDisplayNames)
         {
-            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.ItemCode, HelperUtils.Material, HelperUtils.Schedule, HelperUtils.PartFamilyId })
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.ItemCode, HelperUtils.Material, HelperUtils.Schedule, HelperUtils.PartFamilyId, HelperUtils.Quantity })
             {
                 propertyNames.Add(name);
                 displayNames.Add(GetPropertyDisplayName(repository, className, name));
@@ -272,14 +273,20 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
         }
 
-        /// <summary>The row ids of the selected list rows.</summary>
+        /// <summary>The row ids of the selected list rows; a family row (one with a Quantity) stands for all sizes of its family.</summary>
         public static PnPRowIdArray GetSelectedPartIds(ArrayList selectedRows, PartsRepository.PartsRepository repository)
         {
             PnPRowIdArray ids = new PnPRowIdArray();
             foreach (object item in selectedRows)
             {
                 CatalogPartRow row = item as CatalogPartRow;
-                if (row != null)
+                if (row != null && row.Contains(HelperUtils.Quantity))
+                {
+                    using (PartQueryResults results = repository.SelectPartsByFamilyGuid(row.ClassName(), row.PropertyValueAsString(HelperUtils.PartFamilyId)))
+                        for (Part part = results.NextPart(); part != null; part = results.NextPart())
+                            ids.AddLast(part.PartId);
+                }
+                else if (row != null)
                     ids.AddLast(row.RowId());
             }
             return ids;

@@ -1,7 +1,8 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): CatalogHelper, the
 // rows of a catalog or spec list view read from the parts repository. A part is listed when its own values pass the
 // part filter and one of its ports (table "Port", linked by "PartId") passes the port filter; rows that would show the
-// same values are listed once, so that a list of family properties shows a row per family. A port takes the wall
+// same values are listed once, so that a list of family properties shows a row per family (a listed Quantity that the
+// parts do not have holds the number of parts the row stands for). A port takes the wall
 // thickness of the first entry of the catalog's wall-thickness mapping whose matching properties (the size, else the
 // port's or its part's value, compared as text) are the port's.
 using System;
@@ -92,7 +93,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
                 }
             }
 
-            HashSet<string> seen = new HashSet<string>();
+            Dictionary<string, CatalogPartRow> listed = new Dictionary<string, CatalogPartRow>();
             List<PnPRow> rows = new List<PnPRow>();
             foreach (DataTable t in db.Tables)
             {
@@ -122,11 +123,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
                     values[name] = value;
                     key.Add(Convert.ToString(value));
                 }
-                if (!seen.Add(string.Join("\u0001", key.ToArray())))
+                string rowKey = string.Join("\u0001", key.ToArray());
+                CatalogPartRow listedRow;
+                if (listed.TryGetValue(rowKey, out listedRow))
+                {
+                    if (listedRow.PropertyValue(HelperUtils.Quantity) is int)
+                        listedRow.Values[HelperUtils.Quantity] = (int)listedRow.Values[HelperUtils.Quantity] + 1;
                     continue;
+                }
+                if (values.ContainsKey(HelperUtils.Quantity) && values[HelperUtils.Quantity] == null)
+                    values[HelperUtils.Quantity] = 1;
                 string className = !string.IsNullOrEmpty(classNameProperty) && row.Table.AllColumns.Contains(classNameProperty) && !row.IsNull(classNameProperty)
                     ? Convert.ToString(row[classNameProperty]) : row.Table.TableName;
-                data.CatalogPartRows.Add(new CatalogPartRow(row.RowId, className, values));
+                listed.Add(rowKey, listedRow = new CatalogPartRow(row.RowId, className, values));
+                data.CatalogPartRows.Add(listedRow);
             }
             return data;
         }

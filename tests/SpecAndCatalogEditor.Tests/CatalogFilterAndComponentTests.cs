@@ -80,10 +80,10 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal(new[] { "BV", "FL" }, Helper.FetchFilterItems(query, db, HelperUtils.EndType).Cast<string>());
             Assert.Equal(new[] { "Check", "Gate" }, Helper.FetchFilterItems(new PnPTableQuerySpecification(HelperUtils.Valve, null), db, HelperUtils.ValveBodyType).Cast<string>());
 
-            // Everything at "All": every size listed, or a row per family when grouped.
+            // Everything at "All": every size listed, or a row per family with its number of sizes when grouped.
             var all = new Dictionary<FilterType, string> { { FilterType.PartCategoryFilter, Resources.IDS_ALL }, { FilterType.EndConnectionFilter, Resources.IDS_ALL } };
             Assert.Equal(5, ListParts(all, false).Count);
-            Assert.Equal(3, ListParts(all, true).Count);
+            Assert.Equal(new object[] { 2, 2, 1 }, ListParts(all, true).Select(r => r.PropertyValue(HelperUtils.Quantity)));
 
             // Valves with a flanged end: the gate valve's sizes, with their class, body type and port values.
             var picked = new Dictionary<FilterType, string> { { FilterType.PartCategoryFilter, "Valves" }, { FilterType.EndConnectionFilter, "FL" } };

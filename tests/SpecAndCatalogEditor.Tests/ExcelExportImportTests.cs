@@ -112,6 +112,40 @@ namespace SpecAndCatalogEditor.Tests
             }
         }
 
+        // The catalog editor's export of the listed rows (CatalogEditor.GetCatalogDataExportElement) from the list as it opens,
+        // a row per family (CatalogPartsList.GetAllRows): a family row stands for all of its sizes.
+        [Fact]
+        public void ExportFromTheFamilyViewWritesEverySizeOfTheFamily()
+        {
+            StringCollection props = new StringCollection(), names = new StringCollection(), portNames = new StringCollection(), portProps = new StringCollection();
+            Helper.GetGroupCatalogPartsListProperties(new Dictionary<FilterType, string>(), ref props, ref names, ref portNames, ref portProps, m_catalog);
+            var classCollection = new Dictionary<string, StringCollection>();
+            var partCount = new Dictionary<string, PnPRowIdArray>();
+            foreach (CatalogPartRow row in CatalogHelper.FetchRowArray(m_catalog.PartsRepository, m_catalog.FileName, HelperUtils.EngineeringItems, HelperUtils.PnPClassName,
+                string.Empty, string.Empty, props, names, portProps, portNames).CatalogPartRows)
+            {
+                string pf = row.PropertyValueAsString(HelperUtils.PartFamilyId);
+                if (!classCollection.ContainsKey(row.ClassName()))
+                    classCollection.Add(row.ClassName(), new StringCollection());
+                classCollection[row.ClassName()].Add(pf);
+                if (!row.Contains(HelperUtils.Quantity))
+                {
+                    if (!partCount.ContainsKey(pf))
+                        partCount.Add(pf, new PnPRowIdArray());
+                    partCount[pf].AddLast(row.RowId());
+                }
+            }
+            string xlsx = Path.Combine(m_dir, "listed.xlsx");
+            G2FormatExcelExporter.ExportToXlsFile(m_catalog.PipePartCatalog, xlsx, false, false, classCollection, partCount);
+
+            using (var wb = new XLWorkbook(xlsx))
+            {
+                IXLWorksheet ws = wb.Worksheet("ELBOW 90");
+                Assert.Equal(m_ids.Select(id => id.ToString()), new[] { 3, 4 }.Select(r => Row(ws, r)[PnPDatabase.PnPID]));
+                Assert.True(ws.Row(5).IsEmpty());
+            }
+        }
+
         [Fact]
         public void SpecSheetRowsExportAsPaddedSeparatorsGroupLinesAndSizeRanges()
         {

@@ -1,6 +1,6 @@
-// The windows SpecMigration and VersionUtilities open, faked for the tests: Mono has no WPF, so SpecMigration.cs and
-// VersionUtilities.cs are compiled into the test assembly (see the project file) against these plain classes. Each dialog
-// answers as the test set it up.
+// The windows SpecMigration, VersionUtilities and the Excel export open, faked for the tests: Mono has no WPF, so
+// SpecMigration.cs, VersionUtilities.cs and G2FormatExcelExporter.cs are compiled into the test assembly (see the project
+// file) against these plain classes. Each dialog answers as the test set it up.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
@@ -18,6 +18,11 @@ namespace System.Windows
     public static class MessageBox
     {
         public static readonly List<string> Shown = new List<string>();
+
+        public static void Show(string text)
+        {
+            Shown.Add(text);
+        }
 
         public static void Show(Window owner, string text, string caption)
         {
@@ -61,6 +66,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public double MainProgressIncrement { get; set; }
         public double SubProgressIncrement { get; set; }
         public void SetMainOperationText(string text) { }
+        public void SetSubTitleText(string text) { }
         public void SetSubOperationText(string text) { }
         public void MainProgressSetComplete() { }
         public void MainProgressStepBy(double step) { }
@@ -131,10 +137,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public void ProgressStepTo(double val) { }
         public double ProgressIncrement { get; set; }
         public void SetMainOperationText(string text) { }
+        public void SetSubTitleText(string text) { }
         public void SetSubOperationText(string text) { }
         public void ProgressStep() { }
         public void ProgressStepComplete() { }
         public void UpdateLayout() { }
+        public void Close() { }
     }
 
     public class UpgradeMigrationRequiredDialog : Window
