@@ -37,7 +37,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         OnCatalogComboBoxSelectionChangedTermination,
         OnCatalogNew,
         OnCatalogOpen,
-        PartViewSwitched,
         ProgressInfoPopupShow,
         ResolutionChanged,
         SelectionChangedEvent,
@@ -45,7 +44,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         SnCEvent_ModifiedCatalogProperty,
         SpecFilterChanged,
         eSpecCommonFilterValueChanged,
-        shModifyingCatalogPropertiesComplete,
         RefreshSpec,
         // raised by the catalog properties panel and the catalog editor
         ModifyCatalogProps,
@@ -140,7 +138,11 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         FindCatalogPart = eSpecEditorOpenFindPartInCatalogDlg,
         EditSelectedParts = eSpecEditorEditPartRequested,
         EditSelectedPartsProperties = eSpecEditorEditPartAsNewRequest,
-        EditSelectedPartsAssignments = eSpecEditorOpenOperatorAssignmentsDlg
+        EditSelectedPartsAssignments = eSpecEditorOpenOperatorAssignmentsDlg,
+        // the names the catalog tools (a switch of the family or part-size view) and the edit parts dialog raise their
+        // changes by, which the catalog editor handles under the names above
+        PartViewSwitched = CatalogChanged,
+        shModifyingCatalogPropertiesComplete = ApplyPropertiesOverSelection
     }
 
     /// <summary>The data an event carries.</summary>
