@@ -185,7 +185,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             ref StringCollection portDisplayNames, ref StringCollection portPropNames, CatalogFileObject cfo)
         {
             PartsRepository.PartsRepository repository = cfo == null ? null : cfo.PartsRepository;
-            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId, HelperUtils.Quantity })
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
                 AddListProperty(repository, name, false, propNames, displayNames);
             if (repository != null)
                 AddCategoryProperty(filterDict, repository, propNames, displayNames);
@@ -249,7 +249,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public static void GetCatalogPartGroupSelectionProperties(PartsRepository.PartsRepository repository, Dictionary<FilterType, string> filterDict,
             ref StringCollection propertyNames, ref StringCollection displayNames)
         {
-            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId, HelperUtils.Quantity })
+            foreach (string name in new[] { HelperUtils.PartFamilyLongDesc, HelperUtils.PartCategory, HelperUtils.PnPClassName, HelperUtils.ShortDescription, HelperUtils.PartFamilyId })
             {
                 propertyNames.Add(name);
                 displayNames.Add(GetPropertyDisplayName(repository, name));
@@ -260,7 +260,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public static void GetExpandCatalogGroupProperties(PartsRepository.PartsRepository repository, string className, ref StringCollection propertyNames,
             ref StringCollection displayNames, ref StringCollection portPropertyNames, ref StringCollection portDisplayNames)
         {
-            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.ItemCode, HelperUtils.Material, HelperUtils.Schedule, HelperUtils.PartFamilyId, HelperUtils.Quantity })
+            foreach (string name in new[] { HelperUtils.PartSizeLongDesc, HelperUtils.ItemCode, HelperUtils.Material, HelperUtils.Schedule, HelperUtils.PartFamilyId })
             {
                 propertyNames.Add(name);
                 displayNames.Add(GetPropertyDisplayName(repository, className, name));

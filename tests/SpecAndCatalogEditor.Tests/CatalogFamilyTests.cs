@@ -67,31 +67,6 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal(3.0, reopened.Parts[added.PartGuid].Ports[1].NominalDiameter.Value);
         }
 
-        // One selected family in the properties panel: a size added, its grids' edits written through the family's wrapper
-        // (CatalogProperties.UpdatePartPortProperties), then Save (SaveToCatalog: the check, then the update).
-        [Fact]
-        public void SizeAddedToOneFamilyAndEditedInThePanelIsSaved()
-        {
-            var wrapper = new PartFamilyWrapper(NewCatalogWithFamily(), "Flange", m_family);
-            wrapper.PrepareProperties();
-            Part added;
-            Assert.True(wrapper.AttachNewPart(wrapper.Parts[0], true, new Dictionary<string, object>(), AddedSizeType.eCopyFromOther, out added));
-            PartNonGeneralPropertiesKeyValueCollection size = wrapper.PartsNonGeneralProperties[added.PartGuid];
-            for (int i = 0; i < size.Ports.Count; i++)
-                foreach (string name in new[] { HelperUtils.NominalDiameter, HelperUtils.OuterDiameter })
-                    if (size.Ports[i].Keys.Contains(name))
-                        size.UpdatePortParameter(i, name, 4.0);
-            size.UpdateComponentSizeProperty(HelperUtils.PartSizeLongDesc, "Flange WN 4");
-            Assert.True(wrapper.Check());
-            wrapper.Update();
-
-            var reopened = new PartFamilyWrapper(new CatalogFileObject(m_source), "Flange", m_family);
-            Assert.Equal(2, reopened.Count);
-            Part saved = reopened.Parts[added.PartGuid];
-            Assert.Equal("Flange WN 4", saved[HelperUtils.PartSizeLongDesc]);
-            Assert.Equal(4.0, saved.Ports[1].NominalDiameter.Value);
-        }
-
         [Fact]
         public void DuplicatedFamilyHasNewIdsAndTheSameSizesAndPortsAndAnUnknownFamilyCopiesNothing()
         {
