@@ -122,7 +122,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (m_parent.CurrentSpecFile != null)
             {
-                e.CanExecute = m_parent.CurrentSpecFile.UndoRecorder.IsUndoStackEmpty;
+                e.CanExecute = !m_parent.CurrentSpecFile.UndoRecorder.IsUndoStackEmpty;
             }
             else
             {
@@ -143,7 +143,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (m_parent.CurrentSpecFile != null)
             {
-                e.CanExecute = m_parent.CurrentSpecFile.UndoRecorder.IsRedoStackEmpty;
+                e.CanExecute = !m_parent.CurrentSpecFile.UndoRecorder.IsRedoStackEmpty;
             }
             else
             {

@@ -530,8 +530,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public bool CanUndo()
         {
             if (CatalogFile == null) return false;
-            // This returns the recorder's IsUndoStackEmpty value as it is.
-            return m_CurCatalogFile.UndoRecorder.IsUndoStackEmpty;
+            return !m_CurCatalogFile.UndoRecorder.IsUndoStackEmpty;
         }
 
         public void Redo()
@@ -545,8 +544,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         public bool CanRedo()
         {
             if (CatalogFile == null) return false;
-            // This returns the recorder's IsRedoStackEmpty value as it is.
-            return m_CurCatalogFile.UndoRecorder.IsRedoStackEmpty;
+            return !m_CurCatalogFile.UndoRecorder.IsRedoStackEmpty;
         }
 
         /// <summary>

@@ -519,8 +519,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 return false;
             }
-            // Returns IsUndoStackEmpty as reported by the recorder.
-            return m_CurSpecFile.UndoRecorder.IsUndoStackEmpty;
+            return !m_CurSpecFile.UndoRecorder.IsUndoStackEmpty;
         }
 
         public void Redo()
@@ -538,8 +537,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 return false;
             }
-            // Returns IsRedoStackEmpty as reported by the recorder.
-            return m_CurSpecFile.UndoRecorder.IsRedoStackEmpty;
+            return !m_CurSpecFile.UndoRecorder.IsRedoStackEmpty;
         }
 
         /// <summary>
