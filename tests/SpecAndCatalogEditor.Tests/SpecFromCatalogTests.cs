@@ -75,21 +75,29 @@ namespace SpecAndCatalogEditor.Tests
         }
 
         // A spec opened the window's way (its repository handed to the file object): adding catalog parts after an undo
-        // mark is undone and redone.
+        // mark can be undone; undo and redo put the rows back in memory, the file stays as it was (the added parts are
+        // accepted at once) until the spec is saved.
         [Fact]
-        public void CatalogPartsAddedToAnOpenedSpecAreUndoneAndRedone()
+        public void CatalogPartsAddedToAnOpenedSpecAreUndoneAndRedoneUntilSaved()
         {
             CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
             Part flange = NewCatalogPart(catalog, "Flange WN");
             SpecFileObject spec = new SpecFileObject(PipePartSpecification.OpenOrCreate(m_specFile), m_specFile);
             spec.UndoRecorder.WriteStartMark("Add parts");
             Helper.AddCatalogPartsToSpec(ref spec, new ArrayList { flange }, m_catalogFile);
+            byte[] written = File.ReadAllBytes(m_specFile);
             Assert.NotNull(spec.PartsRepository.FindPart(flange.PartGuid));
+            Assert.False(spec.UndoRecorder.IsUndoStackEmpty);
 
             spec.UndoRecorder.Undo();
             Assert.Null(spec.PartsRepository.FindPart(flange.PartGuid));
+            Assert.Equal(written, File.ReadAllBytes(m_specFile));
             spec.UndoRecorder.Redo();
             Assert.NotNull(spec.PartsRepository.FindPart(flange.PartGuid));
+            spec.UndoRecorder.Undo();
+            Assert.Equal(written, File.ReadAllBytes(m_specFile));
+            spec.PipePartSpecification.AcceptChanges();
+            Assert.Null(PipePartSpecification.OpenSpecification(m_specFile).FindPart(flange.PartGuid));
         }
 
         // The spec template of the content folder: the class's property flagged to be taken over from the catalog.

@@ -83,6 +83,9 @@ namespace Autodesk.ZenlaTro.DataObjects
             set { m_fileName = value; }
         }
 
+        /// <summary>How many times an undo or redo has put the rows back; what keeps rows it read reads them again when it changes.</summary>
+        internal int Restores { get; set; }
+
         /// <summary>
         /// False: there is no local copy of a remote store, the DataSet itself is the cache.
         /// </summary>

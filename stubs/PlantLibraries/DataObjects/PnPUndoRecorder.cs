@@ -1,5 +1,6 @@
 // Stand-in for the product's data layer (Autodesk.ZenlaTro.DataObjects): the undo recorder of a database. A start mark
-// keeps the rows of every table as they are; undo to a mark puts them back and drops the marks after it.
+// keeps the rows of every table as they are; undo to a mark puts them back in memory (the file stays as last saved until
+// the changes are accepted) and drops the marks after it.
 using System.Collections.Generic;
 using System.Data;
 
@@ -74,7 +75,9 @@ namespace Autodesk.ZenlaTro.DataObjects
                 return;
             foreach (DataTable table in Database.BaseTables)
             {
-                table.Rows.Clear();
+                // Deleted, not cleared: the rows as last accepted stay the ones a save of the committed rows writes.
+                foreach (DataRow row in table.Select())
+                    row.Delete();
                 List<object[]> rows;
                 if (!mark.Rows.TryGetValue(table.TableName, out rows))
                     continue;
@@ -90,7 +93,7 @@ namespace Autodesk.ZenlaTro.DataObjects
                     table.Rows.Add(row);
                 }
             }
-            Database.AcceptChanges();
+            Database.Restores++;
         }
 
         private readonly List<Mark> m_redo = new List<Mark>();
