@@ -88,6 +88,42 @@ namespace SpecAndCatalogEditor.Tests
             Assert.False(opened.PipePartSpecification.BranchTable.Branches.Contains(Helper.FromString("2in"), Helper.FromString("2in")));
         }
 
+        // A cell edit, written after an undo mark as the editor writes one, is undone and redone in the branch table the
+        // editor reads again; saved as the window saves the spec, while the branch table editor shows (and accepts) another.
+        [Fact]
+        public void CellEditIsUndoneAndSavedWithItsSpecWhileAnotherIsShown()
+        {
+            m_spec.UndoRecorder.WriteStartMark("Adding Branches");
+            var item = new BranchTableItem(Helper.FromString("4in"), Helper.FromString("2in"));
+            item.Branches.Add("T");
+            m_spec.PipePartSpecification.BranchTable.Branches[item.MainSize, item.BranchSize] = item;
+            m_spec.UndoRecorder.Undo(1);
+            Assert.False(m_spec.PipePartSpecification.BranchTable.Branches.Contains(item.MainSize, item.BranchSize));
+            m_spec.UndoRecorder.Redo();
+            Assert.True(m_spec.PipePartSpecification.BranchTable.Branches.Contains(item.MainSize, item.BranchSize));
+
+            var shown = new SpecFileObject(Path.Combine(m_dir, "SS300.pspc"));
+            m_spec.PipePartSpecification.AcceptChanges();
+            shown.PipePartSpecification.BranchTable.AcceptChanges();
+            BranchTableItem read = new SpecFileObject(m_file).PipePartSpecification.BranchTable.Branches[item.MainSize, item.BranchSize];
+            Assert.Equal(new[] { "T" }, read.Branches.Cast<string>());
+        }
+
+        // Use As Branch on a spec part row: the symbol row it sends, added as the branch table editor adds new symbol rows
+        // (BranchTableSaveSymbolRowEvent, which the window raises for it), is among the spec's branch symbols when saved.
+        [Fact]
+        public void UseAsBranchAddsTheRowsSymbolToTheSpec()
+        {
+            string reducer = m_spec.PipePartSpecification.SelectParts("Reducer", null).NextPart().PartFamilyID;
+            var row = new SpecSheetEditorRow { SpecialRow = SpecialRowType.tPart, ClassName = "Reducer", PartFamilyId = reducer, LongDesc = "Reducer, CS" };
+            var data = new BranchSymbolRowData(new ArrayList { Helper.GetBranchSymbolRowFromSpecSheetEditorRow(row, m_spec.PipePartSpecification) });
+            BranchTableSetupHelper.SaveNewBranchSymbolRows(m_spec, data.BranchSymbolRows);
+
+            m_spec.PipePartSpecification.AcceptChanges();
+            BranchSymbol symbol = new SpecFileObject(m_file).PipePartSpecification.BranchTable.BranchSymbols["R"];
+            Assert.Equal(reducer, symbol.BranchPartReferences.Single().PartReference.PartFamilyId);
+        }
+
         // Availability: a symbol fits a cell when one of its parts has the main size at its first port and the branch
         // size at its last; a fit that needs a reducer on the branch end (here 2" to 3") says so (the editor shades such cells as unavailable);
         // a stub-in pipe fits any main size not smaller than itself; an unknown symbol never fits.

@@ -1,6 +1,7 @@
 // Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): a spec's branch table,
 // the branch symbols allowed for each main and branch size and the branch symbols with the parts they refer to, read
-// from the spec's tables BranchTableItems and BranchSymbols and written back to them when accepted.
+// from the spec's tables BranchTableItems and BranchSymbols and written back to them as they are changed (the file
+// takes them when the spec's changes are accepted); read again after an undo or redo puts the tables back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,6 +31,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     {
         private readonly List<BranchTableItem> m_items = new List<BranchTableItem>();
 
+        /// <summary>Called after an item is set or added.</summary>
+        internal Action Changed = delegate { };
+
         private int IndexOf(NominalDiameter mainSize, NominalDiameter branchSize)
         {
             return m_items.FindIndex(i => SameSize(i.MainSize, mainSize) && SameSize(i.BranchSize, branchSize));
@@ -56,6 +60,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                     m_items.Add(value);
                 else
                     m_items[index] = value;
+                Changed();
             }
         }
 
@@ -72,6 +77,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         public void Add(BranchTableItem item)
         {
             m_items.Add(item);
+            Changed();
         }
 
         public int Count
@@ -130,6 +136,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
     {
         private readonly List<BranchSymbol> m_symbols = new List<BranchSymbol>();
 
+        /// <summary>Called after a symbol is added or removed.</summary>
+        internal Action Changed = delegate { };
+
         public BranchSymbol this[string name]
         {
             get { return m_symbols.Find(s => s.Name == name); }
@@ -148,16 +157,19 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         public void Add(BranchSymbol symbol)
         {
             m_symbols.Add(symbol);
+            Changed();
         }
 
         public void Remove(string name)
         {
             m_symbols.RemoveAll(s => s.Name == name);
+            Changed();
         }
 
         public void Clear()
         {
             m_symbols.Clear();
+            Changed();
         }
 
         public IEnumerator<BranchSymbol> GetEnumerator()
@@ -177,17 +189,35 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         private const string ItemsTable = "BranchTableItems";
         private const string SymbolsTable = "BranchSymbols";
         private readonly PnPDatabase m_database;
+        private BranchTable m_branches;
+        private BranchSymbols m_symbols;
+        private int m_restores;
 
         internal BranchTableData(PnPDatabase database)
         {
             m_database = database;
-            Branches = new BranchTable();
-            BranchSymbols = new BranchSymbols();
             Load();
         }
 
-        public BranchTable Branches { get; private set; }
-        public BranchSymbols BranchSymbols { get; private set; }
+        public BranchTable Branches
+        {
+            get
+            {
+                if (m_restores != m_database.Restores)
+                    Load();
+                return m_branches;
+            }
+        }
+
+        public BranchSymbols BranchSymbols
+        {
+            get
+            {
+                if (m_restores != m_database.Restores)
+                    Load();
+                return m_symbols;
+            }
+        }
 
         private static NominalDiameter ReadSize(object value)
         {
@@ -201,6 +231,9 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
         private void Load()
         {
+            m_restores = m_database.Restores;
+            m_branches = new BranchTable();
+            m_symbols = new BranchSymbols();
             if (m_database.Tables.Contains(ItemsTable))
             {
                 foreach (PnPRow row in m_database.Tables[ItemsTable].Select())
@@ -208,7 +241,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                     BranchTableItem item = new BranchTableItem(ReadSize(row["MainSize"]), ReadSize(row["BranchSize"]));
                     foreach (string token in (row["Branches"] as string ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                         item.Branches.Add(token);
-                    Branches.Add(item);
+                    m_branches.Add(item);
                 }
             }
             if (m_database.Tables.Contains(SymbolsTable))
@@ -219,13 +252,14 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                     BranchPartReference reference = new BranchPartReference(new SpecPartReference(row["PartType"] as string,
                         row["PartFamilyName"] as string ?? string.Empty, row["PartFamilyId"] as string ?? string.Empty));
                     reference.Notes = row["Notes"] as string ?? string.Empty;
-                    BranchSymbol symbol = BranchSymbols[name];
+                    BranchSymbol symbol = m_symbols[name];
                     if (symbol != null && Convert.ToInt32(row["ReferenceIndex"], CultureInfo.InvariantCulture) > 0)
                         symbol.BranchPartReferences.Add(reference);
                     else
-                        BranchSymbols.Add(new BranchSymbol(name, row["Description"] as string ?? string.Empty, reference));
+                        m_symbols.Add(new BranchSymbol(name, row["Description"] as string ?? string.Empty, reference));
                 }
             }
+            m_branches.Changed = m_symbols.Changed = Write;
         }
 
         private PnPTable Table(string name, params string[] columns)
@@ -239,13 +273,20 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             return table;
         }
 
-        /// <summary>Rewrites the two tables from the items and symbols and accepts them.</summary>
+        /// <summary>Writes the items and symbols into the two tables (as the symbols of an item, changed in place, are only then) and accepts the spec's changes.</summary>
         public void AcceptChanges()
+        {
+            Write();
+            m_database.AcceptChanges();
+        }
+
+        // Rewrites the two tables from the items and symbols; their changes are pending until accepted.
+        private void Write()
         {
             PnPTable items = Table(ItemsTable, "MainSize", "BranchSize", "Branches");
             foreach (PnPRow row in items.Select())
                 row.Delete();
-            foreach (BranchTableItem item in Branches)
+            foreach (BranchTableItem item in m_branches)
             {
                 PnPRow row = items.NewRow();
                 row["MainSize"] = WriteSize(item.MainSize);
@@ -258,7 +299,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             PnPTable symbols = Table(SymbolsTable, "Name", "Description", "ReferenceIndex", "PartType", "PartFamilyName", "PartFamilyId", "Notes");
             foreach (PnPRow row in symbols.Select())
                 row.Delete();
-            foreach (BranchSymbol symbol in BranchSymbols)
+            foreach (BranchSymbol symbol in m_symbols)
             {
                 for (int i = 0; i < symbol.BranchPartReferences.Count; i++)
                 {
@@ -274,7 +315,6 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                     symbols.Rows.Add(row);
                 }
             }
-            m_database.AcceptChanges();
         }
     }
 
