@@ -1,5 +1,8 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): a row of the spec
-// sheet editor - a size range with its long description, or one of the special rows around a part class.
+// sheet editor - a size range with its long description, or one of the special rows around a part class. Rows are
+// serializable: the spec sheet editor copies them to the clipboard.
+using System;
+
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
 {
     public enum SpecialRowType
@@ -22,6 +25,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         tNote = SpecialCase
     }
 
+    [Serializable]
     public class SpecSheetEditorRow
     {
         public SpecSheetEditorRow()
