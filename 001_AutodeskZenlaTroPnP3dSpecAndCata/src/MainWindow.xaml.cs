@@ -289,6 +289,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     // using the original sender and arguments.
                     m_BrachTableManager.RaiseEvent(sender, e);
                     break;
+                case SnCEventType.NewBranchTableEntry:
+                    // Use As Branch: the branch table editor adds the symbol rows as it does a pasted spec row.
+                    m_BrachTableManager.RaiseEvent(sender, new SpecAndCatalog_EventArgs(SnCEventType.BranchTableSaveSymbolRowEvent, data));
+                    m_BranchTableEditor.UpdateComboBoxAndLegendDisplay();
+                    break;
                 case SnCEventType.eCheckForCatalogUpdates:
                     HandleCheckForCatalogUpdates();
                     break;
