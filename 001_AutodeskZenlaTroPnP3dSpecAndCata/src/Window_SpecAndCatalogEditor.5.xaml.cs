@@ -114,18 +114,19 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             pageSetup.Owner = this;
             // This assumes ReadPageSetupUserSettingsXML always fills pageSettings; if it leaves it
-            // null, these lines throw.
-            pageSetup.LeftMargin = pageSettings.LeftMargin;
-            pageSetup.TopMargin = pageSettings.TopMargin;
-            pageSetup.RightMargin = pageSettings.RightMargin;
-            pageSetup.BottomMargin = pageSettings.BottomMargin;
+            // null, these lines throw. The margins are stored in device-independent pixels, as the
+            // print code takes them, and the dialog shows inches (96 pixels an inch).
+            pageSetup.LeftMargin = pageSettings.LeftMargin / 96;
+            pageSetup.TopMargin = pageSettings.TopMargin / 96;
+            pageSetup.RightMargin = pageSettings.RightMargin / 96;
+            pageSetup.BottomMargin = pageSettings.BottomMargin / 96;
 
             if (pageSetup.ShowDialog() == true)
             {
-                pageSettings.LeftMargin = pageSetup.LeftMargin;
-                pageSettings.TopMargin = pageSetup.TopMargin;
-                pageSettings.RightMargin = pageSetup.RightMargin;
-                pageSettings.BottomMargin = pageSetup.BottomMargin;
+                pageSettings.LeftMargin = pageSetup.LeftMargin * 96;
+                pageSettings.TopMargin = pageSetup.TopMargin * 96;
+                pageSettings.RightMargin = pageSetup.RightMargin * 96;
+                pageSettings.BottomMargin = pageSetup.BottomMargin * 96;
 
                 XmlIO_Helper.WritePageSetupUserSettingsXML(pageSettings);
             }
