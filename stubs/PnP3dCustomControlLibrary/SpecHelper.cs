@@ -1,7 +1,7 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the rows of a spec
-// sheet (per part class, in the sheet's class order: a separator with the class's shown name unless it is hidden, a row
-// per part family with its size range and long description, the class's notes, an end separator), the notes of a
-// group and the spec's parts for export.
+// sheet (per part class, by the sheet's order of categories and of classes in each: a separator with the class's shown
+// name unless it is hidden, a row per part family with its size range and long description, the class's notes, an end
+// separator; each row names its class's category), the notes of a group and the spec's parts for export.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,21 +35,23 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             }
             results.Dispose();
 
-            List<string> order = new List<string>();
-            foreach (KeyValuePair<string, string> entry in spec.SpecSettings.ClassOrder.Entries)
+            // A class's category is its first part's; categories, and the classes of each, go in the order they were moved to,
+            // then what has never been moved, alphabetically.
+            Dictionary<string, string> categories = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (KeyValuePair<string, List<Part>> entry in classes)
+                categories.Add(entry.Key, Convert.ToString(entry.Value[0][HelperUtils.PartCategory]));
+            List<KeyValuePair<string, string>> moved = spec.SpecSettings.ClassOrder.Entries;
+            List<string> order = new List<string>(classes.Keys);
+            order.Sort((a, b) =>
             {
-                if (entry.Value.Length > 0 && classes.ContainsKey(entry.Value) && !order.Contains(entry.Value))
-                    order.Add(entry.Value);
-            }
-            foreach (string className in classes.Keys)
-            {
-                if (!order.Contains(className))
-                    order.Add(className);
-            }
+                int byCategory = CompareOrder(moved, categories[a], string.Empty, categories[b], string.Empty);
+                return byCategory != 0 ? byCategory : CompareOrder(moved, categories[a], a, categories[b], b);
+            });
 
             ArrayList rows = new ArrayList();
             foreach (string className in order)
             {
+                int first = rows.Count;
                 if (!spec.SpecSettings.HiddenNames.Contains(className))
                     AddSpecial(rows, specialTypes, SpecialRowType.StartSeparator, className, spec.SpecSettings.AliasNames[className] ?? spec.GetPartTypeDisplayName(className));
                 foreach (SpecSheetEditorRow familyRow in FamilyRows(className, classes[className]))
@@ -58,8 +60,20 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
                 if (notes.Length > 0)
                     AddSpecial(rows, specialTypes, SpecialRowType.SpecialCase, className, notes);
                 AddSpecial(rows, specialTypes, SpecialRowType.EndSeparator, className, string.Empty);
+                for (int i = first; i < rows.Count; i++)
+                    ((SpecSheetEditorRow)rows[i]).Category = categories[className];
             }
             return rows;
+        }
+
+        // Orders two categories (empty class names) or two classes of a category: moved first, in the order kept, then by name.
+        private static int CompareOrder(List<KeyValuePair<string, string>> moved, string category1, string class1, string category2, string class2)
+        {
+            int rank1 = moved.FindIndex(e => string.Compare(e.Key, category1, true) == 0 && string.Compare(e.Value, class1, true) == 0);
+            int rank2 = moved.FindIndex(e => string.Compare(e.Key, category2, true) == 0 && string.Compare(e.Value, class2, true) == 0);
+            if (rank1 != rank2)
+                return (rank1 < 0 ? int.MaxValue : rank1).CompareTo(rank2 < 0 ? int.MaxValue : rank2);
+            return class1.Length == 0 ? string.Compare(category1, category2, StringComparison.OrdinalIgnoreCase) : string.Compare(class1, class2, StringComparison.OrdinalIgnoreCase);
         }
 
         private static void AddSpecial(ArrayList rows, ArrayList specialTypes, SpecialRowType type, string className, string text)

@@ -48,5 +48,7 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         public string MaxSize { get; set; }
         public string LongDesc { get; set; }
         public string SpecialRowData { get; set; }
+        /// <summary>The part category of the row's class, which the sheet orders its classes by.</summary>
+        public string Category { get; set; }
     }
 }

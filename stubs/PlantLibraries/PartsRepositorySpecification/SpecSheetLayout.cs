@@ -1,6 +1,7 @@
 // Stand-in for the product's parts repository (Autodesk.ZenlaTro.PartsRepository.Specification): the spec sheet's
 // layout (grouping, order of categories and classes, hidden class names, class aliases) and the notes of its groups,
 // kept as attributes of the spec's EngineeringItems table (lists as XML); every change is kept at once.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -112,7 +113,7 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
         public SpecSheetClassOrder ClassOrder
         {
-            get { return new SpecSheetClassOrder(new AttributeItems(m_table, "SPECSHEETCLASSORDER")); }
+            get { return new SpecSheetClassOrder(new AttributeItems(m_table, "SPECSHEETCLASSORDER"), m_table); }
         }
 
         /// <summary>The classes whose names the spec sheet does not show.</summary>
@@ -129,15 +130,18 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
     /// <summary>
     /// The order of the spec sheet's categories and of the classes in each category. What has never been moved comes
-    /// after what has, in the sheet's own order; a category or class moved for the first time is first put at the end.
+    /// after what has, in the sheet's own order (by name; a class's category is its first part's PartCategory); a move
+    /// first puts what has never been moved at the end in that order, so that it moves from where the sheet shows it.
     /// </summary>
     public class SpecSheetClassOrder
     {
         private readonly AttributeItems m_items;
+        private readonly PnPTable m_table;
 
-        internal SpecSheetClassOrder(AttributeItems items)
+        internal SpecSheetClassOrder(AttributeItems items, PnPTable table)
         {
             m_items = items;
+            m_table = table;
         }
 
         /// <summary>The ordered categories (category, empty class) and classes (category, class).</summary>
@@ -149,6 +153,12 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         private void Move(string category, string className, int step)
         {
             List<KeyValuePair<string, string>> items = m_items.Load();
+            foreach (string name in SheetNames(category, className == null))
+            {
+                KeyValuePair<string, string> item = new KeyValuePair<string, string>(className == null ? name : category, className == null ? string.Empty : name);
+                if (!items.Exists(i => string.Compare(i.Key, item.Key, true) == 0 && string.Compare(i.Value, item.Value, true) == 0))
+                    items.Add(item);
+            }
             List<int> peers = new List<int>();
             int at = -1;
             for (int i = 0; i < items.Count; i++)
@@ -174,6 +184,26 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                 items[peers[other]] = moved;
             }
             m_items.Store(items);
+        }
+
+        // The spec's categories, or the classes of the category, by name.
+        private SortedSet<string> SheetNames(string category, bool categories)
+        {
+            Dictionary<string, string> classCategories = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (PnPRow row in m_table.Select())
+            {
+                if (!classCategories.ContainsKey(row.Table.Name))
+                    classCategories.Add(row.Table.Name, row.Table.AllColumns.Contains("PartCategory") ? Convert.ToString(row["PartCategory"]) : string.Empty);
+            }
+            SortedSet<string> names = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (KeyValuePair<string, string> entry in classCategories)
+            {
+                if (categories)
+                    names.Add(entry.Value);
+                else if (string.Compare(entry.Value, category, true) == 0)
+                    names.Add(entry.Key);
+            }
+            return names;
         }
 
         public void MoveUp(string category)
