@@ -1,10 +1,12 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): the rows of a spec
-// sheet (per part class, by the sheet's order of categories and of classes in each: a separator with the class's shown
-// name unless it is hidden, a row per part family with its size range and long description, the class's notes, an end
-// separator; each row names its class's category), the notes of a group and the spec's parts for export.
+// sheet (the file's details first: the spec's name, its description and the error log its migration left; then per part
+// class, by the sheet's order of categories and of classes in each: a separator with the class's shown name unless it is
+// hidden, a row per part family with its size range and long description, the class's notes, an end separator; each row
+// names its class's category), the notes of a group and the spec's parts for export.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
@@ -49,6 +51,10 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             });
 
             ArrayList rows = new ArrayList();
+            // The migration of the spec leaves its error log beside it (see the editor's migration).
+            string log = Path.Combine(Path.GetDirectoryName(specFile), spec.Name + "-log.txt");
+            if (specialTypes == null || specialTypes.Count == 0 || specialTypes.Contains(SpecialRowType.tFileDetails))
+                rows.Add(new SpecSheetEditorRow { SpecialRow = SpecialRowType.tFileDetails, SpecName = spec.Name, SpecDetails = spec.Description, SpecialRowData = File.Exists(log) ? log : string.Empty });
             foreach (string className in order)
             {
                 int first = rows.Count;
