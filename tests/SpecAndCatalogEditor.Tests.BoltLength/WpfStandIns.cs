@@ -2,6 +2,7 @@
 // (WPF does not load under Mono). They keep the behaviour those windows rest on: a dialog shown is handed to the test
 // acting as the user, closing raises Closing, a selector raises SelectionChanged when its selection changes (also when the
 // selected item is removed), a grid's items are its source's plus the new-item row, focus moves raise LostFocus/GotFocus.
+// The catalog properties panel's helper library links them too (an element's tag kept, a binding set to nothing).
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -34,7 +35,11 @@ namespace System.Windows
         public static readonly object WindowTextBrushKey = "WindowTextBrushKey", InactiveCaptionTextBrushKey = "InactiveCaptionTextBrushKey";
     }
 
-    public class UIElement
+    public class DependencyObject
+    {
+    }
+
+    public class UIElement : DependencyObject
     {
         private static UIElement s_focused;
 
@@ -63,6 +68,12 @@ namespace System.Windows
     public class FrameworkElement : UIElement
     {
         public object ToolTip { get; set; }
+        public object Tag { get; set; }
+
+        /// <summary>A value bound to a property: nothing is bound here.</summary>
+        public void SetBinding(object property, object binding)
+        {
+        }
 
         /// <summary>The look taken from a system resource; nothing is drawn here.</summary>
         public void SetResourceReference(object property, object resourceKey)
@@ -129,7 +140,7 @@ namespace System.Windows.Controls
 {
     public class Control : FrameworkElement
     {
-        public static readonly object ForegroundProperty = "Foreground";
+        public static readonly object ForegroundProperty = "Foreground", IsEnabledProperty = "IsEnabled";
     }
 
     public class ContentControl : Control
