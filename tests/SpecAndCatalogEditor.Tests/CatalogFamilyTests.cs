@@ -1,3 +1,4 @@
+extern alias CatalogPanel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,6 +7,7 @@ using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
 using Xunit;
+using Panel = CatalogPanel::Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.CatalogProperties;
 
 namespace SpecAndCatalogEditor.Tests
 {
@@ -44,6 +46,26 @@ namespace SpecAndCatalogEditor.Tests
             return catalog;
         }
 
+        // The family check as Save runs it; a reminder it shows (a modal message box) is closed as the user would.
+        private static bool CheckClosingReminders(PartFamilyWrapper wrapper, out int reminders)
+        {
+            var closer = new System.Windows.Forms.Timer { Interval = 200 };
+            int shown = 0;
+            closer.Tick += (s, e) =>
+            {
+                foreach (System.Windows.Forms.Form box in new List<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()))
+                {
+                    shown++;
+                    box.Close();
+                }
+            };
+            closer.Start();
+            bool checkedOk = wrapper.Check();
+            closer.Stop();
+            reminders = shown;
+            return checkedOk;
+        }
+
         [Fact]
         public void FamilyWithAnAddedSizeIsSavedAndReadBackFromTheReopenedCatalog()
         {
@@ -65,6 +87,32 @@ namespace SpecAndCatalogEditor.Tests
                 Assert.Equal("FL", part.Ports[0][HelperUtils.EndType]);
             }
             Assert.Equal(3.0, reopened.Parts[added.PartGuid].Ports[1].NominalDiameter.Value);
+        }
+
+        // One family selected in the properties panel (single-family mode, as PopulatePropertiesList sets it): a size added,
+        // its grids' edits made by the panel's own update code (as the helper library compiles it), then Save (SaveToCatalog:
+        // the check, then the update).
+        [Fact]
+        public void SizeAddedToOneSelectedFamilyAndEditedInThePanelIsSaved()
+        {
+            var wrapper = new PartFamilyWrapper(NewCatalogWithFamily(), "Flange", m_family);
+            wrapper.PrepareProperties();
+            Part added;
+            Assert.True(wrapper.AttachNewPart(wrapper.Parts[0], true, new Dictionary<string, object>(), AddedSizeType.eCopyFromOther, out added));
+            var panel = new Panel { m_partFamilyMultiSelectType = PartFamilyMultiSelectType.eSingleSelect, CurrentPartFamilyWrapper = wrapper, m_CurrentPart = added, SizeListBoxSelectedCount = 1 };
+            PartNonGeneralPropertiesKeyValueCollection size = wrapper.PartsNonGeneralProperties[added.PartGuid];
+            panel.Edit(GridType.eComponentSizePropertyGrid, size[HelperUtils.PartSizeLongDesc], "Flange WN 4");
+            for (panel.m_showPortIndex = 0; panel.m_showPortIndex < size.Ports.Count; panel.m_showPortIndex++)
+                foreach (string name in new[] { HelperUtils.NominalDiameter, HelperUtils.OuterDiameter })
+                    if (size.Ports[panel.m_showPortIndex].Keys.Contains(name))
+                        panel.Edit(GridType.ePortGraphicPropertyGrid, size.Ports[panel.m_showPortIndex][name], 4.0);
+            int reminders;
+            Assert.True(CheckClosingReminders(wrapper, out reminders));
+            wrapper.Update();
+
+            Part saved = new PartFamilyWrapper(new CatalogFileObject(m_source), "Flange", m_family).Parts[added.PartGuid];
+            Assert.Equal("Flange WN 4", saved[HelperUtils.PartSizeLongDesc]);
+            Assert.Equal(4.0, saved.Ports[1].NominalDiameter.Value);
         }
 
         [Fact]
@@ -103,19 +151,8 @@ namespace SpecAndCatalogEditor.Tests
             Assert.True(wrapper.Check());
             Part added;
             Assert.True(wrapper.AttachNewPart(wrapper.Parts[0], true, new Dictionary<string, object>(), AddedSizeType.eCopyFromOther, out added));
-            var closer = new System.Windows.Forms.Timer { Interval = 200 };
-            int reminders = 0;
-            closer.Tick += (s, e) =>
-            {
-                foreach (System.Windows.Forms.Form box in new List<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()))
-                {
-                    reminders++;
-                    box.Close();
-                }
-            };
-            closer.Start();
-            Assert.False(wrapper.Check());
-            closer.Stop();
+            int reminders;
+            Assert.False(CheckClosingReminders(wrapper, out reminders));
             Assert.Equal(1, reminders);
 
             foreach (PortNonGeneralProperties port in wrapper.PartsNonGeneralProperties[added.PartGuid].Ports.Values)
