@@ -201,22 +201,20 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
 
         public BranchTable Branches
         {
-            get
-            {
-                if (m_restores != m_database.Restores)
-                    Load();
-                return m_branches;
-            }
+            get { return Current().m_branches; }
         }
 
         public BranchSymbols BranchSymbols
         {
-            get
-            {
-                if (m_restores != m_database.Restores)
-                    Load();
-                return m_symbols;
-            }
+            get { return Current().m_symbols; }
+        }
+
+        // The branch table, read again when an undo or redo has put the spec's tables back since it was read.
+        private BranchTableData Current()
+        {
+            if (m_restores != m_database.Restores)
+                Load();
+            return this;
         }
 
         private static NominalDiameter ReadSize(object value)
@@ -259,7 +257,8 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                         m_symbols.Add(new BranchSymbol(name, row["Description"] as string ?? string.Empty, reference));
                 }
             }
-            m_branches.Changed = m_symbols.Changed = Write;
+            m_branches.Changed = WriteItems;
+            m_symbols.Changed = WriteSymbols;
         }
 
         private PnPTable Table(string name, params string[] columns)
@@ -276,12 +275,13 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
         /// <summary>Writes the items and symbols into the two tables (as the symbols of an item, changed in place, are only then) and accepts the spec's changes.</summary>
         public void AcceptChanges()
         {
-            Write();
+            WriteItems();
+            WriteSymbols();
             m_database.AcceptChanges();
         }
 
-        // Rewrites the two tables from the items and symbols; their changes are pending until accepted.
-        private void Write()
+        // Rewrites the items table from the items; its changes are pending until accepted.
+        private void WriteItems()
         {
             PnPTable items = Table(ItemsTable, "MainSize", "BranchSize", "Branches");
             foreach (PnPRow row in items.Select())
@@ -296,6 +296,11 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                 row["Branches"] = string.Join(",", tokens);
                 items.Rows.Add(row);
             }
+        }
+
+        // Rewrites the symbols table from the symbols; its changes are pending until accepted.
+        private void WriteSymbols()
+        {
             PnPTable symbols = Table(SymbolsTable, "Name", "Description", "ReferenceIndex", "PartType", "PartFamilyName", "PartFamilyId", "Notes");
             foreach (PnPRow row in symbols.Select())
                 row.Delete();
