@@ -37,12 +37,11 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
             }
             results.Dispose();
 
-            // A class's category is its first part's; categories, and the classes of each, go in the order they were moved to,
-            // then what has never been moved, alphabetically.
-            Dictionary<string, string> categories = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (KeyValuePair<string, List<Part>> entry in classes)
-                categories.Add(entry.Key, Convert.ToString(entry.Value[0][HelperUtils.PartCategory]));
-            List<KeyValuePair<string, string>> moved = spec.SpecSettings.ClassOrder.Entries;
+            // Categories, and the classes of each, go in the order they were moved to, then what has never been moved,
+            // alphabetically.
+            SpecSheetClassOrder classOrder = spec.SpecSettings.ClassOrder;
+            Dictionary<string, string> categories = classOrder.ClassCategories();
+            List<KeyValuePair<string, string>> moved = classOrder.Entries;
             List<string> order = new List<string>(classes.Keys);
             order.Sort((a, b) =>
             {

@@ -186,8 +186,8 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
             m_items.Store(items);
         }
 
-        // The spec's categories, or the classes of the category, by name.
-        private SortedSet<string> SheetNames(string category, bool categories)
+        /// <summary>The category of each class of the spec: its first part's PartCategory.</summary>
+        public Dictionary<string, string> ClassCategories()
         {
             Dictionary<string, string> classCategories = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (PnPRow row in m_table.Select())
@@ -195,8 +195,14 @@ namespace Autodesk.ZenlaTro.PartsRepository.Specification
                 if (!classCategories.ContainsKey(row.Table.Name))
                     classCategories.Add(row.Table.Name, row.Table.AllColumns.Contains("PartCategory") ? Convert.ToString(row["PartCategory"]) : string.Empty);
             }
+            return classCategories;
+        }
+
+        // The spec's categories, or the classes of the category, by name.
+        private SortedSet<string> SheetNames(string category, bool categories)
+        {
             SortedSet<string> names = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (KeyValuePair<string, string> entry in classCategories)
+            foreach (KeyValuePair<string, string> entry in ClassCategories())
             {
                 if (categories)
                     names.Add(entry.Value);
