@@ -1,6 +1,6 @@
 // Stand-in for the product's shared control library (Autodesk.ZenlaTro.PnP3dCustomControlLibrary): a row of the spec
-// sheet editor - a size range with its long description, or one of the special rows around a part class. Rows are
-// serializable: the spec sheet editor copies them to the clipboard.
+// sheet editor - a size range with its long description (a part row, which the files name Normal, tPart or Empty), or one
+// of the special rows around a part class. Rows are serializable: the spec sheet editor copies them to the clipboard.
 using System;
 
 namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
@@ -8,7 +8,6 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
     public enum SpecialRowType
     {
         Normal,
-        Empty,
         StartSeparator,
         GroupHeadings,
         ColumnNames,
@@ -18,8 +17,10 @@ namespace Autodesk.ZenlaTro.PnP3dCustomControlLibrary
         tHeader,
         tFileDetails,
         Operator,
-        // the names the spec sheet editor gives the rows that the sheet's export reads under the names above
+        // the names the spec sheet editor and the parts list give the rows that the sheet's export reads under the
+        // names above
         tPart = Normal,
+        Empty = Normal,
         tClassSeperator = StartSeparator,
         tEmptySeperator = EndSeparator,
         tNote = SpecialCase
