@@ -741,7 +741,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// A "Pipe" part type means a stub-in branch. Reducers are allowed at this level. Part
+        /// A "Pipe" part type means a stub-in branch. Reducers are allowed only if canUseReducer is set. Part
         /// types outside the default filter get the weld-end checks, and the 3-argument condition
         /// then turns off CanBeEqual.
         /// </summary>
@@ -755,7 +755,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             bool bNeedWeldCheck = !BranchTableSetupHelper.DefaultBranchPartsFilter.Contains(relation.PartType);
 
-            BranchTableCheckCondition condition = new BranchTableCheckCondition(bStubin, true, bNeedWeldCheck);
+            BranchTableCheckCondition condition = new BranchTableCheckCondition(bStubin, canUseReducer, bNeedWeldCheck);
             bool retVal = IsBranchSizeAvailable(spec, relation, headerDiameter, branchDiameter, condition, out bAdoptAutoReducer);
             return retVal;
         }

@@ -125,7 +125,8 @@ namespace SpecAndCatalogEditor.Tests
         }
 
         // Availability: a symbol fits a cell when one of its parts has the main size at its first port and the branch
-        // size at its last; a fit that needs a reducer on the branch end (here 2" to 3") says so (the editor shades such cells as unavailable);
+        // size at its last; a fit that needs a reducer on the branch end (here 2" to 3") says so (the editor shades such cells as unavailable),
+        // and is no fit where reducers are not allowed;
         // a stub-in pipe fits any main size not smaller than itself; an unknown symbol never fits.
         [Fact]
         public void SymbolAvailabilityFollowsPortSizesReducersAndStubIns()
@@ -136,6 +137,8 @@ namespace SpecAndCatalogEditor.Tests
             Assert.False(reducer);
             Assert.True(BranchTableHelper.IsSymbolFitForBranchCell(spec, "T", "4in", "3in", true, out reducer));
             Assert.True(reducer);
+            Assert.False(BranchTableHelper.IsSymbolFitForBranchCell(spec, "T", "4in", "3in", false, out reducer));
+            Assert.False(reducer);
             Assert.False(BranchTableHelper.IsSymbolFitForBranchCell(spec, "T", "2in", "2in", true, out reducer));
             Assert.True(BranchTableHelper.IsSymbolFitForBranchCell(spec, "P", "4in", "2in", true, out reducer));
             Assert.False(BranchTableHelper.IsSymbolFitForBranchCell(spec, "X", "4in", "2in", true, out reducer));
