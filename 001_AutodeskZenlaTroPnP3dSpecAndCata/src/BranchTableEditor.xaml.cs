@@ -120,8 +120,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
           }
 
           // Every cell-edit event marks the spec modified, including edit types not handled above.
-          // This needs a current spec.
-          this.CurrentSpecFile.SpecModified = true;
+          // Without a current spec there is nothing to mark.
+          if (this.CurrentSpecFile != null) this.CurrentSpecFile.SpecModified = true;
           break;
         case SnCEventType.BranchTableSaveSpecFileEvent:
           if (this.CurrentSpecFile != null) {
@@ -139,8 +139,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
           break;
         case SnCEventType.BranchTableSaveSymbolRowEvent:
           ArrayList newSymbolRows = (data as BranchSymbolRowData).BranchSymbolRows;
-          // An empty list saves nothing and leaves the modified flag untouched.
-          if (newSymbolRows.Count <= 0)
+          // An empty list, or no current spec, saves nothing and leaves the modified flag untouched.
+          if (newSymbolRows.Count <= 0 || CurrentSpecFile == null)
             break;
           
           BranchTableSetupHelper.SaveNewBranchSymbolRows(CurrentSpecFile, newSymbolRows);
@@ -385,10 +385,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
 
           // If the command left the selection unchanged, the item matching the current spec by
           // both name and file is reselected. Without a match the editor is emptied and the
-          // selection cleared. m_CurSpecFile must be non-null for the loop to run.
+          // selection cleared. Without a current spec nothing matches.
           if (object.ReferenceEquals(this.SpecListBox.SelectedItem, item)) {
             foreach (ComboBoxItem item2 in this.SpecListBox.Items) {
-              if (item2.Content != null && item2.ToolTip != null && item2.Content.ToString() == m_CurSpecFile.PipePartSpecification.Name && item2.ToolTip.ToString() == m_CurSpecFile.FileName) {
+              if (m_CurSpecFile != null && item2.Content != null && item2.ToolTip != null && item2.Content.ToString() == m_CurSpecFile.PipePartSpecification.Name && item2.ToolTip.ToString() == m_CurSpecFile.FileName) {
                 this.SpecListBox.SelectedItem = item2;
                 return;
               }
