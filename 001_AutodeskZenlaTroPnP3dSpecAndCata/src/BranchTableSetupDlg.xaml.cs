@@ -43,6 +43,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             set { m_BranchSymbolRows = value; }
         }
         private Nullable<Boolean> m_DialogResult;
+        private List<string> m_UnsavedRemovedSymbols = new List<string>();
         private PnP3d.SnCManager m_SnCManager;
         
         private PnP3d.SpecFileObject m_CurSpecFile = null;
@@ -704,6 +705,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private void SaveBranchSymbolRows()
         {
             m_BranchSymbolRows.Clear();
+            m_UnsavedRemovedSymbols.Clear();
 
             this.SubmitCurrentEditingCell(gridView);
 
@@ -835,6 +837,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 BranchTableSetupHelper.LegendSymbols.Remove(legendSymbol);
                 BranchTableSetupHelper.BranchTalbeSetupRemovedSymbols.Add(legendSymbol);
+                m_UnsavedRemovedSymbols.Add(legendSymbol);
             }
             
             int currentRowIndex = currentRow.Index;
@@ -1184,13 +1187,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// The setup cache is always released. After Apply or OK, the removed symbols are deleted
-        /// from the cached symbols. When no save happened, m_DialogResult stays null and the
-        /// removed and renamed lists are left as they are.
+        /// The setup cache is always released, and removals made after the last save are taken off
+        /// the removed list. After Apply or OK, the removed symbols are deleted from the cached
+        /// symbols. When no save happened, m_DialogResult stays null and nothing more is done.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             BranchTableSetupHelper.ReleaseBranchTableSetupCache();
+            foreach (string symbol in m_UnsavedRemovedSymbols)
+                BranchTableSetupHelper.BranchTalbeSetupRemovedSymbols.Remove(symbol);
             if (this.m_DialogResult != null)
             {
                 if (m_DialogResult == false)
