@@ -842,6 +842,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (branchRow.IsAddPart == true && i < branchSymbolRows.Count - 1)
                 {
                     BranchSymbolRow nextBranchRow = branchSymbolRows[i + 1] as BranchSymbolRow;
+                    if (nextBranchRow.SpecPart.Equals(SpecPartItem.GetPreferredItem()))
+                    {
+                        nextBranchRow.SpecPart.PartFamilyId = string.Empty;
+                        nextBranchRow.SpecPart.PartFamilyName = string.Empty;
+                    }
                     PartsSpecification.BranchPartReference br = new PartsSpecification.BranchPartReference(new PartsSpecification.SpecPartReference(nextBranchRow.PartType,
                                                                 nextBranchRow.SpecPart.PartFamilyName,
                                                                 nextBranchRow.SpecPart.PartFamilyId));
