@@ -364,7 +364,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             FillSamePortConnectionAndSizeGrid();
 
-            EnableButtons(true);
+            EnableButtons(m_partFamilyMultiSelectType != PartFamilyMultiSelectType.eSameClassDifScript && m_partFamilyMultiSelectType != PartFamilyMultiSelectType.eDifClassDifScript);
 
             // Fill the list on core UI by selected single Part
             SetPreviewDisplayImage();
