@@ -358,6 +358,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             PartCollection partcollection = m_CurrentPartFamily.Parts;
             int defaultIndex = -1;
+            object defaultItem = null;
             
                     foreach (Part part in partcollection)
                     {
@@ -394,11 +395,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         this.SizeListView.Items.Add(item);
 
 
-                        // The index is taken before SortSize runs, so after sorting it can point
-                        // at a different size than the current part.
+                        // The item is kept so its index can be found after SortSize runs.
                         if (partguid == m_CurrentPart.PartGuid)
                         {
-                            defaultIndex = this.SizeListView.Items.Count - 1;
+                            defaultItem = item;
                         }
                     }
 
@@ -406,6 +406,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             if (this.SizeListView.Items.Count != 0)
             {
                 SortSize(this.SizeListView.Items);
+                if (defaultItem != null)
+                {
+                    defaultIndex = this.SizeListView.Items.IndexOf(defaultItem);
+                }
             }
 
 
