@@ -422,7 +422,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     PartsRepository.PartProperty tempVariableProperty = PR.GetPartProperty(ue_name, copyOfValueAsString, false);
                     if (tempVariableProperty.IsAdded)
-                        AddedPropertiesDefaultValue.Add(tempVariableProperty.DisplayName, tempVariableProperty.DefaultValue);
+                        AddedPropertiesDefaultValue[tempVariableProperty.DisplayName] = tempVariableProperty.DefaultValue;
                 }
             }
             return;
