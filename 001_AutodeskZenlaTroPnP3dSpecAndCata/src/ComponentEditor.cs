@@ -282,7 +282,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private bool CollectAndValidateDataForCustomGemetryComponent()
         {
             PartCategoryComboBoxItem item = (PartCategoryComboBoxItem)categoryComboBox.SelectedItem;
-            if (item.CategoryName == string.Empty)
+            if (item == null || item.CategoryName == string.Empty)
             {
                 PrintReminderMsg(HelperUtils.PartCategory);
                 return false;
@@ -1290,6 +1290,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             CreateNewComponentP3DParamGraphicsTab.Visibility = Visibility.Visible;
             CreateNewComponentCustomGeometryTab.Visibility = Visibility.Hidden;
 
+            m_isBoltSet = string.Compare(GetComboBoxSelectedValue(PipingComponentComboBox).ToString(), "BoltSet", true) == 0;
             m_isValveActuator = false;
             // The actuator state is taken from the parametric component box, because the flag may
             // hold the block-based choice.
@@ -1332,6 +1333,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             m_isValveActuator = false;
             object curValue = GetComboBoxSelectedValue(ComponetComboBox);
+            m_isBoltSet = curValue != null && string.Compare(curValue.ToString(), "BoltSet", true) == 0;
             // The null check matters here: the block-based list may still be empty.
             if (curValue != null && string.Compare(curValue.ToString(), "ValveActuator", true) == 0)
             {
