@@ -564,7 +564,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             object val = defVal;
 
-            if (m_FieldType != FieldType.eNumericValue)
+            if (m_FieldType == FieldType.eNumericValue)
             {
                 try
                 {
@@ -594,9 +594,20 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             return;
                         }
 
-                        // Validation and adding happen table by table. A duplicate found part-way
-                        // through returns after the earlier tables have already been added to the
-                        // manager.
+                        // Every table is validated before any is added, so a duplicate found in
+                        // any table returns before the manager is changed.
+                        foreach (object checkItem in GetCurrentEngineeringItems())
+                        {
+                            string checkName = checkItem as string;
+                            bool bRevive = m_PropertyManager.ManagerContainsProperty(pp, checkName) && m_PropertyManager.GetAddedProperty(pp, checkName).AddRemove != eAddRemove.eAddProperty;
+
+                            if (!bRevive && (m_PropertyManager.ManagerContainsProperty(pp, checkName) || !IsUniqueProperty(pp, checkName)))
+                            {
+                                System.Windows.MessageBox.Show(string.Format(PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTYTEXT, pp.Name, checkName), PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTY);
+                                return;
+                            }
+                        }
+
                         IEnumerator items = GetCurrentEngineeringItems().GetEnumerator();
 
                         while (items.MoveNext())
