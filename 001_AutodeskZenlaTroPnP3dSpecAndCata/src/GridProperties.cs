@@ -59,7 +59,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 Panel.SetZIndex(rowBorder, -1000);
                 Grid.SetRow(rowBorder, row);
                 Grid.SetColumn(rowBorder, 0);
-                Grid.SetColumnSpan(rowBorder, columnCount);
+                Grid.SetColumnSpan(rowBorder, columnCount > 0 ? columnCount : 1);
                 grid.Children.Add(rowBorder);
             }
 
@@ -72,7 +72,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 Panel.SetZIndex(columnBorder, -1000);
                 Grid.SetRow(columnBorder, 0);
                 Grid.SetColumn(columnBorder, column);
-                Grid.SetRowSpan(columnBorder, rowCount);
+                Grid.SetRowSpan(columnBorder, rowCount > 0 ? rowCount : 1);
                 grid.Children.Add(columnBorder);
             }
 
