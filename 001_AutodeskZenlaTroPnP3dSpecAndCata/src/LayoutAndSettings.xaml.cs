@@ -244,9 +244,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // The editor gets this dialog's owner, not this dialog, as its own owner.
             LDEditorDialog.Owner = this.Owner;
             LDEditorDialog.ShowDialog();
-            // This flag is overwritten on each visit. If the user makes an edit on one visit and
-            // none on a later one, the flag ends up false.
-            this.LongDescStyleEdited = LDEditorDialog.StyleUpdated;
+            // This flag accumulates across visits. An edit on any visit keeps the flag true.
+            this.LongDescStyleEdited = this.LongDescStyleEdited || LDEditorDialog.StyleUpdated;
 
             // save current item in combo box
             String PartFamilyStyle = GetStyleFromCombo(LDPartFamilyStylesComboBox);
