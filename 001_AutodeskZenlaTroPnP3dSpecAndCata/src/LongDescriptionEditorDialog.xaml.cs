@@ -1107,11 +1107,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     CurValue = Row.Cells[0].Value.ToString();
                 }
                 Formula.Append("'");
-                // Only a cell holding exactly one quote is doubled, so a lone quote becomes ''''
-                // in the formula; a quote inside longer text is written as it stands.
-                if (0 == String.Compare(CurValue, "'", true))
+                // Every quote in the cell is doubled, so a lone quote becomes '''' in the formula.
+                if (CurValue.Contains("'"))
                 {
-                    CurValue = "''";
+                    CurValue = CurValue.Replace("'", "''");
                 }
                 Formula.Append(CurValue);
                 Formula.Append("'");
@@ -1133,11 +1132,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     CurSuffix = Row.Cells[2].Value.ToString();
                 }
                 Formula.Append("'");
-                // Same single-quote doubling as the prefix: only a suffix that is exactly "'" is
-                // changed.
-                if (0 == String.Compare(CurSuffix, "'", true))
+                // Same single-quote doubling as the prefix.
+                if (CurSuffix.Contains("'"))
                 {
-                    CurSuffix = "''";
+                    CurSuffix = CurSuffix.Replace("'", "''");
                 }
                 Formula.Append(CurSuffix);
                 Formula.Append("'");
