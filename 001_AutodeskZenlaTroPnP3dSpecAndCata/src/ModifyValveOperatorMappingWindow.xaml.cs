@@ -30,7 +30,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private DataTable m_ValveActuatorRecordTable = null;
         private const string ActuaotrCatalogName = "Actuator Catalog";
         private PipePartCatalog cat = null;
-        private const int CellNum_SingleRow = 7;
+        private const int CellNum_SingleRow = 6;
 
         #region Private variables
         private SpecFileObject m_CurrentSpecDB = null;
@@ -499,9 +499,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         }
                         else
                         {
-                            // This row has seven values for six columns, so Rows.Add throws when a
-                            // valve points to an actuator size that cannot be found.
-                            infoTable.Rows.Add(new object[] { valveBodySizeGuid, size, "", "", "None", "", "" });   
+                            // This row is used when a valve points to an actuator size that cannot
+                            // be found.
+                            infoTable.Rows.Add(new object[] { valveBodySizeGuid, size, "", "", "None", "" });   
                         }
 
                     }
@@ -1234,8 +1234,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 string parameterName = list[index];
 
-                string parameterValue = Enumerable.ElementAt(dic.Keys, index);
-                string sectionValue = Enumerable.ElementAt(dic.Values, index);
+                string parameterValue = index < dic.Count ? Enumerable.ElementAt(dic.Keys, index) : string.Empty;
+                string sectionValue = index < dic.Count ? Enumerable.ElementAt(dic.Values, index) : string.Empty;
 
                 Grid grid = new Grid();
                 for (int i = 0; i < 2; i++)
@@ -1290,13 +1290,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                 tbx.Tag = parameterName;
 
-                if (SizeRecordGridView.SelectedCells != null && SizeRecordGridView.SelectedCells.Count > 0)
+                if (SizeRecordGridView.SelectedCells != null && SizeRecordGridView.SelectedCells.Count > 0 && string.Compare(tbx.Text, OperatorHelperUtils.VARIES, true) != 0)
                 {
                     foreach (System.Windows.Forms.DataGridViewCell cell in SizeRecordGridView.SelectedCells)
                     {
                         string partGuid = SizeRecordGridView.Rows[cell.RowIndex].Cells[OperatorHelperUtils.ValvePartGuidColName].Value.ToString();
-                        // Building the editor also copies the shown height or width into
-                        // m_actuators for every selected valve, before the user edits anything.
+                        // Building the editor also copies the shown height or width, unless it is
+                        // VARIES, into m_actuators for every selected valve, before the user edits
+                        // anything.
                         if (parameterName.Contains(Properties.Resources.IDS_ACTUATOR_HEIGHT))
                         {
                             if (m_actuators.ContainsKey(partGuid))
@@ -1449,7 +1450,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             }
                             if (string.Compare(currentSizeKey, parameterName, true) == 0)
                             {
-                                parts[index] = currentSizeKey + "=" + parameterValue;
+                                parts[index] = currentSizeKey + "=" + parameterValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 break;
                             }
                         }
@@ -1558,7 +1559,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             int rows = SizeRecordGridView.SelectedRows.Count;
             int cells = SizeRecordGridView.SelectedCells.Count;
             // A row counts as fully selected only when selected cells are an exact multiple of
-            // CellNum_SingleRow (7); for example 2 selected rows must give 14 selected cells.
+            // CellNum_SingleRow (6); for example 2 selected rows must give 12 selected cells.
             if (columns == 0 && rows != 0 && rows == cells / CellNum_SingleRow && cells % CellNum_SingleRow == 0)
             {
                 bOnlyRow = true;
@@ -1769,6 +1770,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // AutoAccept is turned off so every change is committed together by one AcceptChanges,
             // and the finally block restores it.
             repository.AutoAccept = false;
+            // A failed save takes back its own changes only; edits made before it stay pending.
+            repository.Database.BeginEdits();
 
             try
             {
@@ -1816,8 +1819,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             // null, or whose From..To range contains this size, for the same valve
                             // family and unit.
                             string strfilter = string.Format("ValvePartFamilyId=GUID'{0}' and NominalUnit='{1}' ", valveBodyFamilyGuid, valve.NominalDiameter.Units);
-                            strfilter += string.Format("and (ValveNominalDiameterTo is null and " + "ValveNominalDiameterFrom={0} ", valve.NominalDiameter.Value);
-                            strfilter += string.Format("or {0} between ValveNominalDiameterFrom and ValveNominalDiameterTo)", valve.NominalDiameter.Value);
+                            strfilter += string.Format(System.Globalization.CultureInfo.InvariantCulture, "and (ValveNominalDiameterTo is null and " + "ValveNominalDiameterFrom={0} ", valve.NominalDiameter.Value);
+                            strfilter += string.Format(System.Globalization.CultureInfo.InvariantCulture, "or {0} between ValveNominalDiameterFrom and ValveNominalDiameterTo)", valve.NominalDiameter.Value);
                             Autodesk.ZenlaTro.PartsRepository.Part existMap = CurrentSpec.PartsRepository.SelectParts("ValveActuatorMap", strfilter).NextPart();
 
                             if (existMap != null)
@@ -1868,16 +1871,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                                 // Sizes in the old map range below the edited valve size get their
                                 // own map entry, so the range is split into below, the edited size
                                 // alone, and above.
+                                Part oldActuator = repository.FindPart(existMap["ActuatorPartSizeId"].ToString()) ?? actuator;
                                 IEnumerable<Part> before = com.Where(c => (c.NominalDiameter.Value >= fromVal) && (c.NominalDiameter.Value < valve.NominalDiameter.Value));
                                 if (before.Count() > 0)
                                 {
-                                    AddValveActuatorMap(repository, actuator, valve, before);
+                                    AddValveActuatorMap(repository, oldActuator, valve, before);
                                 }
 
                                 IEnumerable<Part> after = com.Where(c => (c.NominalDiameter.Value <= toVal) && (c.NominalDiameter.Value > valve.NominalDiameter.Value));
                                 if (after.Count() > 0)
                                 {
-                                    AddValveActuatorMap(repository, actuator, valve, after);
+                                    AddValveActuatorMap(repository, oldActuator, valve, after);
                                 }
 
                                 AddValveActuatorMap(repository, actuator, valve, new List<Part> { valve });
@@ -1895,10 +1899,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     }
                 }
 
+                repository.Database.EndEdits();
                 repository.AcceptChanges();
             }
             catch (Exception ex)
             {
+                repository.Database.CancelEdits();
                 HelperUtils.PrintException(ex, true);
             }
             finally
