@@ -556,28 +556,33 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     }
 
     /// <summary>
-    /// Moves each saved symbol to position i, in the order given, so the checked rows lead in their
-    /// saved priority order. For example, saved "C,A" over rows A, B, C gives C, A, B. Column 1 is
-    /// BranchSymbol. The search starts at i because rows before i are already placed. Symbols
-    /// missing from the grid are skipped, which leaves fewer placed rows than i assumes.
+    /// Moves each saved symbol to the next unplaced position, in the order given, so the checked rows
+    /// lead in their saved priority order. For example, saved "C,A" over rows A, B, C gives C, A, B.
+    /// Column 1 is BranchSymbol. The search starts at placed because rows before it are already
+    /// placed. Symbols missing from the grid are skipped and do not advance placed.
     /// </summary>
     private void AdjustMultiBranchesOrder(StringCollection multiBranches)
     {
+      int placed = 0;
       for (int i = 0; i < multiBranches.Count; i++)
       {
         string symbol = multiBranches[i];
-        for (int j = i; j < this.gridView.Rows.Count; j++)
+        for (int j = placed; j < this.gridView.Rows.Count; j++)
         {
           object orderVal = this.gridView.Rows[j].Cells[1].Value;
           if (orderVal != null)
           {
             string curr = orderVal.ToString();
-            if (string.Equals(symbol, curr) && (i != j))
+            if (string.Equals(symbol, curr))
             {
-              System.Windows.Forms.DataGridViewRow tmpRow = this.gridView.Rows[j];
+              if (placed != j)
+              {
+                System.Windows.Forms.DataGridViewRow tmpRow = this.gridView.Rows[j];
 
-              this.gridView.Rows.Remove(tmpRow);
-              this.gridView.Rows.Insert(i, tmpRow);
+                this.gridView.Rows.Remove(tmpRow);
+                this.gridView.Rows.Insert(placed, tmpRow);
+              }
+              placed++;
               break;
             }
           }
