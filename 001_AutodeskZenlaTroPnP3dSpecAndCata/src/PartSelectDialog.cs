@@ -51,7 +51,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             // If any of these early returns is taken, m_CurSpecFile and m_Row stay null and no
             // undo mark gets written. The Closing handler still calls PreClose later, and PreClose
-            // dereferences m_CurSpecFile.
+            // then returns without touching m_CurSpecFile.
             if (null == CurSpecFile)
                 return;
 
@@ -110,6 +110,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
+            if (null == m_CurSpecFile)
+            {
+                this.Close();
+                return;
+            }
+
             //Call apply
             m_CurSpecFile.SpecModified = true;
             // Discarding and then re-marking commits the edits made so far. A later Undo in
@@ -123,6 +129,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         private void Apply_Click(object sender, RoutedEventArgs e)
         {
+            if (null == m_CurSpecFile)
+                return;
+
             m_CurSpecFile.SpecModified = true;
             // Does the same commit as OK but keeps the dialog open. Changes made after Apply can
             // still be cancelled.
@@ -646,6 +655,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             // Changes have not been commited. Undo recording
             // done through the dialog
+            if (null == m_CurSpecFile)
+                return;
+
             bool bWasRecordingOn = m_CurSpecFile.UndoRecorder.EnableRedoRecording(false);
             // Redo recording is switched off while the dialog's edits are rolled back and restored
             // afterwards. Any exception thrown by Undo is swallowed, so closing is never blocked.
