@@ -941,6 +941,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         newPart[HelperUtils.PartFamilyId] = m_partFamily.PartFamilyGUID;
                         newPart[HelperUtils.PartCategory] = category;
                         newPart[HelperUtils.ContentDomain] = "BLK";
+                        if (!string.IsNullOrEmpty(partSubType))
+                            newPart[HelperUtils.PartSubType] = partSubType;
 
                         newPart[HelperUtils.ShortDescription] = propsOfNewComponent[HelperUtils.ShortDescription];
 

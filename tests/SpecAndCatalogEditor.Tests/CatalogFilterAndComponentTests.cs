@@ -146,6 +146,18 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal("Hanger", support[HelperUtils.PartSubType]);
             Assert.Equal(HelperUtils.UndefinedET, support.Ports[0].EndCondition);
 
+            // So is a block-based one.
+            var block = new CustomGeometryPropertiesCollection { PortCount = 1 };
+            block.Update(HelperUtils.PartCategory, HelperUtils.Supports);
+            block.Update(HelperUtils.PnPClassName, "Hanger");
+            block.Update(HelperUtils.ShortDescription, "New Hanger");
+            block.SizeRange.Unit = Units.Imperial;
+            block.SizeRange.From = block.SizeRange.To = new NominalDiameter(NominalDiameter.Imperial, 2);
+            string blockKey = Guid.NewGuid().ToString();
+            Assert.True(new PartFamilyWrapper(new PartFamily(m_catalog, "Hanger", blockKey) { IsNewCreated = true }, true).CreatPartSize(block));
+            Part blockSupport = m_catalog.PartsRepository.SelectPartsByFamilyGuid(HelperUtils.Support, blockKey).NextPart();
+            Assert.Equal("Hanger", blockSupport[HelperUtils.PartSubType]);
+
             // An actuator has one port without a size; a range left unset makes no size at all.
             var actuator = NewComponent("Actuators", "ValveActuator", 2, 2);
             actuator.IsActuator = true;
