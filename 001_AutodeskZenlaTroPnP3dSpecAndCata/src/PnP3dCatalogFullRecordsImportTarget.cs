@@ -24,8 +24,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // Names match ignoring case, so a repeated name keeps its first index, yet it is
                 // still listed in m_dispnames.
                 if (!m_dispnamemap.ContainsKey(col.ColumnName))
-                    m_dispnamemap.Add(col.ColumnName, idx++);
+                    m_dispnamemap.Add(col.ColumnName, idx);
                 m_dispnames.Add(col.ColumnName);
+                idx++;
             }
             m_dt = dt;
             // -1 means no current row yet, so the first Next() moves to row 0.
@@ -43,7 +44,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         public void Reset()
         {
-            m_count = 0;
+            m_count = -1;
         }
 
         public bool Next()
