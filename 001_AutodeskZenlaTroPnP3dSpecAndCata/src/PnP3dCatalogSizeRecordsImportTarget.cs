@@ -30,17 +30,18 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 if (!m_dispnamemap.ContainsKey(colname))
                 {
-                    // An index is assigned only to names that are kept, so skipped duplicates
-                    // leave no gaps in the numbering.
-                    m_dispnamemap.Add(colname, i++);
+                    // Each kept name takes its own position in PropertyNames, which is its column
+                    // in the data view, so skipped duplicates still count.
+                    m_dispnamemap.Add(colname, i);
                 }
+                i++;
             }
 
             m_dispnames = PropertyNames;
 
             m_dataview = dataview;
-            // The cursor starts at -1, so the first Next() moves to row 0. Reset() instead sets it
-            // to 0, so the Next() after a Reset starts at row 1.
+            // The cursor starts at -1, so the first Next() moves to row 0. Reset() also sets it
+            // to -1, so the Next() after a Reset starts at row 0.
             m_count = -1;
         }
 
@@ -60,7 +61,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         public void Reset()
         {
-            m_count = 0;
+            m_count = -1;
         }
 
         public bool Next()
