@@ -24,12 +24,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             int i = 0;
             foreach (String s in PropertyNames)
             {
-                // If a name appears twice, only the first is kept, and the index counts only
-                // distinct names. Matching ignores case, so names that differ only in case also
-                // count as duplicates. A later duplicate therefore maps to the position of the
-                // first match, not to its own place in PropertyNames.
+                // If a name appears twice, only the first is kept, at its own place in
+                // PropertyNames (its column in the data view). Matching ignores case, so names
+                // that differ only in case also count as duplicates.
                 if (!m_dispnamemap.ContainsKey(s))
-                    m_dispnamemap.Add(s, i++);
+                    m_dispnamemap.Add(s, i);
+                i++;
             }
             m_dispnames = PropertyNames;
             m_dataview = dataview;
@@ -54,9 +54,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// </summary>
         public void Reset()
         {
-            // Unlike the constructor, this puts the pointer on row 0, so the next Next() call goes
-            // to row 1 and row 0 is skipped by a Next-driven loop.
-            m_count = 0;
+            // Like the constructor, this puts the pointer before the first row, so the next Next()
+            // call goes to row 0.
+            m_count = -1;
         }
         /// <summary>
         /// Move the internal row pointer to next row.
