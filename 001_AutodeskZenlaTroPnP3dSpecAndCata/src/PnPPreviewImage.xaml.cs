@@ -340,8 +340,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             finally
             {
-                // On any failure other than a missing preview, the part's own preview bitmap
-                // replaces the file image, and the result becomes that of the protected SetSource.
+                // On any failure other than a missing preview, the part's own preview bitmap, when
+                // there is one, replaces the file image, and the result becomes that of the
+                // protected SetSource.
                 switch (result)
                 {
                     case BindResourceErrorState.eOk:
@@ -349,7 +350,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         break;
 
                     default:
-                        result = SetSource(PreviewImageUtil.PreviewImageInfor.loadBitmap(_OriginalPreviewImage));
+                        if (_OriginalPreviewImage != null)
+                        {
+                            result = SetSource(PreviewImageUtil.PreviewImageInfor.loadBitmap(_OriginalPreviewImage));
+                        }
                         break;
                 }
             }
