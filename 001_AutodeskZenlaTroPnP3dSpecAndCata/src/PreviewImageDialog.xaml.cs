@@ -48,7 +48,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         static extern int GetWindowLong(IntPtr hwnd, int nIndex);
 
         [System.Runtime.InteropServices.DllImport("user32.dll")]
-        static extern int SetWindowLong(IntPtr hMenu, int nIndex, long dwNewLong);
+        static extern int SetWindowLong(IntPtr hMenu, int nIndex, int dwNewLong);
 
         private void PreviewImageDialog_Load(object sender, RoutedEventArgs e)
         {
@@ -66,7 +66,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             //remove max and min buttons
             value = value & ~WS_MAXIMIZEBOX;
             value = value & ~WS_MINIMIZEBOX;
-            SetWindowLong(hwnd, GWL_STYLE, value);
+            SetWindowLong(hwnd, GWL_STYLE, (int)value);
         }
     }
 }
