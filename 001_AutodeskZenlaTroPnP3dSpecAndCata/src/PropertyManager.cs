@@ -39,9 +39,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             if (ContainsIdenticalProperty(prop) || ContainsFieldName(prop))
             {
-                // FindAddedProperty returns the first entry matching by equality or by name. It
-                // never returns null.
-                if (FindAddedProperty(prop).ContainsTableName(tableName))
+                // GetAddedProperty returns the entry for this field that lists the table, or an
+                // empty placeholder. It never returns null.
+                if (GetAddedProperty(prop, tableName).ContainsTableName(tableName))
                     return;
             }
 
@@ -113,7 +113,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             foreach (AddedProperty ad in m_PartProperties)
             {
-                if (prop.Equals(ad.PartProperty) || prop.Name.CompareTo(ad.PartProperty.Name)== 0)
+                if (prop.Equals(ad.PartProperty))
                 {
                     if (!ad.ContainsTableName(tableName))
                     {
@@ -164,7 +164,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         
         public bool ManagerContainsProperty(PartsRepository.PartProperty prop, string tableName)
         {
-            return ContainsFieldName(prop) && (FindAddedProperty(prop).ContainsTableName(tableName));
+            return ContainsFieldName(prop) && (GetAddedProperty(prop, tableName).ContainsTableName(tableName));
         }
 
         public bool ManagerContainsProperty(string displayName)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
@@ -66,6 +67,28 @@ namespace SpecAndCatalogEditor.Tests
             Assert.NotNull(manager.GetAddedProperty("Coating type (Multiple)"));
             Assert.Equal("Flange", manager.GetAddedProperty("Coating (Flange)").Tables[0]);
             Assert.True(manager.ContainsFieldorDisplayName("Coating", "x"));
+        }
+
+        // A property of a field name the manager already holds for another table (here read from the file for Pipe) is
+        // added to two more tables: only its own entry gains them, it is found for each of them, and adding it again
+        // (or the same field read again) for one of them changes nothing.
+        [Fact]
+        public void PropertyAddedToMoreTablesLeavesAnotherOfItsFieldNameAlone()
+        {
+            var manager = new PropertyManager();
+            var inFile = new PartProperty("Coating", typeof(string), 16, null, "Coating", null);
+            manager.AddProperty(inFile, "Pipe", inFile.DisplayName, eAddRemove.eDoNothing, true);
+            var prop = new PartProperty("Coating", typeof(string), 32, null, "Coating type", null);
+            manager.AddProperty(prop, "Elbow", prop.DisplayName, eAddRemove.eAddProperty, false);
+            manager.AddProperty(prop, "Flange", prop.DisplayName, eAddRemove.eAddProperty, false);
+            manager.AddProperty(prop, "Flange", prop.DisplayName, eAddRemove.eAddProperty, false);
+            var readAgain = new PartProperty("Coating", typeof(string), 32, null, "Coating type", null);
+            manager.AddProperty(readAgain, "Flange", readAgain.DisplayName, eAddRemove.eAddProperty, false);
+
+            Assert.Equal(2, manager.UpdatedProperties.Count);
+            Assert.Equal(new[] { "Pipe" }, manager.GetAddedProperty(inFile, "Pipe").Tables.Cast<string>());
+            Assert.True(manager.ManagerContainsProperty(prop, "Elbow"));
+            Assert.Equal(eAddRemove.eAddProperty, manager.GetAddedProperty(prop, "Flange").AddRemove);
         }
     }
 }
