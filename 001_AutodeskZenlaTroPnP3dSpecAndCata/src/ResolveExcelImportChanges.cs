@@ -420,6 +420,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     if (!partFamilyInfoHelperDic.ContainsKey(value))
                     {
                         partFamilyHelper = FetchPartFamilyData(pr, partType, value, ref options, ref SheetsDes);
+                        if (partFamilyHelper == null)
+                        {
+                            continue;
+                        }
                         partFamilyInfoHelperDic.Add(value, partFamilyHelper);
 
                         if (m_ExcelSheetDic.ContainsKey(partFamilyHelper.PartFamilyId))
@@ -481,6 +485,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             PartQueryResults queryResult = rp.SelectPartsByFamilyGuid(PartType, FamilyID);
             Part nextPart = queryResult.NextPart();
+            if (nextPart == null)
+            {
+                return null;
+            }
 
             String description = nextPart[HelperUtils.ShortDescription].ToString();
             PartFamilyInfoHelper partFamilyInfoHelper = new PartFamilyInfoHelper(PartType, FamilyID, description);

@@ -209,8 +209,11 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal("SS", changed[HelperUtils.Material]);
         }
 
-        [Fact]
-        public void ResolveChangesFormOffersTheChangedWorkbookCellsForAcceptance()
+        // With a second sheet of a family deleted from the catalog since the export, the form skips that sheet.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ResolveChangesFormOffersTheChangedWorkbookCellsForAcceptance(bool sheetOfADeletedFamily)
         {
             string xlsx = ExportCatalog();
             using (var wb = new XLWorkbook(xlsx))
@@ -218,6 +221,12 @@ namespace SpecAndCatalogEditor.Tests
                 IXLWorksheet ws = wb.Worksheet("ELBOW 90");
                 int material = ws.Row(1).CellsUsed().First(c => c.GetString() == HelperUtils.Material).Address.ColumnNumber;
                 ws.Cell(4, material).SetValue("SS");
+                if (sheetOfADeletedFamily)
+                {
+                    IXLWorksheet gone = ws.CopyTo("ELBOW 45");
+                    int family = gone.Row(1).CellsUsed().First(c => c.GetString() == HelperUtils.PartFamilyId).Address.ColumnNumber;
+                    gone.Cell(3, family).SetValue(Guid.NewGuid().ToString());
+                }
                 wb.Save();
             }
             CatalogFileObject catalog = m_catalog;
@@ -230,6 +239,23 @@ namespace SpecAndCatalogEditor.Tests
                 Assert.Equal("SS", grid.changeCells[new MapCellKey { id = m_ids[1], colName = HelperUtils.Material }]);
                 Assert.Equal(1, grid.changeCells.Count);
             }
+        }
+
+        // A column name repeated in another case: the columns after it are still read from their own column.
+        [Fact]
+        public void FullRecordTargetReadsColumnsAfterARepeatedNameFromTheirOwnColumn()
+        {
+            var dt = new DataTable();
+            dt.Columns.Add(PnPDatabase.PnPID);
+            dt.Columns.Add(HelperUtils.Material);
+            dt.Columns.Add(HelperUtils.Material.ToUpperInvariant());
+            dt.Columns.Add(HelperUtils.ShortDescription);
+            dt.Rows.Add("12", "CS", "cs", "Elbow 90");
+            var target = new PnP3dCatalogFullRecordsImportTarget(dt);
+            Assert.Equal("Elbow 90", target[HelperUtils.ShortDescription, 0]);
+            Assert.True(target.Next());
+            Assert.Equal("Elbow 90", target[HelperUtils.ShortDescription]);
+            Assert.Equal("CS", target[HelperUtils.Material]);
         }
 
         [Fact]
