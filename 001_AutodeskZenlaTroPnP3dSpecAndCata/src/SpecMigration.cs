@@ -549,14 +549,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return;
             }
 
-            string ExternalRootDir = SpecMigration_Helper.GetDataTablesDirectory(MigrationOutcome.CSVFolder);
-
-            if ((string.IsNullOrEmpty(ExternalRootDir)) ||
+            // The CSV folder is checked first, because GetDataTablesDirectory creates the data
+            // tables folder under it (and throws where it cannot).
+            if ((string.IsNullOrEmpty(MigrationOutcome.CSVFolder)) ||
                 (!Directory.Exists(MigrationOutcome.CSVFolder)))
             {
                 MigrationOutcome.MigrationDetails = global::Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_SM_STATUS_CANNOTOPENCSVDATA;
                 return;
             }
+
+            string ExternalRootDir = SpecMigration_Helper.GetDataTablesDirectory(MigrationOutcome.CSVFolder);
 
             string[] CsvFiles = Directory.GetFiles(ExternalRootDir);
 
