@@ -150,9 +150,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     utilityMapping.Save();
                 }
             }
-            catch { }
-            // Because the catch swallows any exception, this point is reached even when a save
-            // throws. The caller then sees true, and any tabs after the failing one are not saved.
+            catch (System.Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            // This point is reached only when every save completes, so the caller then sees true.
             DialogResult = true;
             Close();
         }
