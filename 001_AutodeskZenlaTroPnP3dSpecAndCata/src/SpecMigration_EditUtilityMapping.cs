@@ -405,7 +405,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
                     ppp.Name = row.Cells[ 0 ].Value.ToString();
                     ppp.ExternalPropertyName = row.Cells[ 1 ].Value.ToString();
 
-                    if( string.Compare( row.Cells[ 2 ].Value.ToString(), Boolean.TrueString, true ) == 0) {
+                    if( row.Cells.Count < 3 || string.Compare( row.Cells[ 2 ].Value.ToString(), Boolean.TrueString, true ) == 0) {
                         ppp.SyncExtProperty = true;
                     }
                     else {
@@ -443,7 +443,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI {
                     row.CreateCells( this.PropertyGridView );
                     row.Cells[ 0 ].Value = ppp.Name;
                     row.Cells[ 1 ].Value = ppp.ExternalPropertyName;
-                    row.Cells[ 2 ].Value = ppp.SyncExtProperty.ToString();
+                    if( row.Cells.Count > 2 ) {
+                        row.Cells[ 2 ].Value = ppp.SyncExtProperty.ToString();
+                    }
 
                     // Pasted rows are appended to the grid only. They reach the class map when it
                     // is next saved.
