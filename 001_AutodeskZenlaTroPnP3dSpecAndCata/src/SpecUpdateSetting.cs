@@ -84,6 +84,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
 
                 }
+                catch (IOException)
+                {
+
+                }
+                catch (UnauthorizedAccessException)
+                {
+
+                }
             }
 
             // The directory is checked again because the create above may have failed silently.
