@@ -252,8 +252,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// Handle control enable/disable state change
         private void SwitchEnableState()
         {
-            // Without both a unit and a standard name, the grid and Apply keep their current
-            // enabled state.
+            // Without both a unit and a standard name, Apply is disabled and the grid keeps its
+            // current enabled state.
             if (m_cbUnitIdx > -1 && !String.IsNullOrEmpty(m_boltStdName))
             {
                 dgBoltLengthIncl.IsEnabled = true;
@@ -285,6 +285,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     btApply.IsEnabled = false;
                 }
+            }
+            else
+            {
+                btApply.IsEnabled = false;
             }
         }
         /// Data Grid - Edit Ended Handling, triggered by keyboard 'Enter'
