@@ -262,7 +262,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private void dgBoltLength_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             DataGrid dg = (DataGrid)sender;
-            if (e.Key == Key.Delete)
+            if (e.Key == Key.Delete && !(e.OriginalSource is TextBox))
             {
                 // Only the backing catalog rows are deleted here. Grid items with no row yet
                 // (getDef() is null) have nothing stored to delete.
@@ -271,6 +271,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     var x = obj as ClBoltStandardLength;
                     if (x != null && x.getDef() != null)
                     {
+                        if (m_stdBoltLengthChanged != null)
+                        {
+                            m_stdBoltLengthChanged.Remove(x);
+                        }
                         x.getDef().Delete();
                     }
                 }
@@ -353,6 +357,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // disabled for the defaults.
             bcs = m_stdBoltDef[m_lbBoltMappingStdIdx].BoltCompatibleStd.ToString();
             lut = m_stdBoltDef[m_lbBoltMappingStdIdx].LengthUnit.ToString();
+            // Pending grid edits belong to the standard being removed and are dropped.
+            m_stdBoltLengthChanged = null;
             PnPRow[] rows = m_catalogRepository.GetStandardBoltLengthEntrys(bcs, lut);
             if (rows != null && rows.Length > 0)
             {

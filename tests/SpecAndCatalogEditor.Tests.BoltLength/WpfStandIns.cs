@@ -15,6 +15,8 @@ namespace System.Windows
 {
     public class RoutedEventArgs : EventArgs
     {
+        /// <summary>The element the event started at (the grid itself, or the text box of a cell being edited).</summary>
+        public object OriginalSource { get; set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
@@ -48,6 +50,13 @@ namespace System.Windows
         public event RoutedEventHandler LostFocus;
         public event KeyEventHandler KeyUp;
         public event KeyEventHandler PreviewKeyDown;
+
+        /// <summary>The user presses a key here, in the element the event starts at (this one when none is given).</summary>
+        public void PressKey(Key key, object originalSource = null)
+        {
+            if (PreviewKeyDown != null)
+                PreviewKeyDown(this, new KeyEventArgs { Key = key, OriginalSource = originalSource ?? this });
+        }
 
         /// <summary>Moves the focus here: the element that had it loses it first.</summary>
         public bool Focus()
@@ -353,6 +362,13 @@ namespace System.Windows.Controls
                 IList list = ItemsSource as IList;
                 return CanUserAddRows && list != null && !list.IsReadOnly && !list.IsFixedSize;
             }
+        }
+
+        /// <summary>The user has typed into a cell of the item's row (the binding set the item) and leaves the cell.</summary>
+        public void CommitCellEdit(object item)
+        {
+            if (CellEditEnding != null)
+                CellEditEnding(this, new DataGridCellEditEndingEventArgs { Row = new DataGridRow { Item = item } });
         }
 
         /// <summary>The user fills the new-item row and presses Enter: the item joins the source, and the row's edit ends.</summary>

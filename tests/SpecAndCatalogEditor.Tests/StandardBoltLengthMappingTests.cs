@@ -8,7 +8,9 @@ using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Xunit;
 using AddMapping = BoltLength::Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.StandardBoltLengthAddMapping;
 using EditMapping = BoltLength::Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.StandardBoltLengthEditMapping;
+using Key = BoltLength::System.Windows.Input.Key;
 using TaskDialog = BoltLength::Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.TaskDialog_Enhanced;
+using TextBox = BoltLength::System.Windows.Controls.TextBox;
 using Window = BoltLength::System.Windows.Window;
 
 namespace SpecAndCatalogEditor.Tests
@@ -69,6 +71,13 @@ namespace SpecAndCatalogEditor.Tests
             return Convert.ToString(item.GetType().GetProperty(name).GetValue(item));
         }
 
+        // The user types a length into the item's row of the grid.
+        private static void EditLength(EditMapping window, object item, double length)
+        {
+            item.GetType().GetProperty("StandardLength").SetValue(item, length);
+            window.dgBoltLength.CommitCellEdit(item);
+        }
+
         private static string[] Grid(EditMapping window)
         {
             return window.dgBoltLength.ItemsSource.Cast<object>().Select(i => Prop(i, "BoltSize") + " " + Prop(i, "StandardLength")).ToArray();
@@ -111,6 +120,32 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal(3, catalog.PartsRepository.GetStandardBoltLengthEntrys("DIN 931", "mm").Length);
             window.btCancel.PerformClick();
             Assert.Empty(catalog.PartsRepository.GetStandardBoltLengthEntrys("DIN 931", "mm"));
+        }
+
+        // A standard removed with a length just edited, and an edited length deleted with the Delete key, are gone and
+        // not written back; Delete pressed while typing in a cell deletes nothing. Apply saves the rest.
+        [Fact]
+        public void EditedLengthsRemovedWithTheirStandardOrDeletedAreNotWrittenBack()
+        {
+            EditMapping window = Open(out CatalogFileObject catalog);
+            Add(window, "DIN 931", Row("M20", 80, 100, 10));
+            EditLength(window, window.dgBoltLength.Items[0], 85);
+            window.btRemBoltStandard.PerformClick();
+            Assert.Equal(2, window.lbBoltMappingStd.Items.Count);
+            Assert.Empty(catalog.PartsRepository.GetStandardBoltLengthEntrys("DIN 931", "mm"));
+
+            Add(window, "ISO 4014", Row("M12", 40, 50, 5));
+            object first = window.dgBoltLength.Items[0];
+            EditLength(window, first, 42);
+            window.dgBoltLength.SelectedItems.Add(first);
+            window.dgBoltLength.PressKey(Key.Delete, new TextBox());
+            Assert.Equal(3, catalog.PartsRepository.GetStandardBoltLengthEntrys("ISO 4014", "mm").Length);
+            window.dgBoltLength.PressKey(Key.Delete);
+            window.btApply.PerformClick();
+
+            PipePartCatalog saved = PipePartCatalog.OpenCatalog(m_catalogFile);
+            Assert.Equal(new[] { "M12 45", "M12 50" }, saved.GetStandardBoltLengthEntrys("ISO 4014", "mm").Select(r => r["BoltSize"] + " " + r["StandardLength"]));
+            Assert.Empty(saved.GetStandardBoltLengthEntrys("DIN 931", "mm"));
         }
     }
 }
