@@ -42,6 +42,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
+            if ((TextInputTextBox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1) || (TextInputTextBox.Text.Length > 32))
+            {
+                return;
+            }
             DialogResult = true;
             Close();
         }
