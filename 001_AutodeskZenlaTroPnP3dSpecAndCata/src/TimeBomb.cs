@@ -154,6 +154,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             bool bAutoAccept = this.partsRep.AutoAccept;
             this.partsRep.AutoAccept = false;
+            // A failed save takes back its own changes only; edits made before it stay pending.
+            this.partsRep.Database.BeginEdits();
 
             // No mappings means the user removed them all, so the family's combined valves and map
             // rows are deleted instead of rebuilt.
@@ -161,12 +163,22 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 if (this.CleanAll(true))
                 {
+                    this.partsRep.Database.EndEdits();
                     this.partsRep.AcceptChanges();
+                }
+                else
+                {
+                    this.partsRep.Database.CancelEdits();
                 }
             }
             else if (this.SaveToValveMappingTable(ValveOperatorMappingWindow.SourceType.eSpec) && this.SaveToValveTable())
             {
+                this.partsRep.Database.EndEdits();
                 this.partsRep.AcceptChanges();
+            }
+            else
+            {
+                this.partsRep.Database.CancelEdits();
             }
             
             // Raised even when nothing was committed, so the view always reloads from the
@@ -189,17 +201,29 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             bool bAutoAccept = this.partsRep.AutoAccept;
             this.partsRep.AutoAccept = false;
+            // A failed save takes back its own changes only; edits made before it stay pending.
+            this.partsRep.Database.BeginEdits();
 
             if (this.mappings.Count == 0)
             {
                 if (this.CleanAll(false))
                 {
+                    this.partsRep.Database.EndEdits();
                     this.partsRep.AcceptChanges();
+                }
+                else
+                {
+                    this.partsRep.Database.CancelEdits();
                 }
             }
             else if (this.SaveToValveMappingTable(ValveOperatorMappingWindow.SourceType.eCatalog))
             {
+                this.partsRep.Database.EndEdits();
                 this.partsRep.AcceptChanges();
+            }
+            else
+            {
+                this.partsRep.Database.CancelEdits();
             }
             
             if (this.snCManager != null)

@@ -116,5 +116,36 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Empty(Valves(reopened, m_family));
             Assert.Empty(MapRows(reopened, m_body));
         }
+
+        // A save that fails (its second row's range holds no valve) takes back what it wrote and only that: the spec, open
+        // for editing as the editor opens it (its changes pending until saved), keeps its map, its valves and a part added
+        // before the save.
+        [Fact]
+        public void AFailedSaveToASpecTakesBackItsOwnChangesOnly()
+        {
+            SpecFileObject spec = new SpecFileObject(m_specFile);
+            foreach (double nd in m_sizes)
+                AddPart(spec.PartsRepository, HelperUtils.Valve, "P3D", nd, HelperUtils.PartFamilyId, m_family, HelperUtils.ValveBodyFamilyId, m_body,
+                    HelperUtils.PartFamilyLongDesc, "Gate Valve", HelperUtils.ContentGeometryTemplate, "GATE", HelperUtils.ContentGeometryParamDefinition, "L=100");
+            Part gear = AddPart(spec.PartsRepository, "ValveActuator", "P3D", 0, HelperUtils.PartFamilyId, Guid.NewGuid().ToString(),
+                HelperUtils.PartFamilyLongDesc, "Gear", HelperUtils.ActuatorType, "Gear", HelperUtils.ActuatorWidth, "300", HelperUtils.ActuatorHeight, "400",
+                HelperUtils.ContentGeometryTemplate, "GEAR", HelperUtils.ContentGeometryParamDefinition, "AH=400,AW=300");
+            AddMapRow(spec.PartsRepository, m_body, gear.PartGuid);
+            spec.PartsRepository.AutoAccept = false;
+            string pipe = AddPart(spec.PartsRepository, HelperUtils.Pipe, "P3D", 4, HelperUtils.PartFamilyId, Guid.NewGuid().ToString()).PartGuid;
+
+            Part[] bodies = Valves(spec.PartsRepository, m_family);
+            Part actuator = Helper.FetchAllActuatorDesc(spec.PartsRepository.Database, spec.PartsRepository)[gear.PartGuid];
+            ArrayList mappings = new ArrayList
+            {
+                new ValveOperatorMapping { From = new NominalDiameter(2), To = new NominalDiameter(4), ValveBodies = bodies.Take(2).ToArray(), Actuator = actuator },
+                new ValveOperatorMapping { From = new NominalDiameter(6), To = new NominalDiameter(8), ValveBodies = new Part[0], Actuator = actuator },
+            };
+            new ValveOperatorMappingMgd(spec.PartsRepository, mappings, m_sizes, m_family, SourceType.eSpec, null).SaveToSpec();
+
+            Assert.Equal(new[] { "2-8 " + gear.PartGuid }, MapRows(spec.PartsRepository, m_body));
+            Assert.Equal(bodies.Select(b => b.PartGuid), Valves(spec.PartsRepository, m_family).Select(v => v.PartGuid));
+            Assert.NotNull(spec.PartsRepository.FindPart(pipe));
+        }
     }
 }
