@@ -123,10 +123,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (string.Compare(valvePair.Value, longDesc, true) == 0)
                 {
                     this.PartFamilyList.SelectedItem = item;
-                    this.PartFamilyList.SelectionChanged += new SelectionChangedEventHandler(this.PartFamilyList_SelectionChanged);
                 }
 
             }
+            this.PartFamilyList.SelectionChanged += new SelectionChangedEventHandler(this.PartFamilyList_SelectionChanged);
 
             this.PartFamilyList.DisplayMemberPath = "FamilyDesc";
             this.PartFamilyList.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription("FamilyDesc", System.ComponentModel.ListSortDirection.Ascending));
@@ -984,11 +984,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         private void OperatorGridView_SelectionChanged(object sender, EventArgs e)
         {
-            if (this.OperatorGridView.SelectedRows.Count == 0)
+            if (this.OperatorGridView.CurrentRow == null)
             {
                 return;
             }
-            DataGridViewRow row = this.OperatorGridView.SelectedRows[0];
+            DataGridViewRow row = this.OperatorGridView.CurrentRow;
             ValveFamilyItem item = row.Tag as ValveFamilyItem;
             if (item != null && item.ValveBodies.Count > 0)
             {
