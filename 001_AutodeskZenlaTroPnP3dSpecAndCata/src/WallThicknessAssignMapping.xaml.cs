@@ -245,7 +245,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                                     // A value typed in that is not among the combo's items is
                                     // offered once per row as a new mapping table entry,
                                     // independent of how many ports the part has.
-                                    if (!cci.ItemsCollection.Contains(cci.SelectedItem) && Prompt)
+                                    if (!cci.ItemsCollection.Contains(cci.SelectedItem) && Prompt &&
+                                        P.NominalDiameter.Equals(cpr.PropertyValue(HelperUtils.NominalDiameter)))
                                     {
                                         PromptToSaveWallThickness(cci.SelectedItem, m_Part, P);
                                         Prompt = false;
@@ -490,7 +491,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                                 PortCollection PortCol = aPart.Ports;
                                 if (PortCol == null)
                                 {
-                                    return;
+                                    continue;
                                 }
 
                                 if (PD != null)
@@ -566,11 +567,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     NominalDiameter ND = port.NominalDiameter;
                     if (!ND.IsNull)
                     {
-                        // Nothing is added when the diameter is null; since LengthUnit is the last
-                        // name, this leaves PropertyValues one shorter and its index is never
-                        // reached by the copy loop below only if the count matches, so keep the
-                        // null case in mind when reordering.
+                        // An empty string is added when the diameter is null so PropertyValues
+                        // stays index-aligned with PropertyNames for the copy loop below.
                         PropertyValues.Add(ND.Units);
+                    }
+                    else
+                    {
+                        PropertyValues.Add(string.Empty);
                     }
                     continue;
                 }
