@@ -269,7 +269,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     /// </summary>
     private void Apply_Click(object sender, RoutedEventArgs e)
     {
-      SaveChanges();
+      try
+      {
+        SaveChanges();
+      }
+      catch (Exception ex)
+      {
+        System.Windows.MessageBox.Show(this, ex.Message);
+        return;
+      }
       foreach (CatalogFileObject fileobject in m_CatalogFileobjects.Values)
       {
         fileobject.UndoRecorder.DiscardUndo(s_UndoMarker);
@@ -617,6 +625,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
               if (curVal != null)
               {
                 bVisible = val2.Equals((double)curVal);
+                if (bVisible)
+                  continue;
                 break;
               }
               else if (val.ToString().Equals(string.Empty))
@@ -833,7 +843,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
           WallThicknessMapEntry curWTME = WTMP.Find(iId);
           if (curWTME == null)
           {
-            return;
+            continue;
           }
           foreach (DataGridViewColumn column in gridView.Columns)
           {
@@ -884,6 +894,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
       }
       catch
       {
+        progressDialog.ProgressStepComplete();
+        throw;
       }
 
       progressDialog.ProgressStepComplete();
