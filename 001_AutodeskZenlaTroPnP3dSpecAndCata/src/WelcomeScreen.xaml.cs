@@ -181,7 +181,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         m_SnCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.SnC_File, oStringData));
                     }
                     else
-                        ShowContextString(TextBlock.ToolTip.ToString());
+                        ContextText.Text = TextBlock.ToolTip.ToString();
                     break;
                 default:
                     break;
