@@ -407,8 +407,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             try
             {
                 // Saving runs before removal because it needs the spec still registered and open;
-                // the returned cancel status is ignored here, so closing goes on.
-                SaveSpecFile(SFO, bPrompt); // Before closing the spec, check if its modified, and prompt to save, before removing it.
+                // a cancel (or a failed save) keeps the spec open.
+                if (SaveSpecFile(SFO, bPrompt) == FileSaveStatus.eCancel) // Before closing the spec, check if its modified, and prompt to save, before removing it.
+                    return;
                 RemoveSpec(SFO.FileName);
                 SFO.PartsRepository.Close();
             }
@@ -513,14 +514,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     try
                     {
                         SFO.PipePartSpecification.AcceptChanges();
-                        // The modified flag is cleared before the catalog references are written,
-                        // so a failure writing them still leaves the spec marked saved.
-                        SFO.SpecModified = false;
+                        // The modified flag is cleared only after the catalog references are
+                        // written, so a failure writing them leaves the spec marked modified.
                         SFO.PipePartSpecification.SaveXPackagePart(HelperUtils.CatReferences,
                             HelperUtils.CatReferenceType, HelperUtils.CatReferenceUri, SFO.CatalogFileReferences);
+                        SFO.SpecModified = false;
                     }
                     catch (System.Exception /*e*/)
                     {
+                        return FileSaveStatus.eCancel;
                     }
 
                     // Both the spec and branch-table managers are told about the save so each view
@@ -707,7 +709,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return;
             // The content type is read by opening the catalog file again, separately from the
             // object in the collection.
-            string contentType = PipePartCatalog.OpenCatalog(CatalogPath).ContentType;
+            PipePartCatalog contentCatalog = PipePartCatalog.OpenCatalog(CatalogPath);
+            string contentType = contentCatalog.ContentType;
+            contentCatalog.Close();
             if (string.Compare(contentType, HelperUtils.Equipment,true) == 0)
             {
                 // The spec editor button is disabled while an equipment catalog is active and
@@ -739,7 +743,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <param name="bPrompt"></param>
         private void CloseCatalogFile(CatalogFileObject CFO, bool bPrompt)
         {
-            SaveCatalogFile(CFO, bPrompt);  // Before closing the catalog, check if its modified, and prompt to save, before removing it.
+            if (SaveCatalogFile(CFO, bPrompt) == FileSaveStatus.eCancel)  // Before closing the catalog, check if its modified, and prompt to save, before removing it.
+                return;
             RemoveCatalog(CFO.FileName);
             CFO.PartsRepository.Close();
 
@@ -825,6 +830,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 }
                 catch (System.Exception /*e*/)
                 {
+                    return FileSaveStatus.eCancel;
                 }
             }
             return ESaveStatus;
