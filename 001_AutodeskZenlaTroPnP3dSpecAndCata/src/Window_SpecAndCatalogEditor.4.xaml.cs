@@ -859,17 +859,25 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     Package package = Package.Open(new MemoryStream(), FileMode.Create, FileAccess.ReadWrite);
                     Uri packageUri = new Uri("pack://document.xps");
                     // The package is registered under the pack URI so the XpsDocument can resolve
-                    // its parts. It is removed once the job is sent, so the next print can
-                    // register the same URI again.
-                    PackageStore.AddPackage(packageUri, package);
-                    XpsDocument doc = new XpsDocument(package, CompressionOption.NotCompressed, packageUri.AbsoluteUri);
-                    XpsDocument.CreateXpsDocumentWriter(doc).Write(fd);
-
-
-                    FixedDocumentSequence fds = doc.GetFixedDocumentSequence();
-                    pd.PrintDocument(fds.DocumentPaginator, Properties.Resources.IDS_PRINT_PRINTJOBDESC);
-
+                    // its parts. It is removed after the job, whether or not printing succeeds, so
+                    // the next print can register the same URI again; one a failed preview left behind
+                    // is cleared first.
                     PackageStore.RemovePackage(packageUri);
+                    PackageStore.AddPackage(packageUri, package);
+                    try
+                    {
+                        XpsDocument doc = new XpsDocument(package, CompressionOption.NotCompressed, packageUri.AbsoluteUri);
+                        XpsDocument.CreateXpsDocumentWriter(doc).Write(fd);
+
+
+                        FixedDocumentSequence fds = doc.GetFixedDocumentSequence();
+                        pd.PrintDocument(fds.DocumentPaginator, Properties.Resources.IDS_PRINT_PRINTJOBDESC);
+                    }
+                    finally
+                    {
+                        PackageStore.RemovePackage(packageUri);
+                        package.Close();
+                    }
                 }
 
 
