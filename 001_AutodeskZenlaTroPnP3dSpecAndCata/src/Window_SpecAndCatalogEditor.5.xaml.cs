@@ -213,10 +213,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
 
             }
-
-            // The dialog is completed even on early return or error, because this line sits
-            // outside the try block.
-            pd.ProgressStepComplete();
+            finally
+            {
+                // The dialog is completed even on early return or error, because this line sits
+                // in the finally block.
+                pd.ProgressStepComplete();
+            }
         }
 
         /// <summary>
@@ -246,6 +248,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             Dictionary<PartsMerger, ColumnValueDifference[]> differentParts = new Dictionary<PartsMerger, ColumnValueDifference[]>();
             ArrayList updatedPartIds = new ArrayList();
             List<CatalogFileObject> CFOs = new List<CatalogFileObject>(); // source catalogs for the valve actuator mapping update.
+            List<CatalogFileObject> openedCFOs = new List<CatalogFileObject>(); // catalogs opened here, closed when the sync ends.
 
             // iterate over each catalog
             foreach (String catalogName in ReferencedCatalogs)
@@ -279,6 +282,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         if(bPromptMessages)
                         MessageBox.Show(string.Format(Properties.Resources.IDS_SYNC_CANNOTOPENREFERENCE, catalogName), Properties.Resources.IDS_SYNC_MISSINGREFERENCE, MessageBoxButton.OK, MessageBoxImage.Warning);
                         // Early Abort.
+                        CloseOpenedCatalogs(openedCFOs);
                         return retval;
                     }
                     
@@ -478,9 +482,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     updatedPartIds.Insert(0, -1);
 
                 // CFO is the catalog of the current loop pass; a catalog opened here just for
-                // comparison is closed again, while one already open in the editor stays open.
+                // comparison is closed when the sync ends, while one already open in the editor stays open.
                 if (!CatalogFileCollection.Contains(CFO.FileName))
-                    CFO.PartsRepository.Close();
+                    openedCFOs.Add(CFO);
             } // end catalogs loop
 
 
@@ -500,6 +504,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     snd.ShowDialog();
                 }
 
+                CloseOpenedCatalogs(openedCFOs);
                 return retval;
             }
 
@@ -582,7 +587,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 #endregion
             }
 
+            CloseOpenedCatalogs(openedCFOs);
             return retval;
+        }
+
+        private void CloseOpenedCatalogs(List<CatalogFileObject> cfos)
+        {
+            foreach (CatalogFileObject cfo in cfos)
+                cfo.PartsRepository.Close();
         }
 
         /// <summary>

@@ -210,9 +210,11 @@ namespace SpecAndCatalogEditor.Tests
 
         // The catalog maps a valve family to another actuator now (the spec update settings flag the valve's operator): the
         // spec's mapping rows of the family become the catalog's, the newly mapped actuator is copied into the spec and
-        // the spec's valve takes it and its type.
-        [Fact]
-        public void SpecTakesItsCatalogsNewActuatorMappingAndItsValvesFollow()
+        // the spec's valve takes it and its type; so too from a catalog not open in the editor.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SpecTakesItsCatalogsNewActuatorMappingAndItsValvesFollow(bool catalogOpenInEditor)
         {
             UseTemplateFlagging(HelperUtils.Valve, "DefaultOperator");
             CatalogFileObject catalog = new CatalogFileObject(m_catalogFile);
@@ -233,6 +235,8 @@ namespace SpecAndCatalogEditor.Tests
             MapActuator(catalog.PartsRepository, family, lever);
             SpecFileObject spec = OpenCatalogAndSpec(catalog, new PartTransferData(valve, gear, true));
             MapActuator(spec.PartsRepository, family, gear);
+            if (!catalogOpenInEditor)
+                CatalogFileCollection.Remove(m_catalogFile);
 
             Assert.True(new Window_SpecAndCatalogEditor().SynchronizeWithoutPrompts(spec));
             Assert.Equal(new Guid(lever.PartGuid), Assert.Single(spec.PartsRepository.SelectValveActuatorMapEntries(family)).ActuatorSizeRecordId);

@@ -1,8 +1,8 @@
 // The rest of the main window, for the tests: Window_SpecAndCatalogEditor.5.xaml.cs (synchronize specs with catalogs)
 // is compiled into the test assembly (see the project file) and needs the window's members that live in its other
 // partial files (which need WPF) and the dialogs it opens. Here they are plain: the editors are empty, the dialogs are closed
-// without a choice, and the catalog look-ups the tests keep off the path (the spec's stored catalog reference is
-// used and the catalog is open already) throw.
+// without a choice, the catalog look-ups the tests keep off the path (the spec's stored catalog reference is used)
+// throw, and a catalog not open in the editor is opened from its file.
 using System.Collections;
 using System.Collections.Specialized;
 using Autodesk.ZenlaTro.Common;
@@ -53,7 +53,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         public PipePartCatalog OpenCatalogCheckStatus(string catfile)
         {
-            throw new NotSupportedException("OpenCatalogCheckStatus");
+            return PipePartCatalog.OpenCatalog(catfile);
         }
     }
 
