@@ -207,6 +207,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             catch (Exception ex)
             {
+                MessageBox.Show(Properties.Resources.IDS_EXPORT_ERRORTEXT, Properties.Resources.IDS_EXPORT_ERROR, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -577,6 +578,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // Declared outside the try so the finally block can dispose it on every path,
             // including early returns.
             XLWorkbook objWorkBook = null;
+            ProgressDialog ProgressDlg = null;
             try
             {
                 // Get the switch for SnC only.
@@ -595,7 +597,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     if (dlgOpenFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         StringCollection strSpecClasses = specFileObject.PipePartSpecification.GetAvailablePartTypes();
-                        ProgressDialog ProgressDlg = new ProgressDialog();
+                        ProgressDlg = new ProgressDialog();
                         // The bar is split into one step per part type plus four more. With 21
                         // part types, each step is 100 / 25 = 4 percent.
                         ProgressDlg.ProgressIncrement = 100.0 / (strSpecClasses.Count + 4);
@@ -658,7 +660,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     if (dlgOpenFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         StringCollection strSpecClasses = objCatalog.PartsRepository.GetAvailablePartTypes();
-                        ProgressDialog ProgressDlg = new ProgressDialog();
+                        ProgressDlg = new ProgressDialog();
                         ProgressDlg.ProgressIncrement = 100.0 / (strSpecClasses.Count + 4);
                         ProgressDlg.SetMainOperationText(Properties.Resources.IDS_IMPORT_FROM_EXCEL_CHECK_EXCEL);
                         ProgressDlg.Show();
@@ -696,6 +698,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             catch (Exception ex)
             {
+                if (ProgressDlg != null)
+                    ProgressDlg.ProgressStepComplete();
+                MessageBox.Show(ex.Message, Properties.Resources.IDS_IMPORT_FAILD, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -879,8 +884,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     Process.Start("explorer.exe", "\"" + strDestinationFolder + "\"");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Properties.Resources.IDS_MIGRATE_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         #endregion
