@@ -650,8 +650,8 @@ internal partial class Module1 {
 		try {
 			string text = IsometricResultsDetail.drawing2open_;
 			// A read-only drawing would make the SaveAs below fail, so the flag is cleared first
-			// and restored only after a successful save; if any step throws, the attribute stays
-			// cleared because the restore is skipped.
+			// and restored after the save; if any step throws, the attribute is restored and the
+			// drawing is not opened.
 			if ((File.GetAttributes(text) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {
 				wasReadOnly = true;
 				File.SetAttributes(text, FileAttributes.Normal);
@@ -675,6 +675,13 @@ internal partial class Module1 {
 				File.SetAttributes(text, FileAttributes.ReadOnly);
 			}
 		} catch (Exception) {
+			if (wasReadOnly) {
+				try {
+					File.SetAttributes(IsometricResultsDetail.drawing2open_, FileAttributes.ReadOnly);
+				} catch (Exception) {
+				}
+			}
+			return flag;
 		} finally {
 			// The side database must be disposed before Open below, or its handle on the file
 			// could clash with the editor's open.
