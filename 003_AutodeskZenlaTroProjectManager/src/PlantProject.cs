@@ -694,18 +694,11 @@ namespace Autodesk.ZenlaTro.ProjectManager
         }
 
         /// <summary>
-        /// Any failure while saving is swallowed, so callers cannot tell whether the file was
-        /// written.
+        /// Any failure while saving is passed on to the caller.
         /// </summary>
         public void Save()
         {
-            try
-            {
-                Save(m_strFileName);
-            }
-            catch
-            {
-            }
+            Save(m_strFileName);
         }
 
         public void Save(string strFileName)
@@ -740,7 +733,8 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 FileHelper.SetPathInXmlnode(doc, prj.ProjectDirectory, ref oNode, prj.ProjectXmlFile);
                 // Each part saves its own file while the project file is being built, so the part
                 // files are written before the project file.
-                prj.Save();
+                if (!prj.Save())
+                    throw new IOException("The project part " + ProjectPartName(prj) + " was not saved.");
             }
 
             // Save the project part directories
