@@ -1566,10 +1566,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
                                         if (oldvalue != 0)
                                             Autodesk.AutoCAD.ApplicationServices.Application.SetSystemVariable("FILEDIA", 0);
                                         // The command is only posted and runs later, so FILEDIA is
-                                        // put back before DXFOUT has run.
+                                        // put back by a command queued after DXFOUT.
                                         acedPostCommand("_.DXFOUT\n\n16\nY\n");
                                         if (oldvalue != 0)
-                                            Autodesk.AutoCAD.ApplicationServices.Application.SetSystemVariable("FILEDIA", oldvalue);
+                                            acedPostCommand("_.FILEDIA\n" + oldvalue.ToString() + "\n");
                                     }
                                 }
 
