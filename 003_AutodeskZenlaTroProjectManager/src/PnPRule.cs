@@ -49,10 +49,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
 		public void ToXmlStreamWriter(System.IO.StreamWriter writer)
 		{
-			// EnlistRuleForSerialization must have run at least once before this, since the list
-			// is only created there. The serializer is rebuilt on every call with the types
-			// enlisted so far.
-			Type [] extratypes = s_extraRuleType.ToArray();
+			// Until EnlistRuleForSerialization has run, no extra types are passed. The serializer
+			// is rebuilt on every call with the types enlisted so far.
+			Type [] extratypes = s_extraRuleType == null ? new Type[0] : s_extraRuleType.ToArray();
 			System.Xml.Serialization.XmlSerializer serializer =
 				new System.Xml.Serialization.XmlSerializer(typeof(PnPRulesCollection), extratypes);
 			serializer.Serialize(writer, this);
@@ -100,7 +99,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 		{
 			// Reading needs the same types enlisted as when the XML was written, or elements of
 			// the other rule types fail to load.
-			Type [] extratypes = s_extraRuleType.ToArray();
+			Type [] extratypes = s_extraRuleType == null ? new Type[0] : s_extraRuleType.ToArray();
 			System.Xml.Serialization.XmlSerializer serializer =
 				new System.Xml.Serialization.XmlSerializer(typeof(PnPRulesCollection), extratypes);
 			object obj = serializer.Deserialize(reader);
@@ -443,9 +442,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
 			}
 			set
 			{
-				// Each item goes through AddCase, so a key already in the map throws. The list
+				// Each item goes through AddCase, so a key repeated in the list throws. The list
 				// passed in is not kept.
 				m_cases = new System.Collections.Generic.List<PnPCase>();
+				m_casemap = new System.Collections.Generic.Dictionary<object, PnPOperator>();
 				foreach(PnPCase ci in value)
 				{
 					AddCase(ci);
@@ -457,6 +457,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 		{
 			// List and map are kept in step here, and a key already present is refused. A null key
 			// makes ContainsKey throw.
+			SyncCaseMap();
 			if ( m_casemap.ContainsKey(ci.Key) )
 			{
 				throw new Exception(LocalResources.IDS_ERR_CASE_EXISTS);
@@ -467,7 +468,23 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
 		public bool HasCase(object caseval)
 		{
+			SyncCaseMap();
 			return m_casemap.ContainsKey(caseval);
+		}
+
+		private void SyncCaseMap()
+		{
+			if (m_casemap == null || m_cases.Count != m_casemap.Count)
+			{
+				m_casemap = new System.Collections.Generic.Dictionary<object, PnPOperator>();
+				foreach (PnPCase ci in m_cases)
+				{
+					if (!m_casemap.ContainsKey(ci.Key))
+					{
+						m_casemap.Add(ci.Key, ci.Action);
+					}
+				}
+			}
 		}
 
 		/// <summary>
@@ -488,6 +505,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
 		public void RemoveCase(object caseval)
 		{
+			SyncCaseMap();
 			if ( ! m_casemap.ContainsKey(caseval) )
 			{
 				throw new Exception(LocalResources.IDS_ERR_CASE_EXISTS);
