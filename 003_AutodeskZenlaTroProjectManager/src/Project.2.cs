@@ -92,7 +92,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             if (Isloaded())
             {
                XmlElement root = (XmlElement)this.SelectSingleNode(@"/Project/GeneralSettings");
-               if (root.HasAttribute("annotationOffsetDistance"))
+               if (root != null && root.HasAttribute("annotationOffsetDistance"))
                {
                   XmlAttribute attrNode = root.Attributes["annotationOffsetDistance"];
                   float.TryParse(attrNode.Value, out ret);
@@ -113,7 +113,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                   root.AppendChild(gs);
                }
 
-               if (gs != null && gs.HasAttribute("annotationOffsetDistance"))
+               if (gs != null)
                {
                   gs.SetAttribute("annotationOffsetDistance", value.ToString());
                }
@@ -688,7 +688,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                   if (string.IsNullOrEmpty(sfullpath) || !File.Exists(sfullpath) || xrefPath.Contains(sfullpath.ToLower()))
                   {
                      ret = true;
-                     break;
+                     continue;
                   }
                   xrefPath.Add(sfullpath.ToLower());
                   bool bIsDxf = sfullpath != null && sfullpath.ToLower().EndsWith(".dxf");
@@ -707,7 +707,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                      catch (Autodesk.AutoCAD.Runtime.Exception)
                      {
                         ret = true;
-                        break;
+                        continue;
                      }
                      bool isNonProjectDwg = false;
                      string fingerprint = tx.FingerprintGuid;
