@@ -68,6 +68,15 @@ namespace ProjectManager.Tests
         }
 
         [Fact]
+        public void ProjectSaveThatCannotWriteItsFileFails()
+        {
+            string file = Path.Combine(m_dir, "Project.xml");
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            Assert.ThrowsAny<Exception>(() => m_plant.Save());
+        }
+
+        [Fact]
         public void ColumnOrderSavedIntoThePartIsReadBackOnOpen()
         {
             Assert.Null(m_part.GetDefaultPropertyOrder("DataManager", "Pipe"));
@@ -304,7 +313,11 @@ namespace ProjectManager.Tests
             Assert.True(m_part.SetReportErrorState(ReportErrorState.eAllEntities, false));
 #pragma warning restore 618
             Assert.True(m_part.SetReportErrorStateString("{rule-1}", true));
+            // the annotation offset defaults to 1 and is kept once set
+            Assert.Equal(1.0f, m_part.AnnotationOffsetDistance);
+            m_part.AnnotationOffsetDistance = 2.5f;
             SaveAndReopen();
+            Assert.Equal(2.5f, m_part.AnnotationOffsetDistance);
             Assert.Equal(new[] { "Lines" }, new List<string>(System.Linq.Enumerable.Cast<string>(m_part.GetReportNames())));
             Assert.Equal("Lines.rpt", m_part.GetReportFileName("lines"));
             Assert.Equal(report, m_part.GetReportResolvedPathName("Lines"));
@@ -437,6 +450,12 @@ namespace ProjectManager.Tests
             Assert.Equal(2, m_part.DataLinksManager.GetPnPDatabase().Tables["PnPPicklistValues"].Select().Length); // W, Centrifugal
             symbolList = (Autodesk.ZenlaTro.ProjectManager.SymbolPicklists.PnPSymbolPicklist)m_part.Picklists[symbols];
             Assert.Equal("CentStyle", symbolList.GetObjectName("Centrifugal"));
+            // a value removed and added again after a reopen keeps its new object name
+            Assert.True(symbolList.Remove("Centrifugal"));
+            symbolList.Add("Centrifugal", "PumpStyle2", false);
+            SaveAndReopen();
+            symbolList = (Autodesk.ZenlaTro.ProjectManager.SymbolPicklists.PnPSymbolPicklist)m_part.Picklists[symbols];
+            Assert.Equal("PumpStyle2", symbolList.GetObjectName("Centrifugal"));
         }
 
         [Fact]
