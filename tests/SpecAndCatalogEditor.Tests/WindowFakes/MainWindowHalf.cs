@@ -1,4 +1,4 @@
-// The rest of the main window, for the tests: Window_SpecAndCatalogEditor.5.xaml.cs (synchronize specs with catalogs)
+// The rest of the main window, for the tests: Window_SpecAndCatalogEditor.CatalogSync.cs (synchronize specs with catalogs)
 // is compiled into the test assembly (see the project file) and needs the window's members that live in its other
 // partial files (which need WPF) and the dialogs it opens. Here they are plain: the editors are empty, the dialogs are closed
 // without a choice, the catalog look-ups the tests keep off the path (the spec's stored catalog reference is used)

@@ -18,7 +18,7 @@ using Autodesk.ZenlaTro.PartsRepository.Catalog;
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for Window_SpecAndCatalogEditor.xaml
     /// </summary>
     public partial class Window_SpecAndCatalogEditor : System.Windows.Window
     {
