@@ -1,4 +1,4 @@
-// The rest of the catalog properties panel, for the tests: CatalogProperties.5.xaml.cs (the panel's update code) is compiled
+// The rest of the catalog properties panel, for the tests: CatalogProperties.PropertyUpdates.cs (the panel's update code) is compiled
 // here (see the project file) and needs the panel's members that live in its other partial files (which need WPF) and in
 // its markup. Here they are plain: the selection as the test sets it (what PopulatePropertiesList sets), the named elements
 // as the markup makes them (the "same for all ports" boxes unticked), and the row-building and all-ports paths the test keeps
