@@ -188,12 +188,12 @@ namespace Autodesk.ZenlaTro.ProjectManager
          remove { s_AddOrRemoveDwgEvent -= value; }
       }
 
-      private bool IsGuid(string bStr)
+      private bool IsGuid(string text)
       {
          bool isGuid = true;
          try
          {
-            new Guid(bStr);
+            new Guid(text);
          }
          catch
          {
@@ -487,8 +487,8 @@ namespace Autodesk.ZenlaTro.ProjectManager
                PnPRowIdArray array = DataLinksManager.SelectAcPpRowIds(dwgId, classname);
                string sClause = string.Format("{0}={1} or {0} is null", PnPDatabase.ToSQLIdentifier(enlistedtable.Value), PnPDatabase.ToSQLLiteral(String.Empty));
 
-               PnPRow[] temp1 = table.Select(sClause, array, false);
-               foreach (PnPRow row in temp1)
+               PnPRow[] untaggedRows = table.Select(sClause, array, false);
+               foreach (PnPRow row in untaggedRows)
                {
                   rows.Add(row.RowId);
                }
@@ -508,8 +508,8 @@ namespace Autodesk.ZenlaTro.ProjectManager
                {
                   PnPRowIdArray array = DataLinksManager.SelectAcPpRowIds(dwgId, "PipeLines");
                   string sClause = string.Format("{0}={1} or {0} is null", PnPDatabase.ToSQLIdentifier("Tag"), PnPDatabase.ToSQLLiteral(String.Empty));
-                  PnPRow[] temp1 = pipelinestable.Select(sClause, array, false);
-                  foreach (PnPRow row in temp1)
+                  PnPRow[] untaggedRows = pipelinestable.Select(sClause, array, false);
+                  foreach (PnPRow row in untaggedRows)
                   {
                  
                      rows.Add(row.RowId);
@@ -869,9 +869,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
          catch {}
 
          //by Invoking the drawing remove event, the caller would have a chance to clean up after the drawing
-         if ( null != m_DrawingToBeRemovedEvent)
+         if ( null != s_DrawingToBeRemovedEvent)
          {
-            m_DrawingToBeRemovedEvent(this, new DrawingToBeRemovedEventArgs(dwgid, dwg));
+            s_DrawingToBeRemovedEvent(this, new DrawingToBeRemovedEventArgs(dwgid, dwg));
           }
 
          //by invoking the drawing remove event, the user will be able to prompt the user for additional drawing
@@ -897,8 +897,8 @@ namespace Autodesk.ZenlaTro.ProjectManager
       }
       public static event DrawingToBeRemovedEventHandler DrawingToBeRemovedEvent
       {
-         add { m_DrawingToBeRemovedEvent+= value; }
-         remove { m_DrawingToBeRemovedEvent -= value; }
+         add { s_DrawingToBeRemovedEvent+= value; }
+         remove { s_DrawingToBeRemovedEvent -= value; }
       }
       private bool IsFingerPrintUnique(string sFingerprintGuid, string sFile, ref bool SameFileAlreadyExists)
       {

@@ -170,7 +170,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
       // The side database is built without a default drawing and without a document, so it can
       // read a closed file. It is disposed in the finally block on every path.
-      Database gznDwgDB = new Database(false, true);
+      Database dwgDb = new Database(false, true);
       try
       {
         bool bItemCreated = false;
@@ -181,31 +181,31 @@ namespace Autodesk.ZenlaTro.ProjectManager
           {
             // The file is opened with ReadWrite sharing so that SaveAs can later write back to the
             // same path.
-            gznDwgDB.ReadDwgFile(sFile, System.IO.FileShare.ReadWrite, true, null);
+            dwgDb.ReadDwgFile(sFile, System.IO.FileShare.ReadWrite, true, null);
           }
           else
           {
-            gznDwgDB.DxfIn(sFile, null);
+            dwgDb.DxfIn(sFile, null);
           }
 
-          string dbGuid = gznDwgDB.FingerprintGuid;
+          string dbGuid = dwgDb.FingerprintGuid;
           bool bOk = false;
           dbGuid = System.Guid.NewGuid().ToString("B");
 
-          gznDwgDB.FingerprintGuid = dbGuid;
+          dwgDb.FingerprintGuid = dbGuid;
           bOk = true;
           if (!bSameFileAlreadyExists)
           {
             bItemCreated = PnPProjectUtils.AddDrawingToDataLinksManager(this,
-              gznDwgDB, sTitle, sFile);
+              dwgDb, sTitle, sFile);
 
             if (bItemCreated)
             {
-              using (Transaction tr = gznDwgDB.TransactionManager.StartTransaction())
+              using (Transaction tr = dwgDb.TransactionManager.StartTransaction())
               {
-                WriteHintToDictionary(tr, gznDwgDB, dbGuid, sFile, sProjectPartType);
+                WriteHintToDictionary(tr, dwgDb, dbGuid, sFile, sProjectPartType);
 
-                PnPDrawingHintInfo dhi = new PnPDrawingHintInfo(tr, gznDwgDB);
+                PnPDrawingHintInfo dhi = new PnPDrawingHintInfo(tr, dwgDb);
                 dhi.LastWriteNonProject = false;
 
                 tr.Commit();
@@ -220,23 +220,23 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
             // In 2008 onwards the drawing does not get its updated bitmap.
             // The next 2 lines forces it to be written
-            Bitmap bmpTmp = gznDwgDB.ThumbnailBitmap;
-            gznDwgDB.RetainOriginalThumbnailBitmap = true;
+            Bitmap bmpTmp = dwgDb.ThumbnailBitmap;
+            dwgDb.RetainOriginalThumbnailBitmap = true;
 
             // Forces the pending DCF data to be committed during the save below, so the
             // registration data is written into the file.
             DatabaseForceDcfCommitOnSave forceDbCommitOnSave =
-              new DatabaseForceDcfCommitOnSave(gznDwgDB);
+              new DatabaseForceDcfCommitOnSave(dwgDb);
             using (forceDbCommitOnSave)
             {
               if (IsDXF == false)
               {
-                gznDwgDB.SaveAs(sFile, DwgVersion.Current);
+                dwgDb.SaveAs(sFile, DwgVersion.Current);
               }
               else
               {
                 // 16 is the number of decimal places used for DXF output.
-                gznDwgDB.DxfOut(sFile, 16, DwgVersion.Current);
+                dwgDb.DxfOut(sFile, 16, DwgVersion.Current);
               }
             }
           }
@@ -263,7 +263,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
       }
       finally
       {
-        gznDwgDB.Dispose();
+        dwgDb.Dispose();
       }
     }
 

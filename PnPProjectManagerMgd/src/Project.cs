@@ -885,16 +885,16 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
         public event PnPProjectAuditionEventHandler AuditEvents
         {
-            // The backing handler is static, so subscribers receive audit events from every
-            // Project instance.
-            add { s_auditEventHandler += value; }
-            remove { s_auditEventHandler -= value; }
+            // The backing handler is an instance field, so subscribers receive audit events from
+            // this Project instance only.
+            add { m_auditEventHandler += value; }
+            remove { m_auditEventHandler -= value; }
         }
 
 		protected void FireAuditEvent(PnPProjectAuditionEventArgs args)
 		{
-			if (s_auditEventHandler != null)
-				s_auditEventHandler(this, args);
+			if (m_auditEventHandler != null)
+				m_auditEventHandler(this, args);
 		}
 
         #endregion // Audit Events

@@ -996,12 +996,12 @@ namespace Autodesk.ZenlaTro.ProjectManager
         #region Project audition
         protected abstract void TagRegistryEventHandler(object sender, TagRegistryEventArgs e);
 
-        private PnPProjectAuditionEventHandler s_auditEventHandler;
+        private PnPProjectAuditionEventHandler m_auditEventHandler;
         #endregion //Project audition
 
         #region Symbol and style database
         private static AddOrRemoveDrawingEventHandler s_AddOrRemoveDwgEvent;
-        private static DrawingToBeRemovedEventHandler m_DrawingToBeRemovedEvent;
+        private static DrawingToBeRemovedEventHandler s_DrawingToBeRemovedEvent;
         private Database m_SymbolAndStyleDwg = null;
         #endregion //Symbol and style database
 
