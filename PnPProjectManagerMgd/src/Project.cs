@@ -574,11 +574,11 @@ namespace Autodesk.ZenlaTro.ProjectManager
 				m_auditTagRegistry = string.Empty;
 				m_auditDrawingName = string.Empty;
 				m_auditRowCount = 0;
-				PnPRowIdArray orphandwgids = new PnPRowIdArray();
+				PnPRowIdArray openDwgIds = new PnPRowIdArray();
 				foreach (PnPProjectDrawing drw in targets)
 				{
-					bool bCloseAfterWork = false;
-                    AcDbNS.Database drawing = PnPProjectUtils.GetDatabase(drw.ResolvedFilePath, out bCloseAfterWork);
+					bool bIsOpen = false;
+                    AcDbNS.Database drawing = PnPProjectUtils.GetDatabase(drw.ResolvedFilePath, out bIsOpen);
                     if(drawing == null)
                     {
                         PnPProjectAuditionEventArgs e = new PnPProjectAuditionEventArgs();
@@ -609,11 +609,11 @@ namespace Autodesk.ZenlaTro.ProjectManager
                         m_auditDrawingName = drw.ResolvedFilePath;
                         m_auditRowCount = dwrows.Count;
                         DataLinksManager.AuditDrawing(drawing);
-                        // Ids of drawings that had to be opened for the audit are recorded. The
-                        // tag pass below treats only the other drawings as old and releases their
-                        // rows afterwards.
-                        if (bCloseAfterWork)
-                            orphandwgids.AddLast(dwid);
+                        // Ids of drawings already open in the host are recorded. The tag pass
+                        // below treats only the other drawings (loaded from disk for the audit)
+                        // as old and releases their rows afterwards.
+                        if (bIsOpen)
+                            openDwgIds.AddLast(dwid);
                     }
                     else
                     {
@@ -623,10 +623,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
                         e.DrawingStatus = DrawingAuditStatus.eDrawingNotConsistent;
                         FireAuditEvent(e);
                     }
-                    // Only a database that GetDatabase returns as already open (bCloseAfterWork
-                    // false) is disposed here. Databases opened for the audit are left for the
-                    // helper to manage.
-                    if (!bCloseAfterWork)
+                    // Only a database that GetDatabase loaded from disk for the audit (bIsOpen
+                    // false) is disposed here. The database of a drawing already open in the host
+                    // is left to its document.
+                    if (!bIsOpen)
                     {
                         drawing.Dispose();
                     }
@@ -686,7 +686,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
                     if (dwid > 0)
                     {
-                        bool bOldDrawing = !orphandwgids.Contains(dwid);
+                        bool bOldDrawing = !openDwgIds.Contains(dwid);
                         PnPRowIdArray tagrows2fix = new PnPRowIdArray();
                         PnPRowIdArray tagrows2release = new PnPRowIdArray();
 
