@@ -482,7 +482,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
         }
 
 
-        // 29 Sep 2010 NMO-10572 > MPAC> When trying to open a Ortho Select temp file in MPAC you
+        // When trying to open a Ortho Select temp file in MPAC you
         //          see a dialog warning that you should not edit this file. This doesn't happen in P&ID
         /// <summary>
         /// Verifies if the document is the ortho temp file.

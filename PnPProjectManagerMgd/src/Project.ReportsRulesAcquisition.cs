@@ -55,7 +55,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
 			db.SetDrawingProperties(drawing_id, collNames, collVals);
 
-			//Also update the prj file, if it is a title.Refer task #126306
+			//Also update the prj file, if it is a title.
 			XmlNode drawingnode;
 			// The title is also written to the drawing node in the project XML, but only for the
 			// General category's title property (names compared case-insensitively) and only when
