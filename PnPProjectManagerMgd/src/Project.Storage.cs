@@ -380,7 +380,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
         private static void AddGeneralDrawingColumn(PnPTable table, string colname, string propname, string displayName)
         {
-            AddColumnToTable(table, colname, typeof(string), 255, new KeyValuePair<string, string>[]
+            AddColumnToTable(table, colname, typeof(string), PnPDatabase.MaxStringValueLength, new KeyValuePair<string, string>[]
             {
                 new KeyValuePair<string, string>("DrawingCategory", GENERALCATEGORY),
                 new KeyValuePair<string, string>("DrawingProperty", propname),

@@ -166,7 +166,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 				// CheckInitialized, come back as false.
 				if (!dwgtable.Columns.Contains(sColName))
 				{
-					dwgcolumn = new PnPColumn(sColName, typeof (string), 255);
+					dwgcolumn = new PnPColumn(sColName, typeof (string), PnPDatabase.MaxStringValueLength);
 					dwgtable.Columns.Add(dwgcolumn);
 					dwgtable.SetColumnAttribute(dwgcolumn.Name, "DrawingCategory", dwgprop.Category);
 					dwgtable.SetColumnAttribute(dwgcolumn.Name, "DrawingProperty", dwgprop.Name);
