@@ -1182,7 +1182,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 XmlDocument doc = new XmlDocument();
                 doc.Load(stream);
 
-                retElem = doc.DocumentElement as XmlElement;
+                retElem = doc.DocumentElement;
                 if (retElem != null)
                 {
                     // Drops the xmlns attributes the serializer adds, so the element matches the

@@ -1069,7 +1069,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             // the supported versions like any other.
             if (Vnode == null)
             {
-                VersionResult = (string)PnPProjectMigrationHelper.VERSION_0;
+                VersionResult = PnPProjectMigrationHelper.VERSION_0;
             }
             else 
             {
