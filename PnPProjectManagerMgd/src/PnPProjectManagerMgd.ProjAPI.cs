@@ -228,8 +228,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
         public bool InitializeNewContent(string name)
         {
             m_strProjectXML = name;
-            bool result = LoadContent(false);
-            return result;
+            return LoadContent(false);
         }
 
         /// <summary>

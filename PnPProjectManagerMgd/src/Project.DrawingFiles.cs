@@ -652,9 +652,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             // drawings to a piping iso drawing.
             if (s_AddOrRemoveDwgEvent != null)
             {
-                string partname = string.Empty;
-                string wPartName = OwnerPlantProject.ProjectPartName(this);
-                 partname = wPartName;
+                string partname = OwnerPlantProject.ProjectPartName(this);
                 if (!string.IsNullOrEmpty(partname))
                     s_AddOrRemoveDwgEvent(this, new AddOrRemoveDrawingEventArgs(sFingerprintGuid, partname, true));
             }
@@ -761,9 +759,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
          // do not use GetTmpFileCopy()
          // because we need to know the UNC path for nested xrefs
          bool ret = true;
-         string sProjType = string.Empty;
-         string wSProjType = OwnerPlantProject.ProjectPartName(this);
-         sProjType = wSProjType;
+         string sProjType = OwnerPlantProject.ProjectPartName(this);
             if (string.Compare(sProjType, "PnId", true) == 0)
             bTreatNonProjectFileAsValid = true;
          bool bIsDxf = sFile != null && sFile.ToLower().EndsWith(".dxf");
@@ -878,9 +874,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
          //properties that appear in Drawings dialog box in the remove drawings context menu.
          if (s_AddOrRemoveDwgEvent != null)
          {
-            string partname = string.Empty;
-            string wPartName = OwnerPlantProject.ProjectPartName(this);
-            partname = wPartName;
+            string partname = OwnerPlantProject.ProjectPartName(this);
              if (!string.IsNullOrEmpty(partname))
                 s_AddOrRemoveDwgEvent(this, new AddOrRemoveDrawingEventArgs(drawinguid, partname, false));
          }
