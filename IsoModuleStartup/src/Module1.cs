@@ -644,35 +644,35 @@ internal partial class Module1 {
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool OpenLinkedDrawing() {
-		bool flag = false;
+		bool opened = false;
 		bool wasReadOnly = false;
 		Database database = new Database(false, true);
 		try {
-			string text = IsometricResultsDetail.drawing2open_;
+			string drawingPath = IsometricResultsDetail.drawing2open_;
 			// A read-only drawing would make the SaveAs below fail, so the flag is cleared first
 			// and restored after the save; if any step throws, the attribute is restored and the
 			// drawing is not opened.
-			if ((File.GetAttributes(text) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {
+			if ((File.GetAttributes(drawingPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {
 				wasReadOnly = true;
-				File.SetAttributes(text, FileAttributes.Normal);
+				File.SetAttributes(drawingPath, FileAttributes.Normal);
 			}
 			// The file is opened for reading with sharing allowed, so the drawing can be loaded
 			// even when another handle to it is already open.
-			database.ReadDwgFile(text, FileShare.ReadWrite, true, null);
+			database.ReadDwgFile(drawingPath, FileShare.ReadWrite, true, null);
 			// Each run gives the drawing a fresh fingerprint in braced "B" form, for example
 			// {xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx}, so it is treated as a new file rather than a
 			// copy of an earlier one.
 			Guid guid = Guid.NewGuid();
-			string text4 = guid.ToString("B");
-			database.FingerprintGuid = text4;
+			string fingerprintGuid = guid.ToString("B");
+			database.FingerprintGuid = fingerprintGuid;
 			// The existing thumbnail is kept, because this side database has no view from which to
 			// draw a new preview.
 			database.RetainOriginalThumbnailBitmap = true;
 			// The drawing is saved back to the same path in the AC1024 format, so the reopened
 			// file is always in that format whatever it was before.
-			database.SaveAs(text, DwgVersion.AC1024);
+			database.SaveAs(drawingPath, DwgVersion.AC1024);
 			if (wasReadOnly) {
-				File.SetAttributes(text, FileAttributes.ReadOnly);
+				File.SetAttributes(drawingPath, FileAttributes.ReadOnly);
 			}
 		} catch (Exception) {
 			if (wasReadOnly) {
@@ -681,7 +681,7 @@ internal partial class Module1 {
 				} catch (Exception) {
 				}
 			}
-			return flag;
+			return opened;
 		} finally {
 			// The side database must be disposed before Open below, or its handle on the file
 			// could clash with the editor's open.
@@ -691,17 +691,17 @@ internal partial class Module1 {
 			// The check uses Commands.DWG2open_ while the path opened is
 			// IsometricResultsDetail.drawing2open_; both must be set for a drawing to be opened.
 			if (Commands.DWG2open_ != "") {
-				string text5 = IsometricResultsDetail.drawing2open_;
-				Autodesk.AutoCAD.ApplicationServices.Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Open(text5, false);
+				string drawingPath = IsometricResultsDetail.drawing2open_;
+				Autodesk.AutoCAD.ApplicationServices.Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Open(drawingPath, false);
 				// True is returned only when the opened document has become the active one; a
 				// failed or inactive open gives false.
 				if (document.IsActive) {
-					flag = true;
+					opened = true;
 				}
 			}
 		} catch (Exception) {
 		}
-		return flag;
+		return opened;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
