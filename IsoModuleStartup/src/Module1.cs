@@ -712,8 +712,7 @@ internal partial class Module1 {
 		if (Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(isogenInformationDlg) == DialogResult.OK) {
 			return AddIsogenInformation((PnP3dIsogenInformationItemType)isogenInformationDlg.InformationType);
 		}
-		bool flag = false;
-		return flag;
+		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -727,8 +726,7 @@ internal partial class Module1 {
 		if (dialogResult == DialogResult.OK) {
 			return AddIsogenInformationToObject(id, (PnP3dIsogenInformationItemType)informationType);
 		}
-		bool flag = false;
-		return flag;
+		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
