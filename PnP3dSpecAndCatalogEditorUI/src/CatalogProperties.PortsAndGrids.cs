@@ -704,12 +704,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// The parameter shadows the field of the same name, so the passed index is the one used.
         /// This overload looks only in CurrentPartFamilyWrapper.
         /// </summary>
-        private ArrayList FillPortGraphicPPP(string guid, int m_showPortIndex)
+        private ArrayList FillPortGraphicPPP(string guid, int portIndex)
         {
-            var port_item = CurrentPartFamilyWrapper.PartsNonGeneralProperties[guid].Ports[m_showPortIndex].Values;
+            var port_item = CurrentPartFamilyWrapper.PartsNonGeneralProperties[guid].Ports[portIndex].Values;
             return port_item;
 
         }
@@ -717,13 +716,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// Returns null when no wrapper's family contains the part, and callers skip those parts.
         /// </summary>
-        private ArrayList FillPortGraphicPPP(Part part, int m_showPortIndex)
+        private ArrayList FillPortGraphicPPP(Part part, int portIndex)
         {
             foreach (var currPFW in CurrentPartFamilyWrapperList)
             {
                 if (currPFW.PartFamily.Parts.Contains(part))
                 {
-                    var port_item = currPFW.PartsNonGeneralProperties[part.PartGuid].Ports[m_showPortIndex].Values;
+                    var port_item = currPFW.PartsNonGeneralProperties[part.PartGuid].Ports[portIndex].Values;
                     return port_item;
                 }
             }
