@@ -533,9 +533,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // only care about operators
                 specialTypes.Add(SpecialRowType.Operator);
                 // show notification
-                SpecUpdateNotification snd_1 = new SpecUpdateNotification(SpecHelper.FetchSpecRows(SFO.FileName, SFO.PipePartSpecification, filter, specialTypes));
-                snd_1.Owner = this;
-                bool? result = snd_1.ShowDialog();
+                SpecUpdateNotification notification = new SpecUpdateNotification(SpecHelper.FetchSpecRows(SFO.FileName, SFO.PipePartSpecification, filter, specialTypes));
+                notification.Owner = this;
+                bool? result = notification.ShowDialog();
                 if (result == true)
                 {
                     bUpdate = true;
@@ -835,14 +835,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     try
                     {
                         // call the routine for each object
-                        bool? ret1 = SynchorizeSpecWithCatalogs(kvp.Value, false, pd);
-                        if (ret1 == true)
+                        bool? synchronized = SynchorizeSpecWithCatalogs(kvp.Value, false, pd);
+                        if (synchronized == true)
                         {
                             // we need not only to update, but to SAVE the spec
                             specsUpdated.Add(kvp.Key);
                             kvp.Value.PipePartSpecification.AcceptChanges();
                         }
-                        else if (ret1 == false)
+                        else if (synchronized == false)
                         {
                             specsFailed.Add(kvp.Key);
                         }
