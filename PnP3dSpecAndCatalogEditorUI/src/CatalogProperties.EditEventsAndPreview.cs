@@ -715,10 +715,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             SetSizePreview(m_FamilySizePreviewImage);
 
             // An open large-preview dialog is updated in place so it follows the selection.
-            if (m_PID != null && m_PID.IsLoaded && m_PID.IsVisible)
+            if (m_PreviewImageDialog != null && m_PreviewImageDialog.IsLoaded && m_PreviewImageDialog.IsVisible)
             {
-                m_PID.Title = strTitleName;
-                m_PID.PreviewSizeImage = m_FamilySizePreviewImage;
+                m_PreviewImageDialog.Title = strTitleName;
+                m_PreviewImageDialog.PreviewSizeImage = m_FamilySizePreviewImage;
             }
         }
 
@@ -748,9 +748,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             CatalogPartImage.Source = null;
             SetSizePreview(null);
-            if (m_PID != null)
+            if (m_PreviewImageDialog != null)
             {
-                m_PID.PreviewSizeImage = null;
+                m_PreviewImageDialog.PreviewSizeImage = null;
             }
 
             if (m_FamilyPreviewImage != null)
@@ -798,7 +798,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 if (string.Compare(m_BaseClassName, tempPart[HelperUtils.PnPClassName].ToString(), true) != 0)
                 {
                     CatalogPartImage.Source = HelperUtils.loadBitmap(Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources.CatalogEditorPreview);
-                    if (m_PID != null && m_PID.IsLoaded && m_PID.IsVisible)
+                    if (m_PreviewImageDialog != null && m_PreviewImageDialog.IsLoaded && m_PreviewImageDialog.IsVisible)
                     {
                         PreviewImage = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources.CatalogEditorPreview;
                         SizeImage = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources.CatalogEditorPreview;
@@ -840,16 +840,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return;
             }
 
-            if ((m_PID == null || !m_PID.IsLoaded || !m_PID.IsVisible))
+            if ((m_PreviewImageDialog == null || !m_PreviewImageDialog.IsLoaded || !m_PreviewImageDialog.IsVisible))
             {
-                m_PID = new PreviewImageDialog();
-                m_PID.Owner = m_SnCManager.MainWindow;
-                m_PID.Show();
+                m_PreviewImageDialog = new PreviewImageDialog();
+                m_PreviewImageDialog.Owner = m_SnCManager.MainWindow;
+                m_PreviewImageDialog.Show();
                 System.Drawing.Bitmap sourceImage = null;
                 System.Drawing.Bitmap sizeImage = null;
                 string titleName = string.Empty;
                 GetPartGeomertyImage(ref sourceImage, ref sizeImage, ref titleName);
-                m_PID.Title = titleName;
+                m_PreviewImageDialog.Title = titleName;
                 // When there is no size image, a centered message label replaces the dialog's top
                 // content.
                 if (sizeImage == null)
@@ -859,9 +859,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     //Default alignment to center
                     outputLabel.HorizontalAlignment = HorizontalAlignment.Center;
                     outputLabel.VerticalAlignment = VerticalAlignment.Center;
-                    m_PID.TopBorder.Child = outputLabel;
+                    m_PreviewImageDialog.TopBorder.Child = outputLabel;
                 }
-                m_PID.PreviewSizeImage = sizeImage;
+                m_PreviewImageDialog.PreviewSizeImage = sizeImage;
             }
         }
 

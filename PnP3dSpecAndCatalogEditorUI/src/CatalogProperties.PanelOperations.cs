@@ -493,10 +493,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             // The preview window is only reset while it is loaded and visible. Otherwise it keeps
             // its last image.
-            if (m_PID != null && m_PID.IsLoaded && m_PID.IsVisible)
+            if (m_PreviewImageDialog != null && m_PreviewImageDialog.IsLoaded && m_PreviewImageDialog.IsVisible)
             {
-                m_PID.PreviewSizeImage = null;
-                m_PID.Title = string.Empty;
+                m_PreviewImageDialog.PreviewSizeImage = null;
+                m_PreviewImageDialog.Title = string.Empty;
             }
 
             AllPortGeneralPropertyCheckBox.IsChecked = false;

@@ -35,7 +35,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private SnCManager m_SnCManager;   //to communicate with ItemEditingInterface
         private Bitmap m_FamilyPreviewImage;
         private Bitmap m_FamilySizePreviewImage;
-        private PreviewImageDialog m_PID;
+        private PreviewImageDialog m_PreviewImageDialog;
         private int m_showPortIndex;
         private bool? bOverwrite = null;
         #endregion 
