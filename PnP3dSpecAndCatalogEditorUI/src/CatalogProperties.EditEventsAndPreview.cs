@@ -165,16 +165,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             else if (m_partFamilyMultiSelectType == PartFamilyMultiSelectType.eSingleSelect)
             {
-                // A single selection keeps its checked state in dic4checked, keyed by part guid.
+                // A single selection keeps its checked state in m_ActuatorCheckedByPartGuid, keyed by part guid.
                 // ParamSizeListView_SelectChanged reads it back as ActuatorEnable.
                 bool is_checked = !(m_param_actuator_height == m_current_actuator_height && m_param_actuator_width == m_current_actuator_width);
-                if (dic4checked.ContainsKey(m_CurrentPart.PartGuid))
+                if (m_ActuatorCheckedByPartGuid.ContainsKey(m_CurrentPart.PartGuid))
                 {
-                    dic4checked[m_CurrentPart.PartGuid] = is_checked;
+                    m_ActuatorCheckedByPartGuid[m_CurrentPart.PartGuid] = is_checked;
                 }
                 else
                 {
-                    dic4checked.Add(m_CurrentPart.PartGuid, is_checked);
+                    m_ActuatorCheckedByPartGuid.Add(m_CurrentPart.PartGuid, is_checked);
                 }
             }
 
@@ -551,12 +551,12 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         }
                         RefreshPartSizeTab();
 
-                        if (dic4checked.ContainsKey(partGuid))
-                            ActuatorEnable = dic4checked[partGuid];
+                        if (m_ActuatorCheckedByPartGuid.ContainsKey(partGuid))
+                            ActuatorEnable = m_ActuatorCheckedByPartGuid[partGuid];
                         else
                         {
                             // A size seen for the first time starts with its actuator unchecked.
-                            dic4checked.Add(partGuid, false);
+                            m_ActuatorCheckedByPartGuid.Add(partGuid, false);
                             ActuatorEnable = false;
                         }
                     }

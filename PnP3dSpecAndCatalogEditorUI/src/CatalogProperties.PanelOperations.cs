@@ -487,7 +487,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             CleanPortConnectionFootContainer();
 
             EnableButtons(false);
-            dic4checked.Clear();
+            m_ActuatorCheckedByPartGuid.Clear();
             actuator_table.Clear();
             CatalogPartImage.Source = null;
 

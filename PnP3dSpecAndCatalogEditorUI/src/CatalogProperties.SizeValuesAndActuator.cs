@@ -491,13 +491,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 string key = ((SizeListItem)currentItem).PartGuid;
 
-                if (dic4checked.ContainsKey(key))
+                if (m_ActuatorCheckedByPartGuid.ContainsKey(key))
                 {
-                    dic4checked[key] = true;
+                    m_ActuatorCheckedByPartGuid[key] = true;
                 }
                 else
                 {
-                    dic4checked.Add(key, true);
+                    m_ActuatorCheckedByPartGuid.Add(key, true);
                 }
             }
         }
@@ -524,13 +524,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     string key = ((SizeListItem)currentItem).PartGuid;
 
-                    if (dic4checked.ContainsKey(key))
+                    if (m_ActuatorCheckedByPartGuid.ContainsKey(key))
                     {
-                        dic4checked[key] = false;
+                        m_ActuatorCheckedByPartGuid[key] = false;
                     }
                     else
                     {
-                        dic4checked.Add(key, false);
+                        m_ActuatorCheckedByPartGuid.Add(key, false);
                     }
                 }
 
@@ -605,13 +605,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // 单选 取消选中感叹号时植入本来数据
                 string key = GetCurrentSizeItem().PartGuid;
 
-                if (dic4checked.ContainsKey(key))
+                if (m_ActuatorCheckedByPartGuid.ContainsKey(key))
                 {
-                    dic4checked[key] = false;
+                    m_ActuatorCheckedByPartGuid[key] = false;
                 }
                 else
                 {
-                    dic4checked.Add(key, false);
+                    m_ActuatorCheckedByPartGuid.Add(key, false);
                 }
 
                 foreach (object child in ActuatorHeightAndWidthPanel.Children)

@@ -61,7 +61,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             Path = new PropertyPath("ActuatorEnable")
         };
-        private Dictionary<string, bool> dic4checked = new Dictionary<string, bool>();
+        private Dictionary<string, bool> m_ActuatorCheckedByPartGuid = new Dictionary<string, bool>();
 
         /// <summary>
         /// Catalog file the properties are read from
