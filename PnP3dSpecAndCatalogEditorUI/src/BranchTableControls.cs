@@ -177,7 +177,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // Afterwards the selected cells can no longer be reached.
             foreach (TextBox selectedCell in SelectedBranches.SelectedBranchesDic.Values)
             {
-                TextBox cell = selectedCell as TextBox;
+                TextBox cell = selectedCell;
                 ControlTag tag = cell.Tag as ControlTag;
                 if (tag == null)
                 {
@@ -605,13 +605,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         AddSelectedBranch(
                             ciValues[index].RowIndex,
                             ciValues[index].ColIndex,
-                            tbValues[index] as TextBox);
+                            tbValues[index]);
                     }
 
                     AddSelectedBranch(
                         ciValues[index].RowIndex,
                         ciValues[index].ColIndex,
-                        tbValues[index] as TextBox);
+                        tbValues[index]);
                 }
             }
             else if (this.IsCtrlKeyDown)
@@ -668,7 +668,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // an empty cell cannot be cut
             foreach (var item in SelectedBranches.SelectedBranchesDic)
             {
-                TextBox oneCell = item.Value as TextBox;
+                TextBox oneCell = item.Value;
                 if (oneCell.Text.Trim() == "")
                 {
                     return false;
@@ -692,7 +692,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // an empty cell cannot be copied
             foreach (var item in SelectedBranches.SelectedBranchesDic)
             {
-                TextBox oneCell = item.Value as TextBox;
+                TextBox oneCell = item.Value;
                 if (oneCell.Text.Trim() == "")
                 {
                     return false;
@@ -730,7 +730,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     // resolve the header and branch diameter based on the selected cell
                     foreach (TextBox oneCell in SelectedBranches.SelectedBranchesDic.Values)
                     {
-                        TextBox cell = oneCell as TextBox;
+                        TextBox cell = oneCell;
                         if (cell != null)
                         {
                             ControlTag tag = cell.Tag as ControlTag;
@@ -1052,7 +1052,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 string text = "";
                 foreach (var item in SelectedBranches.SelectedBranchesDic)
                 {
-                    TextBox cell = item.Value as TextBox;
+                    TextBox cell = item.Value;
                     ControlTag tag = cell.Tag as ControlTag;
                     if (tag == null)
                     {
@@ -1086,7 +1086,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 string text = "";
                 foreach (var item in SelectedBranches.SelectedBranchesDic)
                 {
-                    TextBox cell = item.Value as TextBox;
+                    TextBox cell = item.Value;
                     ControlTag tag = cell.Tag as ControlTag;
                     if (tag == null)
                     {
@@ -1334,7 +1334,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             bool bNeedShaded = this.m_parent.GetParent().EditorSettings.IsDisplayCellShaded;
             foreach (TextBox block in m_AllBranchCellControlsDict.Values)
             {
-                TextBox cell = block as TextBox;
+                TextBox cell = block;
                 ControlTag tag = cell.Tag as ControlTag;
                 if (tag == null)
                 {

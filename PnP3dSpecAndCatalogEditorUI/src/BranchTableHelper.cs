@@ -191,7 +191,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             foreach (ControlIndex idx in m_selectedBranchesDic.Keys)
             {
-                ControlIndex index = (ControlIndex)idx;
+                ControlIndex index = idx;
                 if (index.ColIndex <= topLeftidx.ColIndex)
                 {
                     // Same column but a lower row is already held, so this cell is skipped.

@@ -518,7 +518,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             string legendSymbol = BranchTableSetupHelper.GetDefaultLegendSymbol(partType);
 
             //Update row
-            gridView.Rows[rowIndex].Cells[LsColumnIndex].Value = (object)legendSymbol;
+            gridView.Rows[rowIndex].Cells[LsColumnIndex].Value = legendSymbol;
             // The new default symbol is recorded in the shared set so that it counts as taken.
             BranchTableSetupHelper.LegendSymbols.Add(legendSymbol);
         }

@@ -1324,7 +1324,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             ProgressDialog dlg = null;
             if (selparts.Count > 10)
             {
-            dlg = new ProgressDialog(ref m_SnCManager, (100.0 / ((double)selparts.Count)));
+            dlg = new ProgressDialog(ref m_SnCManager, (100.0 / selparts.Count));
             dlg.SetMainOperationText(Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_PROGRESS_DELETINGSELECTEDOBJECTS) ;
             dlg.Owner = m_SnCManager.MainWindow;
             dlg.Show(); 
@@ -1397,7 +1397,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         
         private void CollapseCatalogBrowserPanel(bool flag)
         {
-            ((CatalogBrowser)((Border)this.CatalogPartsBorder).Child).CollapseCatalogBrowserPanel(flag);            
+            ((CatalogBrowser)this.CatalogPartsBorder.Child).CollapseCatalogBrowserPanel(flag);            
         }
     }
 }

@@ -289,7 +289,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 // using the tag for setting the filters
                 if (oComboBoxItem.Tag != null && string.Compare(oComboBoxItem.Tag.ToString(), Content, true) == 0)
                 {
-                    ((ComboBox)ComboControl).SelectedItem = oComboBoxItem;
+                    ComboControl.SelectedItem = oComboBoxItem;
 
                     break;
                 }

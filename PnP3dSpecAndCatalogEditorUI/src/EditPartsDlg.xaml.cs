@@ -240,7 +240,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         private void SetPropertyComboBoxVisible()
         {
-            var item = (MainTabControl as TabControl).SelectedItem as TabItem;
+            var item = MainTabControl.SelectedItem as TabItem;
             // If neither tab is selected, the visibility is left as it was.
             if (item == ManagePropsTab)
             {

@@ -885,7 +885,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 col.Width = col.GetPreferredWidth(autoSizeMode, true);
                 // For example a preferred width of 80 gives a minimum of 40, and a width of 8
                 // gives 5.
-                col.MinimumWidth = (int)(col.Width / 2) > 5 ? (int)(col.Width / 2) : 5;
+                col.MinimumWidth = col.Width / 2 > 5 ? col.Width / 2 : 5;
             }
         }
         #endregion

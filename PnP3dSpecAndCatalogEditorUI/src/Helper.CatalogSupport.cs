@@ -64,7 +64,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             TextBox textBox = element as TextBox;
             if (textBox != null && RequiredModifier.GetValidationHasError(textBox))
                 return false;
-            DependencyObject parent = element as DependencyObject;
+            DependencyObject parent = element;
             if (parent == null)
                 return true;
             foreach (object child in LogicalTreeHelper.GetChildren(parent))

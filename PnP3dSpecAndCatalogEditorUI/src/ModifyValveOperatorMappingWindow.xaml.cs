@@ -1262,7 +1262,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                 System.Windows.Controls.TextBox tbx = new System.Windows.Controls.TextBox();
 
-                if (Application.Current.Resources.Contains((Object)("TextBoxRequiredField")))
+                if (Application.Current.Resources.Contains("TextBoxRequiredField"))
                 {
                     tbx.Style = (System.Windows.Style)Application.Current.Resources[("TextBoxRequiredField")];
 

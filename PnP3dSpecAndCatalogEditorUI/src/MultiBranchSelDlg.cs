@@ -336,7 +336,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         bool bGlue = (oGlue != null) && (oGlue.ToString() != string.Empty) && ((bool)oGlue);
         UseBranch(bGlue, e.RowIndex);
 
-        ((WinFormsDControls)this.gridView).Invalidate();
+        this.gridView.Invalidate();
         SetPriorityButtonStatus(true);
       }
     }
@@ -517,11 +517,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
       this.m_multiBranchSymbolRows = MultiBranchDlgHelper.LoadMultiBranchRows(m_CurSpecFile,ownSymbols);
 
       List<SelectedBranchesDimension> selectedBranchesBlocks = new List<SelectedBranchesDimension>();
-      // The foreach already casts each value to TextBox, so the as-cast below never yields null
-      // from that cast. The Tag check skips boxes without a ControlTag.
+      // The values are text boxes already. Null entries and boxes without a ControlTag are skipped.
       foreach (TextBox item in SelectedBranches.SelectedBranchesDic.Values)
       {
-        TextBox txtBox = item as TextBox;
+        TextBox txtBox = item;
         if (txtBox == null)
         {
           continue;

@@ -74,7 +74,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 if (!Contains(key))
                 {
-                    Add(key, ((V)newlist[key]));
+                    Add(key, newlist[key]);
                 }
             }
         }

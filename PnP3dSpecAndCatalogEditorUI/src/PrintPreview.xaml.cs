@@ -21,7 +21,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             FixedDocumentSequence fd = xpsDocument.GetFixedDocumentSequence();
             fd.Name = "SpecCatalogEditor_PrintJob";
-            IDocumentPaginatorSource idpSource = fd as IDocumentPaginatorSource;
+            IDocumentPaginatorSource idpSource = fd;
             if (idpSource == null)
             {
                 return;

@@ -50,7 +50,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 catalogFileObject.UndoRecorder.WriteStartMark(s_undoMarker);
             }
 
-            m_catalogRepository = (m_catalogFileobjects[m_activedCatalogName] as CatalogFileObject).PartsRepository;
+            m_catalogRepository = m_catalogFileobjects[m_activedCatalogName].PartsRepository;
 
             // set activated catalog name (only file name without path to show on LABEL
             string catalogName = Path.GetFileNameWithoutExtension(activedCatalogName);

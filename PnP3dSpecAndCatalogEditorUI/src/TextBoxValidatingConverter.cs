@@ -35,7 +35,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         public static bool ValidateInput(System.Windows.DependencyObject obj, string value)
         {
-            bool isRequripded = (bool)RequiredModifier.GetIsRequired(obj);
+            bool isRequripded = RequiredModifier.GetIsRequired(obj);
             Type dataType = RequiredModifier.GetFieldType(obj);
 
             return ValidateInput(isRequripded, dataType, value);

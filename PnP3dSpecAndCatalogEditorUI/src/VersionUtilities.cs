@@ -130,7 +130,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         {
                             pd = new ProgressDialog();
                             pd.Owner = owner;
-                            pd.ProgressIncrement = 100.0 / (double)totalcount;
+                            pd.ProgressIncrement = 100.0 / totalcount;
                             pd.SetMainOperationText(Resources.IDS_MIGRATION_PROGRESS);
                             pd.Show();
                         }

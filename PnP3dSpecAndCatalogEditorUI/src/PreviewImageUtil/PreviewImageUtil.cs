@@ -211,7 +211,7 @@ namespace PreviewImageUtil
             // not stretched to that size.
             Bitmap myImage = new Bitmap(Width, Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
            
-            Graphics grap = Graphics.FromImage((Image)myImage);
+            Graphics grap = Graphics.FromImage(myImage);
             grap.DrawImage(_image, 0, 0);
 
             // Markers are labeled S1, S2, ... in PortsInfo order. A label sits left of markers in
