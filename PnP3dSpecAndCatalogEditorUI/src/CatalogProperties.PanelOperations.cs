@@ -102,10 +102,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
 
             StringCollection stringCollection = new StringCollection();
-            string item1 = Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_SAVE;
-            stringCollection.Add(item1);
-            string item2 = Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_DISCARD;
-            stringCollection.Add(item2);
+            stringCollection.Add(Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_SAVE);
+            stringCollection.Add(Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_DISCARD);
             // The option indexes follow the order of the collection: 0 is save and 1 is discard.
             TaskDialog_Enhanced taskDialog = new TaskDialog_Enhanced(Properties.Resources.IDS_PIPING_COMP_MODIFIED_TITLE, Properties.Resources.IDS_PIPING_COMP_MODIFIED_MAINTEXT, "", MessageBoxImage.Exclamation, stringCollection);
             taskDialog.Owner = m_SnCManager.MainWindow;
@@ -159,10 +157,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return true ;
 
             StringCollection stringCollection = new StringCollection();
-            string item1 = Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_SAVE;
-            stringCollection.Add(item1);
-            string item2 = Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_DISCARD;
-            stringCollection.Add(item2);
+            stringCollection.Add(Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_SAVE);
+            stringCollection.Add(Properties.Resources.IDS_PIPING_COMP_MODIFIED_OPT_DISCARD);
             TaskDialog_Enhanced taskDialog = new TaskDialog_Enhanced(Properties.Resources.IDS_PIPING_COMP_MODIFIED_TITLE, Properties.Resources.IDS_PIPING_COMP_MODIFIED_MAINTEXT, "", MessageBoxImage.Exclamation, stringCollection);
             taskDialog.Owner = m_SnCManager.MainWindow;
             bool? nullable;

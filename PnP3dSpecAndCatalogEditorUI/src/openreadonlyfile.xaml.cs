@@ -70,11 +70,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             string FileName = Path.GetFileName(FilePath);
             
-            string text1 = String.Format(Properties.Resources.IDS_FRMT_READONLY, FileName);
-            this.OpenAsReadOnlyOption.Text = text1;
+            this.OpenAsReadOnlyOption.Text = String.Format(Properties.Resources.IDS_FRMT_READONLY, FileName);
 
-            string text2 = Path.GetDirectoryName(m_FilePath);
-            this.OpenInWindowsExplorerOptionContent.Text = text2;
+            this.OpenInWindowsExplorerOptionContent.Text = Path.GetDirectoryName(m_FilePath);
         }
 
         private void OpenDifferentFileOption_Click(object sender, RoutedEventArgs e)
