@@ -9,12 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using ActiveX = Autodesk.AutoCAD.Interop;
-using dbio  = Autodesk.AutoCAD.DatabaseServices;
-using CUI = Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using PartsRepository = Autodesk.ZenlaTro.PartsRepository;
-using msg = System.Windows.MessageBox;
-using ADBObj = Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -744,7 +739,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     CopyBlockDefination(strBlockDwgPath, strBlockName, familyDatabase, item.PartGuid);
                 }
                 // The drawing is saved in the AC1021 drawing format.
-                familyDatabase.SaveAs(dwgPath, ADBObj.DwgVersion.AC1021);
+                familyDatabase.SaveAs(dwgPath, Autodesk.AutoCAD.DatabaseServices.DwgVersion.AC1021);
                 familyDatabase.Dispose();
                 if (System.IO.File.Exists(previewImage))
                 {

@@ -15,12 +15,8 @@ using Autodesk.ZenlaTro.PartsRepository;
 using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using SnCWindows = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
 using PnpAcExeBrand = Autodesk.ZenlaTro.PnPAcExeBrandRes;
-using PB = Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using EM = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
 using Res = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources;
-using Nav = Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 
@@ -36,14 +32,14 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private CatalogEditor m_CatalogEditor;       
 
         // Control and event managers for specEditor, CatalogEditor and welcomeScreen
-        PB.SnCManager m_SpecManager;      
+        SnCManager m_SpecManager;      
         /// <summary>
         /// Each workspace gets its own manager, so an event raised by one editor reaches only the
         /// handler registered for that workspace.
         /// </summary>
-        PB.SnCManager m_BrachTableManager;       
-        PB.SnCManager m_CatalogManager;      
-        PB.SnCManager m_WelcomeScreenManager;    
+        SnCManager m_BrachTableManager;       
+        SnCManager m_CatalogManager;      
+        SnCManager m_WelcomeScreenManager;    
 
 
         /// <summary>
