@@ -10,9 +10,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
   using System.Windows.Controls;
   using System.Windows.Media;
 
-  using WinFormsDControls = System.Windows.Forms.Control;
-  using WinFormsDataHandlingDelegate = System.Windows.Forms.DataGridViewCellEventHandler;
-  using WinFormsDataTable = System.Windows.Forms.DataGridView;
+  using DataGridViewCellEventHandler = System.Windows.Forms.DataGridViewCellEventHandler;
+  using DataGridView = System.Windows.Forms.DataGridView;
 
   public partial class MultiBranchSelDlg : Window
   {
@@ -61,7 +60,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
       this.Icon = (ImageSource)HelperUtils.loadIcon(PnPAcExeBrandRes.Resourses.SEAppIco);
       this.m_SnCManager = sncManager;
 
-      this.gridView.CellContentClick += new WinFormsDataHandlingDelegate(gridView_CellContentClick);
+      this.gridView.CellContentClick += new DataGridViewCellEventHandler(gridView_CellContentClick);
       AddSelectionChangedHandler();
     }
 
@@ -478,7 +477,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     private void MakeDataGridViewColumns()
     {
       // Clears rows before columns, since the grid cannot drop columns while rows reference them.
-      WinFormsDataTable theGrid = this.FindName("gridView") as System.Windows.Forms.DataGridView;
+      DataGridView theGrid = this.FindName("gridView") as System.Windows.Forms.DataGridView;
 
       theGrid.Rows.Clear();
       theGrid.Columns.Clear();
@@ -507,7 +506,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     /// </summary>
     private void MakeDataGridViewRows()
     {
-      WinFormsDataTable theGrid = this.FindName("gridView") as System.Windows.Forms.DataGridView;
+      DataGridView theGrid = this.FindName("gridView") as System.Windows.Forms.DataGridView;
       PartsRepository.Specification.PipePartSpecification spec = m_CurSpecFile.PipePartSpecification;
       var repository = spec.Database;
 
