@@ -17,9 +17,6 @@ using Autodesk.ZenlaTro.PartsRepository.Specification;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 
 
-using Color = System.Windows.Media.Color;
-using Button = System.Windows.Controls.Button;
-using Path = System.IO.Path;
 using Autodesk.ZenlaTro.PnP3dContentMigration;
 using System.Drawing;
 

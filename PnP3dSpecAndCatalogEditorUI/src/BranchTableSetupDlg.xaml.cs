@@ -10,7 +10,6 @@ using System.Windows.Shell;
 using System.Windows.Forms;   
 
 using PnP3d = Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using PTools = Autodesk.ZenlaTro.PnP3dCustomControlLibrary.HelperUtils;
 using Part = Autodesk.ZenlaTro.PartsRepository.Part;
 using PartSpecification = Autodesk.ZenlaTro.PartsRepository.Specification;
 using PnPDataObj = Autodesk.ZenlaTro.DataObjects;

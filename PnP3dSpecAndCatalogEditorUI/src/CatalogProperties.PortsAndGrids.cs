@@ -13,7 +13,6 @@ using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 
-using acadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using System.Diagnostics.CodeAnalysis;
 using Autodesk.ZenlaTro.PartsRepository;
 

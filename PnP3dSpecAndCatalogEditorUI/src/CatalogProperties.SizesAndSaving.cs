@@ -14,7 +14,6 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using Exception = Autodesk.AutoCAD.Runtime.Exception;
-using Application = System.Windows.Application;
 using Autodesk.AutoCAD.Interop;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

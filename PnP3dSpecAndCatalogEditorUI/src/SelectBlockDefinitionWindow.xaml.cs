@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using SELib = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI;
-using Resource = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 
 

@@ -12,13 +12,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ComboBox = System.Windows.Controls.ComboBox;
-using DataGridViewButtonCell = System.Windows.Forms.DataGridViewButtonCell;
 using DataGridViewCell = System.Windows.Forms.DataGridViewCell;
 using DataGridViewColumn = System.Windows.Forms.DataGridViewColumn;
 using DataGridViewComboBoxCell = System.Windows.Forms.DataGridViewComboBoxCell;
 using DataGridViewRow = System.Windows.Forms.DataGridViewRow;
-using TextBox = System.Windows.Controls.TextBox;
 using ToolTip = System.Windows.Forms.ToolTip;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI

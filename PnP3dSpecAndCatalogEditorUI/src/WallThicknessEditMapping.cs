@@ -11,8 +11,6 @@ using Autodesk.ZenlaTro.PartsRepository.Catalog;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
 using Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties;
 
-using Button = System.Windows.Controls.Button;
-using ComboBox = System.Windows.Controls.ComboBox;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Autodesk.ZenlaTro.PnP3dCustomControlLibrary;
-using Resource = Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties.Resources;
 using Autodesk.ZenlaTro.PnPAcExeBrandRes;
 
 namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
