@@ -25,9 +25,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         private SnCManager m_SnCManager = null ;
         private CatalogProperties m_CatalogProperties = null ;
         private CatalogBrowser m_CatalogParts = null;
-        /// DR74477
         private static bool m_rejectCatalogListSelectionChange = false;
-        /// DR74477
         private static bool m_resetCatalogListSelection = false;
         /// <summary>
         /// The catalog currently shown. Some methods write this field directly, which skips the
@@ -150,7 +148,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     // That reset raises this event again, so the flag lets exactly one such event
                     // through without saving and is then cleared.
                     case SnCEventType.ChangeCatalogListSelection:
-                        /// DR74477
                         if (m_rejectCatalogListSelectionChange == true)
                         {
                             m_rejectCatalogListSelectionChange = false;
@@ -161,7 +158,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         // while the current family is newly created. It is used below to put the
                         // selection back after a quantity edit.
                         string oldFamilyId = string.Empty;
-                        /// DR74477
                         if (m_CatalogProperties.CurrentPartFamily != null && m_CatalogProperties.CurrentPartFamily.IsNewCreated == true)
                         {
                             ArrayList list = m_CatalogParts.GetSelectedList();
@@ -191,7 +187,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         {
                             m_rejectCatalogListSelectionChange = true;
                             ArrayList arrayList = new ArrayList();
-                            /// DR74477
                             arrayList.Add(m_CatalogProperties.CurrentPartFamily.PartFamilyGUID);
                             m_CatalogParts.PartsList.SetSelectedItem("PartFamilyId", arrayList);
                         }
@@ -210,7 +205,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         break;
 
                     case SnCEventType.CatalogListSelectionsRejected:
-                        /// DR74477
                         ObjectData objectData = e.Data as ObjectData;
                         // The payload is expected to be an ArrayList of part family id strings. A
                         // null list or a non-string element throws, and the outer catch swallows
@@ -371,7 +365,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         // we do it here to workaround the problem.
                         m_CatalogParts.RefreshCatalogListView(m_CurCatalogFile, m_CatalogParts.FilterDictionary() ,false);
                         break;
-                    /// DR74477
                     case SnCEventType.QuantityColumnValueChanged:
                         // Both flags are set before the refresh. The first selection event caused
                         // by the refresh is ignored, and the next one restores the previously
@@ -380,7 +373,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         m_resetCatalogListSelection = true;
                         RefreshCatalogListView(false);
                         break;
-                    /// DR74477
                     /// we need to prune the unsaved changes while rejecting the changes made to
                     /// the repository while closing the catalog in order to workaround problems
                     /// with rejecting changes to undoable operations on repository.
@@ -646,7 +638,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     return;
                 }                
                 
-                /// DR85204-Duplicate piping component is not working after a new empty productline is saved
+                /// Without this, duplicating a piping component fails after a new empty productline is saved.
                 /// When we create new part family, we need to handle the scenario where we don't call ApplyToAllFamiles/ApplyToSelectedItems 
                 /// but select an existing family for duplication. In this  scenario, currently we are calling FeclarePropertyValues only during 
                 /// ApplyToSelectedItems/ApplyToAllFamiles, so the newly created part family doesn't have proper properties set. Also when we call 

@@ -147,7 +147,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <summary>
         /// Brief - this list stores all the selected parts of part families
         /// </summary>
-        private List<Autodesk.ZenlaTro.PartsRepository.Part> m_CurrentPartList = new List<PartsRepository.Part>();  //bug#252446
+        private List<Autodesk.ZenlaTro.PartsRepository.Part> m_CurrentPartList = new List<PartsRepository.Part>();
         /// <summary>
         /// List of Parts to be used to get single property value for MultiplePartFamilies mode
         /// </summary>
@@ -249,7 +249,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             GeneralPreviewPropertiesGrid.PropertiesContainer.Children.Add(ImageBorder);
             SizePreviewPropertiesGrid.PropertiesContainer.Children.Add(SizesImageBorder);
         }
-        /* The propose of this is for ES129265 (Update SnC UI and UE), to set the general port properties and port graphic panel invisiable, and make size list bigger */
+        /* The propose of this is to set the general port properties and port graphic panel invisiable, and make size list bigger */
         private void SetPortPropertiesVisibility()
         {
             // Actuator families in single-selection mode have no port editing. The port panels and

@@ -164,7 +164,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
 
 
-            //// 2016-12-06-G-1855 If we use editable comboboxes for the end types we need to track the user typing as well
+            //// If we use editable comboboxes for the end types we need to track the user typing as well
             PrimaryEndTypeComboBox_Block.Loaded += ComboBox_Loaded;
             PrimaryEndTypeComboBox.Loaded += ComboBox_Loaded;
 
@@ -868,7 +868,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             else if ( comboBox == PrimaryEndTypeComboBox || comboBox == PrimaryEndTypeComboBox_Block)
             {
-                //2016-12-06-G-1855 Let's allow users to type in the endtype value
+                //Let's allow users to type in the endtype value
                 System.Windows.Controls.ComboBoxItem item = comboBox.SelectedItem as System.Windows.Controls.ComboBoxItem;
                 if (item != null)
                 {

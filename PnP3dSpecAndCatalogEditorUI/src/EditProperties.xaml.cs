@@ -279,7 +279,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             bool bCanEXecute = false;
 
             if (this.FieldName_TB.Text == string.Empty ||
-                this.DisplayName_TB.Text == string.Empty) // CR: 80535
+                this.DisplayName_TB.Text == string.Empty)
             {
                 bCanEXecute = false;
             }
@@ -316,7 +316,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             string dispName = DisplayName_TB.Text;
             string fieldSize = FieldSize_TB.Text;
 
-            // CR 63236: Disallow for duplicate field names
+            // Disallow for duplicate field names
             if (CheckFields(dispName, defVal, fieldName, fieldSize, true))
             {
                 return;
@@ -512,7 +512,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             UpdateUIStates();
 
             // In general we should not allow edit for existing properties or meaningful discrepancy between the UI and the database
-            // The exception is that we should allow user to change the display properties in case they are decided after - CR: 69629
+            // The exception is that we should allow user to change the display properties in case they are decided after
             SetFieldsEnablity(false);
         }
 

@@ -301,7 +301,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     try
                     {
                         double nPropVal = Convert.ToDouble(val, CultureInfo.InvariantCulture);
-                        //31-octob-17 : WI 3258101 - Size is added by offset value which has very high precision.
+                        //Size is added by offset value which has very high precision.
                         //Values less than -9 mm -86 mm reuired from user to position offset so allowing them.
                         //Values between 0 and -9 mm has no meaning in offset as both sides are at equal no of steps
                         //from 0 so shouldn't be converted.
@@ -310,13 +310,13 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             continue;
                         }
                         nPropVal *= scale;
-                        //WI 3258101 : metric to development and back to metric adds more
+                        //metric to development and back to metric adds more
                         //precision but what user entered works fine no reason to change
-                        //also while calling AddParts and GetPartSize WI 3258101 specified values like
+                        //also while calling AddParts and GetPartSize specified values like
                         //868.93699999 would create multiple problems hence rounding is required. 
                         if (scale > 1.0)
                         {
-                            nPropVal = Math.Round(nPropVal, 6);    // Added on Nov 27 for bug 334334, due to development and back to metric adds precision
+                            nPropVal = Math.Round(nPropVal, 6);    // due to development and back to metric adds precision
                         }
                         propValue.PropertyValue = nPropVal;
                     }
@@ -402,7 +402,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     return Resources.IDS_UNDEFINED;
                 }
-                //Nov 23, WI 334334 : add actual stored values in parentheses.
+                //add actual stored values in parentheses.
                 if (IsInNonNativeUnit)
                 {
                     sPartSize = sPartSize + " (" + dispSizeStrStream + ")";

@@ -11,7 +11,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
     public partial class WarningDialog : Window
     {
         /// <summary>
-        /// The flag to represent the dialog is truly going to be closed. VS INIT-271
+        /// The flag to represent the dialog is truly going to be closed.
         /// </summary>
         private bool m_bCloseForGood;
 
@@ -27,7 +27,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// Extra initialize.
-        /// VS INIT-271
         /// </summary>
         private void ExtraInitializeComponent(string WarningMessage)
         {
@@ -40,7 +39,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// Handle the <see cref="Window_Closing"/> event raised when the
         /// cross button is clicked.
         /// When the cross button clicked, instead of closing the dialog directly, run
-        /// a storyboard animation on the opacity and close the dialog when it completes. VS INIT-271
+        /// a storyboard animation on the opacity and close the dialog when it completes.
         /// </summary>
         /// <param name="sender">The sender who raise the event.</param>
         /// <param name="e">The event arguments.</param>
@@ -50,7 +49,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // FinishAnimation, so that inner call is let through.
             if (m_bCloseForGood)
             {
-                // VS INIT-271
                 // The dialog is closing for good, so let it close.
                 e.Cancel = false;
                 return;
@@ -60,7 +58,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             // completes.
             e.Cancel = true;
 
-            // VS INIT-271
             // Create a new animation.
             var animation = new DoubleAnimation();
             // From and To are both 1, so opacity never changes; the storyboard only acts as a
@@ -87,7 +84,6 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// Cancel the animation.
-        /// VS INIT-271
         /// </summary>
         public void CancelAnimation()
         {
@@ -96,7 +92,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// Handle the completed event raised by the storyboard animation. VS INIT-271
+        /// Handle the completed event raised by the storyboard animation.
         /// </summary>
         /// <param name="sender"> The sender of the storyboard </param>
         /// <param name="e"> The event arguments. </param>
@@ -106,7 +102,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// Finish the animation. VS INIT-271
+        /// Finish the animation.
         /// </summary>
         private void FinishAnimation()
         {
