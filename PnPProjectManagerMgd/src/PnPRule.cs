@@ -539,17 +539,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
             // skip the map. A count mismatch rebuilds the map in list order, keeping the first
             // action for a repeated key. With duplicate keys the counts never match, so the
             // rebuild runs on every call.
-            if (m_casemap == null || CaseItems.Count != m_casemap.Count)
-            {
-                m_casemap = new System.Collections.Generic.Dictionary<object, PnPOperator>();
-                foreach (PnPCase ci in CaseItems)
-                {
-                    if (!m_casemap.ContainsKey(ci.Key))
-                    {
-                        m_casemap.Add(ci.Key, ci.Action);
-                    }
-                }
-            }
+            SyncCaseMap();
             // Keys match by the value's own Equals and GetHashCode, so a boxed int 1 does not
             // select a case keyed by long 1 or by "1". An operand that yields null makes
             // TryGetValue throw, while DBNull.Value is an ordinary key.
