@@ -11,10 +11,10 @@ namespace Autodesk.ZenlaTro.ProjectManager
 	{
 		/// <summary>
 		/// These are rule types beyond those named by XmlInclude, which the collection serializer
-		/// must be told about to write or read them. The list stays null until the first type is
+		/// must be told about to write or read them. The list is empty until the first type is
 		/// enlisted.
 		/// </summary>
-		private static System.Collections.Generic.List<System.Type> s_extraRuleType;
+		private static System.Collections.Generic.List<System.Type> s_extraRuleType = new System.Collections.Generic.List<System.Type>();
 
 		public PnPRulesCollection()
 		{
@@ -22,10 +22,6 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
 		internal static void EnlistRuleForSerialization(System.Type ruletype)
 		{
-			if (s_extraRuleType == null)
-			{
-				s_extraRuleType = new System.Collections.Generic.List<System.Type>();
-			}
 			// Enlisting the same type twice has no effect.
 			if ( ! s_extraRuleType.Contains(ruletype) )
 			{
@@ -51,7 +47,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 		{
 			// Until EnlistRuleForSerialization has run, no extra types are passed. The serializer
 			// is rebuilt on every call with the types enlisted so far.
-			Type [] extratypes = s_extraRuleType == null ? new Type[0] : s_extraRuleType.ToArray();
+			Type [] extratypes = s_extraRuleType.ToArray();
 			System.Xml.Serialization.XmlSerializer serializer =
 				new System.Xml.Serialization.XmlSerializer(typeof(PnPRulesCollection), extratypes);
 			serializer.Serialize(writer, this);
@@ -99,7 +95,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 		{
 			// Reading needs the same types enlisted as when the XML was written, or elements of
 			// the other rule types fail to load.
-			Type [] extratypes = s_extraRuleType == null ? new Type[0] : s_extraRuleType.ToArray();
+			Type [] extratypes = s_extraRuleType.ToArray();
 			System.Xml.Serialization.XmlSerializer serializer =
 				new System.Xml.Serialization.XmlSerializer(typeof(PnPRulesCollection), extratypes);
 			object obj = serializer.Deserialize(reader);
