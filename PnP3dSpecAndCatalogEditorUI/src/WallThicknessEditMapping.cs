@@ -890,13 +890,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
           }
         }
       }
-      catch
+      finally
       {
         progressDialog.ProgressStepComplete();
-        throw;
       }
-
-      progressDialog.ProgressStepComplete();
     }
 
     private void CommitCurrentCellEditing(DataGridViewCell currentCell)
