@@ -40,9 +40,18 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
         }
 
+        /// <summary>
+        /// Text longer than 32 characters or holding any character invalid in a file name is not a
+        /// valid name.
+        /// </summary>
+        private bool IsInvalidText()
+        {
+            return (TextInputTextBox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1) || (TextInputTextBox.Text.Length > 32);
+        }
+
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((TextInputTextBox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1) || (TextInputTextBox.Text.Length > 32))
+            if (IsInvalidText())
             {
                 return;
             }
@@ -59,7 +68,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         {
             // Text longer than 32 characters or holding any character invalid in a file name turns
             // red, and the echo keeps its last valid preview.
-            if ((TextInputTextBox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1) || (TextInputTextBox.Text.Length > 32))
+            if (IsInvalidText())
             {
                 TextInputTextBox.Foreground = System.Windows.Media.Brushes.Red;
             }
