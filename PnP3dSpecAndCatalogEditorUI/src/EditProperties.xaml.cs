@@ -599,9 +599,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                         foreach (object checkItem in GetCurrentEngineeringItems())
                         {
                             string checkName = checkItem as string;
-                            bool bRevive = m_PropertyManager.ManagerContainsProperty(pp, checkName) && m_PropertyManager.GetAddedProperty(pp, checkName).AddRemove != eAddRemove.eAddProperty;
 
-                            if (!bRevive && (m_PropertyManager.ManagerContainsProperty(pp, checkName) || !IsUniqueProperty(pp, checkName)))
+                            if (!IsPropertyToRevive(pp, checkName) && IsDuplicateProperty(pp, checkName))
                             {
                                 System.Windows.MessageBox.Show(string.Format(PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTYTEXT, pp.Name, checkName), PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTY);
                                 return;
@@ -616,11 +615,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                             // A property the manager already holds but has flagged for removal is
                             // revived in place rather than reported as a duplicate.
-                            if (m_PropertyManager.ManagerContainsProperty(pp, tableName) && m_PropertyManager.GetAddedProperty(pp, tableName).AddRemove != eAddRemove.eAddProperty)
+                            if (IsPropertyToRevive(pp, tableName))
                             {
                                 m_PropertyManager.SetPropertyAction(pp, tableName, eAddRemove.eAddProperty);
                             }
-                            else if (m_PropertyManager.ManagerContainsProperty(pp, tableName) || !IsUniqueProperty(pp, tableName))
+                            else if (IsDuplicateProperty(pp, tableName))
                             {
                                 System.Windows.MessageBox.Show(string.Format(PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTYTEXT, pp.Name, tableName), PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTY);
                                 return;
@@ -634,11 +633,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     {
                         string tableName = HelperUtils.EngineeringItems;
 
-                        if (m_PropertyManager.ManagerContainsProperty(pp, tableName) && m_PropertyManager.GetAddedProperty(pp, tableName).AddRemove != eAddRemove.eAddProperty)
+                        if (IsPropertyToRevive(pp, tableName))
                         {
                             m_PropertyManager.SetPropertyAction(pp, tableName, eAddRemove.eAddProperty);
                         }
-                        else if (m_PropertyManager.ManagerContainsProperty(pp, tableName) || !IsUniqueProperty(pp, tableName))
+                        else if (IsDuplicateProperty(pp, tableName))
                         {
                             System.Windows.MessageBox.Show(string.Format(PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTYTEXT, pp.Name, tableName), PnP3dSpecAndCatalogEditorUI.Properties.Resources.IDS_EDITPARTS_DUPLICATEPROPERTY);
                             return;
@@ -651,6 +650,24 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             RefreshAddedPropertiesList();
             ClearFields();
+        }
+
+        /// <summary>
+        /// Returns true if the manager holds the property for the table but has flagged it for
+        /// removal, so adding it again revives it.
+        /// </summary>
+        private bool IsPropertyToRevive(PartProperty prop, string tableName)
+        {
+            return m_PropertyManager.ManagerContainsProperty(prop, tableName) && m_PropertyManager.GetAddedProperty(prop, tableName).AddRemove != eAddRemove.eAddProperty;
+        }
+
+        /// <summary>
+        /// Returns true if the manager already holds the property for the table, or the table
+        /// already has it.
+        /// </summary>
+        private bool IsDuplicateProperty(PartProperty prop, string tableName)
+        {
+            return m_PropertyManager.ManagerContainsProperty(prop, tableName) || !IsUniqueProperty(prop, tableName);
         }
 
         /// <summary>
