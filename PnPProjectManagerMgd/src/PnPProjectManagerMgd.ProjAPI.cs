@@ -49,9 +49,9 @@ namespace Autodesk.ZenlaTro.ProjectManager
 
                     if (m_SymbolAndStyleDwg == null)
                     {
-                        // The database is created empty and filled from the file below; any
-                        // failure while reading is swallowed by the outer catch, so the caller may
-                        // get a partly read or null database.
+                        // The database is created empty and filled from the file below; a
+                        // failure while reading drops it in the outer catch, so the caller gets
+                        // null and the next call reads the file again.
                         m_SymbolAndStyleDwg = new Database(false, true);
                         string extension;
 
@@ -89,6 +89,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
                 }
                 catch (System.Exception)
                 {
+                    SymbolAndStyleDwg = null;
                 }
                 return m_SymbolAndStyleDwg;
             }

@@ -241,15 +241,15 @@ namespace Autodesk.ZenlaTro.ProjectManager
             if (CategoryNode == null) return node;
 
             if (type == CategoryType.eProject)
-                node = CategoryNode.SelectSingleNode("//CategoryField[s:equals(@name, \"" + sPropName + "\")]", m_ctx);
+                node = CategoryNode.SelectSingleNode("CategoryField[s:equals(@name, \"" + sPropName + "\")]", m_ctx);
 
             else if (type == CategoryType.eDrawing)
-                node = CategoryNode.SelectSingleNode("//DrawingCategoryField[s:equals(@name, \"" + sPropName + "\")]", m_ctx);
+                node = CategoryNode.SelectSingleNode("DrawingCategoryField[s:equals(@name, \"" + sPropName + "\")]", m_ctx);
 
             // This is a separate if rather than an else-if. Pick-list items are matched on @value,
             // not @name.
             if (type == CategoryType.ePickList)
-                node = CategoryNode.SelectSingleNode("//Item[s:equals(@value, \"" + sPropName + "\")]", m_ctx);
+                node = CategoryNode.SelectSingleNode("Item[s:equals(@value, \"" + sPropName + "\")]", m_ctx);
 
             return node;
         }

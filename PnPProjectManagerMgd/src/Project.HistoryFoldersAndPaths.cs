@@ -625,14 +625,11 @@ namespace Autodesk.ZenlaTro.ProjectManager
         // Create node for path /path1/path21....
         String[] splitRes = sCat.Split(new char[] { '/', '\\' });
 
-        string path = "PnPDrawingFiles/Folder";
         string catGuid = "";
         for (int i = 0; i < splitRes.Length; i++)
         {
-          // The path grows by one Folder step at each level. Because the query starts from the
-          // root, a name is matched against every folder at that depth, not only the children of
-          // the parent that was just found.
-          XmlNode subfolder = DocumentElement.SelectSingleNode(path + "[s:equals(@name, \"" +
+          // A name is matched only against the children of the parent that was just found.
+          XmlNode subfolder = fileNode.SelectSingleNode("Folder[s:equals(@name, \"" +
                                                    splitRes[i] + "\")]", m_ctx);
           if (subfolder == null)
           {
@@ -650,7 +647,6 @@ namespace Autodesk.ZenlaTro.ProjectManager
           // The next level is created under the folder that was found or just made. The id
           // returned is that of the deepest folder.
           fileNode = subfolder;
-          path += "/Folder";
         }
 
         return fileNode.Attributes.GetNamedItem("id").Value;

@@ -163,6 +163,18 @@ namespace ProjectManager.Tests
             Assert.Null(m_part.GetDwgFile(dwg));
             m_part.Save();
             Assert.NotEqual(DwgProject.eOk, PnPProjectUtils.DoesProjectContainDrawing(m_part.ProjectXmlFile, dwg, guid));
+            // a folder takes the name of one under another parent as a folder of its own
+            Assert.NotEqual(m_part.CreateFolder("Area 1/Unit"), m_part.CreateFolder("Area 2/Unit"));
+        }
+
+        [Fact]
+        public void SymbolAndStyleDrawingThatCannotBeReadIsReadAgainLater()
+        {
+            string dwg = Path.Combine(m_dir, "Symbols.dwg");
+            m_part.SymbolAndStyleCacheFile = dwg;
+            Assert.Null(m_part.SymbolAndStyleDwg);
+            File.WriteAllText(dwg, "symbols");
+            Assert.Equal(dwg, m_part.SymbolAndStyleDwg.Filename);
         }
 
         [Fact]
