@@ -399,7 +399,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 return item.Content.ToString();
             }
-            return obj.ToString();
+            return obj?.ToString();
         }
 
         /// <summary>

@@ -746,7 +746,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                     if (diamSelected.Count > 0)
                     {
                         ClipboardPartBlock block = dataObject.GetData(ClipboardPartBlock.Format.Name) as ClipboardPartBlock;
-                        switch (block.BlockType)
+                        switch (block?.BlockType)
                         {
                             case ClipboardPartBlock.PartBlockType.tString:
                                 {
@@ -928,7 +928,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             if (data.GetDataPresent(ClipboardPartBlock.Format.Name))
             {
                 ClipboardPartBlock block = data.GetData(ClipboardPartBlock.Format.Name) as ClipboardPartBlock;
-                switch (block.BlockType)
+                switch (block?.BlockType)
                 {
                     case ClipboardPartBlock.PartBlockType.tString:
                         {

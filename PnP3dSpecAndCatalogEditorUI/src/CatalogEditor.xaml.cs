@@ -830,8 +830,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
         
         /// <summary>
-        /// When bFilteredList is false the collections stay empty and these are passed to the
-        /// exporter unfilled. When it is true, classes, families and row ids are gathered from the
+        /// When bFilteredList is false no class list is passed, so the exporter writes every part
+        /// class of the catalog. When it is true, classes, families and row ids are gathered from the
         /// rows shown in the list. Row ids are gathered only for rows that have no quantity column.
         /// Export errors are shown in a message box, and the method then returns false.
         /// </summary>
@@ -888,7 +888,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
             try
             {
-                G2FormatExcelExporter.ExportToXlsFile(Catalog, ExcelFileName, false, false, classCollection, partCount);
+                G2FormatExcelExporter.ExportToXlsFile(Catalog, ExcelFileName, false, false, bFilteredList ? classCollection : null, partCount);
             }
             catch (Exception ex)
             {
@@ -1004,11 +1004,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
 
             ClipboardPartBlock partBlock = pClipObj.GetData(ClipboardPartBlock.Format.Name) as ClipboardPartBlock;
-            // Any block of type tCatalogRows is accepted at once, before the content type is
-            // checked.
-            if (partBlock != null && partBlock.BlockType == ClipboardPartBlock.PartBlockType.tCatalogRows)
+            // Only a block of catalog rows, as paste takes, with its families and an open owner
+            // catalog can be pasted.
+            if (partBlock == null || partBlock.BlockType != ClipboardPartBlock.PartBlockType.tCatalogRows)
             {
-                return true;
+                return false;
             }
             else
             {

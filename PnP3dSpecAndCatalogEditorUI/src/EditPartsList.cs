@@ -120,7 +120,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             if (m_bIsSpecCase)
             {
                 //if selected spec sheet row is special row, just return
-                var selectedPart = m_SelectedObjects[0] as Part;
+                var selectedPart = m_SelectedObjects.Count > 0 ? m_SelectedObjects[0] as Part : null;
 
                 //check if selectedpart is null which is possible when spec sheet row is special row
                 if (selectedPart is null)
@@ -1370,9 +1370,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         /// <returns></returns>
         private void FetchReferencedCatalog(System.Collections.ArrayList SelectedObjects, System.Collections.Generic.Dictionary<string, CatalogFileObject> CatalogFileObjects)
         {
-            // A special spec row holds no Part, so no catalog is searched and m_ReferencedCFO
+            // A special spec row fetches no parts, so no catalog is searched and m_ReferencedCFO
             // stays null.
-            Part part = SelectedObjects[0] as Part;
+            Part part = SelectedObjects.Count > 0 ? SelectedObjects[0] as Part : null;
             if (part == null)
                 return;
 
@@ -1613,11 +1613,15 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 }
                 #endregion
             }
-            catch
+            catch (System.Exception e)
             {
                 progressdialog.ProgressStepComplete();
                 m_PartsRepository.AutoAccept = bBak_AutoAccept;
-            
+                // The rows saved before the failure stay in the file, which is marked modified,
+                // and the user is told that the save stopped.
+                SetModified(true);
+                System.Windows.MessageBox.Show(e.Message);
+
                 m_bModified = false;
                 return;
             }

@@ -586,9 +586,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 return;
             }
             ClipboardPartBlock block = dataObj.GetData(ClipboardPartBlock.Format.Name) as ClipboardPartBlock;
-            // A block of another type returns here. A null block passes this check, and it fails
-            // on the DataContent access below.
-            if (block != null && block.BlockType != ClipboardPartBlock.PartBlockType.tSpecSheetEditorRows) 
+            // A missing block or a block of another type returns here.
+            if (block == null || block.BlockType != ClipboardPartBlock.PartBlockType.tSpecSheetEditorRows) 
             {
                 return;
             }
@@ -625,6 +624,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 foreach (SpecSheetEditorRow row in rows)
                 {
+                    // Separator and note rows carry no part family to copy.
+                    if (row.SpecialRow != SpecialRowType.tPart)
+                        continue;
                     string className = row.ClassName;
                     string partFamilyIdOrNameKeyString = row.PartFamilyId;
                     string newPartFamilyId = string.Empty;
@@ -1390,7 +1392,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// GroupName is the class key the notes are stored under; displayGroupName is only shown in
-        /// the dialog. This method's AutoAccept change is not restored here.
+        /// the dialog.
         /// </summary>
         private void OpenAddNotesToGroupDialog(string GroupName, string displayGroupName)
         {
@@ -1414,6 +1416,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 WriteNotes(GroupName, dlgANTGD.Notes);  
             }
+            m_CurSpecFile.PartsRepository.AutoAccept = bAutoAccept;
         }
 
         private void HandleRemoveNotesFromGroup()
@@ -1690,8 +1693,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
         }
 
         /// <summary>
-        /// The description dialog reuses the notes dialog. The spec is not marked modified here,
-        /// although the view is refreshed.
+        /// The description dialog reuses the notes dialog.
         /// </summary>
         private void HandleEditSpecDesc()
         {
@@ -1709,6 +1711,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 m_CurSpecFile.PipePartSpecification.Description = dlgANTGD.Notes;
                 bUpdated = true;
+                m_CurSpecFile.SpecModified = true;
             }
 
             m_CurSpecFile.PartsRepository.AutoAccept = bAutoAccept;

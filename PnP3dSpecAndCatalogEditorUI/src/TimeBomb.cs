@@ -143,15 +143,17 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// Changes are batched by turning AutoAccept off and committing only when every step
-        /// succeeds. The caller's AutoAccept value is then restored.
+        /// succeeds. The caller's AutoAccept value is then restored. Returns false when the save
+        /// failed and nothing was committed.
         /// </summary>
-        public void SaveToSpec()
+        public bool SaveToSpec()
         {
             if (this.mappings.Count < 0)
             {
-                return;
+                return true;
             }
 
+            bool bSaved = false;
             bool bAutoAccept = this.partsRep.AutoAccept;
             this.partsRep.AutoAccept = false;
             // A failed save takes back its own changes only; edits made before it stay pending.
@@ -165,6 +167,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     this.partsRep.Database.EndEdits();
                     this.partsRep.AcceptChanges();
+                    bSaved = true;
                 }
                 else
                 {
@@ -175,6 +178,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 this.partsRep.Database.EndEdits();
                 this.partsRep.AcceptChanges();
+                bSaved = true;
             }
             else
             {
@@ -187,18 +191,21 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 snCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.RefreshSpec, new ObjectData(string.Empty, string.Empty)));
             
             this.partsRep.AutoAccept = bAutoAccept;
+            return bSaved;
         }
 
         /// <summary>
-        /// A catalog holds only the map rows, so no combined valve parts are rebuilt here.
+        /// A catalog holds only the map rows, so no combined valve parts are rebuilt here. Returns
+        /// false when the save failed and nothing was committed.
         /// </summary>
-        public void SaveToCatalog()
+        public bool SaveToCatalog()
         {
             if (this.mappings.Count < 0)
             {
-                return;
+                return true;
             }
 
+            bool bSaved = false;
             bool bAutoAccept = this.partsRep.AutoAccept;
             this.partsRep.AutoAccept = false;
             // A failed save takes back its own changes only; edits made before it stay pending.
@@ -210,6 +217,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     this.partsRep.Database.EndEdits();
                     this.partsRep.AcceptChanges();
+                    bSaved = true;
                 }
                 else
                 {
@@ -220,6 +228,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             {
                 this.partsRep.Database.EndEdits();
                 this.partsRep.AcceptChanges();
+                bSaved = true;
             }
             else
             {
@@ -230,6 +239,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 snCManager.RaiseEvent(this, new SpecAndCatalog_EventArgs(SnCEventType.RefreshSpec, new ObjectData(string.Empty, string.Empty)));
             
             this.partsRep.AutoAccept = bAutoAccept;
+            return bSaved;
         }
 
         /// <summary>

@@ -760,7 +760,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
         /// <summary>
         /// Writes every row's mapping and returns false if the family is missing or any target file
-        /// is read-only, which keeps the dialog open. Mappings are deduplicated by
+        /// is read-only or fails to save, which keeps the dialog open. Mappings are deduplicated by
         /// ValveOperatorMapping equality before saving.
         /// </summary>
         private bool Save()
@@ -813,7 +813,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
 
                         ValveOperatorMappingMgd map = new ValveOperatorMappingMgd(this.catalogFileObject.PartsRepository,
                             mappings, minSizeRange, catalogFamilyId, SourceType.eSpec, this.SnCManager);
-                        map.SaveToCatalog();
+                        if (!map.SaveToCatalog())
+                        {
+                            result = false;
+                            MessageBox.Show(string.Format(Properties.Resources.IDS_VM_SAVE_FAILED, catalogFileObject.FileName));
+                        }
                     }
                     else
                     {
@@ -825,7 +829,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     ValveOperatorMappingMgd map = new ValveOperatorMappingMgd(this.GetPartsRepository(), mappings,
                            minSizeRange, currentPartFamilyId, SourceType.eSpec, this.SnCManager);
-                    map.SaveToSpec();
+                    if (!map.SaveToSpec())
+                    {
+                        result = false;
+                        MessageBox.Show(string.Format(Properties.Resources.IDS_VM_SAVE_FAILED, specFileObject.FileName));
+                    }
                 }
                 else
                 {
@@ -839,7 +847,11 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                 {
                     ValveOperatorMappingMgd map = new ValveOperatorMappingMgd(this.GetPartsRepository(), mappings,
                            minSizeRange, currentPartFamilyId, SourceType.eCatalog, this.SnCManager);
-                    map.SaveToCatalog();
+                    if (!map.SaveToCatalog())
+                    {
+                        result = false;
+                        MessageBox.Show(string.Format(Properties.Resources.IDS_VM_SAVE_FAILED, catalogFileObject.FileName));
+                    }
                 }
                 else
                 {

@@ -175,9 +175,8 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             catch (System.Exception /*e*/)
             {
             }
-            // Any exception above ends up as eSuccess, so callers cannot tell a failed load from a
-            // good one by this value alone.
-            return FileLoadStatus.eSuccess;
+            // Only an exception above ends here: a spec that cannot be read is a failed load.
+            return FileLoadStatus.eWrongContentType;
         }
         /// <summary>
         /// Open all referenced catalogs for a particular spec.
@@ -682,8 +681,10 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
             }
             catch (System.Exception /*e*/)
             {
+                // A catalog that cannot be read is reported as a failed load.
+                return FileLoadStatus.eWrongContentType;
             }
-            // Older versions and exceptions also fall through to eSuccess.
+            // Older versions also fall through to eSuccess.
             return FileLoadStatus.eSuccess;
         }
         /// <summary>

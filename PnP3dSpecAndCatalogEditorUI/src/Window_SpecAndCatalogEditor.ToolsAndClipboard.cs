@@ -193,7 +193,7 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI
                             break;
                         case ExportType.eFullCatalog:
                             {
-                                bExported = m_CatalogEditor.GetCatalogDataExportElement(true, excelExportDlg.ExcelFileName);
+                                bExported = m_CatalogEditor.GetCatalogDataExportElement(false, excelExportDlg.ExcelFileName);
                             }
                             break;
                     }

@@ -96,7 +96,7 @@ namespace SpecAndCatalogEditor.Tests
                 new ValveOperatorMapping { From = new NominalDiameter(6), To = new NominalDiameter(8), ValveBodies = bodies.Skip(2).ToArray(), Actuator = actuators[lever.PartGuid] },
             };
             new ValveOperatorMappingMgd(catalog.PartsRepository, mappings, m_sizes, m_catalogFamily, SourceType.eSpec, null).SaveToCatalog();
-            new ValveOperatorMappingMgd(spec.PartsRepository, mappings, m_sizes, m_family, SourceType.eSpec, null).SaveToSpec();
+            Assert.True(new ValveOperatorMappingMgd(spec.PartsRepository, mappings, m_sizes, m_family, SourceType.eSpec, null).SaveToSpec());
 
             string[] expected = { "2-4 " + gear.PartGuid, "6-8 " + lever.PartGuid };
             Assert.Equal(expected, MapRows(PipePartCatalog.OpenCatalog(m_catalogFile), m_catalogFamily));
@@ -109,7 +109,7 @@ namespace SpecAndCatalogEditor.Tests
             Assert.Equal("GATE_GEAR|L=100,AH=400,AW=300|400", string.Join("|", valves[1][HelperUtils.ContentGeometryTemplate], valves[1][HelperUtils.ContentGeometryParamDefinition], valves[1][HelperUtils.ActuatorHeight]));
             Assert.Equal("GATE|L=100|", string.Join("|", valves[3][HelperUtils.ContentGeometryTemplate], valves[3][HelperUtils.ContentGeometryParamDefinition], valves[3][HelperUtils.ActuatorHeight]));
 
-            new ValveOperatorMappingMgd(reopened, new ArrayList(), m_sizes, "not a guid", SourceType.eSpec, null).SaveToSpec();
+            Assert.False(new ValveOperatorMappingMgd(reopened, new ArrayList(), m_sizes, "not a guid", SourceType.eSpec, null).SaveToSpec());
             Assert.Equal(4, Valves(reopened, m_family).Length);
             new ValveOperatorMappingMgd(reopened, new ArrayList(), m_sizes, m_family, SourceType.eSpec, null).SaveToSpec();
             reopened = PipePartSpecification.OpenSpecification(m_specFile);
@@ -141,7 +141,7 @@ namespace SpecAndCatalogEditor.Tests
                 new ValveOperatorMapping { From = new NominalDiameter(2), To = new NominalDiameter(4), ValveBodies = bodies.Take(2).ToArray(), Actuator = actuator },
                 new ValveOperatorMapping { From = new NominalDiameter(6), To = new NominalDiameter(8), ValveBodies = new Part[0], Actuator = actuator },
             };
-            new ValveOperatorMappingMgd(spec.PartsRepository, mappings, m_sizes, m_family, SourceType.eSpec, null).SaveToSpec();
+            Assert.False(new ValveOperatorMappingMgd(spec.PartsRepository, mappings, m_sizes, m_family, SourceType.eSpec, null).SaveToSpec());
 
             Assert.Equal(new[] { "2-8 " + gear.PartGuid }, MapRows(spec.PartsRepository, m_body));
             Assert.Equal(bodies.Select(b => b.PartGuid), Valves(spec.PartsRepository, m_family).Select(v => v.PartGuid));

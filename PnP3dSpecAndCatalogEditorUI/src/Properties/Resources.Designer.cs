@@ -3740,6 +3740,16 @@ namespace Autodesk.ZenlaTro.PnP3dSpecAndCatalogEditorUI.Properties {
         
         
         /// <summary>
+        ///   Looks up a localized string similar to The valve operator mapping could not be saved to {0}..
+        /// </summary>
+        internal static string IDS_VM_SAVE_FAILED {
+            get {
+                return ResourceManager.GetString("IDS_VM_SAVE_FAILED", resourceCulture);
+            }
+        }
+        
+        
+        /// <summary>
         ///   Looks up a localized string similar to No operator is mapped to the sizes: {0}.
         /// </summary>
         internal static string IDS_VM_MISS_OPERATOR {
